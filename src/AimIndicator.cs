@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class AimIndicator : MonoBehaviour
+{	
+	
+	void Start ()
+	{
+	    
+	}
+	
+	
+	void Update ()
+	{
+	}
+}

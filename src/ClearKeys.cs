@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ClearKeys : MonoBehaviour
+{
+	void Start()
+	{
+		PlayerPrefs.DeleteAll();
+	}
+}

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Assertions;
+using Core.QuestSystem.Observers;
+using Core.QuestSystem.Configuration;
+using Core.QuestSystem.Rewards;
+using Zenject;
+
+namespace Core.QuestSystem
+{
+	public class QuestGameManager : MonoBehaviour
+	{
+
+		public static event Action OnValuesChanged;
+		public static event Action<QuestUnit> OnQuestAdded; //Событие об добавлении квеста
+		public static event Action<QuestUnit> OnQuestRemoved; //Событие об удалении квеста
+		public static event Action<QuestUnit> OnQuestComplete; //Событие об окончании квеста
+		public static event Action<QuestUnit> OnQuestUpdate; //Ивент, получения/изменения активных квестов
+
+		[Inject]
+		ObserverFactory _observerFactory;
+
+		private List<QuestUnit> _activeQuests = new List<QuestUnit> (); //активные квесты, находятся в игре
+		public List<QuestUnit> ActiveQuests{ get{ return _activeQuests; } }
+
+		void Awake()
+		{
+			Load ();
+		}
+
+		//Добавление квеста
+		public bool AddQuest(QuestUnit quest)
+		{
+			if (quest == null)
+				return false;
+			
+			if (QuestOnTrack (quest)) 
+			{
+				//Квест уже есть в списке активных 
+				return false;
+			}
+
+			QuestHelper.Log ("Quest added!");
+			_activeQuests.Add (quest);
+			RaiseOnQuestAdded (quest);
+			Save ();
+			return true;
+		}
+
+		//Убрать квест из списка активных
+		public bool RemoveQuest(QuestUnit quest)
+		{
+			if (quest == null || QuestOnTrack (quest) == false)
+				return false;
+
+			QuestHelper.Log ("Quest removed");
+			_activeQuests.Remove (quest);
+			RaiseOnQuestRemoved (quest);
+			Save ();
+			return true;
+		}
+
+		public bool CompleteQuest(QuestUnit quest)
+		{
+			if (quest == null || quest.State == QuestState.Complete || quest.State == QuestState.RewardApplied)
+				return false;
+
+			QuestHelper.Log ("quest completed!");
+
+			quest.SetState (QuestState.Complete);
+			RaiseOnQuestComplete (quest);
+			Save ();
+			return true;
+		}
+
+		//Применить награду
+		public bool ApplyReward(QuestUnit quest)
+		{
+			if (quest == null || quest.State != QuestState.Complete || quest.State == QuestState.RewardApplied)
+				return false;
+		
+			QuestHelper.Log ("Apply reward");
+		
+			foreach (RewardItem reward in quest.Rewards)
+			{
+				reward.ApplyReward ();
+			}
+
+			quest.SetState (QuestState.RewardApplied);
+			Save ();
+			return true;
+		}
+
+
+		//Проверка, прогружен ли квест
+		public bool QuestOnTrack(QuestUnit quest)
+		{
+			return _activeQuests.Contains (quest);
+		}
+
+		public QuestUnit GetQuest(int id)
+		{
+			QuestUnit quest = _activeQuests.Find(a => a.ID == id);
+
+			if (quest != null)
+				return quest;
+			else
+				Debug.Log ("unable to find quest!");
+
+			return null;
+		}
+
+		private void CreateQuestObservers()
+		{
+			if (_activeQuests == null)
+			{
+				return;
+			}
+			
+			foreach (QuestUnit unit in _activeQuests)
+			{
+				if (unit.State != QuestState.Complete)
+				{
+					CreateQuestObserver (unit);	
+				}
+			}
+		}
+
+		private void CreateQuestObserver(QuestUnit quest)
+		{
+			
+			for (int i = 0; i < quest.Conditions.Count;i ++)
+			{
+				QuestCondition condition = quest.Conditions [i];
+
+				string gameObjectName = string.Format ("!QuestObserver{0}{1}{2}", quest.ID, condition.QuestAction.ToString (), i);
+
+	 
+				if (GameObject.Find (gameObjectName) != null)
+					return;
+				
+				QuestAbstractObserver observer  = _observerFactory.GetObserver(condition, quest, gameObjectName);
+				
+			    observer.transform.SetParent (transform);
+			}
+		}
+
+		private void SubscribeToQuests()
+		{
+			if (_activeQuests == null)
+				return;
+
+			foreach (QuestUnit q in _activeQuests)
+			{
+				q.OnValuesUpdateUnit += OnQuestUpdatedHandler;
+			}
+		}
+
+		private void UnsubscribeToQuests()
+		{
+			if (_activeQuests == null)
+				return;
+
+			foreach (QuestUnit q in _activeQuests)
+			{
+				q.OnValuesUpdateUnit -= OnQuestUpdatedHandler;
+			}
+		}
+
+		private void RaiseOnValuesChanged()
+		{
+			if (OnValuesChanged != null)
+				OnValuesChanged ();
+		}
+
+		private void RaiseOnQuestAdded(QuestUnit quest)
+		{			
+			UnsubscribeToQuests ();
+			SubscribeToQuests ();
+			CreateQuestObservers ();
+
+			if (OnQuestAdded != null)
+				OnQuestAdded (quest);
+		}
+
+
+		private void RaiseOnQuestRemoved(QuestUnit quest)
+		{
+			
+			UnsubscribeToQuests ();
+			SubscribeToQuests ();
+
+			if (OnQuestRemoved != null)
+				OnQuestRemoved (quest);
+		}
+
+		private void RaiseOnQuestComplete(QuestUnit quest)
+		{
+			UnsubscribeToQuests ();
+			SubscribeToQuests ();
+
+			if (OnQuestComplete != null)
+				OnQuestComplete (quest);
+		}
+
+		void OnLevelWasLoaded(int level)
+		{
+			CreateQuestObservers ();
+		}
+
+		void OnQuestUpdatedHandler(QuestUnit quest)
+		{
+			//Отмечаем текущий квест как обновленный
+			Save ();
+
+			// Если весь квест выполнен, то совершаем действия
+			bool complete = true;
+			for (int i = 0; i < quest.Conditions.Count; i++) 
+			{
+				complete &= quest.IsComplete(quest.Conditions[i]);
+			}
+
+			if (complete) 
+			{
+				CompleteQuest(quest);
+			}
+
+			if (OnQuestUpdate != null)
+				OnQuestUpdate (quest);
+		}
+
+		private void Save()
+		{
+		}
+
+		private void Load()
+		{
+			SubscribeToQuests ();
+			CreateQuestObservers ();
+		}
+	}
+}

@@ -1,0 +1,106 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+
+namespace GALMEZA.CrossPromo
+{
+    public class BannerControllerRuntime : MonoBehaviour
+    {
+
+        public static BannerControllerRuntime Instance;
+
+
+        [SerializeField]
+        private Image _mainImage;
+
+        [SerializeField]
+        private Button _clickButton;
+        [SerializeField]
+        private GameObject _root;
+
+        private int _showsCount;
+
+
+
+        private string _url = string.Empty;
+
+
+
+        public void Init(Sprite sprite, string URL)
+        {
+
+
+            if (sprite != null)
+            {
+                Instance = this;
+            }
+
+            _url = URL;
+            DontDestroyOnLoad(gameObject);
+
+
+            _mainImage.sprite = sprite;
+          
+            _clickButton.onClick
+                .RemoveAllListeners();
+            _clickButton.onClick
+                .AddListener(ShowAd);
+            _clickButton.onClick
+               .AddListener(Hide);
+
+            Hide();
+
+
+
+
+        }
+
+
+       
+        void OnDisable()
+        {
+            Instance = null;
+        }
+
+            
+        private void ShowAd()
+        {
+
+
+            Application.OpenURL(_url);
+        }
+
+        public void Show()
+        {
+
+            if (string.IsNullOrEmpty(_url))
+            {
+                Hide();
+                return;
+            }
+
+
+            int showCount = PlayerPrefs.GetInt("Shows", 1);
+
+            if (showCount == 1)
+                _root.SetActive(true);
+            else if (showCount > 1 && Random.Range(0.0f, 1.0f) < 0.33333f)
+                _root.SetActive(true);
+
+            showCount++;
+            PlayerPrefs.SetInt("Shows", showCount);
+
+
+
+        }
+
+        public void Hide()
+        {
+            _root.SetActive(false);
+        }
+
+
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace GALMEZA.CrossPromo
+{
+    public class TextureData
+    {
+        public int Width = 1280;
+        public int Height = 720;
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using UnityEngine;
+using GameUI.Gestures;
+
+namespace HelperSystem.Data
+{
+	[Serializable]
+	public class HelperMessageData : IHelperUnit
+	{
+		public HelperMessageType MessageID;
+		public GameUI.Helper.HelperUIPositionType PositionID;
+		public float TypingSpeed;
+		public string LocalizationKey;
+		public string Hint;
+		public bool IsHighlightActive;
+		public Vector2 HighlightOffset;
+		public Vector2 HighlightScale;
+		public bool IsGestureActive;
+		public GestureManager.GestureType Gesture;
+		public Vector2 GestureOffset;
+
+		public HelperMessageType GetHelperMessageID()
+		{
+			return MessageID;
+		}
+	}
+}

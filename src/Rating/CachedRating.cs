@@ -1,0 +1,12 @@
+using System;
+using UnityEngine;
+
+namespace Rating
+{
+    public class CachedRating
+    {
+        public GetRatingInfo[] RatingInfo;
+        public RatingType RType;
+        public DateTime CacheTime;
+    }
+}

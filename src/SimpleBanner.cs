@@ -1,0 +1,7 @@
+using GALMEZA.Patterns;
+using UnityEngine;
+
+public class SimpleBanner : Singleton<SimpleBanner>
+{
+    public GameObject banner; 
+}

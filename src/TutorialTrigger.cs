@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+
+public class TutorialTrigger : MonoBehaviour
+{
+    public static Action tutorialEnd;
+
+    private void OnTriggerExit(Collider _collider)
+    {
+        if (_collider.CompareTag("Player"))
+        {
+            if (tutorialEnd != null)
+                tutorialEnd();
+        }
+    }
+}

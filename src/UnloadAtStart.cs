@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class UnloadAtStart : MonoBehaviour {
+
+	void Start () {
+        SceneManager.UnloadScene("loadingScene");
+	}
+}
