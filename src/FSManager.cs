@@ -3,7 +3,7 @@ using System.Linq;
 using GameEvents;
 using GameItems;
 using GALMEZA.Patterns;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using UnityEngine;
 using UnityEngine.UI;
 

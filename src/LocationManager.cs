@@ -1,5 +1,5 @@
 using AssetBundles;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using GameItems;
 using GameEvents;
 using PG.Interfaces.Survival;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using PG.Reusable;
 using GALMEZA.Patterns;
 using Zenject;

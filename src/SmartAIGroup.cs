@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using AI;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using GALMEZA.Reusable;
 using RootMotion;
 using UnityEngine;

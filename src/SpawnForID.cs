@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using System.Xml.Serialization;
 
 public class SpawnRecord

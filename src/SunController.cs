@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 
 /// <summary>
 /// Keeps the Time of Day cycle date running faster than real time and converts between real and

@@ -3,7 +3,7 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using System;
 using System.Collections;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using GALMEZA.Patterns;
 
 /// <summary>

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using DevToDev;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using UnityEngine;
 using UnityEngine.AI;
 

@@ -4,7 +4,7 @@ using System.Linq;
 using Craft;
 using GameCook;
 using GALMEZA.Patterns;
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using RootMotion;
 using SmartLocalization;
 using SQLite4Unity3d;

@@ -1,4 +1,4 @@
-using GALMEZA.Patterns.Base;
+using static GALMEZA.Patterns.Base;
 using SA.Android.Vending.Billing;
 using SA.Common.Pattern;
 using System;
