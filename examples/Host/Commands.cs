@@ -23,7 +23,7 @@ namespace Host
                 {
                     case "tap": return Tap(arg);
                     case "key":
-                        Feed.Tap((KeyCode)Enum.Parse(typeof(KeyCode), arg, true));
+                        Feed.Tap(arg);
                         Engine.Frames(2);
                         return "";
                     case "axis":

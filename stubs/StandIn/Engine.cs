@@ -40,8 +40,6 @@ namespace StandIn
         /// <summary>Seconds of game time one Frame() advances.</summary>
         public static float FrameTime = 1f / 30f;
         public static bool HasQuit { get; private set; }
-        /// <summary>Called after each fixed step (physics stand-in hooks in here).</summary>
-        public static event Action FixedStep;
 
         sealed class Invocation { public MonoBehaviour owner; public string method; public float next, rate; }
 
@@ -81,7 +79,7 @@ namespace StandIn
             s_Objects.RemoveAll(g => g.m_Destroyed);
             s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_Delayed.Clear(); s_DestroyQueue.Clear(); s_SceneOps.Clear();
             LoadedScenes.Clear(); ActiveScene = null; s_QuitRequested = false; HasQuit = false;
-            if (!keepRegistrations) { s_SceneBuilders.Clear(); s_SceneOrder.Clear(); s_Prefabs.Clear(); s_Objects.Clear(); FixedStep = null; }
+            if (!keepRegistrations) { s_SceneBuilders.Clear(); s_SceneOrder.Clear(); s_Prefabs.Clear(); s_Objects.Clear(); }
             SceneManager.ClearEvents();
             Time.time = Time.unscaledTime = Time.realtimeSinceStartup = Time.timeSinceLevelLoad = Time.fixedTime = 0f;
             Time.timeScale = 1f; Time.frameCount = 0; Time.s_DeltaTime = 0f;
@@ -113,7 +111,7 @@ namespace StandIn
                 try
                 {
                     Broadcast("FixedUpdate", true);
-                    Guard(() => FixedStep?.Invoke());
+                    Guard(Physics.Simulate);
                     RunCoroutines(PhaseFixed);
                 }
                 finally { Time.s_InFixedUpdate = false; }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Input and KeyCode: keys, axes and the mouse, fed by the host through StandIn.Feed.
+// Stand-in for Unity's Input and KeyCode: keys, named buttons, axes and the mouse, fed by the host through StandIn.Feed.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -12,13 +12,17 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Down = new HashSet<KeyCode>(), s_Up = new HashSet<KeyCode>();
+        // keys are kept under their KeyCode names, beside the named buttons ("Jump", "Fire1" …)
+        internal static readonly HashSet<string> s_Held = new HashSet<string>(), s_Down = new HashSet<string>(), s_Up = new HashSet<string>();
         internal static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; internal set; }
-        public static bool GetKey(KeyCode key) { return s_Held.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key); }
+        public static bool GetKey(KeyCode key) { return s_Held.Contains(key.ToString()); }
+        public static bool GetKeyDown(KeyCode key) { return s_Down.Contains(key.ToString()); }
+        public static bool GetKeyUp(KeyCode key) { return s_Up.Contains(key.ToString()); }
+        public static bool GetButton(string buttonName) { return s_Held.Contains(buttonName); }
+        public static bool GetButtonDown(string buttonName) { return s_Down.Contains(buttonName); }
+        public static bool GetButtonUp(string buttonName) { return s_Up.Contains(buttonName); }
         public static float GetAxis(string axisName) { return s_Axes.TryGetValue(axisName, out float v) ? v : 0f; }
         public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
@@ -29,7 +33,7 @@ namespace UnityEngine
         {
             s_Down.Clear();
             s_Up.Clear();
-            foreach (KeyCode k in StandIn.Feed.s_Tapped) { s_Held.Remove(k); s_Up.Add(k); }
+            foreach (string k in StandIn.Feed.s_Tapped) { s_Held.Remove(k); s_Up.Add(k); }
             StandIn.Feed.s_Tapped.Clear();
         }
 
@@ -39,17 +43,20 @@ namespace UnityEngine
 
 namespace StandIn
 {
+    using System;
     using UnityEngine;
 
-    /// <summary>The host's input feed: what the player presses.</summary>
+    /// <summary>The host's input feed: what the player presses. A name is a KeyCode name or a named button ("Jump").</summary>
     public static class Feed
     {
-        internal static readonly HashSet<KeyCode> s_Tapped = new HashSet<KeyCode>();
+        internal static readonly HashSet<string> s_Tapped = new HashSet<string>();
 
-        /// <summary>Presses a key for one frame: down in the next frame, up in the one after.</summary>
-        public static void Tap(KeyCode key) { KeyDown(key); s_Tapped.Add(key); }
-        public static void KeyDown(KeyCode key) { if (Input.s_Held.Add(key)) Input.s_Down.Add(key); }
-        public static void KeyUp(KeyCode key) { if (Input.s_Held.Remove(key)) Input.s_Up.Add(key); }
+        static string Name(string name) { return Enum.TryParse(name, true, out KeyCode k) ? k.ToString() : name; }
+
+        /// <summary>Presses a key or button for one frame: down in the next frame, up in the one after.</summary>
+        public static void Tap(string name) { KeyDown(name); s_Tapped.Add(Name(name)); }
+        public static void KeyDown(string name) { if (Input.s_Held.Add(Name(name))) Input.s_Down.Add(Name(name)); }
+        public static void KeyUp(string name) { if (Input.s_Held.Remove(Name(name))) Input.s_Up.Add(Name(name)); }
         public static void Axis(string name, float value) { Input.s_Axes[name] = value; }
         public static void Mouse(Vector3 position) { Input.mousePosition = position; }
     }

@@ -1,0 +1,158 @@
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using StandIn;
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class WorldScriptTests : GameTest
+    {
+        static GameObject Box(string name, Vector3 position, bool trigger = false, string tag = "Untagged")
+        {
+            var go = new GameObject(name) { tag = tag };
+            go.transform.position = position;
+            go.AddComponent<BoxCollider>().isTrigger = trigger;
+            return go;
+        }
+
+        [Fact]
+        public void OverlappedObjectHidesUntilTheOverlapEnds()
+        {
+            Start();
+            var hut = Box("Hut", Vector3.zero);
+            hut.AddComponent<MeshRenderer>();
+            Scenes.Set(hut.AddComponent<CheckCollider>(), "_bounds", new Vector3(2, 2, 2));
+            var rock = Box("Rock", new Vector3(1, 1, 1));
+            Engine.Frames(2);
+            Assert.False(hut.GetComponent<MeshRenderer>().enabled);
+            Object.Destroy(rock);
+            Engine.Wait(1.1f);
+            Assert.True(hut.GetComponent<MeshRenderer>().enabled);
+        }
+
+        [Fact]
+        public void CubeRisesWhileThePlayerIsInside()
+        {
+            Start();
+            var stand = new GameObject("Stand");
+            var cube = Box("Cube", Vector3.zero, trigger: true);
+            cube.transform.SetParent(stand.transform);
+            var mover = cube.AddComponent<CubeMoover>();
+            Scenes.Set(mover, "line", cube.AddComponent<LineRenderer>());
+            Scenes.Set(mover, "mianAnim", cube.AddComponent<Animator>());
+            var player = Box("Player", new Vector3(10, 0, 0), tag: "Player");
+            player.transform.localScale = new Vector3(1, 10, 1);
+            Engine.Frames(2);
+            player.transform.position = Vector3.zero;
+            Engine.Wait(3f);
+            Assert.InRange(stand.transform.position.y, 2f, 2.2f);
+            player.transform.position = new Vector3(10, 0, 0);
+            Engine.Wait(3f);
+            Assert.InRange(stand.transform.position.y, -0.2f, 0f);
+        }
+
+        [Fact]
+        public void NavFollowerWalksToItsTarget()
+        {
+            Start();
+            var target = new GameObject("Player");
+            target.transform.position = new Vector3(10, 0, 0);
+            var follower = new GameObject("Dog", typeof(NavMeshAgent)).AddComponent<_Scripts.SimpleNav>();
+            follower.target = target.transform;
+            Engine.Wait(4f);
+            Assert.True(Vector3.Distance(follower.transform.position, target.transform.position) < 0.5f);
+        }
+
+        [Fact]
+        public void ColourPickerSetsAChannelAndRandomisesOnClick()
+        {
+            Start();
+            var lamp = new GameObject("Lamp", typeof(Light)).AddComponent<ChangeColor>();
+            lamp.SetBlue(0.25f);
+            Assert.Equal(new Color(1f, 1f, 0.25f), lamp.GetComponent<Light>().color);
+            var cube = new GameObject("Cube", typeof(MeshRenderer)).AddComponent<ChangeColor>();
+            cube.GetComponent<Renderer>().sharedMaterial = Resources.Load<Material>("Materials/Cube");
+            cube.SetRed(0.5f);
+            Assert.Equal(0.5f, cube.GetComponent<Renderer>().material.color.r);
+            cube.OnPointerClick(null);
+            Assert.Equal(1f, cube.GetComponent<Renderer>().material.color.a);
+        }
+
+        [Fact]
+        public void UiSwitchSetsTheAnimatorFlag()
+        {
+            Start();
+            var go = new GameObject("Door", typeof(Animator));
+            var script = Scenes.Set(Scenes.Set(go.AddComponent<AnimatorControllerScript>(), "anim", go.GetComponent<Animator>()), "fieldName", "Open");
+            script.SetValue(true);
+            Assert.True(go.GetComponent<Animator>().GetBool("Open"));
+        }
+
+        [Fact]
+        public void LeavingTheTutorialZoneEndsTheTutorial()
+        {
+            Start();
+            int ended = 0;
+            TutorialTrigger.tutorialEnd = () => ended++;
+            Box("EndZone", Vector3.zero, trigger: true).AddComponent<TutorialTrigger>();
+            var player = Box("Player", Vector3.zero, tag: "Player");
+            Engine.Frames(3);
+            player.transform.position = new Vector3(20, 0, 0);
+            Engine.Frames(3);
+            TutorialTrigger.tutorialEnd = null;
+            Assert.Equal(1, ended);
+        }
+
+        [Fact]
+        public void ScreenshotWritesAPngOfTheMainCamera()
+        {
+            Start();
+            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
+            new GameObject("Screenshot").AddComponent<TakeCameraScreenshot>();
+            TakeCameraScreenshot.Instance.TakeScreenshot(DataPath + "/", "SaveSlotImage0");
+            byte[] png = File.ReadAllBytes(Path.Combine(DataPath, "SaveSlotImage0.png"));
+            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
+            Assert.Equal(384, png[16] << 24 | png[17] << 16 | png[18] << 8 | png[19]);
+            Assert.Equal(300, png[20] << 24 | png[21] << 16 | png[22] << 8 | png[23]);
+        }
+
+        [Fact]
+        public void TextOutlineAddsEightCopies()
+        {
+            Start();
+            var outline = new GameObject("Label", typeof(Text)).AddComponent<NicerOutline>();
+            var vh = new VertexHelper();
+            vh.AddUIVertexTriangleStream(new List<UIVertex> { new UIVertex(), new UIVertex(), new UIVertex() });
+            outline.ModifyMesh(vh);
+            var verts = new List<UIVertex>();
+            vh.GetUIVertexStream(verts);
+            Assert.Equal(27, verts.Count);
+        }
+
+        [Fact]
+        public void EditorToolsCopyTemplatesAndResizeTextures()
+        {
+            Start();
+            var prefab = new GameObject("Hill");
+            var parent = new GameObject("Templates");
+            var template = new NavMeshBakingHelper.MultObject();
+            foreach (var (field, value) in new (string, object)[] { ("_parent", parent.transform), ("_prefab", prefab), ("_count", 3), ("_delta", 1f), ("_scaleDelta", 0.5f) })
+                typeof(NavMeshBakingHelper.MultObject).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(template, value);
+            Scenes.Set(new GameObject("Baker").AddComponent<NavMeshBakingHelper>(), "_objectToGeneration", template).GenerateNavMeshTemplate();
+            Assert.Equal(3, parent.transform.childCount);
+            Assert.Equal(-2f, parent.transform.GetChild(2).position.y, 3);
+            Assert.Equal(2f, parent.transform.GetChild(2).localScale.x, 3);
+            Assert.False(prefab.activeSelf);
+
+            var resizer = new GameObject("Resizer").AddComponent<TextureResizer>();
+            resizer.textures = new[] { new Texture2D(130, 98) };
+            resizer.resize = true;
+            Engine.Frames(2);
+            Assert.Equal((132, 100), (resizer.textures[0].width, resizer.textures[0].height));
+        }
+    }
+}
