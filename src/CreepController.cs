@@ -24,6 +24,7 @@ public class CreepController : EnvironmentItemSource
 	[SerializeField]
 	private string randomAttackName = "attack";
 	public Vector3 randomPoint;
+	CreepSpawnSpot spawner => GetComponentInParent<CreepSpawnSpot>();
 	private SphereCollider reactionSphere;
 	private NavMeshAgent _navMeshAgent;
 	[SerializeField]

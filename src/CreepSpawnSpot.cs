@@ -44,7 +44,7 @@ public class CreepSpawnSpot : MonoBehaviour
     }
     public Pride[] prides;
     public Pride thisPride;
-    private Vector3 randomPoint;
+    public Vector3 randomPoint;
     public IEnumerator changeTargetCorr;
 
     // Use this for initialization

@@ -136,7 +136,7 @@ public class EnvironmentItemSource : EnvironmentObject
             return; // проверка на поломанный объект (еcли поломан, не получает дамаг)
         
         // Уменьшаем получаемый урон на число ApplyDamageReduce
-        damage = ReduceDamage(damage, damageType);
+        damage = ReduceDamage((int)damage, damageType);
 
         // Counted before the debuff reduction, so drop progress follows the type-adjusted damage,
         // not the health actually lost.
@@ -478,7 +478,7 @@ public class EnvironmentItemSource : EnvironmentObject
         }
     }
 
-    [ContextMenu("Init")]
+    [UnityEngine.ContextMenu("Init")]
     public void UpdateValues()
     {
         // Strips instance suffixes, so "Rock (3)" and "Pine(Clone)" both give the balance key.
@@ -511,7 +511,7 @@ public class EnvironmentItemSource : EnvironmentObject
         
     }
 
-    [ContextMenu("UpdateID")]
+    [UnityEngine.ContextMenu("UpdateID")]
     public void UpdateID()
     {
         // Concatenates the type number with the instance ID: type 2 and ID 15342 give 215342.

@@ -185,7 +185,7 @@ public class ItemDescription : MonoBehaviour
                 _rangeScore.text += _tempData.attackRange;
 
                 // Item 125 shows the TamingRod's max durability instead of the balance value.
-                var temp = id != 125 ? _tempData.durability : (int)ExplorersAdventure.Managers.TamingRod.Instance.Durability.MaxValue;
+                var temp = id != 125 ? _tempData.durability : (int)TamingRod.Instance.Durability.MaxValue;
 
                 _durabilityScore.text += temp;
                 _damageScore.text += _tempData.damageScores;
@@ -278,7 +278,7 @@ public class ItemDescription : MonoBehaviour
             }
 
             // The quick-slot button shows only for ids not already in a fast slot.
-            if (!ExplorersAdventure.Managers.FSManager.Instance.InFastSlots(id))
+            if (!FSManager.Instance.InFastSlots(id))
             {
                 _fastUsageButton.SetActive(true);
 
@@ -426,7 +426,7 @@ public class ItemDescription : MonoBehaviour
                 prms.AddParam("stat", _activeValue);
                 prms.AddParam("level", PlayerStats.GetCurrentLevel());
 
-                Analytics.CustomEvent("Refresh for coins", prms);
+                DevToDev.Analytics.CustomEvent("Refresh for coins", prms);
 
                 DisableAndClear();
 

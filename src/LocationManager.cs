@@ -237,7 +237,7 @@ public class LocationManager : MonoBehaviour
                     continue;
                 }
                 Debug.LogWarning("AddScene");
-                yield return ContentManager.Instance.LoadSceneAnync(scene.bundleName, scene.sceneName);
+                yield return ContentManager.Instance.LoadSceneAnync(scene.bundleName, scene.sceneName, LoadSceneMode.Additive);
             }
             else
             {
@@ -322,7 +322,7 @@ public class LocationManager : MonoBehaviour
                 yield return null;
             }
             Debug.LogWarning("AddScene");
-            yield return ContentManager.Instance.LoadSceneAnync(sceneStruct.bundleName, sceneStruct.sceneName);
+            yield return ContentManager.Instance.LoadSceneAnync(sceneStruct.bundleName, sceneStruct.sceneName, LoadSceneMode.Additive);
         }
 
         if (notLoadBundles.Contains(sceneStruct.bundleName.ToLower()))

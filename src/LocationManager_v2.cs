@@ -8,12 +8,12 @@ using System.Xml.Serialization;
 using AI;
 using GALMEZA.Patterns;
 using XmlSerial = GALMEZA.Patterns.Base.XmlSerial;
-using SmartPool;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
 using PG.Reusable;
+using GALMEZA.Reusable;
 
 
 using AssetBundles;

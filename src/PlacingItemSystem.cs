@@ -438,7 +438,7 @@ public class PlacingItemSystem : MonoBehaviour
         var paramsContainer = new CustomEventParams();
         paramsContainer.AddParam("element", _placeData.items[0].id);
         paramsContainer.AddParam("level", PlayerStats.GetCurrentLevel());
-        Analytics.CustomEvent("Start of house building", paramsContainer);
+        DevToDev.Analytics.CustomEvent("Start of house building", paramsContainer);
         if (_placeData.isMatrixPart)        //MATRIX
         {
             Debug.LogWarning("DELTA_" + deltaMatrix);
@@ -448,7 +448,7 @@ public class PlacingItemSystem : MonoBehaviour
         {
             SaveController.instance.objects.Add(PlacingItem);
         }
-        SoundSystem.instance.PlayOneshot(SoundSystem.instance.placeSound);
+        SoundSystem.instance.PlayOneshot(SoundSystem.instance.placeSound, MySingleton.Instance.masterVolume);
 
         int count = InventoryDB.inventoryDB.GetRecord(_placeData.items[0].id).count;
         if (count >= 1)

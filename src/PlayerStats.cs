@@ -7,6 +7,7 @@ using GameEvents;
 using PG.Interfaces.Survival;
 using static GALMEZA.Patterns.Base;
 using PG.Reusable;
+using GALMEZA.Reusable;
 using GALMEZA.Patterns;
 using Zenject;
 
@@ -408,13 +409,13 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
     CharacterBody _man;
     [SerializeField] 
     CharacterBody _woman;
-    [ContextMenu("SetWomanModel")]
+    [UnityEngine.ContextMenu("SetWomanModel")]
     public void SetWomanModel()
     {
         SetGender(false);
     }
     
-    [ContextMenu("SetManModel")]
+    [UnityEngine.ContextMenu("SetManModel")]
     public void SetManModel()
     {
         SetGender(true);

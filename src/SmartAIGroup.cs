@@ -219,7 +219,7 @@ public class SmartAIGroup : MonoBehaviour
 
 			_groupSaveData.animalStates.Add (animalState);
 		}
-		var convert = _groupSaveData.GetXML ();
+		var convert = XmlSerial.GetXML (_groupSaveData);
 
         SaveController.instance.WriteKey(ANIMALS_GROUP_KEY + SpawnSpotInstID, convert, saveID);
     }
@@ -234,7 +234,7 @@ public class SmartAIGroup : MonoBehaviour
             return; 
         }
 
-        _groupSaveData = data.GetObjectFromXML<SmartAIGroupSaveData>();
+        _groupSaveData = XmlSerial.GetObjectFromXML<SmartAIGroupSaveData>(data);
 
         if (_animalData != null) {
             GameObject creepToSpawn = GetAnimalFromResources(_animalData.name);

@@ -134,7 +134,7 @@ public class TamingRod : GALMEZA.Patterns.Singleton<TamingRod>
         // inventory.
         EquipSystem.Instance.UnequipItem(itemData);
 
-        if (PlayerAttack.instance.WeaponType == PlayerAttack.EquippedWeaponTypes.TamingRod)
+        if (PlayerAttack.instance.WeaponType == WeaponType.tameRod)
         {
             EquipSystem.Instance.DestroyWeapon();
         }

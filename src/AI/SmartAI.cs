@@ -1309,7 +1309,7 @@ namespace AI
             battleStateParam.AddParam("level", PlayerStats.GetCurrentLevel());
             battleStateParam.AddParam("battle outcome", battleOutcome);
             new DevToDevOneTimeEvent("first_fight", "First fight", battleStateParam).Send();
-            Analytics.CustomEvent("Fight", battleStateParam);
+            DevToDev.Analytics.CustomEvent("Fight", battleStateParam);
             Debug.LogFormat("<color=red>battle stat sended with outcome result:{0}, animalName:{1}</color>", battleOutcome,
                 GALMEZA.Utils.RemoveBracketsInText(name));
         }

@@ -156,7 +156,7 @@ namespace HelperSystem
 				AddEvent(criticalStateEvent);
 				break;
 
-				case PlayerStats.StatsState.Normal:
+				case PlayerStats.StatsState.Allright:
 				RemoveEvent(criticalStateEvent);
 				RemoveEvent(lowStateEvent);
 				

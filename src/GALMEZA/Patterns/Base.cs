@@ -152,7 +152,7 @@ namespace GALMEZA.Patterns
         /// </summary>
         /// <returns>The enum.</returns>
         /// <param name="value">Value.</param>
-        public static T StringToEnum<T>(string value) where T : struct, IConvertible
+        public static T StringToEnum<T>(this string value) where T : struct, IConvertible
         {
             if (!typeof(T).IsEnum)
             {

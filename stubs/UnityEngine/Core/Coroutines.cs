@@ -67,7 +67,6 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        internal Action m_Activate;
         public bool isDone { get; internal set; }
         public float progress { get; internal set; }
         public int priority { get; set; }

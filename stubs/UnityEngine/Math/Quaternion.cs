@@ -57,6 +57,7 @@ public struct Quaternion : IEquatable<Quaternion>
     }
 
     public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
+    public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
 
     public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
     {

@@ -14,6 +14,11 @@ namespace UnityEngine
     {
         // Megabytes of memory of the machine running the game.
         public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes >> 20); } }
+        // Stable for this machine, as a device id is.
+        public static string deviceUniqueIdentifier
+        {
+            get { return Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName))).ToLowerInvariant(); }
+        }
     }
 
     public static class QualitySettings

@@ -11,6 +11,8 @@ namespace UnityEngine
         [NonSerialized] List<Material> m_Own = new List<Material>();
 
         public bool enabled { get; set; } = true;
+        public int lightmapIndex { get; set; } = -1;
+        public Vector4 lightmapScaleOffset { get; set; } = new Vector4(1, 1, 0, 0);
         public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Material sharedMaterial

@@ -14,7 +14,6 @@ namespace UnityEngine.SceneManagement
         internal string name;
         internal int buildIndex = -1, handle;
         internal bool isLoaded, isAsset;
-        internal float loadTime;
     }
 
     public struct Scene : IEquatable<Scene>

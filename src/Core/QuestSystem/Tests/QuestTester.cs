@@ -35,7 +35,7 @@ namespace Core.QuestSystem.Tests
 		AttackSignal _attackSignal;
 		#endregion
 
-		[ContextMenu("Check giver fail")]
+		[UnityEngine.ContextMenu("Check giver fail")]
 		private void CheckGiverFail()
 		{
 			var giver = _questTracker.GetGiver(_questID) as AutoQuestGiver;
@@ -50,7 +50,7 @@ namespace Core.QuestSystem.Tests
 
 			QuestHelper.Log("Failed giver state checked");
 		}
-		[ContextMenu("Check giver success")]
+		[UnityEngine.ContextMenu("Check giver success")]
 		private void CheckGiver()
 		{
 			var giver = _questTracker.GetGiver(_questID) as AutoQuestGiver;
@@ -75,13 +75,13 @@ namespace Core.QuestSystem.Tests
 			Check(giver.QuestID);
 		}
 
-		[ContextMenu("Check quest")]
+		[UnityEngine.ContextMenu("Check quest")]
 		private void Check()
 		{
 			Check(_questID);
 		}
 
-		[ContextMenu("Put quest to active and complete it")]
+		[UnityEngine.ContextMenu("Put quest to active and complete it")]
 		private void PutQuestAndCompleteIt()
 		{
 			var quest = _questTracker.GetQuest(_questID);
@@ -93,7 +93,7 @@ namespace Core.QuestSystem.Tests
 			}
 		}
 
-		[ContextMenu("Complete active quests")]
+		[UnityEngine.ContextMenu("Complete active quests")]
 		private void CompleteActiveQuests()
 		{
 			foreach (var quest in _qGameManager.ActiveQuests)

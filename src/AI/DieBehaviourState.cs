@@ -1,0 +1,36 @@
+using UnityEngine;
+
+namespace AI
+{
+    public class DieBehaviourState : FSMState<SmartAI, SmartAI.States>
+    {
+        private float corpseTime = 60;
+
+        public override SmartAI.States StateID
+        {
+            get { return SmartAI.States.Die; }
+        }
+
+        // SmartAI.Destroy only changes to this state, so the death itself happens here.
+        public override void Enter()
+        {
+            entity.isDie = true;
+            entity.IsHitable = false;
+            if (entity.navAgent.enabled)
+            {
+                entity.navAgent.Stop();
+            }
+            entity.SetAnimationState("State", 0f);
+            entity.Animator.SetBool("Attack", false);
+            entity.Animator.SetBool("isRot", false);
+            entity.Animator.SetBool("Dead", true);
+            // SmartAIGroup.SpawnAi turns it on again
+            entity.CapsuleCollider.enabled = false;
+            if (entity.spawnSpot != null)
+            {
+                entity.spawnSpot.UpdateDelayRespawn(1, entity.spawnSpot.SpawnTime);
+            }
+            SmartPool.Instance.Despawn(entity.gameObject, corpseTime);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PG.Interfaces.Survival
+{
+    /// <summary>Marks a creature that needs food (PlayerStats).</summary>
+    public interface IEat
+    {
+    }
+}

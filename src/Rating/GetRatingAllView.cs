@@ -1,0 +1,12 @@
+using System;
+
+namespace Rating
+{
+    /// <summary>
+    /// The reply to getRatingAll.
+    /// </summary>
+    [Serializable]
+    public class GetRatingAllView
+    {
+    }
+}

@@ -1,0 +1,4 @@
+namespace Rating
+{
+    public delegate void OnDataRecievedDelegate(GetRatingInfo[] data);
+}

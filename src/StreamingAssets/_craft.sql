@@ -1,0 +1,24 @@
+-- Craft recipes: table CraftRecord (GameItems.CraftRecord rows): one row per ingredient; item_group = workbench type (0 = none), group_level = workbench level.
+CREATE TABLE CraftRecord (item_id integer, res_id integer, res_count integer, player_level integer, item_group integer, group_level integer);
+INSERT INTO CraftRecord VALUES (3, 41, 2, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (3, 38, 2, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (23, 41, 2, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (23, 38, 3, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (27, 41, 3, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (27, 38, 1, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (29, 41, 3, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (29, 46, 1, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (28, 41, 2, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (28, 38, 1, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (8, 46, 2, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (11, 41, 5, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (11, 38, 2, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (45, 41, 6, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (45, 46, 4, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (48, 46, 6, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (48, 41, 4, 1, 0, 0);
+INSERT INTO CraftRecord VALUES (7, 46, 4, 2, 0, 0);
+INSERT INTO CraftRecord VALUES (7, 41, 2, 2, 0, 0);
+INSERT INTO CraftRecord VALUES (40, 46, 4, 2, 1, 1);
+INSERT INTO CraftRecord VALUES (42, 46, 3, 2, 1, 1);
+INSERT INTO CraftRecord VALUES (42, 41, 3, 2, 1, 1);
