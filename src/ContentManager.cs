@@ -217,6 +217,7 @@ public class ContentManager : MonoBehaviour {
         {
             var primaruServerJson = Verify.Instance.PrimaryBundleServer;
             SERVER_IP = string.Format("http://{0}:{1}", primaruServerJson.IPAdress, primaruServerJson.Port);
+            AssetBundleManager.SetSourceAssetBundleURL(SERVER_IP + FILE_KEY + BUNDLES_DIR + appVersion + OS_KEY);
             yield return InitializeConfig(SERVER_IP + FILE_KEY + BUNDLES_DIR + appVersion + CONFIG_URL);
         }
 
