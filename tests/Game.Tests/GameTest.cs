@@ -29,6 +29,16 @@ namespace Game.Tests
             Engine.Frame();
         }
 
+        /// <summary>Runs frames until the condition holds (file and network reads finish on other threads), at most about 5 s.</summary>
+        protected static void FramesUntil(Func<bool> done, int maxFrames = 500)
+        {
+            for (int i = 0; i < maxFrames && !done(); i++)
+            {
+                Engine.Frame();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
         protected static GameObject Find(string path) { return Commands.Find(path); }
         protected static T Find<T>(string path) { return Commands.Find(path).GetComponent<T>(); }
 
