@@ -1,26 +1,14 @@
+using GALMEZA.Patterns;
 using UnityEngine;
 
 /// <summary>
-/// One object of T per scene. Awake registers the object and calls OnAwake; Instance asked before
-/// that finds it in the scene, and is null when the scene holds none.
+/// The singleton whose subclasses set up in OnAwake: Awake registers the object, then calls OnAwake.
 /// </summary>
-public class SingletonMonoBehaviour<T> : MonoBehaviour where T : MonoBehaviour
+public class SingletonMonoBehaviour<T> : Singleton<T> where T : MonoBehaviour
 {
-    private static T _instance;
-
-    public static T Instance
+    public override void Awake()
     {
-        get
-        {
-            if (_instance == null)
-                _instance = FindObjectOfType<T>();
-            return _instance;
-        }
-    }
-
-    public virtual void Awake()
-    {
-        _instance = this as T;
+        base.Awake();
         OnAwake();
     }
 
