@@ -9,18 +9,18 @@ public class CreativeModeController : MonoBehaviour
     GameObject[] notCreative;
 
     /// <summary>
-    /// Always starts in the non-creative layout: creative objects hidden, the others shown.
+    /// Shows the layout of the game's mode (MySingleton.isCreative): the creative objects in creative mode, the others otherwise.
     /// </summary>
     void Awake()
     {
         foreach (var item in creative)
         {
-            item.SetActive(false);
+            item.SetActive(MySingleton.isCreative);
         }
 
         foreach (var item in notCreative)
         {
-            item.SetActive(true);
+            item.SetActive(!MySingleton.isCreative);
         }
     }
 }

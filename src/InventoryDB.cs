@@ -301,7 +301,7 @@ public partial class InventoryDB : Singleton<InventoryDB>
 
     void OnDestroy()
     {
-        if (inventoryDB != null) inventoryDB.Close();
+        if (_inventoryDB != null) _inventoryDB.Close();
         _inventoryDB = null;
     }
 

@@ -83,6 +83,7 @@ public class LoadSlot : SwappableSlot
         else
         {
             gameObject.SetActive(false);
+            return;
         }
 
         if (LanguageManager.HasInstance)

@@ -185,7 +185,7 @@ public class LocationManager_v2 : MonoBehaviour
     public void GetMap()
     {
         segments.Clear();
-        segments = XmlSerial.ReadXml<List<WorldSegment>>(Application.persistentDataPath + "/_globalMap.xml");
+        segments = XmlSerial.ReadXml<List<WorldSegment>>(Application.persistentDataPath + "/_globalMap.xml") ?? new List<WorldSegment>();
         if (segments == null || segments.Count == 0)
         {
             Debug.Log("Checking streamingAssetsPath _globalMap.xml");

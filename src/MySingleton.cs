@@ -70,14 +70,14 @@ public class MySingleton : MonoBehaviour
         if (PlayerPrefs.HasKey(FIRST_LAUNCH_KEY) && !PlayerPrefs.HasKey("ShowRateUs"))
         {
             MoreGames.ShowRateUs(true);
-            DevToDev.DevToDevOneTimeEvent devToDevEvent = new DevToDev.DevToDevOneTimeEvent("First_launch", "First app launch");
-            devToDevEvent.Send();
         }
 
         if (!PlayerPrefs.HasKey(FIRST_LAUNCH_KEY))
         {
             Debug.LogWarning(FIRST_LAUNCH_KEY);
             PlayerPrefs.SetInt(FIRST_LAUNCH_KEY, 1);
+            DevToDev.DevToDevOneTimeEvent devToDevEvent = new DevToDev.DevToDevOneTimeEvent("First_launch", "First app launch");
+            devToDevEvent.Send();
             Analytics.SendEvent("Default Category", FIRST_LAUNCH_KEY, FIRST_LAUNCH_KEY, 1);
         }
 

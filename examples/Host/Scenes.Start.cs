@@ -1,20 +1,103 @@
-// The scenes of the game's start: the first scene, the main menu and the loading screen.
+// The scenes of the game's start: the first scene (content check, it adds the main menu), the main menu with its save slots, and the loading screen.
 using StandIn;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
     public static partial class Scenes
     {
+        // The save slots the menu offers (a new game plays in slot 0).
+        const int SaveSlots = 3;
+
         static void RegisterStart()
         {
+            // ContentManager keeps itself and its download screen (DontDestroyOnLoad) and adds "MainMenu" in Awake;
+            // Verify reads StreamingAssets/verify.json and tells ContentManager whether to check the content server.
             Engine.RegisterScene(First, () =>
             {
+                var content = new GameObject("ContentManager");
+                var indicator = Child(content, "Indicator").AddComponent<ContentDownloadIndicator>();
+                var canvas = Child(indicator.gameObject, "Canvas");
+                canvas.AddComponent<Canvas>();
+                canvas.SetActive(false);
+                var play = MakeButton(canvas, "Play", "Play", () => indicator.SetCanvas(false));
+                play.gameObject.SetActive(false);
+                Set(indicator, "_canvas", canvas);
+                Set(indicator, "_progress", Child(canvas, "Progress").AddComponent<Image>());
+                Set(indicator, "_title", MakeLabel(canvas, "Title", ""));
+                Set(indicator, "_message", MakeLabel(canvas, "Message", ""));
+                Set(indicator, "_playButton", play.gameObject);
+                content.AddComponent<ContentManager>().indicatior = indicator;
+                new GameObject("Verify", typeof(Verify));
                 new GameObject("ApplicationManager", typeof(ApplicationManager));
-                Set(new GameObject("MenuLoader").AddComponent<LoadAdditiveAtStart>(), "Name", "MainMenu");
+                var fps = new GameObject("FPSManager");
+                Set(fps.AddComponent<GALMEZA.GameManagement.FPSManager>(), "toUpdate", new[] { MakeLabel(fps, "Text", "") });
             });
-            Engine.RegisterScene("MainMenu", () => new GameObject("MainMenu"));
-            Engine.RegisterScene("loadingScene", () => new GameObject("Loading"));
+
+            Engine.RegisterScene("MainMenu", () =>
+            {
+                var loader = new GameObject("LevelLoader").AddComponent<LevelLoader>();
+                var menu = new GameObject("Menu", typeof(Canvas));
+                var loadPanel = new GameObject("LoadPanel", typeof(Canvas));
+                loadPanel.SetActive(false);
+                MakeButton(menu, "NewGame", "New game", () => loader.NewGame("GameScene"));
+                MakeButton(menu, "Load", "Load game", () => loadPanel.SetActive(true));
+                var low = Child(menu, "LowGraphics").AddComponent<Toggle>();
+                low.onValueChanged.AddListener(loader.SetLow);
+                MakeLabel(low.gameObject, "Text", "Low graphics");
+                MakeButton(menu, "Exit", "Exit", loader.ExitGame);
+
+                for (int id = 0; id < SaveSlots; id++)
+                {
+                    var slot = Child(loadPanel, "Slot" + id);
+                    slot.AddComponent<Image>();
+                    var load = slot.AddComponent<LoadSlot>();
+                    slot.AddComponent<Button>().onClick.AddListener(load.Loading);
+                    Set(load, "saveID", id);
+                    Set(load, "_slotDataText", MakeLabel(slot, "Title", ""));
+                    Set(load, "dataText", MakeLabel(slot, "Time", ""));
+                    MakeButton(slot, "Delete", "Delete", load.Delete);
+                }
+                MakeButton(loadPanel, "Back", "Back", () => loadPanel.SetActive(false));
+
+                var dialog = new GameObject("ErrorDialog", typeof(Canvas));
+                var panel = Child(dialog, "Panel");
+                var errorDialog = dialog.AddComponent<ErrorDialog>();
+                Set(errorDialog, "_panel", panel);
+                Set(errorDialog, "_message", MakeLabel(panel, "Message", ""));
+                Set(errorDialog, "_okButton", MakeButton(panel, "Ok", "OK", null));
+                Set(errorDialog, "_cancelButton", MakeButton(panel, "Cancel", "Cancel", null));
+                panel.SetActive(false);
+
+                new GameObject("Localization").AddComponent<Localization>().allTexts = menu.GetComponentsInChildren<Text>(true);
+                // back from a game the menu arrives through the loading screen (StartLevelLoading adds it), which it then removes
+                new GameObject("LoadingUnloader", typeof(UnloadAtStart));
+            });
+
+            // StartLevelLoading adds LevelLoader.LevelToLoad and fills the bar; the loaded scene's UnloadAtStart removes this scene.
+            Engine.RegisterScene("loadingScene", () =>
+            {
+                var loading = new GameObject("Loading", typeof(Canvas));
+                var bar = Child(loading, "Bar").AddComponent<Image>();
+                bar.fillAmount = 0f;
+                loading.AddComponent<StartLevelLoading>().loadBarFillImage = bar;
+            });
+        }
+
+        static Text MakeLabel(GameObject parent, string name, string text)
+        {
+            var label = Child(parent, name).AddComponent<Text>();
+            label.text = text;
+            return label;
+        }
+
+        static Button MakeButton(GameObject parent, string name, string text, UnityEngine.Events.UnityAction onClick)
+        {
+            var button = Child(parent, name).AddComponent<Button>();
+            if (onClick != null) button.onClick.AddListener(onClick);
+            MakeLabel(button.gameObject, "Text", text);
+            return button;
         }
     }
 }

@@ -348,8 +348,12 @@ namespace StandIn
             if (!obj) return;
             if (obj is GameObject go)
             {
-                if (go.activeInHierarchy) HierarchyActiveChanged(go, false);
                 GameObject[] all = Subtree(go).ToArray();
+                // an active object being destroyed is disabled first (it stays active meanwhile)
+                foreach (GameObject g in all)
+                    if (g.activeInHierarchy)
+                        foreach (Behaviour b in g.m_Components.OfType<Behaviour>().ToArray())
+                            if (b.m_Enabled && !b.m_Destroyed) Disable(b);
                 foreach (GameObject g in all)
                     foreach (Behaviour b in g.m_Components.OfType<Behaviour>().ToArray())
                         if (b.m_Awoken && !b.m_Destroyed) CallMessage(b, "OnDestroy", null);

@@ -76,13 +76,9 @@ namespace Game.Tests
         public void SettingsPointEveryServerAtThisMachine()
         {
             Start();
-            var verify = new GameObject("Verify").AddComponent<Verify>();
-            bool? loaded = null;
-            System.Action<bool> onLoaded = ok => loaded = ok;
-            Verify.OnJsonLoaded += onLoaded;
-            FramesUntil(() => loaded != null);
-            Verify.OnJsonLoaded -= onLoaded;
-            Assert.True(loaded);
+            FramesUntil(() => Verify.Instance.JsonLoaded);
+            var verify = Verify.Instance;
+            Assert.True(verify.JsonLoaded);
             foreach (var server in new[] { verify.PrimaryBundleServer, verify.PrimaryRatingServer, verify.SecondaryRatingServer, verify.PrimaryMultiplayerServer, verify.SecondaryMultiplayerServer, verify.PrimaryCrossPromoServer })
                 Assert.Equal("127.0.0.1", server.IPAdress);
         }

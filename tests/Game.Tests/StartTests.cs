@@ -1,51 +1,167 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Host;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
     public class StartTests : GameTest
     {
-        [Fact]
-        public void FirstSceneAddsTheMainMenuAtStart()
+        internal static void Tap(string path) { Assert.Equal("", new Commands().Run("tap " + path)); }
+
+        internal static void NoExceptions() { Assert.True(Log.Exceptions.Count == 0, string.Join("\n", Log.Exceptions)); }
+
+        internal static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
+
+        /// <summary>Runs frames until done() holds, giving the game's background reads (files, 127.0.0.1) real time.</summary>
+        internal static void FramesUntil(Func<bool> done)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done() && clock.Elapsed.TotalSeconds < 20) { Engine.Frame(); Thread.Sleep(2); }
+            Assert.True(done());
+        }
+
+        /// <summary>Runs frames that take their time as on a device (1/30 s each), so the game's background file reads finish meanwhile.</summary>
+        internal static void Play(int frames)
+        {
+            for (int i = 0; i < frames; i++) { Engine.Frame(); Thread.Sleep(33); }
+        }
+
+        /// <summary>The player starts the game and taps "New game"; the loading screen brings the game scene.</summary>
+        internal static void NewGame()
         {
             Start();
-            Engine.Frames(2);
-            Assert.True(SceneManager.GetSceneByName(Scenes.First).isLoaded);
-            Assert.True(SceneManager.GetSceneByName("MainMenu").isLoaded);
-            Assert.Contains("MenuLoader [LoadAdditiveAtStart]", new Commands().Run("ls"));
+            Tap("Menu/NewGame");
+            Play(5);
+            Assert.True(Loaded("GameScene"));
         }
 
-        [Fact]
-        public void GameSceneUnloadsTheLoadingSceneAtStart()
+        /// <summary>The game is closed and started again on the same device.</summary>
+        internal static void Relaunch()
         {
-            Start("loadingScene");
-            SceneManager.LoadScene("GameScene", LoadSceneMode.Additive);
-            Engine.Frames(3);
-            Assert.False(SceneManager.GetSceneByName("loadingScene").isLoaded);
-            Assert.True(SceneManager.GetSceneByName("GameScene").isLoaded);
+            Engine.Quit();
+            Engine.Reset(true);
+            Start();
         }
 
         [Fact]
-        public void GameSceneShowsTheNonCreativeLayout()
+        public void FirstSceneAddsTheMenuAndTakesTheOfflinePath()
         {
-            Start("GameScene");
-            Assert.False(Find("GameUI/Creative").activeSelf);
-            Assert.True(Find("GameUI/NotCreative").activeSelf);
+            Start();
+            Assert.True(Loaded("MainMenu"));
+            Assert.Equal("DontDestroyOnLoad", Find("ContentManager").scene.name);
+            FramesUntil(() => Find<Text>("ContentManager/Indicator/Canvas/Title").text == "Unable to connect to the internet");
+            Assert.False(ContentManager.connected);
+            Assert.True(Verify.Instance.JsonLoaded);
+            Assert.Equal("http://127.0.0.1:8080", ContentManager.SERVER_IP);
+            Assert.Equal(1, PlayerPrefs.GetInt("version"));
+            Assert.True(Loaded("MainMenu"));
+            NoExceptions();
         }
 
         [Fact]
-        public void QuitEndsTheGameAndSavesThePrefs()
+        public void NewGameLoadsTheGameSceneThroughTheLoadingScreen()
+        {
+            Start();
+            MySingleton.saveID = 2;
+            Tap("Menu/NewGame");
+            Assert.Equal(0, MySingleton.saveID);
+            Assert.True(MySingleton.isNewGame);
+            Assert.True(Loaded("loadingScene"));
+            Assert.False(Loaded("MainMenu") || Loaded(Scenes.First));
+            Assert.Equal(0f, Find<Image>("Loading/Bar").fillAmount);
+            Play(5);
+            Assert.True(Loaded("GameScene"));
+            Assert.False(Loaded("loadingScene"));
+            Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void SessionSingletonIsOnePersistentObjectAndMarksTheFirstLaunch()
+        {
+            NewGame();
+            MySingleton[] singletons = UnityEngine.Object.FindObjectsOfType<MySingleton>();
+            Assert.Single(singletons);
+            Assert.Equal("DontDestroyOnLoad", singletons[0].gameObject.scene.name);
+            Assert.Same(singletons[0], MySingleton.Instance);
+            Assert.Equal(1, PlayerPrefs.GetInt(MySingleton.FIRST_LAUNCH_KEY));
+            Assert.Contains(Log.Lines, l => l.Contains("CustomEvent First app launch"));
+            Assert.DoesNotContain(Log.Lines, l => l.Contains("[RateUs]"));
+
+            Relaunch();
+            Tap("Menu/NewGame");
+            Play(5);
+            Assert.Contains(Log.Lines, l => l.Contains("[RateUs]"));
+            Assert.DoesNotContain(Log.Lines, l => l.Contains("First app launch"));
+        }
+
+        [Fact]
+        public void LevelsLoadThroughTheLoadingScreenOrOnTop()
+        {
+            NewGame();
+            LevelLoader.LoadLevel("MainMenu");
+            Play(3);
+            Assert.True(Loaded("MainMenu"));
+            Assert.False(Loaded("loadingScene") || Loaded("GameScene"));
+            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<ContentManager>());
+            NoExceptions();
+
+            Find<LevelLoader>("LevelLoader").LoadLevelAdditive("GameScene");
+            Engine.Frame();
+            Assert.True(Loaded("GameScene") && Loaded("MainMenu"));
+
+            Relaunch();
+            Scenes.Set(new GameObject("Adder").AddComponent<LoadAdditiveAtStart>(), "Name", "GameScene");
+            Engine.Frame();
+            Assert.True(Loaded("GameScene") && Loaded("MainMenu"));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void LowGraphicsLoadsTheLevelAtTheLowestQuality()
+        {
+            QualitySettings.SetQualityLevel(3);
+            Start();
+            Tap("Menu/LowGraphics");
+            Assert.True(SettingsController.forceLow);
+            Tap("Menu/NewGame");
+            Engine.Frame();
+            Assert.Equal(4, QualitySettings.GetQualityLevel());
+
+            QualitySettings.SetQualityLevel(3);
+            Relaunch();
+            Tap("Menu/LowGraphics");
+            Tap("Menu/LowGraphics");
+            Assert.False(SettingsController.forceLow);
+            Tap("Menu/NewGame");
+            Engine.Frame();
+            Assert.Equal(3, QualitySettings.GetQualityLevel());
+        }
+
+        [Fact]
+        public void ExitInTheMenuQuitsAndSavesThePrefs()
         {
             Start();
             PlayerPrefs.SetInt("Level", 3);
+            Tap("Menu/Exit");
+            Assert.True(Engine.HasQuit);
+            Assert.Contains("Level", File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs.json")));
+
+            Engine.Reset(true);
+            Start();
             Find<ApplicationManager>("ApplicationManager").Quit();
             Engine.Frame();
             Assert.True(Engine.HasQuit);
-            Assert.Contains("Level", File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs.json")));
         }
 
         [Fact]
@@ -56,6 +172,77 @@ namespace Game.Tests
             new GameObject("Wipe", typeof(ClearKeys));
             Engine.Frame();
             Assert.False(PlayerPrefs.HasKey("Language"));
+        }
+
+        [Fact]
+        public void GameShowsTheLayoutOfItsMode()
+        {
+            NewGame();
+            Assert.False(Find("GameUI/Creative").activeSelf);
+            Assert.True(Find("GameUI/NotCreative").activeSelf);
+
+            MySingleton.isCreative = true;
+            try
+            {
+                Relaunch();
+                Tap("Menu/NewGame");
+                Play(5);
+                Assert.True(Find("GameUI/Creative").activeSelf);
+                Assert.False(Find("GameUI/NotCreative").activeSelf);
+            }
+            finally { MySingleton.isCreative = false; }
+        }
+
+        [Fact]
+        public void FrameRateIsCappedAndCountedEveryHalfSecond()
+        {
+            Application.targetFrameRate = -1;
+            Start();
+            Assert.Equal(60, Application.targetFrameRate);
+            Engine.Wait(0.6f);
+            Assert.Matches(new Regex(@"^\d+ FPS$"), Find<Text>("FPSManager/Text").text);
+            Engine.Wait(0.5f);
+            Assert.InRange(int.Parse(Find<Text>("FPSManager/Text").text.Split(' ')[0]), 28, 32);
+        }
+
+        [Fact]
+        public void AdminPanelCyclesShadersSetsTheHourAndTogglesTheWorld()
+        {
+            NewGame();
+            var go = new GameObject("AdminPanel");
+            go.SetActive(false);
+            var panel = go.AddComponent<FPSTEST>();
+            var admin = new GameObject("AdminCanvas");
+            var shaderName = new GameObject("ShaderName", typeof(Text)).GetComponent<Text>();
+            var mat = Resources.Load<Material>("Materials/Ground");
+            Shader[] shaders = Enumerable.Range(0, 40).Select(i => Resources.Load<Shader>("Shaders/S" + i)).ToArray();
+            foreach (var (field, value) in new (string, object)[] { ("Admincanvas", admin), ("skyDome", Find("Sky")), ("sunControlelr", Find<SunController>("Sun")),
+                ("water", Find("Water")), ("shaders", shaders), ("shadersText", shaderName), ("mat", mat) })
+                Scenes.Set(panel, field, value);
+            go.SetActive(true);
+            Assert.False(admin.activeSelf);
+            panel.SetNextShader(2);
+            Assert.Equal("2S2", shaderName.text);
+            Assert.Same(shaders[2], mat.shader);
+            var hour = new GameObject("Hour", typeof(Slider)).GetComponent<Slider>();
+            hour.maxValue = 24;
+            hour.value = 7;
+            panel.SetTimeOfDay(hour);
+            Assert.Equal(7f, TOD_Sky.Instance.Cycle.Hour);
+            panel.SwapSkyEnable();
+            Assert.False(Find("Sky").activeSelf || Find<SunController>("Sun").enabled);
+            panel.SwapWaterEnable();
+            Assert.False(Find("Water").activeSelf);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TickedOptimizeFreesUnusedAssetsOnce()
+        {
+            Start();
+            var optimize = Scenes.Set(new GameObject("Optimize").AddComponent<Optimize>(), "O", true);
+            Engine.Frame();
+            Assert.False((bool)typeof(Optimize).GetField("O", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(optimize));
         }
     }
 }
