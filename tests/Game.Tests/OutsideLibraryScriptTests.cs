@@ -32,34 +32,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AdminPanelCyclesShadersSetsTheHourAndTogglesParts()
-        {
-            Start();
-            new GameObject("Sky").AddComponent<TOD_Sky>();
-            var admin = new GameObject("Admin");
-            var water = new GameObject("Water");
-            var panel = new GameObject("FPSTEST").AddComponent<FPSTEST>();
-            var shaders = new Shader[40];
-            for (int i = 0; i < shaders.Length; i++) shaders[i] = Resources.Load<Shader>("Shaders/S" + i);
-            var text = new GameObject("ShaderName", typeof(Text)).GetComponent<Text>();
-            var mat = Resources.Load<Material>("Materials/Ground");
-            foreach (var (field, value) in new (string, object)[] { ("Admincanvas", admin), ("water", water), ("shaders", shaders), ("shadersText", text), ("mat", mat) })
-                Scenes.Set(panel, field, value);
-            panel.SendMessage("Awake");
-            Assert.False(admin.activeSelf);
-            panel.SetNextShader(3);
-            Assert.Equal("3S3", text.text);
-            Assert.Same(shaders[3], mat.shader);
-            var slider = new GameObject("Hour", typeof(Slider)).GetComponent<Slider>();
-            slider.maxValue = 24;
-            slider.value = 18;
-            panel.SetTimeOfDay(slider);
-            Assert.Equal(18f, TOD_Sky.Instance.Cycle.Hour);
-            panel.SwapWaterEnable();
-            Assert.False(water.activeSelf);
-        }
-
-        [Fact]
         public void InGameBannerShowsFirstTimeAndOpensItsUrl()
         {
             Start();

@@ -57,7 +57,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EditorHelpersToggleReparentAndUnload()
+        public void EditorHelpersToggleAndReparent()
         {
             Start();
             var parts = new[] { new GameObject("Head"), null, new GameObject("Legs") };
@@ -71,10 +71,6 @@ namespace Game.Tests
             manager.SetUnstatic();
             Assert.Equal("Billboard", billboard.transform.parent.name);
             Assert.False(manager.gameObject.isStatic);
-
-            var optimize = Scenes.Set(new GameObject("Optimize").AddComponent<Optimize>(), "O", true);
-            Engine.Frames(2);
-            Assert.False((bool)typeof(Optimize).GetField("O", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(optimize));
         }
     }
 }

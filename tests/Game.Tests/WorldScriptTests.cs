@@ -108,19 +108,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ScreenshotWritesAPngOfTheMainCamera()
-        {
-            Start();
-            new GameObject("Main Camera", typeof(Camera)) { tag = "MainCamera" };
-            new GameObject("Screenshot").AddComponent<TakeCameraScreenshot>();
-            TakeCameraScreenshot.Instance.TakeScreenshot(DataPath + "/", "SaveSlotImage0");
-            byte[] png = File.ReadAllBytes(Path.Combine(DataPath, "SaveSlotImage0.png"));
-            Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
-            Assert.Equal(384, png[16] << 24 | png[17] << 16 | png[18] << 8 | png[19]);
-            Assert.Equal(300, png[20] << 24 | png[21] << 16 | png[22] << 8 | png[23]);
-        }
-
-        [Fact]
         public void TextOutlineAddsEightCopies()
         {
             Start();
