@@ -24,18 +24,13 @@ namespace Game.Tests
             Engine.Frame();
         }
 
-        static void AssertNoException()
-        {
-            Assert.True(Log.Exceptions.Count == 0, string.Join("\n\n", Log.Exceptions));
-        }
-
         [Fact]
         public void NewGameRunsWithoutException()
         {
             LoadGame(true);
             Engine.Frames(600);
 
-            AssertNoException();
+            NoExceptions();
             Assert.True(SceneManager.GetSceneByName("island_1000").isLoaded);
             Assert.True(InterfaceController.Instance.gameCanvas.activeInHierarchy);
             Assert.True(InterfaceController.Instance.waterImage.fillAmount < 1f);
@@ -54,7 +49,7 @@ namespace Game.Tests
             LoadGame(false);
             Engine.Frames(600);
 
-            AssertNoException();
+            NoExceptions();
             Assert.Equal(70f, PlayerStats.instance.Health.CurrentValue);
             Assert.Equal(0.7f, InterfaceController.Instance.hpImage.fillAmount, 3);
         }

@@ -29,15 +29,15 @@ namespace Game.Tests
             Engine.Frame();
         }
 
-        /// <summary>Runs frames until the condition holds (file and network reads finish on other threads), at most about 5 s.</summary>
-        protected static void FramesUntil(Func<bool> done, int maxFrames = 500)
+        /// <summary>Runs frames until done() holds, giving the game's background reads (files, 127.0.0.1) real time.</summary>
+        protected internal static void FramesUntil(Func<bool> done)
         {
-            for (int i = 0; i < maxFrames && !done(); i++)
-            {
-                Engine.Frame();
-                System.Threading.Thread.Sleep(10);
-            }
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && clock.Elapsed.TotalSeconds < 20) { Engine.Frame(); System.Threading.Thread.Sleep(2); }
+            Assert.True(done());
         }
+
+        protected internal static void NoExceptions() { Assert.True(Log.Exceptions.Count == 0, string.Join("\n", Log.Exceptions)); }
 
         protected static GameObject Find(string path) { return Commands.Find(path); }
         protected static T Find<T>(string path) { return Commands.Find(path).GetComponent<T>(); }

@@ -17,17 +17,7 @@ namespace Game.Tests
     {
         internal static void Tap(string path) { Assert.Equal("", new Commands().Run("tap " + path)); }
 
-        internal static void NoExceptions() { Assert.True(Log.Exceptions.Count == 0, string.Join("\n", Log.Exceptions)); }
-
         internal static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
-
-        /// <summary>Runs frames until done() holds, giving the game's background reads (files, 127.0.0.1) real time.</summary>
-        internal static void FramesUntil(Func<bool> done)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done() && clock.Elapsed.TotalSeconds < 20) { Engine.Frame(); Thread.Sleep(2); }
-            Assert.True(done());
-        }
 
         /// <summary>Runs frames that take their time as on a device (1/30 s each), so the game's background file reads finish meanwhile.</summary>
         internal static void Play(int frames)
