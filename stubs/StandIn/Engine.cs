@@ -128,7 +128,9 @@ namespace StandIn
             Broadcast("Update", true);
             RunInvokes();
             RunCoroutines(PhaseUpdate);
-            // the animation update: IK callbacks on the objects that hold an enabled Animator
+            // the animation update: the animators play their states, then IK callbacks on the objects that hold an enabled Animator
+            foreach (Behaviour b in s_Behaviours.ToArray())
+                if (b is Animator a && b.m_Started && b.isActiveAndEnabled && !b.m_Destroyed) Guard(a.Tick);
             foreach (Behaviour b in s_Behaviours.ToArray())
                 if (b.m_Started && b.isActiveAndEnabled && !b.m_Destroyed && b.GetComponent<Animator>() is Animator a && a.isActiveAndEnabled)
                     CallMessage(b, "OnAnimatorIK", 0);

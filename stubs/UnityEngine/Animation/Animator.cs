@@ -1,4 +1,5 @@
-// Stand-in for Unity's Animator, AnimatorStateInfo and AnimatorTransitionInfo: parameters in dictionaries and a current state name whose normalized time grows with time (one second per loop); no transitions, no poses.
+// Stand-in for Unity's Animator, AnimatorStateInfo and AnimatorTransitionInfo: parameters in dictionaries and a current state name whose normalized time grows with time (one second per loop);
+// the states the host defines (StandIn.Animators) are entered by their bool or trigger and play their clip's curves and events; no blending, no poses.
 using System;
 using System.Collections.Generic;
 
@@ -26,10 +27,14 @@ namespace UnityEngine
         readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         readonly Dictionary<string, int> m_Ints = new Dictionary<string, int>();
         readonly Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
+        readonly HashSet<string> m_Triggers = new HashSet<string>();
         string m_State = "";
         float m_Speed = 1f;
         [NonSerialized] float m_StateTime;
         [NonSerialized] float m_LastTime = Time.time;
+        internal StandIn.AnimatorState[] m_States = new StandIn.AnimatorState[0];
+        [NonSerialized] StandIn.AnimatorState m_Playing;
+        [NonSerialized] string m_DefaultState = "";
 
         public float speed { get { return m_Speed; } set { Advance(); m_Speed = value; } }
 
@@ -46,13 +51,14 @@ namespace UnityEngine
         }
         public int GetInteger(string name) { return m_Ints.TryGetValue(name, out int i) ? i : 0; }
         public void SetInteger(string name, int value) { m_Ints[name] = value; }
-        // Triggers stay set until reset: no transition consumes them.
-        public void SetTrigger(string name) { m_Bools[name] = true; }
-        public void ResetTrigger(string name) { m_Bools[name] = false; }
+        // Triggers stay set until reset or until they enter a defined state.
+        public void SetTrigger(string name) { m_Bools[name] = true; m_Triggers.Add(name); }
+        public void ResetTrigger(string name) { m_Bools[name] = false; m_Triggers.Remove(name); }
 
         public void Play(string stateName)
         {
-            m_State = stateName;
+            Leave();
+            m_State = m_DefaultState = stateName;
             m_StateTime = 0f;
             m_LastTime = Time.time;
         }
@@ -60,7 +66,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             Advance();
-            return new AnimatorStateInfo(m_State, m_StateTime);
+            return new AnimatorStateInfo(m_State, m_Playing != null ? m_StateTime / m_Playing.Length : m_StateTime);
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
         public AnimatorTransitionInfo GetAnimatorTransitionInfo(int layerIndex) { return default(AnimatorTransitionInfo); }
@@ -69,6 +75,42 @@ namespace UnityEngine
         {
             if (isActiveAndEnabled) m_StateTime += (Time.time - m_LastTime) * m_Speed;
             m_LastTime = Time.time;
+        }
+
+        // The animation update (once a frame, from the engine): enters a defined state whose parameter holds, plays its clip's
+        // curves and events, and at the clip's end plays it again while the parameter holds, else goes back to the default state.
+        internal void Tick()
+        {
+            float before = m_StateTime;
+            Advance();
+            if (m_Playing == null)
+            {
+                m_Playing = Array.Find(m_States, s => GetBool(s.When));
+                if (m_Playing == null) return;
+                Enter();
+                before = -1f;
+            }
+            StandIn.AnimatorState playing = m_Playing;
+            foreach (var e in playing.Events)
+                if (e.Key > before && e.Key <= m_StateTime) gameObject.SendMessage(e.Value, SendMessageOptions.DontRequireReceiver);
+            if (m_Playing != playing) return;
+            if (m_StateTime < playing.Length) { foreach (var c in playing.Curves) m_Floats[c.Key] = c.Value.Evaluate(m_StateTime); return; }
+            if (GetBool(playing.When)) Enter();
+            else { Leave(); m_State = m_DefaultState; m_StateTime = 0f; }
+        }
+
+        void Enter()
+        {
+            m_State = m_Playing.Name;
+            m_StateTime = 0f;
+            if (m_Triggers.Remove(m_Playing.When)) m_Bools[m_Playing.When] = false;
+            foreach (var c in m_Playing.Curves) m_Floats[c.Key] = c.Value.Evaluate(0f);
+        }
+
+        void Leave()
+        {
+            if (m_Playing != null) foreach (var c in m_Playing.Curves) m_Floats[c.Key] = 0f;
+            m_Playing = null;
         }
     }
 }
