@@ -74,10 +74,9 @@ public class AquaLens : MonoBehaviour
 
     private void NextFrame()
     {
-        if (_sprayFrameIndex >= sprayFrames.Length - 1)
+        if (_sprayFrameIndex >= sprayFrames.Length)
         {
             _sprayFrameIndex = 0;
-            return;
         }
 
         airLensMaterial.SetTexture("_CutoutReferenceTexture", sprayFramesCutout[_sprayFrameIndex]);

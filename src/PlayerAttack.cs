@@ -127,18 +127,27 @@ public class PlayerAttack : MonoBehaviour
     void OnEnable()
     {
         EventManager.Instance.onFinishFishing += FinishFishing;
+        EventManager.Instance.onAttackStart += OnAttackStart;
         PlayerStats.playerUpdate += PlayerUpdate;
     }
 
     void OnDisable()
     {
         EventManager.Instance.onFinishFishing -= FinishFishing;
+        EventManager.Instance.onAttackStart -= OnAttackStart;
         PlayerStats.playerUpdate -= PlayerUpdate;
+    }
+
+    // The attack button (Interface_AttackButton) raises OnAttackStart.
+    private void OnAttackStart()
+    {
+        OnClick(Vector3.zero);
     }
 
     private void FinishFishing(bool success)
     {
         attack = null;
+        isFishing = false;
         anim.SetBool("Attack", false);
         Invoke("DisdurabilityFishingRod", 1f);
     }

@@ -266,7 +266,6 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
             if (currentLevel != lastLvl)
             {
                 MySingleton.Instance.Analytics.SendEvent("System","levelUp"+currentLevel,"Player",1);
-                onPlayerLevelUp();
 
                 var userData = new Dictionary<string, int>();
                 userData.Add("coins", Wallet.GetCurrency("GOLD"));

@@ -38,6 +38,8 @@ public class TamingRod : GALMEZA.Patterns.Singleton<TamingRod>
         PlayerStats.onPlayerLevelUp += TameRodLevelUp;
         AI.SmartAI.OnChangeTamedAnimal += UpdateTamingRod;
         EventManager.Instance.OnUpdateLockItems += UpdateAfterRecovery;
+        SaveController.onSaveID += SetTameRodSaveState;
+        SaveController.onLoad += SetTameRodLoadState;
     }
 
     void OnDisable()
@@ -45,6 +47,8 @@ public class TamingRod : GALMEZA.Patterns.Singleton<TamingRod>
         PlayerStats.onPlayerLevelUp -= TameRodLevelUp;
         AI.SmartAI.OnChangeTamedAnimal -= UpdateTamingRod;
         EventManager.Instance.OnUpdateLockItems -= UpdateAfterRecovery;
+        SaveController.onSaveID -= SetTameRodSaveState;
+        SaveController.onLoad -= SetTameRodLoadState;
     }
 
     public void UpdateAfterRecovery(int id, bool beganRecover) // Action<id, bool>
@@ -85,7 +89,17 @@ public class TamingRod : GALMEZA.Patterns.Singleton<TamingRod>
         {
             Durability.MaxValue = 1 + PlayerStats.GetCurrentLevel();
             Durability.CurrentValue = tamingRod.durability;
+            EquipSystem.Instance.UpdateEquipedWeapon(Durability.CurrentValue, Durability.MaxValue, TAMING_ROD_ID);
         }
+    }
+
+    /// <summary>
+    /// The rod's record in the saved inventory keeps its durability for SetTameRodLoadState.
+    /// </summary>
+    void SetTameRodSaveState(int saveID)
+    {
+        if (InventoryDB.inventoryDB.GetRecord(TAMING_ROD_ID) != null)
+            InventoryDB.inventoryDB.SetDurability(TAMING_ROD_ID, (int)Durability.CurrentValue);
     }
 
     public void SetTameRodDurability(float dur)

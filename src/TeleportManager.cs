@@ -40,11 +40,18 @@ public class TeleportManager : Singleton<TeleportManager>
     void OnEnable()
     {
         SaveController.onSaveID += SaveUnlockTime;
+        SaveController.onLoad += OnLoad;
     }
 
     void OnDisable()
     {
         SaveController.onSaveID -= SaveUnlockTime;
+        SaveController.onLoad -= OnLoad;
+    }
+
+    void OnLoad()
+    {
+        LoadUnlockTime(MySingleton.saveID);
     }
 
     #endregion

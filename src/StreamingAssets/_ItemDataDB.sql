@@ -7,7 +7,7 @@ INSERT INTO ItemDataDB VALUES (4, 'BadWater', 4, 'Consumable', 0, 0, 1, 3, 0, 0,
 INSERT INTO ItemDataDB VALUES (5, 'Banana', 4, 'Consumable', 0, 0, 1, 3, 0, 0, 0, 0, 0, 0, 15, 5, 2, 0);
 INSERT INTO ItemDataDB VALUES (6, 'BandageBeast', 4, 'Consumable', 0, 0, 1, 3, 0, 0, 0, 0, 0, 0, 0, 0, 30, 0);
 INSERT INTO ItemDataDB VALUES (7, 'Bed', 5, 'Constructions', 0, 0, 15, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
-INSERT INTO ItemDataDB VALUES (8, 'Bucket', 6, 'ThrowAble', 0, 0, 2, 5, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (8, 'Bucket', 3, 'Weapon', 3, 0, 2, 5, 100, 3, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (9, 'CaneFishingRod', 3, 'Weapon', 3, 0, 5, 5, 60, 3, 2, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (10, 'Chips', 4, 'Consumable', 0, 0, 1, 3, 0, 0, 0, 0, 0, 0, 10, -5, 1, 0);
 INSERT INTO ItemDataDB VALUES (11, 'CookingFire', 5, 'Constructions', 0, 0, 10, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
@@ -49,5 +49,7 @@ INSERT INTO ItemDataDB VALUES (46, 'Tree', 0, 'None', 0, 0, 1, 2, 0, 0, 0, 0, 0,
 INSERT INTO ItemDataDB VALUES (47, 'Water', 0, 'None', 0, 0, 1, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (48, 'WorkTable', 5, 'Constructions', 0, 0, 20, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (49, 'HideArmor', 2, 'Armour', 2, 0, 10, 15, 200, 0, 0, 15, 20, -0.5, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (50, 'Torch', 3, 'Weapon', 3, 0, 3, 5, 120, 1.5, 6, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (51, 'FishingHook', 1, 'Supply', 1, 2, 1, 3, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (125, 'TamingRod', 3, 'Weapon', 3, 0, 10, 10, 100, 3, 1, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (155, 'Relagzin', 4, 'Consumable', 0, 0, 1, 3, 0, 0, 0, 0, 0, 0, 5, 0, 10, 30);
