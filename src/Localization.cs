@@ -189,6 +189,7 @@ public class Localization : MonoBehaviour
             if (string.IsNullOrEmpty(result))
             {
                 string currentLang = LanguageManager.Instance.CurrentlyLoadedCulture.languageCode;
+                OnGetKeyEmpty?.Invoke(currentLang, fullKey, SceneManager.GetActiveScene().name);
                 string resultDefault = string.Empty;
                 if (currentLang != DEFAULT_LANGUAGE_CODE)
                 {
@@ -200,6 +201,7 @@ public class Localization : MonoBehaviour
             return result;
         }
 
+        OnGetKeyFailed?.Invoke(LanguageManager.Instance.CurrentlyLoadedCulture.languageCode, fullKey, SceneManager.GetActiveScene().name);
         return key;
     }
 

@@ -1,4 +1,4 @@
-// The host's commands: the player's input (tap, key, axis), time (frames, wait) and what the player sees (text, ls, log).
+// The host's commands: the player's input (tap, set, key, axis), time (frames, wait) and what the player sees (text, ls, log).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -22,6 +22,7 @@ namespace Host
                 switch (parts[0])
                 {
                     case "tap": return Tap(arg);
+                    case "set": return Set(arg);
                     case "key":
                         Feed.Tap(arg);
                         Engine.Frames(2);
@@ -58,6 +59,19 @@ namespace Host
             return "";
         }
 
+        string Set(string arg)
+        {
+            string path = arg.Substring(0, arg.LastIndexOf(' '));
+            float value = float.Parse(arg.Substring(path.Length + 1), CultureInfo.InvariantCulture);
+            GameObject go = Find(path);
+            if (go == null || !go.activeInHierarchy) return "no active object " + path;
+            ISettable control = go.GetComponents<Component>().OfType<ISettable>().FirstOrDefault();
+            if (control == null) return path + " is not a slider or dropdown";
+            control.Set(value);
+            Engine.Frame();
+            return "";
+        }
+
         /// <summary>Finds an object by hierarchy path ("Root/Child/…") among the loaded scenes, inactive ones too.</summary>
         public static GameObject Find(string path)
         {
@@ -83,6 +97,7 @@ namespace Host
         {
             foreach (Component c in go.GetComponents<Component>())
             {
+                if (c is UnityEngine.UI.Slider slider) return slider.value.ToString(CultureInfo.InvariantCulture);
                 PropertyInfo p = c.GetType().GetProperty("text", typeof(string));
                 if (p != null) return (string)p.GetValue(c);
             }

@@ -12,7 +12,7 @@ namespace Host
             Engine.Start(Scenes.First);
             Engine.Frame();
             var commands = new Commands();
-            Console.WriteLine("Started in scene " + Scenes.First + ". Commands: tap, key, axis, frames, wait, text, ls, log, quit.");
+            Console.WriteLine("Started in scene " + Scenes.First + ". Commands: tap, set, key, axis, frames, wait, text, ls, log, quit.");
             string line;
             while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
             {

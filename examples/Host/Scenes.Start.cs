@@ -70,7 +70,7 @@ namespace Host
                 Set(errorDialog, "_cancelButton", MakeButton(panel, "Cancel", "Cancel", null));
                 panel.SetActive(false);
 
-                new GameObject("Localization").AddComponent<Localization>().allTexts = menu.GetComponentsInChildren<Text>(true);
+                Languages(new GameObject("Localization", typeof(LocalizationInitializer)), menu, menu);
                 // back from a game the menu arrives through the loading screen (StartLevelLoading adds it), which it then removes
                 new GameObject("LoadingUnloader", typeof(UnloadAtStart));
             });

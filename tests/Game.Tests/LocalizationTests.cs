@@ -1,15 +1,24 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using Host;
 using LocalizationHelpers;
+using Newtonsoft.Json;
 using SmartLocalization;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static GALMEZA.Patterns.Base;
 
 namespace Game.Tests
 {
     public class LocalizationTests : GameTest
     {
+        static void Set(string path, int value) { Assert.Equal("", new Commands().Run("set " + path + " " + value)); }
+
+        static List<LocalizationLogUnit> Logged(string file) { return XmlSerial.ReadXml<List<LocalizationLogUnit>>(Application.persistentDataPath + file); }
+
         [Fact]
         public void LookUpGivesTheCurrentLanguageOrTheKey()
         {
@@ -18,57 +27,63 @@ namespace Game.Tests
             Assert.Equal("Cooking pot", Localization.GetItemName("CookingPot"));
             Assert.Equal("Cooking pot", Localization.GetValueWithinCategory("Item.CookingPot"));
             Assert.Equal("Sword", Localization.GetItemName("Sword"));
+            Assert.Equal("NoCategory", Localization.GetValueWithinCategory("NoCategory"));
             LanguageManager.Instance.ChangeLanguage("ru");
             Assert.Equal("Котелок", Localization.GetItemName("CookingPot"));
         }
 
         [Fact]
-        public void SwitchingLanguageSavesItAndRelabelsTheTexts()
+        public void MenuLanguageDropdownRelabelsTheMenuAndTheChoiceIsKept()
         {
-            Start("GameScene");
-            var label = new GameObject("Clock", typeof(Text)).GetComponent<Text>();
-            label.text = "Time";
-            var localization = new GameObject("Localization").AddComponent<Localization>();
-            localization.allTexts = new[] { label };
+            Start();
             Engine.Frame();
-            localization.SetLocale("ru");
+            Set("Menu/Language", 1);
+            Text newGame = Find<Text>("Menu/NewGame/Text");
+            Assert.Equal("Новая игра", newGame.text);
+            Assert.Equal("Cyrillic", newGame.font.name);
             Assert.Equal("ru", PlayerPrefs.GetString("Language"));
-            Assert.Equal("ru", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
-            Assert.Equal("Время", label.text);
-        }
+            Assert.Contains("CustomEvent Language switch {selected language=ru}", StandIn.Analytics.Events);
 
-        [Fact]
-        public void SavedLanguageIsRestoredAtStart()
-        {
-            Start();
-            PlayerPrefs.SetString("Language", "ru");
-            new GameObject("Localization").AddComponent<Localization>().allTexts = new Text[0];
+            StartTests.Relaunch();
             Engine.Frame();
+            Assert.Equal("Выход", Find<Text>("Menu/Exit/Text").text);
+            Assert.Equal(1, Find<Dropdown>("Menu/Language").value);
             Assert.Equal("ru", LanguageManager.Instance.CurrentlyLoadedCulture.languageCode);
         }
 
         [Fact]
-        public void InitializerKeepsTheEnglishTexts()
+        public void GameSettingsSwitchTheGameTextsAndTheSelfLocalizingTitle()
         {
-            Start();
-            new GameObject("Initializer").AddComponent<LocalizationInitializer>();
-            LanguageManager.Instance.ChangeLanguage("ru");
-            Assert.True(LocalizationInitializer.GetValue("Item.Meat", out string meat));
-            Assert.Equal("Meat", meat);
+            StartTests.NewGame();
+            StartTests.Tap("GameUI/GameCanvas/Settings");
+            Text button = Find<Text>("GameUI/GameCanvas/Settings/Text"), title = Find<Text>("GameUI/Settings/_dialog/Title");
+            Assert.Equal("Language", title.text);
+            Set("GameUI/Settings/_dialog/Language", 1);
+            Assert.Equal("Настройки", button.text);
+            Assert.Equal("Язык", title.text);
+            Set("GameUI/Settings/_dialog/Language", 0);
+            Assert.Equal("Settings", button.text);
+            Assert.Equal("Latin", button.font.name);
+            Assert.Equal("Language", title.text);
+            NoExceptions();
         }
 
         [Fact]
-        public void LocalizedTextFollowsTheLanguage()
+        public void UntranslatedTextFallsBackToEnglishAndMissingOrEmptyKeysAreLoggedOnce()
         {
-            Start();
-            LanguageManager.Instance.ChangeLanguage("en-GB");
-            var go = new GameObject("Title", typeof(Text));
-            go.SetActive(false);
-            go.AddComponent<LocalizedText>().Init(go.GetComponent<Text>(), "Item.", "CookingPot");
-            go.SetActive(true);
-            Assert.Equal("Cooking pot", go.GetComponent<Text>().text);
-            LanguageManager.Instance.ChangeLanguage("ru");
-            Assert.Equal("Котелок", go.GetComponent<Text>().text);
+            StartTests.NewGame();
+            StartTests.Tap("GameUI/GameCanvas/Settings");
+            Set("GameUI/Settings/_dialog/Language", 1);
+            Assert.Equal("Range", Localization.GetDescriptionLane("RangeScore"));
+            Assert.Equal("Sword", Localization.GetItemName("Sword"));
+            Assert.Contains(Logged("/emptyLocalizationKeys.txt"), u => u.LanguageCode == "ru" && u.LanguageKey == "Description.RangeScore" && u.SceneName == "GameScene");
+            Assert.Single(Logged("/missedLocalizationKeys.txt"), u => u.LanguageCode == "ru" && u.LanguageKey == "Item.Sword");
+
+            StartTests.Relaunch();
+            StartTests.Tap("Menu/NewGame");
+            StartTests.Play(5);
+            Localization.GetItemName("Sword");
+            Assert.Single(Logged("/missedLocalizationKeys.txt"), u => u.LanguageCode == "ru" && u.LanguageKey == "Item.Sword");
         }
 
         [Fact]
@@ -85,6 +100,44 @@ namespace Game.Tests
             swap.SwapAll(true, "Time");
             Assert.Equal("Time", swap.Text.text);
             Assert.True(swap.Button.interactable);
+        }
+
+        [Fact]
+        public void EditorToolsGiveTheMenuTextsLocalizedTextAndCleanThemFromTheList()
+        {
+            Start();
+            Engine.Frame();
+            var localization = Find<Localization>("Localization");
+            localization.AddLocalizedTextComponent();
+            localization.CreateListToClean();
+            localization.Clean();
+            localization.CleanEmpty();
+            Assert.Empty(localization.allTexts);
+            LanguageManager.Instance.ChangeLanguage("ru");
+            Assert.NotNull(Find<LocalizedText>("Menu/Load/Text"));
+            Assert.Equal("Загрузить игру", Find<Text>("Menu/Load/Text").text);
+        }
+
+        [Fact]
+        public void ConverterExportsEveryLanguageAsJsonToTheDesktopAndReadsItBack()
+        {
+            Start();
+            string cwd = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(DataPath);
+            try
+            {
+                var converter = new GameObject("Converter").AddComponent<LocalizationConfigsConverter>();
+                converter.Read();
+                converter.SaveAsJson();
+                string exported = Path.Combine(DataPath, @"C:\Users\user_a\Desktop\LocalizationFrom.txt");
+                var rows = JsonConvert.DeserializeObject<List<LocalizationConfigsConverter.SaveClass>>(File.ReadAllText(exported));
+                Assert.Equal(LanguageManager.Instance.GetAllKeys().Count, rows.Count);
+                var meat = rows.Single(r => r.Key == "Item.Meat").Value;
+                Assert.Equal(("Meat", "Мясо"), (meat["English"], meat["Russian"]));
+                File.Copy(exported, Path.Combine(DataPath, @"C:\Users\user_a\Desktop\LocalizationTo.txt"));
+                converter.CreateTables();
+            }
+            finally { Directory.SetCurrentDirectory(cwd); }
         }
     }
 }

@@ -199,30 +199,18 @@ namespace Game.Tests
         public void AdminPanelCyclesShadersSetsTheHourAndTogglesTheWorld()
         {
             NewGame();
-            var go = new GameObject("AdminPanel");
-            go.SetActive(false);
-            var panel = go.AddComponent<FPSTEST>();
-            var admin = new GameObject("AdminCanvas");
-            var shaderName = new GameObject("ShaderName", typeof(Text)).GetComponent<Text>();
-            var mat = Resources.Load<Material>("Materials/Ground");
-            Shader[] shaders = Enumerable.Range(0, 40).Select(i => Resources.Load<Shader>("Shaders/S" + i)).ToArray();
-            foreach (var (field, value) in new (string, object)[] { ("Admincanvas", admin), ("skyDome", Find("Sky")), ("sunControlelr", Find<SunController>("Sun")),
-                ("water", Find("Water")), ("shaders", shaders), ("shadersText", shaderName), ("mat", mat) })
-                Scenes.Set(panel, field, value);
-            go.SetActive(true);
-            Assert.False(admin.activeSelf);
-            panel.SetNextShader(2);
-            Assert.Equal("2S2", shaderName.text);
-            Assert.Same(shaders[2], mat.shader);
-            var hour = new GameObject("Hour", typeof(Slider)).GetComponent<Slider>();
-            hour.maxValue = 24;
-            hour.value = 7;
-            panel.SetTimeOfDay(hour);
-            Assert.Equal(7f, TOD_Sky.Instance.Cycle.Hour);
-            panel.SwapSkyEnable();
-            Assert.False(Find("Sky").activeSelf || Find<SunController>("Sun").enabled);
-            panel.SwapWaterEnable();
-            Assert.False(Find("Water").activeSelf);
+            Assert.False(Find("AdminPanel/AdminCanvas").activeSelf);
+            Tap("AdminPanel/Admin");
+            foreach (string button in new[] { "NextShader", "NextShader", "PreviousShader" }) Tap("AdminPanel/AdminCanvas/" + button);
+            Assert.Equal("1Ground1", Find<Text>("AdminPanel/AdminCanvas/ShaderName").text);
+            Assert.Equal("Ground1", Find<MeshRenderer>("Terrain").sharedMaterial.shader.name);
+            Assert.Equal("", new Commands().Run("set AdminPanel/AdminCanvas/Hour 7"));
+            Assert.Equal(7f, TOD_Sky.Instance.Cycle.Hour, 1);
+            foreach (string button in new[] { "Sky", "Water", "Canvases", "Terrains", "Location" }) Tap("AdminPanel/AdminCanvas/" + button);
+            Assert.False(Find("Sky").activeSelf || Find<SunController>("Sun").enabled || Find("Water").activeSelf || Find("GameUI").activeSelf
+                || Find<MeshRenderer>("Terrain").enabled || Find("Terrain").activeSelf);
+            Tap("AdminPanel/AdminCanvas/Canvases");
+            Assert.True(Find("GameUI").activeSelf);
             NoExceptions();
         }
 

@@ -1,11 +1,12 @@
 // Stand-in for Unity's Dropdown: options, the chosen index with onValueChanged, and the caption showing the chosen option.
 using System;
 using System.Collections.Generic;
+using StandIn;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Dropdown : Selectable
+    public class Dropdown : Selectable, ISettable
     {
         [Serializable]
         public class OptionData
@@ -40,6 +41,8 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(m_Value);
             }
         }
+
+        void ISettable.Set(float index) { if (IsReachable() && IsActive() && IsInteractable()) value = (int)index; }
 
         public void RefreshShownValue()
         {

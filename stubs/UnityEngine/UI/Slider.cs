@@ -1,10 +1,11 @@
 // Stand-in for Unity's Slider: a value kept between minValue and maxValue, raising onValueChanged when it changes.
 using System;
+using StandIn;
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-    public class Slider : Selectable
+    public class Slider : Selectable, ISettable
     {
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
@@ -23,5 +24,7 @@ namespace UnityEngine.UI
             m_Value = v;
             onValueChanged.Invoke(v);
         }
+
+        void ISettable.Set(float input) { if (IsReachable() && IsActive() && IsInteractable()) Set(input); }
     }
 }
