@@ -100,6 +100,9 @@ namespace Game.Tests
             swap.SwapAll(true, "Time");
             Assert.Equal("Time", swap.Text.text);
             Assert.True(swap.Button.interactable);
+            LanguageManager.Instance.ChangeLanguage("ru");
+            swap.SwapAll(false, "Time");
+            Assert.Equal("ЗАБЛОКИРОВАНО", swap.Text.text);
         }
 
         [Fact]
