@@ -65,7 +65,7 @@ namespace GameUI.Comics
 
         private Vector3 GetPosition(Vector3 input)
         {
-            return _castCamera.WorldToScreenPoint(input);
+            return input;
         }
 
         private float GetDistance()

@@ -34,7 +34,7 @@ namespace GameUI.DailyBonus
 
         public DailyBonusContentView SetTitle(string localizationKey)
         {
-            string val = Localization.GetValueWithinCategory("DailyBonus", localizationKey);
+            string val = Localization.GetValueWithinCategory("DailyBonus.", localizationKey);
             _titleLabel.text = val;
             return this;
         }
