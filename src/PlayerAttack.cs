@@ -345,7 +345,8 @@ public class PlayerAttack : MonoBehaviour
             var sourceStats = eo as  EnvironmentItemSource;
             if (sourceStats != null)
             {
-                _attackSignal.Fire("Attack", sourceStats.SourceId.ToString(), EquipSystem.Instance.db_item.items[0].id.ToString());
+                // The rod has left the hands if this blow tamed the beast (TamingRod.RemoveTameRod).
+                _attackSignal.Fire("Attack", sourceStats.SourceId.ToString(), TamingRod.TAMING_ROD_ID.ToString());
             }
         }
     }

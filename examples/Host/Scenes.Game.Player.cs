@@ -62,6 +62,10 @@ namespace Host
             // arrow leaves (AttackMarker). Every weapon plays it, the fishing rod too (its cast loops while Attack holds).
             Animators.Define(animator, new AnimatorState("Attack", "Attack", 0.8f)
                 .Pulse("ArrowMarker", 0.15f, 0.45f).Pulse("ItemBlend", 0.15f, 0.55f).Pulse("AttackMarker", 0.5f, 0.7f));
+            var controller = player.GetComponent<CharacterController>();
+            controller.center = new Vector3(0f, 0.9f, 0f);
+            controller.height = 1.8f;
+            controller.radius = 0.3f;
             var attack = player.GetComponent<PlayerAttack>();
             attack.HitTree = attack.HitRock = attack.BowShoot = new[] { Resources.Load<AudioClip>("Hit") };
             if (!attack._audioSource) attack._audioSource = player.AddComponent<AudioSource>();
@@ -77,6 +81,7 @@ namespace Host
             capsule.center = new Vector3(0f, 0.9f, 0f);
             capsule.height = 1.8f;
             capsule.radius = 0.3f;
+            capsule.isTrigger = true;
             body.AddComponent<Rigidbody>().isKinematic = true;
             var swim = player.AddComponent<SwimController>();
             var swimIK = Child(player, "SwimIK").AddComponent<FullBodyBipedIK>();
@@ -99,6 +104,8 @@ namespace Host
             var lensRenderer = lensObject.AddComponent<MeshRenderer>();
             lensRenderer.enabled = false;
             var lens = lensObject.AddComponent<AquaLens>();
+            lens.wetTime = 1f;
+            lens.dryingTime = 1.5f;
             Set(lens, "airLensMaterial", lensRenderer.material = new Material((Shader)null));
             Set(lens, "_render", lensRenderer);
             lens.sprayFrames = new Texture2D[4];
@@ -138,6 +145,8 @@ namespace Host
             Set(crossHair, "canAttack", Color.red);
             Set(crossHair, "canAim", Color.yellow);
             Commands.Find("GameUI/GameCanvas/CrossHair/_fillСircle").SetActive(false);
+
+            face.gameOverPanel.SetActive(false);
 
             var equip = At<Interface_Equip>("GameUI/PlayerCanvas/InventoryTab");
             foreach (EquipSlot slot in equip.slots)

@@ -235,7 +235,11 @@ namespace StandIn
                 old.m_Destroyed = true;
                 return t;
             }
-            c = (Component)Activator.CreateInstance(type, true);
+            c = (Component)RuntimeHelpers.GetUninitializedObject(type);
+            // as Unity, a class that declares only constructors with parameters gets its base classes' constructor run
+            Type init = type;
+            while (init.GetConstructor(Inst, null, Type.EmptyTypes, null) == null) init = init.BaseType;
+            init.GetConstructor(Inst, null, Type.EmptyTypes, null).Invoke(c, null);
             c.m_GameObject = go;
             go.m_Components.Add(c);
             if (c is Behaviour b && s_Suspend == 0 && go.activeInHierarchy)

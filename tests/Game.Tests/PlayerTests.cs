@@ -1,0 +1,320 @@
+using System.Linq;
+using GameEvents;
+using GameItems;
+using Host;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The player's jobs (P9) in the game scene the host builds: stats, HUD, weapons, equipment, pet, sleep, teleport.</summary>
+    public class PlayerTests : GameTest
+    {
+        static PlayerStats Player { get { return PlayerStats.instance; } }
+
+        /// <summary>A new game from the menu, the player started.</summary>
+        static void NewGame()
+        {
+            StartTests.NewGame();
+            Engine.Frames(5);
+        }
+
+        static void Give(AllItems item, int count = 1) { InventoryDB.inventoryDB.AddItem((int)item, count, ItemSource.Null); }
+
+        static int Count(AllItems item)
+        {
+            InventoryDB_Record record = InventoryDB.inventoryDB.GetRecord((int)item);
+            return record == null ? 0 : record.count;
+        }
+
+        /// <summary>Equips as the item panel's Equip button does.</summary>
+        static void Equip(AllItems item)
+        {
+            Give(item);
+            EventManager.Instance.OnEquip((int)item);
+        }
+
+        /// <summary>A source of the world in front of the player's eyes.</summary>
+        static EnvironmentItemSource Source(string name, float distance)
+        {
+            var go = new GameObject(name, typeof(BoxCollider));
+            go.transform.position = new Vector3(0f, 11.6f, distance + 0.5f);
+            var source = go.AddComponent<EnvironmentItemSource>();
+            Engine.Frame();
+            return source;
+        }
+
+        static T Signal<T>() { return Find<Zenject.SceneContext>("SceneContext").Container.Resolve<T>(); }
+
+        /// <summary>A boar of a herd near the player (in front by default).</summary>
+        static AI.SmartAI Boar(float x = 0f, float z = 6f)
+        {
+            var herd = new GameObject("Herd");
+            herd.SetActive(false);
+            herd.transform.position = new Vector3(x, 10f, z);
+            var group = herd.AddComponent<SmartAIGroup>();
+            group.CreepToSpawn = Resources.Load<GameObject>("NewAnimals/Boar");
+            var nest = new GameObject("Nest", typeof(BoxCollider)) { tag = "Nest" };
+            nest.transform.SetParent(herd.transform, false);
+            nest.AddComponent<EnvironmentItemSource>();
+            herd.SetActive(true);
+            group.SpawnAi(group.CreepToSpawn, 1, 0.5f);
+            AI.SmartAI boar = group.Ai[0];
+            boar.transform.position = new Vector3(x, 10f, z);
+            boar.scale = 1f;
+            Engine.Frames(2);
+            return boar;
+        }
+
+        /// <summary>Tames the beast with the rod: weakened first, one blow of the rod fills its taming bar.</summary>
+        static AI.SmartAI TamedBoar()
+        {
+            AI.SmartAI boar = Boar(0f, 2f);
+            boar.Health.CurrentValue = 2;
+            Equip(AllItems.TamingRod);
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            Engine.Wait(1f);
+            return boar;
+        }
+
+        /// <summary>Stands at the lake's shore looking down at the water.</summary>
+        static void LookAtTheLake()
+        {
+            Player.transform.position = new Vector3(0f, 10f, 3f);
+            PlayerAnimator.Instance.camTP.newRot.x = 50f;
+            Engine.Frames(2);
+        }
+
+        [Fact]
+        public void SurvivalTickDrainsFoodAndWaterAndAnEmptyStatHurts()
+        {
+            NewGame();
+            Engine.Wait(10f);
+            Assert.InRange(Player.Eat.CurrentValue, 1500 - 22, 1500 - 9);
+            Assert.InRange(Player.Water.CurrentValue, 1500 - 22, 1500 - 9);
+            Assert.Equal(Player.Eat.Percents, Find<Image>("GameUI/eatImage").fillAmount, 3);
+            Assert.Equal(Player.Water.Percents, Find<Image>("GameUI/waterImage").fillAmount, 3);
+
+            Player.Water.CurrentValue = 0;
+            Engine.Wait(5f);
+            Assert.InRange(Player.Health.CurrentValue, 94, 96);
+            Assert.Equal(Player.Health.CurrentValue / 100f, Find<Image>("GameUI/hpImage").fillAmount, 3);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AttackButtonSwingsTheAxeAtTheTreeInFront()
+        {
+            NewGame();
+            Equip(AllItems.Axe1);
+            EnvironmentItemSource pine = Source("Pine", 1f);
+            float hp = pine.Health.CurrentValue;
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            Engine.Wait(1f);
+            Assert.Equal(hp - 16, pine.Health.CurrentValue);
+            Assert.Equal(98, InventoryDB.inventoryDB.GetRecord((int)AllItems.Axe1).durability);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void NoMadnessVeilsTheScreenAndDrownsThePlayerUntilHeJumps()
+        {
+            NewGame();
+            Player.Madness.CurrentValue = 0;
+            Engine.Wait(1.5f);
+            Assert.Equal(PlayerStats.MadnessState.HighMadness, Player.currentMadnessState);
+            Image veil = Find<Image>("GameUI/madnessVeilImage");
+            Assert.True(veil.enabled);
+            Assert.Equal(InterfaceController.Instance.madnessVeils[2], veil.sprite);
+
+            UnityEngine.Random.InitState(1);
+            for (int i = 0; i < 30 * 300 && !GameWater.IsUnderWater; i++) Engine.Frame();
+            Assert.True(GameWater.IsUnderWater);
+            new Commands().Run("key Jump");
+            Engine.Frames(2);
+            Assert.False(GameWater.IsUnderWater);
+            Assert.True(Find<Renderer>("Player/CameraPivot/FPCamera/Lens").enabled);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void HudShowsGoldAndTurnsTheClock()
+        {
+            NewGame();
+            Wallet.AddCurrency("GOLD", 120);
+            Assert.Equal("120", Find<Text>("GameUI/goldCountText").text);
+            Quaternion before = Find("GameUI/timePointer").transform.rotation;
+            Engine.Wait(2f);
+            Assert.NotEqual(before, Find("GameUI/timePointer").transform.rotation);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void InventoryButtonOpensThePlayerPanelAndItsTabsShowOneAtATime()
+        {
+            NewGame();
+            int tabs = 0, fast = 0;
+            System.Action tab = () => tabs++;
+            System.Action<bool> opened = open => fast += open ? 1 : 0;
+            EventManager.Instance.onActiveTab += tab;
+            EventManager.Instance.onFastUsageOpened += opened;
+            try
+            {
+                StartTests.Tap("GameUI/GameCanvas/InventoryButton");
+                Assert.True(Find("GameUI/PlayerCanvas").activeSelf);
+                Assert.False(Find("GameUI/GameCanvas").activeSelf);
+                StartTests.Tap("GameUI/PlayerCanvas/Tabs/CraftTab");
+                Assert.Equal(new[] { false, true, false, false }, InterfaceController.Instance.PlayerTabs.Select(t => t.activeSelf));
+                Assert.Equal(1, tabs);
+                StartTests.Tap("GameUI/PlayerCanvas/CloseButton");
+                Assert.True(Find("GameUI/GameCanvas").activeSelf);
+                StartTests.Tap("GameUI/GameCanvas/_openFastUsage");
+                Assert.Equal(1, fast);
+            }
+            finally
+            {
+                EventManager.Instance.onActiveTab -= tab;
+                EventManager.Instance.onFastUsageOpened -= opened;
+            }
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ExperienceRaisesTheLevelOncePerLevel()
+        {
+            NewGame();
+            int ups = 0;
+            System.Action up = () => ups++;
+            PlayerStats.onPlayerLevelUp += up;
+            try
+            {
+                PlayerStats.experience += 30;
+                Assert.Equal(2, PlayerStats.GetCurrentLevel());
+                Assert.Equal(1, ups);
+                Assert.Equal("Level 2", Find<Text>("GameUI/experienceText").text);
+                PlayerStats.experience += 100;
+                Assert.Equal(5, PlayerStats.GetCurrentLevel());
+                Assert.Equal(4, ups);
+            }
+            finally { PlayerStats.onPlayerLevelUp -= up; }
+            NoExceptions();
+        }
+
+        [Fact]
+        public void DamageEndsTheGameOnceAndTheFirstDeathIsReported()
+        {
+            NewGame();
+            Transform wolf = new GameObject("Wolf (2)").transform;
+            Player.GetDamage(50f, DamageType.Animal, wolf);
+            Assert.Equal(50f, Player.Health.CurrentValue);
+            Assert.Equal(0.5f, Find<Image>("GameUI/hpImage").fillAmount, 3);
+            Assert.True(Find<Image>("GameUI/damageIndicator").enabled);
+            Assert.False(Find("GameUI/gameOverPanel").activeSelf);
+            Player.GetDamage(60f, DamageType.Animal, wolf);
+            Player.GetDamage(10f, DamageType.Animal, wolf);
+            Assert.True(Find("GameUI/gameOverPanel").activeSelf);
+            Assert.Single(Analytics.Events, e => e.StartsWith("CustomEvent Death {reason=Wolf"));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RespawnRewardRestoresTheStatsAtTheSpawnPlaceAndHealingAddsHalf()
+        {
+            NewGame();
+            Vector3 spawn = Player.spawnPlace;
+            Player.transform.position += new Vector3(20f, 0f, 5f);
+            Player.Eat.CurrentValue = 10;
+            Player.GetDamage(200f);
+            Assert.True(Find("GameUI/gameOverPanel").activeSelf);
+            // what AdvertiseService's PLAYER_RESPAWN reward does after the video
+            Player.SetDefaultStats();
+            Player.SetDefaultPosition();
+            SaveController.instance.GameOver(false);
+            Assert.False(Find("GameUI/gameOverPanel").activeSelf);
+            Assert.Equal(spawn, Player.transform.position);
+            Assert.Equal(100f, Player.Health.CurrentValue);
+            Assert.Equal(1500f, Player.Eat.CurrentValue);
+            Player.GetDamage(70f);
+            Player.HealUp();
+            Assert.Equal(80f, Player.Health.CurrentValue);
+            Player.GetDamage(200f);
+            Assert.True(Find("GameUI/gameOverPanel").activeSelf);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void EatingAFoodRaisesTheStatsAndUsesIt()
+        {
+            NewGame();
+            string signal = null;
+            System.Action<string, string> listen = (action, value) => signal = action + " " + value;
+            Signal<PlayerSignal>().Listen(listen);
+            Give(AllItems.RoastedMeat, 2);
+            Player.Eat.CurrentValue = 1000;
+            Player.Water.CurrentValue = 1000;
+            Player.GetDamage(50f);
+            EventManager.Instance.OnEat((int)AllItems.RoastedMeat);
+            Assert.Equal(1035f, Player.Eat.CurrentValue);
+            Assert.Equal(995f, Player.Water.CurrentValue);
+            Assert.Equal(55f, Player.Health.CurrentValue);
+            Assert.Equal(1, Count(AllItems.RoastedMeat));
+            Assert.Equal("Eat 37", signal);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TamingRodTamesAWeakBeastWhichThenGoesHungryFedAndDismissed()
+        {
+            NewGame();
+            Assert.Equal(2f, TamingRod.Instance.Durability.MaxValue);
+            PlayerStats.experience += 30;
+            Assert.Equal(3f, TamingRod.Instance.Durability.CurrentValue);
+            string signal = null;
+            System.Action<string, string> listen = (action, value) => signal = action == "Tame" ? value : signal;
+            Signal<PlayerSignal>().Listen(listen);
+
+            AI.SmartAI boar = TamedBoar();
+            Assert.Equal(boar, Player.TamedBeast);
+            Assert.True(boar.InLove);
+            Assert.Equal("4", signal);
+            Assert.Equal(0, Count(AllItems.TamingRod));
+            Assert.Equal(WeaponType.Null, PlayerAttack.instance.WeaponType);
+
+            Engine.Wait(3f);
+            Assert.True(Player.BeastHunger.Percents < 1f);
+            float hunger = Player.BeastHunger.CurrentValue;
+            boar.Health.CurrentValue = 10;
+            Give(AllItems.Banana, 2);
+            EventManager.Instance.OnFeeding((int)AllItems.Banana);
+            Assert.Equal(hunger + 15, Player.BeastHunger.CurrentValue);
+            Assert.Equal(12f, boar.Health.CurrentValue);
+            Assert.Equal(1, Count(AllItems.Banana));
+
+            StartTests.Tap("GameUI/petHealthImage");
+            StartTests.Tap("GameUI/dismissPetButton");
+            Assert.Null(Player.TamedBeast);
+            Assert.Equal(1, Count(AllItems.TamingRod));
+            Assert.Equal(3f, TamingRod.Instance.Durability.CurrentValue);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AutoFeederFeedsAHungryPetAndAStarvedPetDies()
+        {
+            NewGame();
+            AI.SmartAI boar = TamedBoar();
+            Give(AllItems.AutoFeed);
+            Give(AllItems.Banana);
+            Player.BeastHunger.CurrentValue = Player.BeastHunger.MaxValue * 0.3f;
+            Engine.Wait(5.1f);
+            Assert.Equal(0, Count(AllItems.Banana));
+            Player.BeastHunger.CurrentValue = 0;
+            Engine.Wait(1.1f);
+            Assert.Null(Player.TamedBeast);
+            Assert.True(boar.isDie);
+            NoExceptions();
+        }
+    }
+}
