@@ -69,6 +69,9 @@ namespace Host
             var attack = player.GetComponent<PlayerAttack>();
             attack.HitTree = attack.HitRock = attack.BowShoot = new[] { Resources.Load<AudioClip>("Hit") };
             if (!attack._audioSource) attack._audioSource = player.AddComponent<AudioSource>();
+            // the arrow is nocked at the hand, its up (the way it flies) along the bow
+            attack.arrowDot.localPosition = new Vector3(0.2f, 1.5f, 0.4f);
+            attack.arrowOffSetRot = new Vector3(90f, 0f, 0f);
 
             // the two body models (gender, tattoo colour) and the swim rig
             var stats = player.GetComponent<PlayerStats>();

@@ -30,10 +30,12 @@ namespace Game.Tests
         }
 
         /// <summary>Equips as the item panel's Equip button does.</summary>
-        static void Equip(AllItems item)
+        static void Equip(AllItems item) { Equip((int)item); }
+
+        static void Equip(int id)
         {
-            Give(item);
-            EventManager.Instance.OnEquip((int)item);
+            InventoryDB.inventoryDB.AddItem(id, 1, ItemSource.Null);
+            EventManager.Instance.OnEquip(id);
         }
 
         /// <summary>A source of the world in front of the player's eyes.</summary>
@@ -101,20 +103,6 @@ namespace Game.Tests
             Engine.Wait(5f);
             Assert.InRange(Player.Health.CurrentValue, 94, 96);
             Assert.Equal(Player.Health.CurrentValue / 100f, Find<Image>("GameUI/hpImage").fillAmount, 3);
-            NoExceptions();
-        }
-
-        [Fact]
-        public void AttackButtonSwingsTheAxeAtTheTreeInFront()
-        {
-            NewGame();
-            Equip(AllItems.Axe1);
-            EnvironmentItemSource pine = Source("Pine", 1f);
-            float hp = pine.Health.CurrentValue;
-            StartTests.Tap("GameUI/GameCanvas/hit");
-            Engine.Wait(1f);
-            Assert.Equal(hp - 16, pine.Health.CurrentValue);
-            Assert.Equal(98, InventoryDB.inventoryDB.GetRecord((int)AllItems.Axe1).durability);
             NoExceptions();
         }
 
@@ -314,6 +302,170 @@ namespace Game.Tests
             Engine.Wait(1.1f);
             Assert.Null(Player.TamedBeast);
             Assert.True(boar.isDie);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void BowShootsAnArrowThatHomesOnTheBoarWhileTheBowBends()
+        {
+            NewGame();
+            Equip(AllItems.MakeshiftWoodenBow);
+            Give(AllItems.MakeshiftWoodenArrows, 4);
+            EventManager.Instance.OnEquip((int)AllItems.MakeshiftWoodenArrows);
+            AI.SmartAI boar = Boar(0f, 8f);
+            float hp = boar.Health.CurrentValue;
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            var bend = Find<SkinnedMeshRenderer>("Player/_weaponPoint/MakeshiftWoodenBow(Clone)/String");
+            float most = 0f;
+            for (int i = 0; i < 20; i++) { Engine.Frame(); most = Mathf.Max(most, bend.GetBlendShapeWeight(0)); }
+            Assert.Equal(100f, most);
+            Engine.Wait(2f);
+            Assert.Equal(hp - 22, boar.Health.CurrentValue);
+            Assert.Equal(3, Count(AllItems.MakeshiftWoodenArrows));
+            Assert.Equal(78, InventoryDB.inventoryDB.GetRecord((int)AllItems.MakeshiftWoodenBow).durability);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ArrowStopsAtAWallAndIsPutAway()
+        {
+            NewGame();
+            Equip(AllItems.MakeshiftWoodenBow);
+            Give(AllItems.MakeshiftWoodenArrows, 2);
+            EventManager.Instance.OnEquip((int)AllItems.MakeshiftWoodenArrows);
+            var wall = new GameObject("Wall", typeof(BoxCollider));
+            wall.transform.position = new Vector3(0f, 11f, 1.3f);
+            wall.transform.localScale = new Vector3(4f, 4f, 0.2f);
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            ArrowScript arrow = null;
+            for (int i = 0; i < 30 && arrow == null; i++) { Engine.Frame(); arrow = Object.FindObjectOfType<ArrowScript>(); }
+            Engine.Wait(4f);
+            Assert.False(arrow.gameObject.activeSelf);
+            Assert.InRange(arrow.transform.position.z, 0.4f, 1.2f);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TorchLightsUpAndBurnsDown()
+        {
+            NewGame();
+            Equip(BalanceManager.NameToId("Torch"));
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            GameObject light = Find("Player/_weaponPoint/Torch(Clone)/Light");
+            Assert.True(light.activeSelf);
+            Engine.Wait(3.05f);
+            Assert.Equal(117, InventoryDB.inventoryDB.GetRecord(BalanceManager.NameToId("Torch")).durability);
+            Assert.Equal(117f / 120f, Find<Image>("GameUI/GameCanvas/weaponDurability").fillAmount, 3);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RodCastIntoTheLakeLandsAFishOnATapAtTheBite()
+        {
+            NewGame();
+            Equip(AllItems.CaneFishingRod);
+            Equip(BalanceManager.NameToId("FishingHook"));
+            LookAtTheLake();
+            int bites = 0;
+            System.Action bite = () => bites++;
+            Fishing.FishingSystem.OnTutorialWaitTap += bite;
+            try
+            {
+                StartTests.Tap("GameUI/GameCanvas/hit");
+                Engine.Wait(1.6f);
+                Assert.False(PlayerAnimator.Instance.CanLook);
+                for (int i = 0; i < 30 * 7 && bites == 0; i++) Engine.Frame();
+                Assert.Equal(1, bites);
+                int exp = PlayerStats.experience;
+                StartTests.Tap("GameUI/GameCanvas/hit");
+                Assert.Equal(exp + 5, PlayerStats.experience);
+                Assert.True(PlayerAnimator.Instance.CanLook);
+                Engine.Wait(1.1f);
+                Assert.Equal(58, InventoryDB.inventoryDB.GetRecord((int)AllItems.CaneFishingRod).durability);
+                // the rod can be cast again
+                StartTests.Tap("GameUI/GameCanvas/hit");
+                Engine.Wait(1.6f);
+                Assert.False(PlayerAnimator.Instance.CanLook);
+            }
+            finally { Fishing.FishingSystem.OnTutorialWaitTap -= bite; }
+            NoExceptions();
+        }
+
+        [Fact]
+        public void BucketFetchesWaterFromTheLakeOnly()
+        {
+            NewGame();
+            Equip(AllItems.Bucket);
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            Engine.Wait(1f);
+            Assert.Equal(0, Count(AllItems.Water));
+            LookAtTheLake();
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            Engine.Wait(1f);
+            Assert.Equal(1, Count(AllItems.Water));
+            Assert.Equal(80, InventoryDB.inventoryDB.GetRecord((int)AllItems.Bucket).durability);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CrosshairTurnsRedAndMovesOntoABeastInReach()
+        {
+            NewGame();
+            Equip(AllItems.MakeshiftStoneSpear);
+            Image cross = Find<Image>("GameUI/GameCanvas/CrossHair/root/_image");
+            Engine.Frame();
+            Assert.Equal(Color.white, cross.color);
+            AI.SmartAI boar = Boar(0.6f, 2f);
+            Assert.Equal(Color.red, cross.color);
+            Vector3 at = SettingsController.Instance.FPCamera.WorldToScreenPoint(boar.transform.position + Vector3.up);
+            Assert.Equal(at.x, cross.transform.position.x, 1);
+            Assert.Equal(at.y, cross.transform.position.y, 1);
+            Object.Destroy(boar.transform.parent.gameObject);
+            Engine.Frames(2);
+            Assert.Equal(Color.white, cross.color);
+            Assert.Equal(new Vector3(640f, 360f, 0f), cross.transform.position);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AttackButtonSwingsTheAxeAtTheTreeAndShowsItsBarsForFiveSeconds()
+        {
+            NewGame();
+            Equip(AllItems.Axe1);
+            string signal = null;
+            System.Action<string, string, string> listen = (action, target, weapon) => signal = action + " " + target + " " + weapon;
+            Signal<AttackSignal>().Listen(listen);
+            EnvironmentItemSource pine = Source("Pine", 1f);
+            StartTests.Tap("GameUI/GameCanvas/hit");
+            Engine.Wait(1f);
+            Assert.Equal(100f - 16f, pine.Health.CurrentValue);
+            Assert.Equal("Attack " + pine.SourceId + " 3", signal);
+            Assert.Equal(98, InventoryDB.inventoryDB.GetRecord((int)AllItems.Axe1).durability);
+            Image bar = Find<Image>("GameUI/GameCanvas/TargetInfo/fillBar");
+            Assert.True(bar.enabled);
+            Assert.Equal(0.84f, bar.fillAmount, 3);
+            Assert.Equal("Tree", Find<Text>("GameUI/GameCanvas/TargetInfo/targetName").text);
+            Engine.Wait(5f);
+            Assert.False(bar.enabled);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void WeaponSlotShowsTheWearAndIsClearedWhenTheWeaponBreaks()
+        {
+            NewGame();
+            Equip(AllItems.Axe1);
+            Image slot = Find<Image>("GameUI/GameCanvas/weaponSlotImage");
+            Image fill = Find<Image>("GameUI/GameCanvas/weaponDurability");
+            Assert.Equal(Color.white, slot.color);
+            Assert.Equal(1f, fill.fillAmount);
+            EquipSystem.Instance.DisDurability(40, WeaponType.Axe);
+            Assert.Equal(0.6f, fill.fillAmount, 3);
+            EquipSystem.Instance.DisDurability(60, WeaponType.Axe);
+            Assert.Equal(Color.clear, slot.color);
+            Assert.Equal(0f, fill.fillAmount);
+            Assert.Equal(0, Count(AllItems.Axe1));
+            Assert.Equal(WeaponType.Null, PlayerAttack.instance.WeaponType);
             NoExceptions();
         }
     }
