@@ -28,8 +28,9 @@ namespace Host
                         Engine.Frames(2);
                         return "";
                     case "axis":
-                        string[] a = arg.Split(' ');
-                        Feed.Axis(a[0], float.Parse(a[1], CultureInfo.InvariantCulture));
+                        // the value is the last word: axis names may hold spaces ("Mouse X")
+                        int space = arg.LastIndexOf(' ');
+                        Feed.Axis(arg.Substring(0, space), float.Parse(arg.Substring(space + 1), CultureInfo.InvariantCulture));
                         return "";
                     case "frames": Engine.Frames(int.Parse(arg)); return Clock();
                     case "wait": Engine.Wait(float.Parse(arg, CultureInfo.InvariantCulture)); return Clock();

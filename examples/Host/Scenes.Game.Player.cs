@@ -29,7 +29,7 @@ namespace Host
                 Set(fire, "light", light);
                 fire.enabled = true;
             }, "Items/Torch");
-            Engine.MakePrefab("SleepIcon", go => go.AddComponent<MeshRenderer>(), "SleepIcon");
+            Engine.MakePrefab("SleepIcon", go => go.AddComponent<MeshRenderer>().material = new Material((Shader)null), "SleepIcon");
         }
 
         /// <summary>What an item the player holds or shoots carries: an arrow flies, a bow bends.</summary>
@@ -123,6 +123,7 @@ namespace Host
             var lake = new GameObject("Lake", typeof(BoxCollider)) { tag = "Water" };
             lake.transform.position = new Vector3(0f, 9.8f, 8f);
             lake.transform.localScale = new Vector3(8f, 0.5f, 8f);
+            lake.GetComponent<BoxCollider>().isTrigger = true;
             lake.AddComponent<DB_Core>().items = new[] { new Item { id = (int)AllItems.Water, count = 1 } };
 
             var managers = Commands.Find("Managers");

@@ -468,5 +468,268 @@ namespace Game.Tests
             Assert.Equal(WeaponType.Null, PlayerAttack.instance.WeaponType);
             NoExceptions();
         }
+
+        [Fact]
+        public void EquippedItemsShowOnTheDollAndASlotTapTakesThemOff()
+        {
+            NewGame();
+            Equip(AllItems.Axe1);
+            Equip((int)AllItems.MakeshiftWoodenArrows);
+            StartTests.Tap("GameUI/GameCanvas/InventoryButton");
+            EquipSlot weapon = Find<EquipSlot>("GameUI/PlayerCanvas/InventoryTab/EquipWeapon");
+            Assert.Equal((int)AllItems.Axe1, weapon.items[0].id);
+            Assert.True(Find("GameUI/PlayerCanvas/InventoryTab/ManDoll/WearWeapon").activeSelf);
+            Assert.Equal((int)AllItems.MakeshiftWoodenArrows, Interface_Equip.Instance.GetEquipedItemID(EquipReference.Supply));
+            StartTests.Tap("GameUI/PlayerCanvas/InventoryTab/EquipWeapon");
+            Assert.Empty(weapon.items);
+            Assert.False(Find("GameUI/PlayerCanvas/InventoryTab/ManDoll/WearWeapon").activeSelf);
+            Assert.False(EquipSystem.Instance.equipedItems.ContainsKey(EquipReference.Weapon));
+            Assert.Equal(WeaponType.Null, PlayerAttack.instance.WeaponType);
+            Assert.Equal(1, Count(AllItems.Axe1));
+            Interface_Equip.Instance.UpdateBodyView(false);
+            Assert.All(Interface_Equip.Instance.slots, slot => Assert.False(slot.gameObject.activeSelf));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ArmourRaisesMaxHealthAndReducesDamageUntilTakenOff()
+        {
+            NewGame();
+            Equip(49);
+            Assert.Equal(120f, Player.Health.MaxValue);
+            Assert.Equal(100.4f, Player.Health.CurrentValue, 3);
+            Assert.Equal(-0.5f, PlayerStats.runSpeedAdditive);
+            Assert.Equal(1f, Find<Image>("GameUI/armorImage").fillAmount);
+            Player.GetDamage(20f);
+            Assert.Equal(83.4f, Player.Health.CurrentValue, 3);
+            StartTests.Tap("GameUI/GameCanvas/InventoryButton");
+            StartTests.Tap("GameUI/PlayerCanvas/InventoryTab/EquipArmour");
+            Assert.Equal(100f, Player.Health.MaxValue);
+            Assert.Equal(0f, Player.DamageReduce.CurrentValue, 3);
+            Assert.Equal(0f, PlayerStats.runSpeedAdditive);
+            Assert.Equal(0f, Find<Image>("GameUI/armorImage").fillAmount);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void GenderSwapsBodyAndDollAndTheTattooTakesItsColour()
+        {
+            NewGame();
+            Player.SetWomanModel();
+            Assert.True(Find("GameUI/PlayerCanvas/InventoryTab/WomanDoll").activeSelf);
+            Assert.False(Find("GameUI/PlayerCanvas/InventoryTab/ManDoll").activeSelf);
+            Assert.True(Find<Renderer>("Player/WomanBody/Mesh").enabled);
+            Assert.False(Find<Renderer>("Player/ManBody/Mesh").enabled);
+            Player.SetTattooColor(new Vector3(1f, 0f, 0f));
+            Color tattoo = new Color(1f, 0f, 0f, 255f);
+            Assert.Equal(tattoo, Find<Image>("GameUI/PlayerCanvas/InventoryTab/WomanDoll/Tattoo").color);
+            Assert.Equal(tattoo, Find<Renderer>("Player/WomanBody/Mesh").material.GetColor("_EmissiveColor"));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void MadnessStateIsSavedAndReadBackOnLoad()
+        {
+            NewGame();
+            Player.Madness.CurrentValue = 0;
+            Engine.Wait(1.1f);
+            Engine.Quit();
+            Engine.Reset(true);
+            Start();
+            StartTests.Tap("Menu/Load");
+            PlayerStats.MadnessState loaded = PlayerStats.MadnessState.Calm;
+            System.Action read = () => loaded = PlayerStats.instance.currentMadnessState;
+            SaveController.levelLoaded += read;
+            try
+            {
+                StartTests.Tap("LoadPanel/Slot0");
+                StartTests.Play(10);
+            }
+            finally { SaveController.levelLoaded -= read; }
+            Assert.Equal(PlayerStats.MadnessState.HighMadness, loaded);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void JoystickWalksRunsAndCrouchesAndTheTouchPadTurnsTheView()
+        {
+            NewGame();
+            var commands = new Commands();
+            float z = Player.transform.position.z;
+            commands.Run("axis Vertical 1");
+            Engine.Wait(1f);
+            Assert.InRange(Player.transform.position.z - z, 1.4f, 1.51f);
+            StartTests.Tap("GameUI/runToggle");
+            z = Player.transform.position.z;
+            Engine.Wait(1f);
+            Assert.InRange(Player.transform.position.z - z, 2.9f, 3.01f);
+            StartTests.Tap("GameUI/runToggle");
+            StartTests.Tap("GameUI/crouchToggle");
+            z = Player.transform.position.z;
+            Engine.Wait(1f);
+            Assert.InRange(Player.transform.position.z - z, 0.7f, 0.76f);
+            commands.Run("axis Vertical 0");
+            commands.Run("key Jump");
+            Assert.True(Player.transform.position.y > 10.1f);
+            Engine.Wait(2f);
+            Assert.Equal(10f, Player.transform.position.y, 2);
+            commands.Run("axis Mouse X 1");
+            Engine.Wait(0.5f);
+            commands.Run("axis Mouse X 0");
+            Assert.Equal(60f, Find("Player/CameraPivot").transform.eulerAngles.y, 0);
+            Engine.Wait(1f);
+            Assert.Equal(60f, Player.transform.eulerAngles.y, 0);
+            InterfaceController.Instance._playerControls.SetAcive(false);
+            Assert.False(Find("GameUI/GameCanvas/joystick").activeSelf);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void DivingSwitchesToSwimmingAndComingUpWetsTheLens()
+        {
+            NewGame();
+            var swimIK = Find<RootMotion.FinalIK.FullBodyBipedIK>("Player/SwimIK");
+            var bodyIK = Find<RootMotion.FinalIK.FullBodyBipedIK>("Player/BodyIK");
+            Player.transform.position = new Vector3(0f, 6f, 0f);
+            Engine.Wait(1f);
+            Assert.True(Player.GetComponent<Animator>().GetBool("Swim"));
+            Assert.False(Find<Rigidbody>("Player/Body").useGravity);
+            Assert.Equal(2, Find<CapsuleCollider>("Player/Body").direction);
+            Assert.True(swimIK.solver.IKPositionWeight > 0.99f && bodyIK.solver.IKPositionWeight < 0.01f);
+            Assert.InRange(Player.transform.position.y, 5.9f, 6f);
+            Player.transform.position = new Vector3(0f, 10f, 0f);
+            Engine.Wait(1f);
+            Assert.False(Player.GetComponent<Animator>().GetBool("Swim"));
+            Assert.True(Find<Rigidbody>("Player/Body").useGravity);
+            Assert.True(swimIK.solver.IKPositionWeight < 0.01f && bodyIK.solver.IKPositionWeight > 0.99f);
+
+            var lens = Find<AquaLens>("Player/CameraPivot/FPCamera/Lens");
+            var material = (Material)typeof(AquaLens).GetField("airLensMaterial", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(lens);
+            var textures = (System.Collections.Generic.Dictionary<string, Texture>)typeof(Material)
+                .GetField("m_Textures", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(material);
+            Engine.Wait(1f);
+            Assert.True(Find<Renderer>("Player/CameraPivot/FPCamera/Lens").enabled);
+            Engine.Wait(0.6f);
+            Assert.Equal(lens.sprayFrames[3], textures["_Normal"]);
+            Assert.Equal(lens.sprayFramesCutout[3], textures["_CutoutReferenceTexture"]);
+            Engine.Wait(1.2f);
+            Assert.False(Find<Renderer>("Player/CameraPivot/FPCamera/Lens").enabled);
+            Assert.True(material.GetFloat("_Cutout") <= 0f);
+
+            typeof(Control.SwimController).GetMethod("GetOthersBipeds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(Player.GetComponent<Control.SwimController>(), null);
+            var others = (System.Collections.Generic.List<RootMotion.FinalIK.FullBodyBipedIK>)typeof(Control.SwimController)
+                .GetField("_otherBipeds", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Player.GetComponent<Control.SwimController>());
+            Assert.Equal(new[] { bodyIK }, others);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void HeadCameraTouchingAWallUnbendsTheLook()
+        {
+            NewGame();
+            var wall = new GameObject("Wall", typeof(BoxCollider));
+            wall.transform.position = new Vector3(0f, 11.6f, 0.3f);
+            Engine.Wait(0.1f);
+            Assert.True(PlayerAnimator.Instance.Unbend);
+            wall.transform.position = new Vector3(0f, 11.6f, 5f);
+            Engine.Wait(0.1f);
+            Assert.False(PlayerAnimator.Instance.Unbend);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void SleepingInABedAtNightSkipsTimeAndRestoresHealth()
+        {
+            NewGame();
+            string signal = null;
+            System.Action<string, string> listen = (action, value) => signal = action == "Sleep" ? value : signal;
+            Signal<PlayerSignal>().Listen(listen);
+            var bed = Object.Instantiate(Resources.Load<GameObject>("Items/Bed"), new Vector3(0.5f, 10f, 0.5f), Quaternion.identity);
+            Player.GetDamage(60f);
+            SunController.Instance.CurrentDayTime = 1000;
+            bed.GetComponent<SleepingPlace>().Use();
+            Engine.Frames(2);
+            Assert.Equal(40f, Player.Health.CurrentValue);
+            SunController.Instance.CurrentDayTime = 100;
+            System.DateTime date = SunController.Instance.Cycle.DateTime;
+            Engine.Frames(2);
+            StartTests.Tap("GameUI/GameCanvas/use");
+            Engine.Wait(1.2f);
+            Assert.True(Find<Image>("GameUI/screenFade").enabled);
+            Engine.Wait(1.5f);
+            Assert.Equal(100f, Player.Health.CurrentValue);
+            Assert.Equal(750f, Player.Madness.CurrentValue);
+            Assert.Equal("1", signal);
+            Assert.True((SunController.Instance.Cycle.DateTime - date).TotalSeconds > 800 * 1440);
+            Engine.Wait(1.5f);
+            Assert.False(Find<Image>("GameUI/screenFade").enabled);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void TeleportConfirmedBringsThePlayerHomeAfterFifteenStillSecondsThenCoolsDown()
+        {
+            NewGame();
+            Vector3 home = Player.spawnPlace;
+            Player.transform.position = new Vector3(30f, 10f, 30f);
+            StartTests.Tap("GameUI/GameCanvas/Teleport");
+            StartTests.Tap("GameUI/ErrorDialog/_okButton");
+            Engine.Wait(5f);
+            new Commands().Run("axis Vertical 1");
+            Engine.Frames(2);
+            new Commands().Run("axis Vertical 0");
+            Engine.Wait(15f);
+            Assert.NotEqual(home, Player.transform.position);
+            Player.transform.position = new Vector3(30f, 10f, 30f);
+            StartTests.Tap("GameUI/GameCanvas/Teleport");
+            StartTests.Tap("GameUI/ErrorDialog/_okButton");
+            Assert.True(Find("GameUI/GameCanvas/CrossHair/" + Find<CrossHairIndicator>("GameUI/GameCanvas/CrossHair").FillСircle.name).activeSelf);
+            Engine.Wait(15.1f);
+            Assert.Equal(home, Player.transform.position);
+            Assert.Equal(Color.red, Find<Image>("GameUI/GameCanvas/Teleport/_teleportationImage").color);
+            Assert.Equal("29:59", Find<Text>("GameUI/GameCanvas/Teleport/_teleportationTimer").text);
+            StartTests.Tap("GameUI/GameCanvas/Teleport");
+            Assert.False(Find("GameUI/ErrorDialog/_panel").activeSelf);
+
+            Engine.Quit();
+            Engine.Reset(true);
+            Start();
+            StartTests.Tap("Menu/Load");
+            StartTests.Tap("LoadPanel/Slot0");
+            StartTests.Play(10);
+            Assert.True(Find("GameUI/GameCanvas/Teleport/_teleportationTimer").activeSelf);
+            Assert.Equal(Color.red, Find<Image>("GameUI/GameCanvas/Teleport/_teleportationImage").color);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void MapButtonOpensTheMapAndCloseClosesIt()
+        {
+            NewGame();
+            var opened = new System.Collections.Generic.List<bool>();
+            System.Action<bool> listen = opened.Add;
+            EventManager.Instance.onMapOpened += listen;
+            try
+            {
+                StartTests.Tap("GameUI/GameCanvas/MapButton");
+                Assert.True(Find("GameUI/Map").activeSelf);
+                StartTests.Tap("GameUI/Map/Close");
+                Assert.False(Find("GameUI/Map").activeSelf);
+            }
+            finally { EventManager.Instance.onMapOpened -= listen; }
+            Assert.Equal(new[] { true, false }, opened);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void MapCameraFollowsThePlayer()
+        {
+            NewGame();
+            Player.transform.position = new Vector3(12f, 10f, -7f);
+            Engine.Frame();
+            Assert.Equal(new Vector3(12f, 70f, -7f), Find("MapCamera").transform.position);
+            NoExceptions();
+        }
     }
 }

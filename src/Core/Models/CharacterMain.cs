@@ -77,9 +77,17 @@ namespace Core.Models
             charContr.Move(motion);
         }
 
+        /// <summary>
+        /// The look pivot may ride on the body: it keeps its own direction while the body turns.
+        /// </summary>
         public void RotFunc()
         {
+            Quaternion look = camTrans != null ? camTrans.rotation : Quaternion.identity;
             bodyTrans.rotation = Quaternion.Slerp(bodyTrans.rotation, LookYaw, rotSpeed * deltaTime);
+            if (camTrans != null)
+            {
+                camTrans.rotation = look;
+            }
         }
 
         /// <summary>
