@@ -557,7 +557,8 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
             {
                 if (UnityEngine.Random.Range(0f, 1f) < 0.25f && !GameWater.IsUnderWater)
                 {
-                    GameWater.instance.SetDrowing(true);
+                    _madnessDrowning = true;
+                    GameWater.instance.SetDrowing(_madnessDrowning);
                     seconds -= 5;
                     yield return new WaitForSeconds(5);
                 }
