@@ -249,6 +249,7 @@ public class ShopManager : MonoBehaviour
 
             var item = p.GetComponent<ShopItem>();
             item.Init(product);
+            _products.Add(item);
         }
     }
 

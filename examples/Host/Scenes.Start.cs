@@ -73,6 +73,8 @@ namespace Host
                 Languages(new GameObject("Localization", typeof(LocalizationInitializer)), menu, menu);
                 // back from a game the menu arrives through the loading screen (StartLevelLoading adds it), which it then removes
                 new GameObject("LoadingUnloader", typeof(UnloadAtStart));
+                // offers the wipe reward once, when saves from before it exist (the "Wipe Reward" scene, Scenes.Shop.cs)
+                new GameObject("Compensation", typeof(Compensation.CompensationController));
             });
 
             // StartLevelLoading adds LevelLoader.LevelToLoad and fills the bar; the loaded scene's UnloadAtStart removes this scene.

@@ -27,7 +27,7 @@ namespace Game.Tests
 
         static string Text(string path) { return Find<Text>(path).text; }
         static bool Active(string path) { return Find(path).activeInHierarchy; }
-        static bool Event(string line) { return Analytics.Events.Contains(line); }
+        static bool Event(string line) { return StandIn.Analytics.Events.Contains(line); }
 
         static void Swipe(float fromX, float toX)
         {

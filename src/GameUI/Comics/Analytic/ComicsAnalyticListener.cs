@@ -5,9 +5,9 @@ using GameUI.Comics;
 namespace Comics.Analytic
 {
     /// <summary>
-    /// Reports what the player does with a comic to DevToDev: start, page turns, skip and completion.
+    /// Reports what the player does with a comic to DevToDev and Google Analytics: start, page turns, skip and completion.
     /// </summary>
-    public class ComicsAnalyticListener : IDisposable
+    public class ComicsAnalyticListener : global::Analytics.AbstractListener, IDisposable
     {
         private readonly ComicsUIView _view;
 
@@ -30,7 +30,8 @@ namespace Comics.Analytic
 
         private void OnStartHandler()
         {
-            Analytics.CustomEvent("Comics start");
+            DevToDev.Analytics.CustomEvent("Comics start");
+            TrackEvent("Comics", "Start");
         }
 
         private void OnSkipSlideHandler(ComicsUIView.NavigationType navigation, int slide)
@@ -38,19 +39,22 @@ namespace Comics.Analytic
             CustomEventParams parameters = new CustomEventParams();
             parameters.AddParam("navigation", navigation.ToString());
             parameters.AddParam("slide", slide);
-            Analytics.CustomEvent("Comics slide changed", parameters);
+            DevToDev.Analytics.CustomEvent("Comics slide changed", parameters);
+            TrackEvent("Comics", "Slide changed", navigation.ToString(), slide);
         }
 
         private void OnSkipHandler()
         {
             CustomEventParams parameters = new CustomEventParams();
             parameters.AddParam("slide", _view.CurrentSlideID);
-            Analytics.CustomEvent("Comics skip", parameters);
+            DevToDev.Analytics.CustomEvent("Comics skip", parameters);
+            TrackEvent("Comics", "Skip", "", _view.CurrentSlideID);
         }
 
         private void OnCompleteHandler()
         {
-            Analytics.CustomEvent("Comics complete");
+            DevToDev.Analytics.CustomEvent("Comics complete");
+            TrackEvent("Comics", "Complete");
         }
     }
 }

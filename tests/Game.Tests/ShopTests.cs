@@ -1,0 +1,238 @@
+using System.Linq;
+using GALMEZA.Services.InApp;
+using GameItems;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Tap = Game.Tests.StartTests;
+
+namespace Game.Tests
+{
+    public class ShopTests : GameTest
+    {
+        const string Market = "GameUI/PlayerCanvas/MarketTab";
+
+        public ShopTests()
+        {
+            GoogleAnalytics.Hits.Clear();
+            StandIn.Analytics.Events.Clear();
+        }
+
+        /// <summary>A new game with this much gold; the player opens the market with the game's shop button.</summary>
+        static void OpenMarket(int gold)
+        {
+            Tap.NewGame();
+            Wallet.AddCurrency(Wallet.GOLD, gold);
+            Tap.Tap("GameUI/GameCanvas/ShopButton");
+        }
+
+        static string[] Names(string container)
+        {
+            return Find(Market + "/" + container).GetComponentsInChildren<global::ShopSlot>().Select(s => s.Name.text).ToArray();
+        }
+
+        static global::ShopSlot Cell(string name)
+        {
+            return Find(Market + "/Resources").transform.parent.GetComponentsInChildren<global::ShopSlot>().First(s => s.Name.text == name);
+        }
+
+        static void Press(Component control) { ((ITappable)control.GetComponent<Button>()).Tap(); }
+
+        static int Owned(AllItems item) { return InventoryDB.inventoryDB.GetTableData().Where(r => r.id == (int)item).Sum(r => r.count); }
+
+        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_message").text : null; }
+
+        [Fact]
+        public void MarketListsTheShopByCategoryWithSaleCopies()
+        {
+            OpenMarket(0);
+            Assert.Equal(new[] { "Sticks", "Sharp stones", "Wood" }, Names("Resources"));
+            Assert.Equal(new[] { "Stone axe" }, Names("Weapons"));
+            Assert.Equal(new[] { "Hide armour" }, Names("Armor"));
+            Assert.Equal(new[] { "Roasted meat" }, Names("Food"));
+            Assert.Equal(new[] { "Tent" }, Names("Constructions"));
+            Assert.Equal(new[] { "Survival kit", "Bag capacity" }, Names("Other"));
+            var sale = Find(Market + "/Sale").GetComponentInChildren<global::ShopSlot>();
+            Assert.Equal("Stone axe", sale.Name.text);
+            Assert.Equal("100", sale.CostText.text);
+            Assert.Equal("80", Find<Text>(Market + "/Sale/ShopSlot/_discountPrice").text);
+            Assert.Equal("20 %", Find<Text>(Market + "/Sale/ShopSlot/_discountText").text);
+            Assert.True(Find(Market + "/Sale/ShopSlot/_imageRibbon").activeSelf);
+            Assert.False(Find(Market + "/Resources/ShopSlot/_imageRibbon").activeSelf);
+            Assert.Equal("x5", Cell("Sticks").Count.text);
+            Assert.Contains("Event Shop | Open | Market | 300", GoogleAnalytics.Hits);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void BuyingWithCoinsAsksToConfirmThenPaysAndDelivers()
+        {
+            OpenMarket(100);
+            int sticks = Owned(AllItems.Stick);
+            Press(Cell("Sticks"));
+            Assert.Equal("Are you sure?", Dialog());
+            Assert.Equal(100, Wallet.Gold);
+            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Null(Dialog());
+            Assert.Equal(90, Wallet.Gold);
+            Assert.Equal(sticks + 5, Owned(AllItems.Stick));
+            Assert.Contains("InAppPurchase Stick Shop x1 10 coins", StandIn.Analytics.Events);
+
+            // the discounted axe costs its sale price; cancelling buys nothing
+            Press(Cell("Stone axe"));
+            Tap.Tap("GameUI/ErrorDialog/_cancelButton");
+            Assert.Equal(90, Wallet.Gold);
+            Press(Cell("Stone axe"));
+            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal(10, Wallet.Gold);
+            Assert.Equal(1, Owned(AllItems.MakeshiftStoneAxe));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ShopRefusesWhatThePlayerCannotPayOrAlreadyOwns()
+        {
+            OpenMarket(300);
+            Press(Cell("Tent"));
+            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal(100, Wallet.Gold);
+            Press(Cell("Tent"));
+            Assert.Equal("Not enough gold!", Dialog());
+            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal(100, Wallet.Gold);
+            Assert.Equal(1, Owned(AllItems.Tent));
+
+            // the survival kit is sold once: a second tap does nothing
+            Wallet.AddCurrency(Wallet.GOLD, 400);
+            Press(Cell("Survival kit"));
+            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal(250, Wallet.Gold);
+            int medKits = Owned(AllItems.MedKit);
+            Press(Cell("Survival kit"));
+            Assert.Null(Dialog());
+            Assert.Equal(250, Wallet.Gold);
+            Assert.Equal(medKits, Owned(AllItems.MedKit));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CapacityBonusGrowsTheBagInsteadOfAddingItems()
+        {
+            OpenMarket(300);
+            int bonus = PlayerStats.instance.CapacityBonus;
+            int lastSeen = -1, nowSeen = -1;
+            System.Action<int, int> seen = (last, now) => { lastSeen = last; nowSeen = now; };
+            GameEvents.EventManager.Instance.OnAddCapacityBonus += seen;
+            try
+            {
+                Press(Cell("Bag capacity"));
+                Tap.Tap("GameUI/ErrorDialog/_okButton");
+            }
+            finally { GameEvents.EventManager.Instance.OnAddCapacityBonus -= seen; }
+            Assert.Equal(0, Wallet.Gold);
+            Assert.Equal(bonus + 10, PlayerStats.instance.CapacityBonus);
+            Assert.Equal((bonus, bonus + 10), (lastSeen, nowSeen));
+            Assert.Equal(0, InventoryDB.inventoryDB.GetTableData().Where(r => r.id == 0).Sum(r => r.count));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void FreeShopItemIsDeliveredWithoutPaying()
+        {
+            OpenMarket(0);
+            int wood = Owned(AllItems.Tree);
+            Cell("Wood").BuyItemFree();
+            Assert.Equal(wood + 5, Owned(AllItems.Tree));
+            Assert.Equal(0, Wallet.Gold);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void GoldOfferAddsItsItemForItsPriceOrSaysNotEnoughGold()
+        {
+            OpenMarket(60);
+            Tap.Tap(Market + "/GoldOffer");
+            Assert.Equal(10, Wallet.Gold);
+            Assert.Equal(1, Owned(AllItems.MedKit));
+            Assert.Contains(GoogleAnalytics.Hits, h => h.StartsWith("Transaction " + (int)AllItems.MedKit + " | items | 50"));
+            Tap.Tap(Market + "/GoldOffer");
+            Assert.Equal("Not enough gold!", Dialog());
+            Assert.Equal(10, Wallet.Gold);
+            Assert.Equal(1, Owned(AllItems.MedKit));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RealMoneyPacksAreListedButUnpaidPurchasesGiveNothing()
+        {
+            OpenMarket(0);
+            var packs = Find(Market + "/Gold").GetComponentsInChildren<Shop.ShopItem>();
+            Assert.Equal(new[] { "500 gold", "1500 gold", "5000 gold" }, packs.Select(p => p.transform.Find("_title").GetComponent<Text>().text));
+            Assert.Equal(new[] { "500", "1500", "5000" }, packs.Select(p => p.transform.Find("_value").GetComponent<Text>().text));
+            Assert.True(Find(Market + "/FreeCoins").activeSelf);
+            Tap.Tap(Market + "/FreeCoins");
+            Assert.Contains("CustomEvent Free coins", StandIn.Analytics.Events);
+
+            Press(packs[1]);
+            Assert.Equal(0, Wallet.Gold);
+            Assert.Contains("[Log] Purchase failed: gold_1500", Log.Lines);
+            Billing.Paid = true;
+            try { Press(packs[1]); }
+            finally { Billing.Paid = false; }
+            Assert.Equal(1500, Wallet.Gold);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void InAppAmountIsTheTitlesDigitsElseTheIds()
+        {
+            Assert.Equal(500, InAppHelper.GetValue(new UM_InAppProduct { id = "gold_500" }));
+            Assert.Equal(1200, InAppHelper.GetValue(new UM_InAppProduct { id = "gold_1000", Title = "1,200 gold (Island 2)" }));
+            Assert.Equal(0, InAppHelper.GetValue(new UM_InAppProduct { id = "gold_1000", Title = "Gold pack" }));
+            Assert.Throws<System.FormatException>(() => InAppHelper.GetValue(new UM_InAppProduct { id = "gold", Title = "100 gold" }));
+        }
+
+        [Fact]
+        public void WipeRewardIsOfferedOnceToSavesFromBeforeIt()
+        {
+            Tap.NewGame();
+            Tap.Relaunch();
+            Engine.Frames(2);
+            Assert.False(Tap.Loaded("Wipe Reward"));
+            Assert.True(SaveController.IsSaveExist());
+            PlayerPrefs.DeleteKey("WIPE");
+            Tap.Relaunch();
+            Engine.Frames(2);
+            Assert.True(Tap.Loaded("Wipe Reward"));
+            Assert.Contains("Event Compensation | Offer | Wipe Reward | 300", GoogleAnalytics.Hits);
+            int gold = Wallet.Gold;
+            Tap.Tap("WipeReward/Receive");
+            Engine.Frame();
+            Assert.Equal(gold + 3000, Wallet.Gold);
+            Assert.False(SaveController.IsSaveExist());
+            Assert.False(Tap.Loaded("Wipe Reward"));
+            Assert.Contains("Event Compensation | Received | Wipe Reward | 300", GoogleAnalytics.Hits);
+
+            Tap.NewGame();
+            Tap.Relaunch();
+            Engine.Frames(2);
+            Assert.False(Tap.Loaded("Wipe Reward"));
+            Assert.Equal(gold + 3000, Wallet.Gold);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AnalyticsListenerSendsTheComicsEventsAsHits()
+        {
+            Engine.Start("Comics");
+            var view = Object.FindObjectOfType<GameUI.Comics.ComicsUIView>();
+            view.Show(JsonUtility.FromJson<Comics.Data.ComicsData>(Resources.Load<TextAsset>("Comics/Intro").text));
+            Engine.Frame();
+            Tap.Tap("Comics/Skip");
+            Assert.Contains("Event Comics | Skip |  | 0", GoogleAnalytics.Hits);
+            NoExceptions();
+        }
+    }
+}
