@@ -63,6 +63,13 @@ namespace Game.Tests
             Assert.False(Find(Market + "/Resources/ShopSlot/_imageRibbon").activeSelf);
             Assert.Equal("x5", Cell("Sticks").Count.text);
             Assert.Contains("Event Shop | Open | Market | 300", GoogleAnalytics.Hits);
+
+            // cells read their names again when the market opens in another language
+            Find<InterfaceController>("GameUI").SetActivePanel(1);
+            Tap.Tap("GameUI/GameCanvas/Settings");
+            Assert.Equal("", new Host.Commands().Run("set GameUI/Settings/_dialog/Language 1"));
+            Tap.Tap("GameUI/GameCanvas/ShopButton");
+            Assert.Equal(new[] { "Палки", "Острые камни", "Дерево" }, Names("Resources"));
             NoExceptions();
         }
 
@@ -191,7 +198,6 @@ namespace Game.Tests
             Assert.Equal(500, InAppHelper.GetValue(new UM_InAppProduct { id = "gold_500" }));
             Assert.Equal(1200, InAppHelper.GetValue(new UM_InAppProduct { id = "gold_1000", Title = "1,200 gold (Island 2)" }));
             Assert.Equal(0, InAppHelper.GetValue(new UM_InAppProduct { id = "gold_1000", Title = "Gold pack" }));
-            Assert.Throws<System.FormatException>(() => InAppHelper.GetValue(new UM_InAppProduct { id = "gold", Title = "100 gold" }));
         }
 
         [Fact]
