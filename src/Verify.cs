@@ -26,6 +26,8 @@ public class Verify : SingletonMonoBehaviour<Verify>
         public JsonCollection SecondaryMultiplayerServer;
         public JsonCollection PrimaryRatingServer;
         public JsonCollection SecondaryRatingServer;
+        public string RatingCryptKey;
+        public string RatingInitVector;
         public string PrivacyPolicy;
         public CrossPromoSettings CrossPromo;
     }
@@ -42,6 +44,9 @@ public class Verify : SingletonMonoBehaviour<Verify>
     public JsonCollection SecondaryMultiplayerServer => _settings.SecondaryMultiplayerServer;
     public JsonCollection PrimaryRatingServer => _settings.PrimaryRatingServer;
     public JsonCollection SecondaryRatingServer => _settings.SecondaryRatingServer;
+    /// <summary>The AES key (32 characters) and initialization vector (16) of the rating server's commands.</summary>
+    public string RatingCryptKey => _settings.RatingCryptKey;
+    public string RatingInitVector => _settings.RatingInitVector;
     /// <summary>URL of the privacy-policy config.</summary>
     public string PrivacyPolicy => _settings.PrivacyPolicy;
     public CrossPromoSettings CrossPromo => _settings.CrossPromo;

@@ -43,7 +43,7 @@ namespace Networking
             CreateAes();
         }
 
-        public bool IsConnected => _clientSocket.Connected;
+        public bool IsConnected => _clientSocket != null && _clientSocket.Connected;
 
         private void CreateAes()
         {
@@ -84,6 +84,7 @@ namespace Networking
             {
                 Debug.Log("###### connect exeption : ip : " + _ip + " port : " + _port + " message : " + exception.Message);
                 TryToConnectToSecondaryServer();
+                return;
             }
             BeginReceive();
         }
@@ -129,7 +130,17 @@ namespace Networking
 
         private void ReceiveCallback(IAsyncResult iar)
         {
-            int recievedCount = _clientSocket.EndReceive(iar);
+            int recievedCount;
+            try
+            {
+                recievedCount = _clientSocket.EndReceive(iar);
+            }
+            catch (Exception exception)
+            {
+                // the socket was closed (CloseSocket) or replaced (ReconnectSocket) under this receive
+                Debug.Log("###### receive ended : " + exception.Message);
+                return;
+            }
             if(recievedCount <= 0)
                 return;
 
@@ -250,7 +261,7 @@ namespace Networking
 
             _commands.Add(command);
 
-            byte[] data = EncryptCommand(stream.GetBuffer());
+            byte[] data = EncryptCommand(stream.ToArray());
 
             SocketAsyncEventArgs sendArgs = new SocketAsyncEventArgs();
 
