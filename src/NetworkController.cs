@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 /// JSON text) is connected too; while it is, the game is multiplayer (MySingleton.isMultiplayer) and that
 /// server runs CraftManager's crafts: it starts them (CraftItemOnServer), hands the finished item
 /// (FinishCraftFromServer), cancels (CancelCraft) and, when a game scene loads, continues the craft still
-/// running (ContinueCraft). Replies arrive on the socket's thread; they reach the game in Update.
+/// running (ContinueCraft, at once or when the player opens a tab). Replies arrive on the socket's thread; they reach the game in Update.
 /// </summary>
 public class NetworkController : MonoBehaviour
 {
@@ -169,7 +169,10 @@ public class NetworkController : MonoBehaviour
         CraftMultipier = reply.count;
         CraftTime = reply.time * reply.count;
         CurrentCraftTime = reply.currentTime;
-        CraftManager.instance.ContinueCraft(reply.id, reply.count, reply.time, reply.currentTime);
+        if (CraftManager.instance.gameObject.activeInHierarchy)
+            CraftManager.instance.ContinueCraft(reply.id, reply.count, reply.time, reply.currentTime);
+        else
+            ReadyToContinueLastCraft = true; // CraftManager continues it when the player opens a tab
     }
 
     public void DoCraft(int id, int multiplier)

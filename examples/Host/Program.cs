@@ -1,4 +1,4 @@
-// The start: plays Unity's part. Registers the scenes, loads the first one, runs frames and reads the player's commands.
+// The start: plays Unity's part. Registers the scenes, loads the first one (or the scene named on the command line, as the editor plays the open scene), runs frames and reads the player's commands.
 using System;
 using StandIn;
 
@@ -8,11 +8,12 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            string scene = args.Length > 0 ? args[0] : Scenes.First;
             Scenes.Register();
-            Engine.Start(Scenes.First);
+            Engine.Start(scene);
             Engine.Frame();
             var commands = new Commands();
-            Console.WriteLine("Started in scene " + Scenes.First + ". Commands: tap, key, axis, frames, wait, text, ls, log, quit.");
+            Console.WriteLine("Started in scene " + scene + ". Commands: tap, key, axis, frames, wait, text, ls, log, quit.");
             string line;
             while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
             {

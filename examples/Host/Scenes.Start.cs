@@ -13,7 +13,8 @@ namespace Host
         static void RegisterStart()
         {
             // ContentManager keeps itself and its download screen (DontDestroyOnLoad) and adds "MainMenu" in Awake;
-            // Verify reads StreamingAssets/verify.json and tells ContentManager whether to check the content server.
+            // Verify reads StreamingAssets/verify.json and tells ContentManager whether to check the content server;
+            // NetworkController (kept too) then connects the rating server.
             Engine.RegisterScene(First, () =>
             {
                 var content = new GameObject("ContentManager");
@@ -30,6 +31,7 @@ namespace Host
                 Set(indicator, "_playButton", play.gameObject);
                 content.AddComponent<ContentManager>().indicatior = indicator;
                 new GameObject("Verify", typeof(Verify));
+                new GameObject("NetworkController", typeof(NetworkController));
                 new GameObject("ApplicationManager", typeof(ApplicationManager));
                 var fps = new GameObject("FPSManager");
                 Set(fps.AddComponent<GALMEZA.GameManagement.FPSManager>(), "toUpdate", new[] { MakeLabel(fps, "Text", "") });

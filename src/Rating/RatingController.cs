@@ -71,12 +71,19 @@ namespace Rating
         }
         private void OnEnable()
         {
+            NetworkController.OnSuccessAuth += OnSuccessAuthHandler;
         }
         private void OnDisable()
         {
+            NetworkController.OnSuccessAuth -= OnSuccessAuthHandler;
         }
         private void Start()
         {
+            _data.Load();
+            StartCoroutine(AutosaveCoroutine());
+            StartCoroutine(_survivalCounter.CountCoroutine());
+            if (_isConnected)
+                OnSuccessAuthHandler();
         }
         private void OnSuccessAuthHandler()
         {
