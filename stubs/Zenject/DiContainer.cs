@@ -1,4 +1,4 @@
-// Stand-in for Zenject's DiContainer, InjectAttribute and Bind<T>() binder: bindings by type, lazy singletons injected once, [Inject] fields/properties/methods, Instantiate with extra args.
+// Stand-in for Zenject's DiContainer, InjectAttribute and Bind<T>() binder: bindings by type, lazy singletons injected once, [Inject] fields/properties/methods, Instantiate with extra args, a parent container for what is not bound here.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,12 +26,16 @@ namespace Zenject
 
         readonly Dictionary<Type, List<Binding>> m_Bindings = new Dictionary<Type, List<Binding>>();
         readonly HashSet<object> m_Injected = new HashSet<object>(ReferenceEqualityComparer.Instance);
+        readonly DiContainer m_Parent;
 
         public DiContainer()
         {
             BindInstance(this);
             m_Injected.Add(this);
         }
+
+        /// <summary>A container that resolves from the parent what it does not bind itself.</summary>
+        public DiContainer(DiContainer parent) : this() { m_Parent = parent; }
 
         public ConcreteBinderGeneric<TContract> Bind<TContract>()
         {
@@ -50,7 +54,7 @@ namespace Zenject
         public object Resolve(Type contractType)
         {
             if (!m_Bindings.TryGetValue(contractType, out List<Binding> list) || list.Count == 0)
-                throw new InvalidOperationException("Unable to resolve type '" + contractType + "'.");
+                return m_Parent != null ? m_Parent.Resolve(contractType) : throw new InvalidOperationException("Unable to resolve type '" + contractType + "'.");
             if (list.Count > 1) throw new InvalidOperationException("Found multiple matches when only one was expected for type '" + contractType + "'.");
             Binding b = list[0];
             if (b.Instance != null)
@@ -65,7 +69,7 @@ namespace Zenject
         }
 
         public T TryResolve<T>() where T : class { return (T)TryResolve(typeof(T)); }
-        public object TryResolve(Type contractType) { return m_Bindings.ContainsKey(contractType) ? Resolve(contractType) : null; }
+        public object TryResolve(Type contractType) { return m_Bindings.ContainsKey(contractType) ? Resolve(contractType) : m_Parent?.TryResolve(contractType); }
 
         public T Instantiate<T>(object[] extraArgs)
         {

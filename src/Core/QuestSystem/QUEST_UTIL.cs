@@ -107,7 +107,8 @@ namespace Core.QuestSystem
 		[ContextMenu("apply rewards")]
 		private void ApplyRewards()
 		{
-			foreach (var qUnit in _qGameManager.ActiveQuests)
+			// A next-quest reward adds to the active quests: go through a copy.
+			foreach (var qUnit in new List<QuestUnit>(_qGameManager.ActiveQuests))
 			{
 				if (qUnit.State == QuestState.Complete)
 				{

@@ -5,6 +5,7 @@ using UnityEngine.Assertions;
 using Core.QuestSystem.Observers;
 using Core.QuestSystem.Configuration;
 using Core.QuestSystem.Rewards;
+using Newtonsoft.Json;
 using Zenject;
 
 namespace Core.QuestSystem
@@ -21,12 +22,34 @@ namespace Core.QuestSystem
 		[Inject]
 		ObserverFactory _observerFactory;
 
+		[Inject]
+		QuestTracker _tracker;
+
+		private const string ACTIVE_KEY = "QuestsActive";
+		private const string COMPLETE_KEY = "QuestsComplete";
+
+		// A saved quest: its config part with the conditions' progress, and its state.
+		private class SavedQuest : QuestConfig
+		{
+			public QuestState State;
+		}
+
 		private List<QuestUnit> _activeQuests = new List<QuestUnit> (); //активные квесты, находятся в игре
 		public List<QuestUnit> ActiveQuests{ get{ return _activeQuests; } }
 
 		void Awake()
 		{
 			Load ();
+		}
+
+		void OnEnable()
+		{
+			SaveController.onSaveID += Save;
+		}
+
+		void OnDisable()
+		{
+			SaveController.onSaveID -= Save;
 		}
 
 		//Добавление квеста
@@ -120,7 +143,7 @@ namespace Core.QuestSystem
 			
 			foreach (QuestUnit unit in _activeQuests)
 			{
-				if (unit.State != QuestState.Complete)
+				if (unit.State != QuestState.Complete && unit.State != QuestState.RewardApplied)
 				{
 					CreateQuestObserver (unit);	
 				}
@@ -232,10 +255,30 @@ namespace Core.QuestSystem
 
 		private void Save()
 		{
+			// The quests go into the game's slot when it is saved: Save(int) on SaveController.onSaveID.
+		}
+
+		private void Save(int saveID)
+		{
+			SaveController.instance.WriteKey (ACTIVE_KEY, JsonConvert.SerializeObject (_activeQuests), saveID);
+			SaveController.instance.WriteKey (COMPLETE_KEY, JsonConvert.SerializeObject (_tracker.CompletedQuests), saveID);
 		}
 
 		private void Load()
 		{
+			string active = MySingleton.isNewGame ? null : SaveController.GetKey<string> (ACTIVE_KEY, MySingleton.saveID);
+			if (!string.IsNullOrEmpty (active))
+			{
+				JsonConvert.DeserializeObject<List<int>> (SaveController.GetKey<string> (COMPLETE_KEY, MySingleton.saveID)).ForEach (_tracker.AddQuestToComplete);
+				foreach (SavedQuest saved in JsonConvert.DeserializeObject<List<SavedQuest>> (active))
+				{
+					QuestUnit quest = _tracker.GetQuest (saved.ID);
+					quest.Conditions = saved.Conditions;
+					quest.SetState (saved.State);
+					_activeQuests.Add (quest);
+				}
+			}
+
 			SubscribeToQuests ();
 			CreateQuestObservers ();
 		}

@@ -38,10 +38,10 @@ namespace Core.QuestSystem
 				var qGiver = _dataController.QuestGivers[i];
 				foreach (var trigger in qGiver.Triggers)
 				{
-					// Only keys containing "Stats" are kept; Add throws if two givers share a key.
+					// Only keys containing "Stats" are kept; a key two givers share is kept once.
 					if (trigger.Key.Contains("Stats"))
 					{
-						_triggers.Add(trigger.Key, trigger.Value);
+						_triggers[trigger.Key] = trigger.Value;
 					}
 				}
 			}

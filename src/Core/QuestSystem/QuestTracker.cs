@@ -46,6 +46,7 @@ namespace Core.QuestSystem
 		{
 			_eventSignal.Listen(OnRecieveEvent);
 			PrepareConfigData();
+			_dataController.OnConfigsLoaded += PrepareConfigData;
 
 			QuestGameManager.OnQuestRemoved += OnQuestRemoveHandler;
 		}
@@ -54,6 +55,7 @@ namespace Core.QuestSystem
 		{
 			QuestGameManager.OnQuestRemoved -= OnQuestRemoveHandler;
 			_eventSignal.Unlisten(OnRecieveEvent);
+			_dataController.OnConfigsLoaded -= PrepareConfigData;
 		}
 		#endregion
 
@@ -119,6 +121,9 @@ namespace Core.QuestSystem
 		private void PrepareConfigData()
 		{
 			QuestHelper.Log("QUEST TRACKER::ON CONFIGS LOADED");
+			_quests.Clear();
+			_givers.Clear();
+			_trackedQuestGivers.Clear();
 
 			CreateQuests();
 			CreateGivers();

@@ -10,7 +10,7 @@ namespace Core.QuestSystem
         public QuestUnit(QuestConfig config)
         {
             ID = config.ID;
-            Conditions = new List<QuestCondition>(config.Conditions);
+            Conditions = config.Conditions.ConvertAll(c => new QuestCondition { QuestAction = c.QuestAction, ObjectIDs = c.ObjectIDs, AdditionalData = new Dictionary<string, string>(c.AdditionalData) });
             IsRepeatable = config.IsRepeatable;
             Rewards = config.Rewards;
             AdditionalData = new Dictionary<string, string>(config.AdditionalData);

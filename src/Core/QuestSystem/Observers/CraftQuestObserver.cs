@@ -9,7 +9,7 @@ namespace Core.QuestSystem.Observers
 {
     /// <summary>
     /// Tracks crafts toward a count, either of the listed item IDs or of one item category.
-    /// Progress is kept per crafted object ID under an "o_craft" key.
+    /// Progress of all of them is kept under one "o_craft" key.
     /// </summary>
     public class CraftQuestObserver : QuestAbstractObserver
     {
@@ -79,7 +79,7 @@ namespace Core.QuestSystem.Observers
                 return;
             }
 
-            var itemCountKey = $"o_craft{_currentObjID}";
+            var itemCountKey = "o_craft";
 
             var itemCountStr = GetAdditionalValue(itemCountKey, "0");
             var itemCount = int.Parse(itemCountStr);

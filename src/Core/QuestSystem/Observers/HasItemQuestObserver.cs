@@ -72,7 +72,7 @@ namespace Core.QuestSystem.Observers
                 }
             }
 
-            itemCount = Mathf.Clamp(itemCount + invItemsCount, 0, _targetCount);
+            itemCount = Mathf.Clamp(invItemsCount, 0, _targetCount);
             
             WritePair(itemCountKey, itemCount.ToString());
             WriteProgress($"{itemCount}/{_targetCount}");

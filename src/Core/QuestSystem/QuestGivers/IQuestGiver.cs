@@ -1,0 +1,9 @@
+namespace Core.QuestSystem.QuestGivers
+{
+	public interface IQuestGiver
+	{
+		int QuestID { get; }
+
+		void CheckTriggers();
+	}
+}

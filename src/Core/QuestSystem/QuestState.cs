@@ -1,0 +1,10 @@
+namespace Core.QuestSystem
+{
+	public enum QuestState
+	{
+		New,
+		InProgress,
+		Complete,
+		RewardApplied
+	}
+}
