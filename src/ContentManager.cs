@@ -251,7 +251,8 @@ public class ContentManager : MonoBehaviour {
         }
 
 
-        OnBundlesLoaded();
+        if (OnBundlesLoaded != null)
+            OnBundlesLoaded();
 
         yield return InitializeManifest((config == null) ? assetBundleManifestName : config.manifest);
 
@@ -481,12 +482,18 @@ public class ContentManager : MonoBehaviour {
     	if(config == null)
         {
             Debug.LogError("Config not Inited; ");  
+            _downloadingErrors.Add("Config not Inited");
         }
-        else {
+        else if (!connected && !Initilized) {
             _downloadingErrors.Add("skip init manifest : no data to load");
             indicatior.SetProgress(1);
         }
-        yield break;
+        else {
+            yield return AssetBundleManager.Initialize(manifestBunleName);
+            if (AssetBundleManager.AssetBundleManifestObject == null)
+                _downloadingErrors.Add("manifest " + manifestBunleName + " not loaded");
+            indicatior.SetProgress(1);
+        }
     }
 
     public bool IsEqual(byte[] a, byte[] b)

@@ -298,7 +298,7 @@ public class EnvironmentItemSource : EnvironmentObject
                     else
                     {
                         var obj = SmartPool.Instance.Spawn(
-                            TreeManager.Instance.trees.FirstOrDefault(tree => tree.name == gameObject.name), 
+                            TreeManager.Instance.trees.FirstOrDefault(tree => tree.name == SourceName), 
                                 transform.position,  transform.rotation  * Quaternion.Euler(5,0,0));
                         
                         if (obj != null)

@@ -89,7 +89,7 @@ public class LocationManager : MonoBehaviour
     {
         scenesStruct.Clear();
 
-        var worldSegments = XmlSerial.ReadXml<List<WorldSegment>>(Application.persistentDataPath + "/globalMap.xml");
+        var worldSegments = XmlSerial.ReadXml<List<WorldSegment>>(Application.persistentDataPath + "/" + ContentManager.globalMapSaveName);
 
         foreach (var ws in worldSegments)
         {

@@ -14,7 +14,8 @@ public class SimpleGameFire : MonoBehaviour
         {
             if (value)
             {
-                DayTime.Instance.SimplGameFires.Add(transform);
+                if (!DayTime.Instance.SimplGameFires.Contains(transform))
+                    DayTime.Instance.SimplGameFires.Add(transform);
             }
             else
             {

@@ -222,7 +222,7 @@ public class Pool
 
     GameObject AddewObject(GameObject go)
     {
-        GameObject _go = Object.Instantiate(prefab);
+        GameObject _go = Object.Instantiate(go);
         _go.name = poolName;
 
         return _go;

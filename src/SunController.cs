@@ -31,7 +31,8 @@ public class SunController : MonoBehaviour
     [SerializeField] private float currenDayTime;
     [SerializeField] public TOD_Time timeController;
     [SerializeField] private TOD_CycleParameters _cycle;
-    private float _timeFactor;
+    // Game seconds per real second: a whole calendar day (24 h) passes in one day length.
+    private float _timeFactor => REAL_DAY_LENGTH_MINUTES * SECONDS_IN_MINUTES / DayLengthSeconds;
 
     public Transform sunAxis;
     public Transform moonSprite;
@@ -124,14 +125,10 @@ public class SunController : MonoBehaviour
 
     private void DayTimeProgress()
     {
-        // DayLengthMinutes uses integer division, so a day shorter than 60 seconds gives 0 and the
-        // clock stands still.
-        if (DayLengthMinutes > 0)
+        if (DayLengthSeconds > 0)
         {
-            // Example: _dayLength 100 gives 1 minute, so the factor is 1440 and each real second
-            // adds 1440 game seconds, which is 24 game minutes.
-            _timeFactor = REAL_DAY_LENGTH_MINUTES / DayLengthMinutes;
-
+            // Example: _dayLength 100 gives a factor of 864, so each real second adds 864 game
+            // seconds, which is 14.4 game minutes.
             AddSeconds(Time.deltaTime * _timeFactor);
         }
     }
@@ -145,16 +142,14 @@ public class SunController : MonoBehaviour
     //returns current date + realSeconds in game seconds
     public System.DateTime GetGameTimerTime(float realAddedSeconds)
     {
-        // Uses the factor from the last DayTimeProgress. It stays 0 until the first FixedUpdate
-        // with a positive day length.
         return _cycle.DateTime.AddSeconds(realAddedSeconds * _timeFactor);
     }
 
     //returns remain real TimeSpan from timer
     public System.TimeSpan GetRealRemainedTimerTime(System.DateTime timer)
     {
-        // Game seconds left divided by the factor. For example, 21600 game seconds at factor 1440
-        // is 15 real seconds. The result turns negative once the timer has passed.
+        // Game seconds left divided by the factor. For example, 21600 game seconds at factor 864
+        // is 25 real seconds. The result turns negative once the timer has passed.
         return System.TimeSpan.FromSeconds((timer - _cycle.DateTime).TotalSeconds / _timeFactor);
     }
 
@@ -194,6 +189,21 @@ public class SunController : MonoBehaviour
     private void Awake()
     {
         instance = this;
+    }
+
+    private void OnEnable()
+    {
+        SaveController.onSaveID += OnSaveDateTime;
+    }
+
+    private void OnDisable()
+    {
+        SaveController.onSaveID -= OnSaveDateTime;
+    }
+
+    private void Start()
+    {
+        SetDate(_cycle.DateTime);
     }
 
     public void FixedUpdate()

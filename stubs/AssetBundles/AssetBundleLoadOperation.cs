@@ -1,4 +1,4 @@
-// Stand-in for the AssetBundles library's AssetBundleLoadOperation and AssetBundleLoadLevelOperation: wait for a bundle, then load the scene of the level name.
+// Stand-in for the AssetBundles library's AssetBundleLoadOperation, AssetBundleLoadLevelOperation and AssetBundleLoadManifestOperation: wait for a bundle, then load the scene of the level name or hold the manifest.
 using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -46,5 +46,22 @@ namespace AssetBundles
         {
             return m_DownloadingError != null || (m_Request != null && m_Request.isDone);
         }
+    }
+
+    internal sealed class AssetBundleLoadManifestOperation : AssetBundleLoadOperation
+    {
+        readonly string m_AssetBundleName;
+        bool m_Done;
+
+        public AssetBundleLoadManifestOperation(string assetBundleName) { m_AssetBundleName = assetBundleName; }
+
+        public override bool Update()
+        {
+            if (AssetBundleManager.IsBundleLoaded(m_AssetBundleName)) AssetBundleManager.AssetBundleManifestObject = new AssetBundleManifest();
+            m_Done = AssetBundleManager.IsBundleLoaded(m_AssetBundleName) || AssetBundleManager.GetError(m_AssetBundleName) != null;
+            return !m_Done;
+        }
+
+        public override bool IsDone() { return m_Done; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the AssetBundles library's AssetBundleManager: downloads bundles from the source URL; a downloaded bundle's content is the host's scene of the level name.
+// Stand-in for the AssetBundles library's AssetBundleManager: downloads bundles from the source URL (the manifest too); a downloaded bundle's content is the host's scene of the level name.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -21,7 +21,14 @@ namespace AssetBundles
         public static event Action<string, UnityWebRequest> DownloadingAsset;
         public static bool atleastOne;
 
-        public static AssetBundleManifest AssetBundleManifestObject { get; set; }
+        AssetBundleManifest m_Manifest;
+
+        // Set once the manifest bundle is downloaded (Initialize); kept by the manager object, so an engine reset drops it.
+        public static AssetBundleManifest AssetBundleManifestObject
+        {
+            get { return s_Instance ? s_Instance.m_Manifest : null; }
+            set { Instance.m_Manifest = value; }
+        }
 
         // The manager object lives in DontDestroyOnLoad, made on first use.
         static AssetBundleManager Instance
@@ -58,6 +65,15 @@ namespace AssetBundles
             manager.m_Downloading[assetBundleName] = request;
             request.SendWebRequest();
             DownloadingAsset?.Invoke(assetBundleName, request);
+        }
+
+        // Downloads the manifest bundle (named after the platform folder); the operation ends when it is loaded or has failed.
+        public static AssetBundleLoadOperation Initialize(string manifestAssetBundleName)
+        {
+            LoadAssetBundle(manifestAssetBundleName);
+            var operation = new AssetBundleLoadManifestOperation(manifestAssetBundleName);
+            Instance.m_Operations.Add(operation);
+            return operation;
         }
 
         public static AssetBundleLoadOperation LoadLevelAsync(string assetBundleName, string levelName, bool isAdditive)

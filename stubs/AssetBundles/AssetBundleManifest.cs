@@ -1,4 +1,4 @@
-// Stand-in for Unity's AssetBundleManifest: the bundle list object that AssetBundleManager holds (nothing loads one here).
+// Stand-in for Unity's AssetBundleManifest: the bundle list object that AssetBundleManager holds once its manifest bundle is downloaded.
 namespace UnityEngine
 {
     public class AssetBundleManifest : Object { }
