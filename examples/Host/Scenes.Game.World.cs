@@ -2,6 +2,7 @@
 // of a declined island), and what the game scene's world part holds and hooks (day length, sky colours, music, volume, placing buttons).
 using System.Collections.Generic;
 using System.Linq;
+using GameItems;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -12,26 +13,29 @@ namespace Host
     {
         static GameObject[] s_Sources;
 
-        /// <summary>A harvestable source: the balance row comes from its name, the editor gave it a fixed id (UpdateID).</summary>
-        static GameObject Source(GameObject go, int id, Vector3 position)
+        /// <summary>A harvestable source: its balance row comes from its name; the editor's "Init" and "UpdateID" gave it its type and a fixed id.</summary>
+        static GameObject Source(GameObject go, DamageType type, int id, Vector3 position)
         {
             go.transform.position = position;
             go.AddComponent<BoxCollider>();
-            go.AddComponent<EnvironmentItemSource>().UniqueId = id;
+            var source = go.AddComponent<EnvironmentItemSource>();
+            source.objectType = type;
+            source.UniqueId = id;
             return go;
         }
 
         static void RegisterWorld()
         {
-            s_Sources = new[] { "Pine", "Stone", "Bush" }.Select(name => Engine.MakePrefab(name, go => Source(go, 0, Vector3.zero))).ToArray();
+            var types = new[] { DamageType.Tree, DamageType.Rock, DamageType.Bush };
+            s_Sources = new[] { "Pine", "Stone", "Bush" }.Select((name, i) => Engine.MakePrefab(name, go => Source(go, types[i], 0, Vector3.zero))).ToArray();
             Engine.MakePrefab("GlobalFog", null, "GlobalFog");
 
             // island_1000 is built into the game (_globalMap.xml: isBundle); the islands of bundles are the scenes of their names
             Engine.RegisterScene("island_1000", () =>
             {
-                Source(new GameObject("Pine (3)"), 1003, new Vector3(20f, 10f, 20f));
-                Source(new GameObject("Stone"), 2001, new Vector3(25f, 10f, 20f));
-                Source(new GameObject("Bush"), 3001, new Vector3(30f, 10f, 20f));
+                Source(new GameObject("Pine (3)"), DamageType.Tree, 1003, new Vector3(20f, 10f, 20f));
+                Source(new GameObject("Stone"), DamageType.Rock, 2001, new Vector3(25f, 10f, 20f));
+                Source(new GameObject("Bush"), DamageType.Bush, 3001, new Vector3(30f, 10f, 20f));
             });
         }
 

@@ -61,6 +61,14 @@ namespace UnityEngine
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object { return Engine.FindObjects(typeof(T), includeInactive).Cast<T>().ToArray(); }
-        public static Object[] FindObjectsOfType(Type type) { return Engine.FindObjects(type, false).ToArray(); }
+        // As in Unity, the array's element type is the type asked for, so callers may cast it to that type's array.
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            Object[] found = Engine.FindObjects(type, false).ToArray();
+            if (!typeof(Object).IsAssignableFrom(type)) return found;
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            found.CopyTo(typed, 0);
+            return typed;
+        }
     }
 }
