@@ -9,7 +9,7 @@ public class ShakeOnTrigger : MonoBehaviour
 		// Create a shake instance
 		_shakeInstance = EZCameraShake.CameraShaker.Instance.StartShake(2, 15.0f, 2);
 		_shakeInstance.StartFadeOut(0); // Start not shaking, so fade out
-		_shakeInstance.DeleteOnInactive = true;
+		_shakeInstance.DeleteOnInactive = false;
 	}
 
 	private void OnTriggerEnter(Collider c)

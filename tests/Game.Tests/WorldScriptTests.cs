@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -140,6 +141,85 @@ namespace Game.Tests
             resizer.resize = true;
             Engine.Frames(2);
             Assert.Equal((132, 100), (resizer.textures[0].width, resizer.textures[0].height));
+        }
+
+        [Fact]
+        public void CameraShakesWhileThePlayerIsInTheZone()
+        {
+            Start();
+            Transform camera = new GameObject("Camera").AddComponent<EZCameraShake.CameraShaker>().transform;
+            var player = Box("Player", new Vector3(20, 0, 0), tag: "Player");
+            Box("Zone", Vector3.zero, trigger: true).AddComponent<ShakeOnTrigger>();
+            Engine.Frames(3);
+            player.transform.position = Vector3.zero;
+            Engine.Wait(1.5f);
+            Assert.NotEqual(Vector3.zero, camera.localPosition);
+            player.transform.position = new Vector3(20, 0, 0);
+            Engine.Wait(3.5f);
+            Assert.Equal(Vector3.zero, camera.localPosition);
+        }
+
+        [Fact]
+        public void PoolReusesObjectsByNameAndSpawnsCopiesOfThePrefabAskedFor()
+        {
+            Start();
+            GameObject prefab = Engine.MakePrefab("Crate", go => go.AddComponent<BoxCollider>());
+            SmartPool pool = SmartPool.Instance;
+            GameObject a = pool.Spawn(prefab, new Vector3(1, 0, 0), Quaternion.identity);
+            Assert.True(a.name == "Crate" && a.transform.position.x == 1 && pool.IsSpawned(a));
+            pool.Despawn(a);
+            Assert.False(a.activeSelf || pool.IsSpawned(a));
+            Assert.Same(a, pool.Spawn(prefab));
+            GameObject b = pool.Spawn(prefab);
+            Assert.NotSame(a, b);
+            pool.DespawnAll();
+            Assert.False(a.activeSelf || b.activeSelf);
+
+            // a pool begun by despawning a scene object of that name
+            var crate = new GameObject("Barrel", typeof(Light));
+            GameObject barrel = Engine.MakePrefab("Barrel", go => go.AddComponent<BoxCollider>());
+            pool.Despawn(crate);
+            Assert.Same(crate, pool.Spawn(barrel));
+            Assert.NotNull(pool.Spawn(barrel).GetComponent<BoxCollider>());
+        }
+
+        [Fact]
+        public void LakeSetsTheWaterLevelWhileTheCameraIsInside()
+        {
+            Start();
+            GameWater.WaterLevel = 0f;
+            Scenes.Set(Box("Lake", Vector3.zero, trigger: true).AddComponent<Island_1000_Lake>(), "_waterPosition", new Vector3(0, 5, 0));
+            var camera = Box("Camera", new Vector3(20, 0, 0), tag: "MainCamera");
+            Engine.Frames(2);
+            camera.transform.position = Vector3.zero;
+            Engine.Frames(2);
+            Assert.Equal(5f, GameWater.WaterLevel);
+            camera.transform.position = new Vector3(20, 0, 0);
+            Engine.Frames(2);
+            Assert.Equal(0f, GameWater.WaterLevel);
+        }
+
+        [Fact]
+        public void TrapHurtsWhatEntersIt()
+        {
+            Start();
+            Box("Trap", Vector3.zero, trigger: true).AddComponent<Trap>();
+            var boar = Box("Boar", new Vector3(20, 0, 0)).AddComponent<EnvironmentObject>();
+            Engine.Frames(2);
+            boar.transform.position = Vector3.zero;
+            Engine.Frames(2);
+            Assert.Equal(95f, boar.Health.CurrentValue);
+        }
+
+        [Fact]
+        public void SpawnPointTableIsWrittenOnceAndReadBack()
+        {
+            Start();
+            var table = new GameObject("Spawns").AddComponent<SpawnForID>();
+            Engine.Frame();
+            Assert.True(File.Exists(SpawnForID.fullPath));
+            table.LoadSpawnTable();
+            Assert.Equal(Vector3.zero, table.SpawnRecords.Single().spawnPoint);
         }
     }
 }
