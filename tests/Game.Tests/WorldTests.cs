@@ -196,7 +196,7 @@ namespace Game.Tests
                 if (scene.name != "GameScene") return;
                 Find<LocationManager_v2>("Managers").enabled = false;
                 PlayerStats.instance.gameObject.AddComponent<Rigidbody>();
-                var world = new GameObject("LocationManager");
+                GameObject world = Scenes.Child(Find("Managers"), "LocationManager");
                 world.SetActive(false);
                 world.AddComponent<LocationManager>().segmentScale = 100f;
                 world.SetActive(true);
