@@ -411,7 +411,8 @@ namespace Game.Tests
                 Engine.Wait(2f);
                 Assert.Equal(clip, music.clip.name);
             }
-            Find<Slider>("GameUI/Settings/_dialog/Volume").value = 0.3f;
+            StartTests.Tap("GameUI/GameCanvas/Settings");
+            Assert.Equal("", new Commands().Run("set GameUI/Settings/_dialog/Volume 0.3"));
             Assert.Equal((0.3f, 0.3f), (MySingleton.Instance.masterVolume, AudioListener.volume));
             GameEvents.EventManager.Instance.OnEat(1);
             Assert.Equal("eatSound", ((AudioClip)typeof(AudioSource).GetField("m_LastOneShot", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(music)).name);
