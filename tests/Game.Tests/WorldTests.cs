@@ -18,7 +18,13 @@ namespace Game.Tests
     {
         const string Title = "ContentManager/Indicator/Canvas/Title", Dialog = "GameUI/ErrorDialog/";
 
-        static FileServer ContentServer() { return new FileServer(8080, Servers.Program.Files); }
+        /// <summary>The content server on its port (waiting while another program on this machine holds the port).</summary>
+        static FileServer ContentServer()
+        {
+            for (var clock = System.Diagnostics.Stopwatch.StartNew(); ; System.Threading.Thread.Sleep(200))
+                try { return new FileServer(8080, Servers.Program.Files); }
+                catch (System.Net.HttpListenerException) when (clock.Elapsed.TotalSeconds < 60) { }
+        }
 
         static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
 
