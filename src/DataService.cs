@@ -154,9 +154,12 @@ public class DataService
 				id = items[i].id
 			};
 			dbItems[i] = record;
-			GameEvents.EventManager.Instance.OnItemAdded(record.id, record.count);
 		}
 		AddItems<T>(dbItems, source);
+		foreach (var record in dbItems)
+		{
+			GameEvents.EventManager.Instance.OnItemAdded(record.id, record.count);
+		}
 	}
 
 	public bool AddItem(InventoryDB_Record record)
@@ -197,7 +200,6 @@ public class DataService
 		var intems = new List<Item>();
 		intems.Add(item);
 		AddItems<InventoryDB_Record>(intems.ToArray(), source);
-		GameEvents.EventManager.Instance.OnItemAdded(id, count);
 
 		return true;
 	}
@@ -371,6 +373,8 @@ public class DataService
 
 	private void ReWriteChestTables(SQLiteConnection connection)
 	{
+		GetTableLocal<ChestInfo_Record>();
+		GetTableLocal<ChestDB_Record>();
 		connection.DropTable<ChestInfo_Record>();
 		connection.CreateTable<ChestInfo_Record>();
 		

@@ -104,10 +104,7 @@ public class FSManager : Singleton<FSManager>
         {
             if (slot.isEmpty) continue;
             var dbRecord = InventoryDB.inventoryDB.GetRecord(slot.items[0].id);
-            if (dbRecord.count - dbRecord.LockCount < 1)
-            {
-                slot.SetInteractive(true);
-            }
+            slot.SetInteractive(dbRecord.count - dbRecord.LockCount >= 1);
         }
     }
     /// <summary>

@@ -24,7 +24,8 @@ public class InteractionController : MonoBehaviour
     public static void OnClick(Vector3 pos) {
         bool haveInteractable = false;
         foreach (RaycastHit hit in Physics.RaycastAll(SettingsController.Instance.GetNPCamera().ScreenPointToRay(pos), PickupTrigger.instance.InteractRange)) {
-            var interactables = hit.collider.GetComponents<IInteractable>() ?? hit.collider.GetComponentsInParent<IInteractable>();
+            var interactables = hit.collider.GetComponents<IInteractable>();
+            if (interactables.Length == 0) interactables = hit.collider.GetComponentsInParent<IInteractable>();
             if (interactables == null) {
                 return;
             }
@@ -48,6 +49,7 @@ public class InteractionController : MonoBehaviour
             RootMotion.Singleton<EffectController>.instance
                 .CreateEffect(Effect2DType.PickupProgress, args);
             haveInteractable = true;
+            break;
         }
 
         if (!haveInteractable)
@@ -68,7 +70,8 @@ public class InteractionController : MonoBehaviour
     {
         var item = SmartPool.Instance.Spawn(prefab, position, rot);
         var dbItem = item.GetComponentInParent<DB_Core>();
-       
+        // A pooled copy may hold a count merged in earlier: it starts again with the prefab's items.
+        dbItem.items = prefab.GetComponent<DB_Core>().items.Select(i => i.CreateCopy()).ToArray();
         var fItem = itemsToAdd.FirstOrDefault(x => x.items != null && x.items[0].id == dbItem.items[0].id);
 
         if(fItem == null)

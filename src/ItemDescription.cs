@@ -418,6 +418,8 @@ public class ItemDescription : MonoBehaviour
                     case "Hunger":
                     PlayerStats.instance.Eat.CurrentValue = PlayerStats.instance.Eat.MaxValue;
                     break;
+                    default:
+                    return;
                 }
 
                 // The analytics event records the refreshed stat key and the player's current

@@ -137,7 +137,7 @@ namespace GameItems
 
         private bool CheckChestIdExist(int chestId)
         {
-            foreach (ChestDB_Record chest in InventoryDB.inventoryDB.GetTableDataChest(chestInfoTableName))
+            foreach (ChestInfo_Record chest in InventoryDB.inventoryDB.GetTable<ChestInfo_Record>())
             {
                 if (chestId == chest.id)
                 {

@@ -40,6 +40,22 @@ namespace GameItems
             get { return isPickupAble; }
         }
 
+        /// <summary>
+        /// The use button is held this long (seconds) to pick the object up or open it.
+        /// </summary>
+        public override float interactTime
+        {
+            get { return 1f; }
+        }
+
+        /// <summary>
+        /// The icon shown over the object while the player is in reach.
+        /// </summary>
+        public override string path
+        {
+            get { return IconPath.PickupIcon.ToString(); }
+        }
+
         public static Sprite GetItemSprite(int id)
         {
             return GetItemSprite(IdToName(id));

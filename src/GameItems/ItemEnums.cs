@@ -107,6 +107,7 @@ namespace GameItems
     /// </summary>
     public enum IconPath
     {
-        SleepIcon
+        SleepIcon,
+        PickupIcon
     }
 }

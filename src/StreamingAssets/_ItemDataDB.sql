@@ -49,5 +49,6 @@ INSERT INTO ItemDataDB VALUES (46, 'Tree', 0, 'None', 0, 0, 1, 2, 0, 0, 0, 0, 0,
 INSERT INTO ItemDataDB VALUES (47, 'Water', 0, 'None', 0, 0, 1, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (48, 'WorkTable', 5, 'Constructions', 0, 0, 20, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (49, 'HideArmor', 2, 'Armour', 2, 0, 10, 15, 200, 0, 0, 15, 20, -0.5, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (50, 'Chest', 5, 'Constructions', 0, 0, 10, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (125, 'TamingRod', 3, 'Weapon', 3, 0, 10, 10, 100, 3, 1, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (155, 'Relagzin', 4, 'Consumable', 0, 0, 1, 3, 0, 0, 0, 0, 0, 0, 5, 0, 10, 30);
