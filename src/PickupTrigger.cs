@@ -81,6 +81,11 @@ public class PickupTrigger : MonoBehaviour
         UserControl.onUse += this.Use;
     }
 
+    private void OnTriggerEnter(Collider other)
+    {
+        if (pickupTriggerEnter != null) pickupTriggerEnter(other);
+    }
+
     private void OnDisable()
     {
         UserControl.onUse -= this.Use;

@@ -13,16 +13,16 @@ namespace Host
     public static partial class Scenes
     {
         // The chest item is placed like the other constructions and holds its own stacks.
-        const int ChestId = 50;
+        const int InventoryChestId = 50;
 
-        /// <summary>The icon shown over a pickup in reach, the chest, and a stick that falls where it is put (SimpleInstantiateScript).</summary>
+        /// <summary>The icon shown over a pickup in reach, the chest, and a stick for SimpleInstantiateScript to drop where it stands.</summary>
         static void InventoryPrefabs()
         {
             Engine.MakePrefab("PickupIcon", go => go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null), IconPath.PickupIcon.ToString());
             Engine.MakePrefab("Chest", go =>
             {
                 go.AddComponent<BoxCollider>();
-                go.AddComponent<PlaceItem>().items = new[] { new Item { id = ChestId, count = 1 } };
+                go.AddComponent<PlaceItem>().items = new[] { new Item { id = InventoryChestId, count = 1 } };
                 go.AddComponent<DB_Chest>().capacity = 20;
             }, "Items/Chest");
             Engine.MakePrefab(AllItems.Stick.ToString(), go =>
@@ -44,7 +44,7 @@ namespace Host
             var bagView = bag.AddComponent<BagView>();
             Parts(bagView, "mark");
             bagView.transform.Find("mark").gameObject.SetActive(false);
-            Hook(bag, "Inventory", () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(face.InventroyTab),
+            HookInventoryButton(bag, "Inventory", () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(face.InventroyTab),
                 () => face.OnSetActiveInterfacePanel(face.InventroyTab));
             MakeButton(face.PlayerCanvas, "Close", "Close", () => face.SetActivePanel(face.gameCanvas));
 
@@ -63,41 +63,41 @@ namespace Host
             Set(inventory, "_categoryTogglesGroup", group);
             Set(inventory, "_categoryToggles", toggles);
             foreach (GameObject prefab in new[] { inventory.prefabSlotInventory, inventory.prefabChestInventory })
-                SlotColors(prefab.GetComponent<BaseSlot>());
+                InventorySlotColors(prefab.GetComponent<BaseSlot>());
 
             // Quick-use cells on the game screen and their twins in the inventory; an empty cell takes no taps.
             foreach (string root in new[] { "GameUI/GameCanvas/FastSlot", "GameUI/PlayerCanvas/InventoryTab/FastSlot" })
                 for (int i = 0; i < 4; i++)
                 {
                     var fast = At<FastUsageSlot>(root + i);
-                    SlotColors(fast);
+                    InventorySlotColors(fast);
                     Button button = fast.gameObject.AddComponent<Button>();
                     button.onClick.AddListener(fast.SetActive);
                     button.interactable = false;
                 }
-            Transform openFast = face.transform.Find("_openFastUsage");
-            openFast.SetParent(face.gameCanvas.transform, false);
-            openFast.GetComponent<Button>().onClick.AddListener(() => face.Btn_FastUsage(true));
+            // FSManager listens while the game screen is hidden (it sits on GameUI); its bar button is on the game screen.
+            face.transform.Find("_openFastUsage").SetParent(face.gameCanvas.transform, false);
 
             // The item panel and the context menu.
             var description = At<ItemDescription>("GameUI/PlayerCanvas/ItemDescription");
-            Hook(description, "_eatButton", description.Eat);
-            Hook(description, "_feedButton", description.Feeding);
-            Hook(description, "_placeButton", description.Place);
-            Hook(description, "_equipButton", description.Equip);
-            Hook(description, "_fastUsageButton", description.SetFastUsageSlot);
-            Hook(description, "_deleteButton", description.DeleteStack);
-            Hook(description, "_refreshButton", description.Refresh);
+            HookInventoryButton(description, "_eatButton", description.Eat);
+            HookInventoryButton(description, "_feedButton", description.Feeding);
+            HookInventoryButton(description, "_placeButton", description.Place);
+            HookInventoryButton(description, "_equipButton", description.Equip);
+            HookInventoryButton(description, "_fastUsageButton", description.SetFastUsageSlot);
+            HookInventoryButton(description, "_deleteButton", description.DeleteStack);
+            HookInventoryButton(description, "_refreshButton", description.Refresh);
             Set(description, "_statsImages", new[] { Resources.Load<Sprite>("Health"), Resources.Load<Sprite>("Calm"), Resources.Load<Sprite>("Thirst"), Resources.Load<Sprite>("Hunger") });
             foreach (var stat in new[] { Tuple.Create("hpImage", "Health"), Tuple.Create("temperatureImage", "Calm"), Tuple.Create("waterImage", "Thirst"), Tuple.Create("eatImage", "Hunger") })
                 equip.transform.Find(stat.Item1).gameObject.AddComponent<Button>().onClick.AddListener(() => description.SetValuesDescription(stat.Item2));
             var menu = At<ContextMenu>("GameUI/PlayerCanvas/ContextMenu");
             menu.GetComponent<Canvas>().enabled = false;
-            Hook(menu, "_eatButton", menu.Eat);
-            Hook(menu, "_feedButton", menu.Feeding);
-            Hook(menu, "_placeButton", menu.Place);
-            Hook(menu, "_equipButton", menu.Equip);
-            Hook(menu, "_fastUsageButton", menu.SetFastUsageSlot);
+            menu.transform.Find("_throwButton").gameObject.SetActive(false);
+            HookInventoryButton(menu, "_eatButton", menu.Eat);
+            HookInventoryButton(menu, "_feedButton", menu.Feeding);
+            HookInventoryButton(menu, "_placeButton", menu.Place);
+            HookInventoryButton(menu, "_equipButton", menu.Equip);
+            HookInventoryButton(menu, "_fastUsageButton", menu.SetFastUsageSlot);
 
             // The chest window: the open chest's stacks and the inventory's, a tap on a cell moves its stack.
             var chest = Child(face.gameObject, "Chest").AddComponent<ChestPanel>();
@@ -125,12 +125,12 @@ namespace Host
         }
 
         /// <summary>A button on the object (or on the owner's child of that name) that calls the handlers in order.</summary>
-        static void Hook(Component owner, string child, params UnityAction[] calls)
+        static void HookInventoryButton(Component owner, string child, params UnityAction[] calls)
         {
-            Hook(owner.transform.Find(child).gameObject, child.Trim('_').Replace("Button", ""), calls);
+            HookInventoryButton(owner.transform.Find(child).gameObject, child.Trim('_').Replace("Button", ""), calls);
         }
 
-        static void Hook(GameObject go, string label, params UnityAction[] calls)
+        static void HookInventoryButton(GameObject go, string label, params UnityAction[] calls)
         {
             Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
             foreach (UnityAction call in calls) button.onClick.AddListener(call);
@@ -138,7 +138,7 @@ namespace Host
             if (text != null) text.GetComponent<Text>().text = label;
         }
 
-        static void SlotColors(BaseSlot slot)
+        static void InventorySlotColors(BaseSlot slot)
         {
             slot.activeColor = Color.yellow;
             slot.inactiveColor = slot._imageUnlockColor = Color.white;

@@ -57,10 +57,12 @@ namespace Game.Tests
         {
             Game();
             var raised = new List<string>();
-            GameEvents.EventManager.Instance.onItemAdded += (id, count) => raised.Add(id + ":" + count + " " + Stacks);
-            Assert.True(Db.AddItem(Banana, 45));
+            System.Action<int, int> added = (id, count) => raised.Add(id + ":" + count + " " + Stacks);
+            GameEvents.EventManager.Instance.onItemAdded += added;
+            bool zero = Db.AddItem(Banana, 45) && !Db.AddItem(Banana, 0);
             Db.RemoveItem(Banana, 10);
-            Assert.False(Db.AddItem(Banana, 0));
+            GameEvents.EventManager.Instance.onItemAdded -= added;
+            Assert.True(zero);
             Assert.Equal(new[] { "5:45 5x20 5x20 5x5", "5:-10 5x20 5x15" }, raised);
             Assert.Equal(35, Db.GetRecord(Banana).count);
 
