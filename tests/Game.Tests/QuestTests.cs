@@ -91,7 +91,9 @@ namespace Game.Tests
             // the config's own condition keeps no progress
             Assert.False(Container.Resolve<QuestDataController>().Configuration[0].Conditions[0].AdditionalData.ContainsKey("progress"));
 
-            InventoryDB.inventoryDB.AddItem(46, 3, ItemSource.Null);
+            InventoryDB.inventoryDB.AddItem(46, 2, ItemSource.Null);
+            Assert.Equal("2/3", Progress(1, 1));
+            InventoryDB.inventoryDB.AddItem(46, 2, ItemSource.Null);
             Assert.Equal("3/3", Progress(1, 1));
             Assert.Equal(QuestState.Complete, quest.State);
             Assert.Equal("Quest complete", Tip);
