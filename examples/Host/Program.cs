@@ -13,7 +13,7 @@ namespace Host
             Engine.Start(scene);
             Engine.Frame();
             var commands = new Commands();
-            Console.WriteLine("Started in scene " + scene + ". Commands: tap, key, axis, frames, wait, text, ls, log, quit.");
+            Console.WriteLine("Started in scene " + scene + ". Commands: tap, set, key, axis, frames, wait, text, ls, log, quit.");
             string line;
             while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
             {

@@ -254,7 +254,7 @@ namespace Game.Tests
                 StartTests.Tap("RatingTest/Load");
                 FramesUntil(() => Find<Text>("RatingTest/Ratings").text != "");
                 Assert.Equal("user:,scoreType:VIP,score:2\n", Find<Text>("RatingTest/Ratings").text);
-                Find<Dropdown>("RatingTest/Type").value = 2;
+                Assert.Equal("", new Commands().Run("set RatingTest/Type 2"));
                 StartTests.Tap("RatingTest/Load");
                 FramesUntil(() => Find<Text>("RatingTest/Ratings").text.Contains("HUNTERS"));
                 Assert.Equal("user:,scoreType:HUNTERS,score:1\n", Find<Text>("RatingTest/Ratings").text);
