@@ -1,5 +1,5 @@
 // The player's part of the game scene: what the editor sets on the player (animator states, body models, swim rig, lens,
-// camera collision) and on the HUD (attack, run and crouch, use, equipment slots, pet, teleport, map, panels and tabs),
+// camera collision) and on the HUD (attack, run and crouch, equipment slots, pet, teleport, map, tabs, quick-use bar),
 // the water the bucket and the rod reach, and the prefabs the player's items need.
 using System.Collections.Generic;
 using Animations.BlendShapes;
@@ -137,8 +137,7 @@ namespace Host
             GameObject ui = Commands.Find("GameUI");
             var face = ui.GetComponent<InterfaceController>();
             GameObject gameCanvas = face.gameCanvas;
-            Button("GameUI/GameCanvas/hit", At<Interface_AttackButton>("GameUI/GameCanvas").AttackButtonClick);
-            Button("GameUI/GameCanvas/use", control.Use);
+            PlayerButton(Commands.Find("GameUI/GameCanvas/hit"), At<Interface_AttackButton>("GameUI/GameCanvas").AttackButtonClick);
             face.runToggle.onValueChanged.AddListener(control.SetRun);
             face.crouchToggle.onValueChanged.AddListener(control.SetCrouch);
 
@@ -162,32 +161,29 @@ namespace Host
             Button dismiss = Commands.Find("GameUI/dismissPetButton").GetComponent<Button>();
             dismiss.onClick.AddListener(EventManager.Instance.RaiseOnDismissPet);
             dismiss.gameObject.SetActive(false);
-            Button("GameUI/petHealthImage", face.ShowHideDismissPetButton);
+            PlayerButton(Commands.Find("GameUI/petHealthImage"), face.ShowHideDismissPetButton);
 
             var teleport = At<TeleportManager>("GameUI/GameCanvas/Teleport");
-            Button("GameUI/GameCanvas/Teleport", teleport.SetTeleportation);
+            PlayerButton(teleport.gameObject, teleport.SetTeleportation);
             Commands.Find("GameUI/GameCanvas/Teleport/_teleportationTimer").SetActive(false);
 
             GameObject map = Child(ui, "Map");
             map.SetActive(false);
             var openMap = map.AddComponent<OpenMapScr>();
-            Button(Child(gameCanvas, "MapButton"), () => { map.SetActive(true); openMap.OpenMap(); });
-            Button(Child(map, "Close"), () => { map.SetActive(false); openMap.CloseMap(); });
+            MakeButton(gameCanvas, "MapButton", "Map", () => { map.SetActive(true); openMap.OpenMap(); });
+            MakeButton(map, "Close", "Close", () => { map.SetActive(false); openMap.CloseMap(); });
 
-            Button(Child(gameCanvas, "InventoryButton"), () => face.SetActivePanel(face.PlayerCanvas));
-            Button(Child(face.PlayerCanvas, "CloseButton"), () => face.SetActivePanel(gameCanvas));
+            // the player panel's tabs (the bag opens the panel, GameInventory) and the quick-use bar's button
             GameObject tabs = Child(face.PlayerCanvas, "Tabs");
             foreach (GameObject tab in face.PlayerTabs)
             {
                 GameObject t = tab;
-                Button(Child(tabs, tab.name), () => face.SetActiveTab(t));
+                MakeButton(tabs, tab.name, tab.name, () => face.SetActiveTab(t));
             }
-            Button("GameUI/GameCanvas/_openFastUsage", () => face.Btn_FastUsage(true));
+            PlayerButton(Commands.Find("GameUI/GameCanvas/_openFastUsage"), () => face.Btn_FastUsage(true));
         }
 
-        static void Button(string path, UnityEngine.Events.UnityAction action) { Button(Commands.Find(path), action); }
-
-        static void Button(GameObject go, UnityEngine.Events.UnityAction action)
+        static void PlayerButton(GameObject go, UnityEngine.Events.UnityAction action)
         {
             (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(action);
         }

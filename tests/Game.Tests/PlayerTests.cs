@@ -135,7 +135,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void InventoryButtonOpensThePlayerPanelAndItsTabsShowOneAtATime()
+        public void BagOpensThePlayerPanelWhoseTabsShowOneAtATime()
         {
             NewGame();
             int tabs = 0, fast = 0;
@@ -143,17 +143,17 @@ namespace Game.Tests
             Action<bool> opened = open => fast += open ? 1 : 0;
             EventManager.Instance.onActiveTab += tab;
             EventManager.Instance.onFastUsageOpened += opened;
-            Tap(Hud + "InventoryButton");
+            Tap("GameUI/bagTransform");
             Assert.True(Find("GameUI/PlayerCanvas").activeSelf);
             Assert.False(Find("GameUI/GameCanvas").activeSelf);
             Tap("GameUI/PlayerCanvas/Tabs/CraftTab");
             Assert.Equal(new[] { false, true, false, false }, InterfaceController.Instance.PlayerTabs.Select(t => t.activeSelf));
-            Tap("GameUI/PlayerCanvas/CloseButton");
+            Tap("GameUI/PlayerCanvas/Close");
             Assert.True(Find("GameUI/GameCanvas").activeSelf);
             Tap(Hud + "_openFastUsage");
             EventManager.Instance.onActiveTab -= tab;
             EventManager.Instance.onFastUsageOpened -= opened;
-            Assert.Equal(1, tabs);
+            Assert.Equal(2, tabs);
             Assert.Equal(1, fast);
             NoExceptions();
         }
@@ -192,7 +192,7 @@ namespace Game.Tests
             Player.GetDamage(110f, DamageType.Animal, wolf);
             Player.GetDamage(10f, DamageType.Animal, wolf);
             Assert.True(Find("GameUI/gameOverPanel").activeSelf);
-            Assert.Single(Analytics.Events, e => e.StartsWith("CustomEvent Death {reason=Wolf"));
+            Assert.Single(StandIn.Analytics.Events, e => e.StartsWith("CustomEvent Death {reason=Wolf"));
             // what AdvertiseService's PLAYER_RESPAWN reward does after the video (the ad itself is P16's)
             Player.SetDefaultStats();
             Player.SetDefaultPosition();
@@ -431,7 +431,7 @@ namespace Game.Tests
             Assert.Equal(tattoo, Find<Image>(tab + "WomanDoll/Tattoo").color);
             Assert.Equal(tattoo, Find<Renderer>("Player/WomanBody/Mesh").material.GetColor("_EmissiveColor"));
 
-            Tap(Hud + "InventoryButton");
+            Tap("GameUI/bagTransform");
             Tap(tab + "EquipWeapon");
             Tap(tab + "EquipArmour");
             Assert.Empty(Find<EquipSlot>(tab + "EquipWeapon").items);
@@ -546,7 +546,7 @@ namespace Game.Tests
             Engine.Frames(2);
             Assert.Equal(40f, Player.Health.CurrentValue);
             SunController.Instance.CurrentDayTime = 100;
-            DateTime date = SunController.Instance.Cycle.DateTime;
+            DateTime date = SunController.Instance.Cycle.DateTime, skipped = SunController.Instance.GetGameTimerTime(800f);
             Engine.Frames(2);
             Tap(Hud + "use");
             Engine.Wait(1.2f);
@@ -555,7 +555,7 @@ namespace Game.Tests
             Assert.Equal(100f, Player.Health.CurrentValue);
             Assert.Equal(750f, Player.Madness.CurrentValue);
             Assert.Equal("1", slept);
-            Assert.True((SunController.Instance.Cycle.DateTime - date).TotalSeconds > 800 * 1440);
+            Assert.True(SunController.Instance.Cycle.DateTime > skipped);
             Engine.Wait(1.5f);
             Assert.False(Find<Image>("GameUI/screenFade").enabled);
             NoExceptions();
