@@ -12,6 +12,9 @@ public static class MoreGames
     public static void ShowRateUs(bool rememberShown)
     {
         Debug.Log("[RateUs] Do you like the game? Please rate us!");
+        // the player may leave for the store to rate: no ad when the game comes back
+        if (Advertise.AdvertiseService.Instance != null)
+            Advertise.AdvertiseService.Instance.SetIgnoreADAfterRateUs(true);
         if (rememberShown)
             PlayerPrefs.SetInt(SHOW_RATE_US_KEY, 1);
     }

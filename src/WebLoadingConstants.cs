@@ -15,6 +15,6 @@ public static class WebLoadingConstants
 
     public static string GetLoadFileURL(string serverIP, string path)
     {
-        return String.Format(serverIP + FILE_KEY + path);
+        return serverIP + FILE_KEY + path;
     }
 }

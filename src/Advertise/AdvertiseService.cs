@@ -227,7 +227,6 @@ namespace Advertise
             {
                 Debug.Log("SKIP_CRAFT");
                 GameItems.CraftManager.instance.Skip();
-                DevToDev.Analytics.CustomEvent("Instant craft for ads");
                 RaiseOnRewardRecieved(RewardType.SKIP_CRAFT);
             }
         }

@@ -50,6 +50,13 @@ namespace StandIn
             s_SceneBuilders[name] = build;
         }
 
+        /// <summary>Adds to a registered scene: build runs after what the scene's registration builds.</summary>
+        public static void AddToScene(string name, Action build)
+        {
+            Action first = s_SceneBuilders[name];
+            s_SceneBuilders[name] = () => { first(); build(); };
+        }
+
         /// <summary>Builds a prefab (an asset outside every scene, never awake) and registers it under a Resources path when one is given.</summary>
         public static GameObject MakePrefab(string name, Action<GameObject> build, string resourcesPath = null)
         {

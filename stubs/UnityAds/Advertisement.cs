@@ -1,4 +1,4 @@
-// Stand-in for Unity Ads' Advertisement, ShowOptions and ShowResult: every ad is ready and "plays" at once, finishing; each Show is recorded in StandIn.Ads.Shown and logged.
+// Stand-in for Unity Ads' Advertisement, ShowOptions and ShowResult: every ad is ready (unless a test sets StandIn.Ads.Ready false) and "plays" at once, finishing; each Show is recorded in StandIn.Ads.Shown and logged.
 using System;
 using System.Collections.Generic;
 
@@ -23,7 +23,7 @@ namespace UnityEngine.Advertisements
             isInitialized = true;
         }
 
-        public static bool IsReady(string placementId) { return true; }
+        public static bool IsReady(string placementId) { return StandIn.Ads.Ready; }
 
         public static void Show(string placementId) { Show(placementId, null); }
 
@@ -42,5 +42,8 @@ namespace StandIn
     public static class Ads
     {
         public static readonly List<string> Shown = new List<string>();
+
+        /// <summary>Whether an ad is ready to show; only a test sets it false.</summary>
+        public static bool Ready = true;
     }
 }

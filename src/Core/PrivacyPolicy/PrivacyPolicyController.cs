@@ -49,8 +49,8 @@ namespace Core.PrivacyPolicy
 			{
 				// Without downloaded settings, the director falls back to the built-in config
 				// resources at these paths.
-				_director.Initialize(string.Empty, "Configs\\PrivacyPolicy\\PrivacyPolicyConfig",
-					"Configs\\PrivacyPolicy\\AgreementConfig");
+				_director.Initialize(string.Empty, "Configs/PrivacyPolicy/PrivacyPolicyConfig",
+					"Configs/PrivacyPolicy/AgreementConfig");
 			}
 
 			_director.Subscribe(AgreementHandler);

@@ -6,7 +6,7 @@ namespace GALMEZA.CrossPromo
 {
     public class BannerController : MonoBehaviour
     {
-        private const string LOCAL_CONFIG_PATH = "Configs\\CrossPromo\\TestBannerConfig";
+        private const string LOCAL_CONFIG_PATH = "Configs/CrossPromo/TestBannerConfig";
         public const bool TEST_MODE = false;
 
         private PromoDirector _promoDirector;

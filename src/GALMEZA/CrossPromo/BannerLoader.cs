@@ -139,7 +139,7 @@ namespace GALMEZA.CrossPromo
 
         private void AddToResultStorage(BannerInfo bannerData, bool isLoaded)
         {
-            _loadResults.Add(bannerData.Banner_ID, isLoaded);
+            _loadResults[bannerData.Banner_ID] = isLoaded;
         }
     }
 }

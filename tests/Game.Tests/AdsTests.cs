@@ -1,0 +1,318 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+using Advertise;
+using GALMEZA.CrossPromo;
+using Servers;
+using StandIn;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>The ads, privacy-policy and cross-promotion jobs, from the first scene and the game scene as the host builds them.</summary>
+    public class AdsTests : GameTest
+    {
+        const string Policy = "PrivacyPolicy/Panel/", Banner = "CrossPromo/Banner/Root", InGame = "InGameBanner/Root";
+        const string AgreedKey = "PrivacyPolicyAgreedVersion";
+
+        public AdsTests() { Ads.Shown.Clear(); }
+
+        /// <summary>A file server on its port (waiting while another program on this machine holds the port).</summary>
+        static FileServer Serve(int port, string root = null)
+        {
+            for (var clock = Stopwatch.StartNew(); ; Thread.Sleep(200))
+                try { return new FileServer(port, root ?? Servers.Program.Files); }
+                catch (HttpListenerException) when (clock.Elapsed.TotalSeconds < 60) { }
+        }
+
+        /// <summary>A server that has none of the files, so that no other program answers on its port.</summary>
+        FileServer ServeNothing(int port) { return Serve(port, Directory.CreateDirectory(Path.Combine(DataPath, "empty")).FullName); }
+
+        string ServerFile(string path, string text)
+        {
+            string file = Path.Combine(DataPath, "server", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, text);
+            return Path.Combine(DataPath, "server");
+        }
+
+        static string Cached(string id) { return Path.Combine(Application.persistentDataPath, "Banners", id + ".png"); }
+
+        static bool Active(string path) { return Find(path).activeInHierarchy; }
+
+        /// <summary>The player agreed to the policy on an earlier launch.</summary>
+        static void Agreed() { PlayerPrefs.SetInt(AgreedKey, 1); }
+
+        [Fact]
+        public void FirstLaunchAsksForThePrivacyPolicyAndNoAdShowsBeforeTheAgreement()
+        {
+            using var server = ServeNothing(8080);
+            Start();
+            Assert.True(Advertisement.isInitialized);
+            Assert.Equal("YOUR_UNITY_ADS_GAME_ID", Advertisement.gameId);
+            // the settings are not read yet: the policy and its text come from Resources
+            Assert.True(Active(Policy));
+            Assert.StartsWith("Please read the privacy policy.", Find<Text>(Policy + "Text").text);
+            AdvertiseService.Instance.ShowSkipableAds("video");
+            AdvertiseService.Instance.ShowRewardedVideo(RewardType.ADD_GOLD, "rewardedVideo");
+            FramesUntil(() => Log.Lines.Contains("[Log] Privacy policy FAILED"));
+            Assert.Empty(Ads.Shown);
+            Assert.True(Active(Policy));
+
+            StartTests.Tap(Policy + "Policy");
+            Assert.Contains("[Log] OpenURL http://127.0.0.1:8080/?file=privacy/PrivacyPolicy.txt", Log.Lines);
+            StartTests.Tap(Policy + "Agree");
+            Assert.False(Active(Policy));
+            Assert.Contains("[Log] Privacy policy OK", Log.Lines);
+            Assert.Equal(1, PlayerPrefs.GetInt(AgreedKey));
+            AdvertiseService.Instance.ShowSkipableAds("video");
+            Assert.Equal(new[] { "video" }, Ads.Shown);
+
+            StartTests.Relaunch();
+            Assert.False(Active(Policy));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void ANewerPolicyVersionFromTheServerAsksAgain()
+        {
+            Agreed();
+            using (Serve(8080, ServerFile("privacy/PrivacyPolicyConfig.json", "{ \"Version\": 2, \"AgreementLink\": \"https://example.org/privacy\" }")))
+            {
+                Start();
+                Assert.False(Active(Policy));
+                FramesUntil(() => Active(Policy));
+            }
+            Assert.False(AdvertiseService.Instance.GetComponent<Core.PrivacyPolicy.PrivacyPolicyController>().IsAgreementConfirmed);
+            StartTests.Tap(Policy + "Policy");
+            Assert.Contains("[Log] OpenURL https://example.org/privacy", Log.Lines);
+            StartTests.Tap(Policy + "Agree");
+            Assert.Equal(2, PlayerPrefs.GetInt(AgreedKey));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void StartBannerDownloadsShowsAfterTheAgreementAndItsCloseBringsTheMenuAd()
+        {
+            using (Serve(8080))
+            using (Serve(8083))
+            {
+                Start();
+                FramesUntil(() => Active(Policy) && File.Exists(Cached("Banner")));
+                Engine.Frames(2);
+                Assert.False(Active(Banner));
+                StartTests.Tap(Policy + "Agree");
+                FramesUntil(() => Active(Banner));
+            }
+            Assert.Equal("Banner", Find<Image>(Banner + "/Image").sprite.name);
+            Assert.NotNull(BannerControllerRuntime.Instance);
+            Assert.Empty(Ads.Shown);
+            StartTests.Tap(Banner + "/Close");
+            Assert.False(Active(Banner));
+            Assert.Equal(new[] { "mainMenu" }, Ads.Shown);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void BannerPickSkipsInactiveZeroWeightAndMissingBannersAndTheCacheKeepsOnlyTheConfigsImages()
+        {
+            Agreed();
+            string png = File.ReadAllText(Path.Combine(Servers.Program.Files, "crosspromo/Banner.png"));
+            File.Copy(Path.Combine(Servers.Program.Files, "crosspromo/Banner.png"), Path.Combine(ServerFile("A.png", ""), "A.png"), true);
+            string config = "{ \"Version\": 3, \"Application_ID\": 1, \"Banners\": ["
+                + "{ \"Active\": true, \"Banner_ID\": \"Zero\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"z\", \"Percent\": 0 },"
+                + "{ \"Active\": true, \"Banner_ID\": \"Missing\", \"Banner_File\": \"none.png\", \"Banner_Link\": \"m\", \"Percent\": 50 },"
+                + "{ \"Active\": false, \"Banner_ID\": \"Off\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"o\", \"Percent\": 50 },"
+                + "{ \"Active\": true, \"Banner_ID\": \"Shown\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"https://example.org/shown\", \"Percent\": 50 } ] }";
+            string root = ServerFile("crosspromo/BannersConfig.json", config);
+            Directory.CreateDirectory(Path.GetDirectoryName(Cached("Old")));
+            File.WriteAllText(Cached("Old"), png);
+            using (Serve(8083, root))
+            {
+                Start();
+                FramesUntil(() => Active(Banner));
+                Assert.Equal("Shown", Find<Image>(Banner + "/Image").sprite.name);
+                Assert.True(File.Exists(Cached("Zero")) && File.Exists(Cached("Off")) && File.Exists(Cached("Shown")));
+                Assert.False(File.Exists(Cached("Missing")) || File.Exists(Cached("Old")));
+                StartTests.Tap(Banner + "/Image");
+                Assert.Contains("[Log] OpenURL https://example.org/shown", Log.Lines);
+                Assert.False(Active(Banner));
+                Assert.Equal(new[] { "mainMenu" }, Ads.Shown);
+
+                // the same config again: only the banner missing from the cache is asked for
+                StartTests.Relaunch();
+                FramesUntil(() => Active(Banner));
+                Assert.Equal(new[] { "[Log] Start load banner :http://127.0.0.1:8083/?file=none.png" }, Log.Lines.Where(l => l.Contains("Start load banner")));
+            }
+            NoExceptions();
+        }
+
+        [Fact]
+        public void LocalBannerConfigComesFromResources()
+        {
+            Agreed();
+            using (ServeNothing(8083))
+            {
+                Start();
+                FramesUntil(() => Ads.Shown.Count > 0);
+            }
+            var promo = new PromoDirector(true, "", "Configs/CrossPromo/TestBannerConfig", Verify.Instance.PrimaryCrossPromoServer, Verify.Instance.PrimaryBundleServer);
+            bool? loaded = null;
+            promo.SubscribeOnLoad(isLoaded => loaded = isLoaded);
+            using (Serve(8083))
+            {
+                promo.LoadPromo();
+                FramesUntil(() => promo.BannersLoaded);
+            }
+            Assert.True(loaded);
+            Assert.True(File.Exists(Cached("Banner")));
+        }
+
+        [Fact]
+        public void WithoutTheCrossPromoServerTheMenuAdShowsAtOnce()
+        {
+            Agreed();
+            using (ServeNothing(8083))
+            {
+                Start();
+                FramesUntil(() => Ads.Shown.Count > 0);
+            }
+            Assert.Equal(new[] { "mainMenu" }, Ads.Shown);
+            Assert.False(Active(Banner));
+            NoExceptions();
+        }
+
+        [Fact]
+        public void InGameBannerShowsAtTheFirstDeathAndOpensTheBannersLink()
+        {
+            Agreed();
+            using (Serve(8083))
+            {
+                Start();
+                FramesUntil(() => Active(Banner));
+            }
+            StartTests.Tap(Banner + "/Close");
+            StartTests.Tap("Menu/NewGame");
+            StartTests.Play(5);
+            Assert.False(Active(InGame));
+            PlayerStats.instance.GetDamage(1000f);
+            Assert.True(Active(InGame));
+            Assert.Equal(2, PlayerPrefs.GetInt("Shows"));
+            Assert.Equal("Banner", Find<Image>(InGame + "/Image").sprite.name);
+            StartTests.Tap(InGame + "/Image");
+            Assert.Contains("[Log] OpenURL https://example.org/promo", Log.Lines);
+            Assert.False(Active(InGame));
+        }
+
+        [Fact]
+        public void RewardedAdsGiveGoldHealthAndRespawn()
+        {
+            Agreed();
+            StartTests.NewGame();
+            Engine.Frames(5);
+            PlayerStats player = PlayerStats.instance;
+            int gold = Wallet.Gold;
+            Find("GameUI/PlayerCanvas").SetActive(true);
+            Find("GameUI/PlayerCanvas/MarketTab").SetActive(true);
+            StartTests.Tap("GameUI/PlayerCanvas/MarketTab/FreeCoins");
+            Assert.Equal(gold + 5, Wallet.Gold);
+
+            player.GetDamage(60f);
+            float hurt = player.Health.CurrentValue;
+            StartTests.Tap("GameUI/healButton");
+            Assert.Equal(hurt + player.Health.MaxValue / 2, player.Health.CurrentValue, 3);
+
+            player.transform.position = new Vector3(30f, 10f, 30f);
+            player.GetDamage(1000f);
+            Assert.True(Active("GameUI/gameOverPanel"));
+            StartTests.Tap("GameUI/gameOverPanel/Respawn");
+            Assert.False(Active("GameUI/gameOverPanel"));
+            Assert.False(MySingleton.Instance.isGameOver);
+            Assert.Equal(player.Health.MaxValue, player.Health.CurrentValue);
+            Assert.NotEqual(new Vector3(30f, 10f, 30f), player.transform.position);
+            Assert.Equal(new[] { "rewardedVideo", "rewardedVideo", "rewardedVideo" }, Ads.Shown);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RewardedAdsBringTheMissingIngredientsAndSpeedUpTheCraft()
+        {
+            Agreed();
+            StartTests.NewGame();
+            Engine.Frames(5);
+            const string tab = "GameUI/PlayerCanvas/CraftTab/";
+            Find("GameUI/PlayerCanvas").SetActive(true);
+            Find(tab).SetActive(true);
+            var craft = GameItems.CraftManager.instance;
+            craft.SetInfo(3);
+            int wood = InventoryDB.inventoryDB.GetRecord(41).count, stone = InventoryDB.inventoryDB.GetRecord(38).count;
+            StartTests.Tap(tab + "ResourcesForAd");
+            Assert.Equal(Math.Max(wood, 2), InventoryDB.inventoryDB.GetRecord(41).count);
+            Assert.Equal(Math.Max(stone, 2), InventoryDB.inventoryDB.GetRecord(38).count);
+
+            craft.CraftItem();
+            Engine.Frames(2);
+            float progress = craft.CraftProgress;
+            Func<int> skips = () => StandIn.Analytics.Events.Count(e => e.StartsWith("CustomEvent Instant craft for ads"));
+            int sent = skips();
+            StartTests.Tap(tab + "craftIndicator/SkipForAd");
+            Assert.True(craft.CraftProgress >= progress + 60f / BalanceManager.GetItemData(3).craftTime);
+            Assert.Equal(sent + 1, skips());
+            NoExceptions();
+        }
+
+        [Fact]
+        public void AdButtonGreysOutWhileNoAdIsReady()
+        {
+            Agreed();
+            StartTests.NewGame();
+            var heal = Find<Button>("GameUI/healButton");
+            try
+            {
+                Ads.Ready = false;
+                Engine.Wait(2.1f);
+                Assert.False(heal.interactable);
+                StartTests.Tap("GameUI/healButton");
+                AdvertiseService.Instance.ShowSkipableAds("video");
+                Assert.Empty(Ads.Shown);
+            }
+            finally { Ads.Ready = true; }
+            Engine.Wait(2.1f);
+            Assert.True(heal.interactable);
+        }
+
+        [Fact]
+        public void PauseOfAtLeast45SecondsBringsThePauseAdUnlessIgnored()
+        {
+            Agreed();
+            Start();
+            var ads = AdvertiseService.Instance;
+            var pauseTime = typeof(AdvertiseService).GetField("_pauseTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            Action away = () => { Engine.Pause(true); pauseTime.SetValue(ads, DateTime.Now.AddSeconds(-46)); Engine.Pause(false); };
+            Ads.Shown.Clear();
+
+            Engine.Pause(true);
+            Engine.Pause(false);
+            Assert.Empty(Ads.Shown);
+            away();
+            Assert.Equal(new[] { "pause" }, Ads.Shown);
+
+            // the rating prompt may send the player to the store: the next return brings no ad, the one after does
+            MoreGames.ShowRateUs(false);
+            away();
+            Assert.Single(Ads.Shown);
+            away();
+            Assert.Equal(2, Ads.Shown.Count);
+
+            ads.SetIgnoreADAfterPause(true);
+            away();
+            Assert.Equal(2, Ads.Shown.Count);
+        }
+    }
+}
