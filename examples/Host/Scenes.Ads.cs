@@ -1,5 +1,6 @@
-// Ads, privacy policy and cross-promotion in the first scene: the ad service and the privacy policy on the object Verify keeps for the
-// whole game (DontDestroyOnLoad), the privacy dialog, the start banner, and the in-game banner that the start banner hands its picture to.
+// Ads, privacy policy and cross-promotion in the first scene, all on the object that Verify keeps for the whole game (DontDestroyOnLoad),
+// since their downloads may answer after the player has left the first scene: the ad service, the privacy policy and its dialog, the start
+// banner, and the in-game banner that the start banner hands its picture to.
 using Advertise;
 using Core.PrivacyPolicy;
 using GALMEZA.CrossPromo;
@@ -21,7 +22,8 @@ namespace Host
                 services.AddComponent<PrivacyPolicyController>();
                 services.AddComponent<AdvertiseService>();
 
-                var privacy = new GameObject("PrivacyPolicy", typeof(Canvas));
+                var privacy = Child(services, "PrivacyPolicy");
+                privacy.AddComponent<Canvas>();
                 var panel = Child(privacy, "Panel");
                 panel.SetActive(false);
                 var view = privacy.AddComponent<PrivacyPolicyView>();
@@ -30,7 +32,9 @@ namespace Host
                 Set(view, "_policyButton", MakeButton(panel, "Policy", "Privacy policy", null));
                 Set(view, "_agreeButton", MakeButton(panel, "Agree", "Agree", null));
 
-                var promo = new GameObject("CrossPromo", typeof(Canvas), typeof(BannerController));
+                var promo = Child(services, "CrossPromo");
+                promo.AddComponent<Canvas>();
+                promo.AddComponent<BannerController>();
                 var banner = Child(promo, "Banner").AddComponent<BannerView>();
                 var root = Child(banner.gameObject, "Root");
                 root.SetActive(false);
@@ -40,7 +44,8 @@ namespace Host
                 Set(banner, "_clickButton", image.gameObject.AddComponent<Button>());
                 Set(banner, "_closeButton", MakeButton(root, "Close", "X", null));
 
-                var inGame = new GameObject("InGameBanner", typeof(Canvas)).AddComponent<BannerControllerRuntime>();
+                var inGame = Child(services, "InGameBanner").AddComponent<BannerControllerRuntime>();
+                inGame.gameObject.AddComponent<Canvas>();
                 var inGameRoot = Child(inGame.gameObject, "Root");
                 inGameRoot.SetActive(false);
                 var inGameImage = Child(inGameRoot, "Image").AddComponent<Image>();

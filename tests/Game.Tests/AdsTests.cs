@@ -9,7 +9,6 @@ using GALMEZA.CrossPromo;
 using Servers;
 using StandIn;
 using UnityEngine;
-using UnityEngine.Advertisements;
 using UnityEngine.UI;
 using Xunit;
 
@@ -18,7 +17,7 @@ namespace Game.Tests
     /// <summary>The ads, privacy-policy and cross-promotion jobs, from the first scene and the game scene as the host builds them.</summary>
     public class AdsTests : GameTest
     {
-        const string Policy = "PrivacyPolicy/Panel/", Banner = "CrossPromo/Banner/Root", InGame = "InGameBanner/Root";
+        const string Policy = "Verify/PrivacyPolicy/Panel/", Banner = "Verify/CrossPromo/Banner/Root", InGame = "Verify/InGameBanner/Root";
         const string AgreedKey = "PrivacyPolicyAgreedVersion";
 
         public AdsTests() { Ads.Shown.Clear(); }
@@ -34,12 +33,15 @@ namespace Game.Tests
         /// <summary>A server that has none of the files, so that no other program answers on its port.</summary>
         FileServer ServeNothing(int port) { return Serve(port, Directory.CreateDirectory(Path.Combine(DataPath, "empty")).FullName); }
 
+        string ServerRoot { get { return Path.Combine(DataPath, "server"); } }
+
+        /// <summary>Writes a file that a test's own server serves; returns the server's folder.</summary>
         string ServerFile(string path, string text)
         {
-            string file = Path.Combine(DataPath, "server", path);
+            string file = Path.Combine(ServerRoot, path);
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             File.WriteAllText(file, text);
-            return Path.Combine(DataPath, "server");
+            return ServerRoot;
         }
 
         static string Cached(string id) { return Path.Combine(Application.persistentDataPath, "Banners", id + ".png"); }
@@ -49,14 +51,25 @@ namespace Game.Tests
         /// <summary>The player agreed to the policy on an earlier launch.</summary>
         static void Agreed() { PlayerPrefs.SetInt(AgreedKey, 1); }
 
+        /// <summary>Starts as the player who agreed before, and waits for the ad the start shows when there is no banner.</summary>
+        void AfterTheStartAd(Action start)
+        {
+            Agreed();
+            using (ServeNothing(8083))
+            {
+                start();
+                FramesUntil(() => Ads.Shown.Count > 0);
+            }
+            Ads.Shown.Clear();
+        }
+
         [Fact]
         public void FirstLaunchAsksForThePrivacyPolicyAndNoAdShowsBeforeTheAgreement()
         {
             using var server = ServeNothing(8080);
             Start();
-            Assert.True(Advertisement.isInitialized);
-            Assert.Equal("YOUR_UNITY_ADS_GAME_ID", Advertisement.gameId);
-            // the settings are not read yet: the policy and its text come from Resources
+            Assert.Contains("[Log] Advertisement initialized True for YOUR_UNITY_ADS_GAME_ID", Log.Lines);
+            // asked before the settings are read: the policy and its text come from Resources
             Assert.True(Active(Policy));
             Assert.StartsWith("Please read the privacy policy.", Find<Text>(Policy + "Text").text);
             AdvertiseService.Instance.ShowSkipableAds("video");
@@ -123,17 +136,17 @@ namespace Game.Tests
         public void BannerPickSkipsInactiveZeroWeightAndMissingBannersAndTheCacheKeepsOnlyTheConfigsImages()
         {
             Agreed();
-            string png = File.ReadAllText(Path.Combine(Servers.Program.Files, "crosspromo/Banner.png"));
-            File.Copy(Path.Combine(Servers.Program.Files, "crosspromo/Banner.png"), Path.Combine(ServerFile("A.png", ""), "A.png"), true);
             string config = "{ \"Version\": 3, \"Application_ID\": 1, \"Banners\": ["
                 + "{ \"Active\": true, \"Banner_ID\": \"Zero\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"z\", \"Percent\": 0 },"
                 + "{ \"Active\": true, \"Banner_ID\": \"Missing\", \"Banner_File\": \"none.png\", \"Banner_Link\": \"m\", \"Percent\": 50 },"
                 + "{ \"Active\": false, \"Banner_ID\": \"Off\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"o\", \"Percent\": 50 },"
+                + "{ \"Active\": false, \"Banner_ID\": \"Off\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"o\", \"Percent\": 50 },"
                 + "{ \"Active\": true, \"Banner_ID\": \"Shown\", \"Banner_File\": \"A.png\", \"Banner_Link\": \"https://example.org/shown\", \"Percent\": 50 } ] }";
-            string root = ServerFile("crosspromo/BannersConfig.json", config);
+            ServerFile("crosspromo/BannersConfig.json", config);
+            File.Copy(Path.Combine(Servers.Program.Files, "crosspromo/Banner.png"), Path.Combine(ServerRoot, "A.png"));
             Directory.CreateDirectory(Path.GetDirectoryName(Cached("Old")));
-            File.WriteAllText(Cached("Old"), png);
-            using (Serve(8083, root))
+            File.WriteAllText(Cached("Old"), "a banner of an older config");
+            using (Serve(8083, ServerRoot))
             {
                 Start();
                 FramesUntil(() => Active(Banner));
@@ -208,16 +221,17 @@ namespace Game.Tests
             StartTests.Tap(InGame + "/Image");
             Assert.Contains("[Log] OpenURL https://example.org/promo", Log.Lines);
             Assert.False(Active(InGame));
+            NoExceptions();
         }
 
         [Fact]
         public void RewardedAdsGiveGoldHealthAndRespawn()
         {
-            Agreed();
-            StartTests.NewGame();
+            AfterTheStartAd(StartTests.NewGame);
             Engine.Frames(5);
             PlayerStats player = PlayerStats.instance;
             int gold = Wallet.Gold;
+            // the shop open (its opening is the shop's part)
             Find("GameUI/PlayerCanvas").SetActive(true);
             Find("GameUI/PlayerCanvas/MarketTab").SetActive(true);
             StartTests.Tap("GameUI/PlayerCanvas/MarketTab/FreeCoins");
@@ -243,10 +257,10 @@ namespace Game.Tests
         [Fact]
         public void RewardedAdsBringTheMissingIngredientsAndSpeedUpTheCraft()
         {
-            Agreed();
-            StartTests.NewGame();
+            AfterTheStartAd(StartTests.NewGame);
             Engine.Frames(5);
             const string tab = "GameUI/PlayerCanvas/CraftTab/";
+            // the craft tab open on the recipe of item 3 (2 of item 41, 2 of item 38)
             Find("GameUI/PlayerCanvas").SetActive(true);
             Find(tab).SetActive(true);
             var craft = GameItems.CraftManager.instance;
@@ -270,8 +284,7 @@ namespace Game.Tests
         [Fact]
         public void AdButtonGreysOutWhileNoAdIsReady()
         {
-            Agreed();
-            StartTests.NewGame();
+            AfterTheStartAd(StartTests.NewGame);
             var heal = Find<Button>("GameUI/healButton");
             try
             {
@@ -290,12 +303,10 @@ namespace Game.Tests
         [Fact]
         public void PauseOfAtLeast45SecondsBringsThePauseAdUnlessIgnored()
         {
-            Agreed();
-            Start();
+            AfterTheStartAd(() => Start());
             var ads = AdvertiseService.Instance;
             var pauseTime = typeof(AdvertiseService).GetField("_pauseTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
             Action away = () => { Engine.Pause(true); pauseTime.SetValue(ads, DateTime.Now.AddSeconds(-46)); Engine.Pause(false); };
-            Ads.Shown.Clear();
 
             Engine.Pause(true);
             Engine.Pause(false);

@@ -32,25 +32,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void InGameBannerShowsFirstTimeAndOpensItsUrl()
-        {
-            Start();
-            var banner = new GameObject("Banner").AddComponent<BannerControllerRuntime>();
-            var root = Scenes.Child(banner.gameObject, "Root");
-            var button = Scenes.Child(root, "Click").AddComponent<Button>();
-            Scenes.Set(Scenes.Set(Scenes.Set(banner, "_mainImage", root.AddComponent<Image>()), "_clickButton", button), "_root", root);
-            banner.Init(Resources.Load<Sprite>("Banners/Promo"), "https://example.org/game");
-            Assert.False(root.activeSelf);
-            banner.Show();
-            Assert.True(root.activeSelf);
-            Assert.Equal(2, PlayerPrefs.GetInt("Shows"));
-            Log.Take();
-            ((ITappable)button).Tap();
-            Assert.Contains("[Log] OpenURL https://example.org/game", Log.Take());
-            Assert.False(root.activeSelf);
-        }
-
-        [Fact]
         public void SimpleEncodingRoundTrips()
         {
             Assert.Equal("wood 12", SimpleEcoding.Decode(SimpleEcoding.Encode("wood 12")));
