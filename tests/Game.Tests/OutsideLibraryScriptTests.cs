@@ -1,9 +1,6 @@
 using EZCameraShake;
-using GALMEZA.CrossPromo;
-using Host;
 using StandIn;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests

@@ -8,7 +8,8 @@ namespace Core.PrivacyPolicy
 	/// Asks the player to agree to the privacy policy. The policy config (its version and link) comes
 	/// from its URL, or from Resources when no URL is given; the agreement text, per language, from
 	/// Resources. The version agreed to is kept in PlayerPrefs: a newer version asks again.
-	/// Subscribers hear true once the player has agreed, false when the config could not be loaded.
+	/// Subscribers hear true once the player has agreed (now or on an earlier launch), false when the
+	/// config could not be loaded.
 	/// </summary>
 	public class PrivacyPolicyDirector
 	{
