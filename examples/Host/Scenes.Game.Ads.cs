@@ -1,4 +1,5 @@
 // The game scene's rewarded-ad buttons (AdButton): each asks AdvertiseService for its reward, and greys out while no ad is ready.
+// The market's free-coins button (Scenes.Game.Shop.cs) is one of them (ADD_GOLD).
 using Advertise;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,7 +17,6 @@ namespace Host
             RewardedAdButton(Child(face.gameOverPanel, "Respawn"), RewardType.PLAYER_RESPAWN);
             RewardedAdButton(Child(Commands.Find("GameUI/PlayerCanvas/CraftTab/craftIndicator"), "SkipForAd"), RewardType.SKIP_CRAFT);
             RewardedAdButton(Child(Commands.Find("GameUI/PlayerCanvas/CraftTab"), "ResourcesForAd"), RewardType.ADD_RESOURCES);
-            RewardedAdButton(Child(Commands.Find("GameUI/PlayerCanvas/MarketTab"), "FreeCoins"), RewardType.ADD_GOLD);
         }
 
         static void RewardedAdButton(GameObject go, RewardType reward)

@@ -231,9 +231,7 @@ namespace Game.Tests
             Engine.Frames(5);
             PlayerStats player = PlayerStats.instance;
             int gold = Wallet.Gold;
-            // the shop open (its opening is the shop's part)
-            Find("GameUI/PlayerCanvas").SetActive(true);
-            Find("GameUI/PlayerCanvas/MarketTab").SetActive(true);
+            StartTests.Tap("GameUI/GameCanvas/ShopButton");
             StartTests.Tap("GameUI/PlayerCanvas/MarketTab/FreeCoins");
             Assert.Equal(gold + 5, Wallet.Gold);
 
@@ -261,8 +259,9 @@ namespace Game.Tests
             Engine.Frames(5);
             const string tab = "GameUI/PlayerCanvas/CraftTab/";
             // the craft tab open on the recipe of item 3 (2 of item 41, 2 of item 38)
-            Find("GameUI/PlayerCanvas").SetActive(true);
-            Find(tab).SetActive(true);
+            var face = InterfaceController.Instance;
+            face.SetActivePanel(face.PlayerCanvas);
+            face.SetActiveTab(Find(tab));
             var craft = GameItems.CraftManager.instance;
             craft.SetInfo(3);
             int wood = InventoryDB.inventoryDB.GetRecord(41).count, stone = InventoryDB.inventoryDB.GetRecord(38).count;
