@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// A workbench: once placed, the crafts of its states are enabled (removed again when it is
-/// destroyed, EnvironmentItemSource.Destroy).
+/// destroyed, EnvironmentItemSource.Destroy, or picked up, DB_Core.Use).
 /// </summary>
 public class GameWorkbench : MonoBehaviour, PlaceAble
 {

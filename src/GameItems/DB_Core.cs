@@ -62,7 +62,7 @@ namespace GameItems
 
         /// <summary>
         /// Picking up: the items go to the inventory, and the object leaves the world (a world
-        /// source is recorded so that it respawns).
+        /// source is recorded so that it respawns, a workbench takes its crafts along).
         /// </summary>
         public override void Use()
         {
@@ -72,6 +72,12 @@ namespace GameItems
             if (source != null)
             {
                 source.DestroyedToLocationManager();
+            }
+
+            var workBench = GetComponent<GameWorkbench>();
+            if (workBench != null)
+            {
+                CraftManager.instance.RemoveWorkBench(workBench.WbStates);
             }
 
             Despawn();

@@ -22,3 +22,5 @@ INSERT INTO CraftRecord VALUES (7, 41, 2, 2, 0, 0);
 INSERT INTO CraftRecord VALUES (40, 46, 4, 2, 1, 1);
 INSERT INTO CraftRecord VALUES (42, 46, 3, 2, 1, 1);
 INSERT INTO CraftRecord VALUES (42, 41, 3, 2, 1, 1);
+INSERT INTO CraftRecord VALUES (14, 47, 1, 1, 4, 1);
+INSERT INTO CraftRecord VALUES (37, 31, 1, 1, 4, 1);
