@@ -509,7 +509,6 @@ namespace GameItems
                 else
                 {
                     ErrorDialog.Instance.SetError(ErrorDialog.ErrorType.NotEnoughtMoney);
-                    ErrorDialog.Instance.SetActive(false);
                 }
 
             });
@@ -665,7 +664,7 @@ namespace GameItems
                     {
                         if (shop.Name == item.name)
                         {
-                            _summaryCost += (craftRecord.res_count - (item.count + chestItemCount) % craftRecord.res_count) * (shop.HP / shop.files[0].Cnt);
+                            _summaryCost += (craftRecord.res_count * multiplier - (item.count + chestItemCount)) * (shop.HP / shop.files[0].Cnt);
                             Debug.Log("shop res count  " + shop.Count);
                         }
                     }
@@ -685,7 +684,7 @@ namespace GameItems
                 if (craftRecord.res_count * multiplier > item.count + chestItemCount)
                 {
                     Debug.Log(" there is item id " + item.id + "   name  = "  + item.name);
-                    InventoryDB.inventoryDB.AddItem(craftRecord.res_id, craftRecord.res_count - (item.count + chestItemCount) % craftRecord.res_count, ItemSource.Shop);
+                    InventoryDB.inventoryDB.AddItem(craftRecord.res_id, craftRecord.res_count * multiplier - (item.count + chestItemCount), ItemSource.Shop);
                 }
             }
 

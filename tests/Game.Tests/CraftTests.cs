@@ -1,43 +1,212 @@
+using System.Collections.Generic;
 using System.Linq;
+using GameCook;
 using GameItems;
-using Host;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using Xunit.Abstractions;
+using Zenject;
 using static Game.Tests.StartTests;
 
 namespace Game.Tests
 {
     public class CraftTests : GameTest
     {
-        readonly ITestOutputHelper _out;
-        public CraftTests(ITestOutputHelper o) { _out = o; }
+        const string Tab = "GameUI/PlayerCanvas/CraftTab/";
+        readonly List<string> _signals = new List<string>();
 
-        [Fact]
-        public void Explore()
+        static CraftManager Craft { get { return CraftManager.instance; } }
+        static int Count(AllItems item) { return InventoryDB.inventoryDB.GetRecord((int)item).count; }
+        static void Give(AllItems item, int count) { InventoryDB.inventoryDB.AddItem((int)item, count); }
+        static string[] Shown(string root) { return Find(root).GetComponentsInChildren<BaseSlot>().Select(s => ((AllItems)s.items[0].id).ToString()).OrderBy(n => n).ToArray(); }
+        static void TapSlot(string root, AllItems item)
+        {
+            ((ITappable)Find(root).GetComponentsInChildren<BaseSlot>().First(s => s.items[0].id == (int)item).GetComponent<Button>()).Tap();
+            Engine.Frame();
+        }
+
+        /// <summary>A new game with the craft tab open (the bag opens the player's menu, then the craft tab's button), the item chosen, its CraftSignals recorded.</summary>
+        void OpenCraft(AllItems item = AllItems.Axe1)
         {
             NewGame();
-            Play(5);
-            var face = InterfaceController.Instance;
-            face.SetActivePanel(face.PlayerCanvas);
-            Engine.Frame();
+            Find<SceneContext>("SceneContext").Container.Resolve<CraftSignal>().Listen((action, id, count) => _signals.Add(action + " " + id + " " + count));
+            InterfaceController.Instance.SetActivePanel(InterfaceController.Instance.PlayerCanvas);
             Tap("GameUI/PlayerCanvas/Tabs/Craft");
-            face.SetActivePanel(face.gameCanvas);
-            var fire = SmartPool.Instance.Spawn((int)AllItems.CookingFire, PlayerStats.instance.transform.position + Vector3.forward, Quaternion.identity);
-            fire.GetComponent<PlaceItem>().Place(false);
-            Engine.Frames(3);
-            _out.WriteLine("pot " + (GameItems.CraftManager.nearestPot != null) + " button " + face.cookingButton.activeSelf + " benches " + GameItems.CraftManager.instance.EnabledWorkbenches.Count);
-            Tap("GameUI/cookingButton");
-            InventoryDB.inventoryDB.AddItem(31, 2);
-            var slot = Find("GameUI/PlayerCanvas/CookingTab/Slots").transform.GetChild(1).GetComponent<GameCook.CookingSlot>();
-            slot.SetActive();
-            Tap("GameUI/PlayerCanvas/CookingTab/Cook");
-            _out.WriteLine(new Commands().Run("ls GameUI/PlayerCanvas/CookingTab"));
-            _out.WriteLine("meat " + InventoryDB.inventoryDB.GetRecord(31).count + " roasted " + InventoryDB.inventoryDB.GetRecord(37).count + " warm " + GameItems.CraftManager.nearestPot.Warm.CurrentValue);
-            _out.WriteLine(string.Join("\n", Log.Take()));
-            _out.WriteLine(string.Join("\n", Log.Exceptions));
+            TapSlot(Tab + "Slots", item);
+        }
+
+        static GameObject PlaceNearPlayer(AllItems item)
+        {
+            var go = SmartPool.Instance.Spawn((int)item, PlayerStats.instance.transform.position + Vector3.forward, Quaternion.identity);
+            go.GetComponent<PlaceItem>().Place(false);
+            Engine.Frames(2);
+            return go;
+        }
+
+        [Fact]
+        public void CraftCategoriesOfferTheItemsUpToThePlayersLevelAndASlotShowsItsRecipe()
+        {
+            OpenCraft();
+            Assert.Equal(new[] { "Axe1", "Bucket", "CookingFire", "MakeshiftStoneAxe", "MakeshiftStoneSpear", "MakeshiftWoodenArrows", "MakeshiftWoodenBow", "Tent", "WorkTable" },
+                Shown(Tab + "Slots"));
+            Tap(Tab + "Categories/Constructions");
+            Assert.Equal(new[] { "CookingFire", "Tent", "WorkTable" }, Shown(Tab + "Slots"));
+            TapSlot(Tab + "Slots", AllItems.Tent);
+            Assert.Equal("Tent", Find<Text>(Tab + "nameRes").text);
+            Assert.Equal(new[] { "Stick", "Tree" }, Shown(Tab + "recepieRoot"));
+            Assert.True(Find(Tab + "craftButton").activeSelf);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RecipeShowsTheTimeAndEachIngredientNeededAgainstTheOwnedCountTimesTheMultiplier()
+        {
+            OpenCraft();
+            Give(AllItems.Stick, 7);
+            TapSlot(Tab + "Slots", AllItems.Tent);
+            RecepieSlot[] rows = Find(Tab + "recepieRoot").GetComponentsInChildren<RecepieSlot>().OrderBy(r => r.items[0].id).ToArray();
+            Assert.Equal(new[] { "6", "7", "4", "0" }, rows.SelectMany(r => new[] { r.countText.text, r.inventoryCount.text }));
+            Assert.Equal(new[] { Color.white, Color.red }, rows.Select(r => r.image.color));
+            Assert.Equal("Time : 15", Find<Text>(Tab + "craftTimeText").text);
+
+            Tap(Tab + "MultiplierUp");
+            rows = Find(Tab + "recepieRoot").GetComponentsInChildren<RecepieSlot>().OrderBy(r => r.items[0].id).ToArray();
+            Assert.Equal(new[] { "12", "8" }, rows.Select(r => r.countText.text));
+            Assert.Equal(new[] { Color.red, Color.red }, rows.Select(r => r.image.color));
+            Assert.Equal("2", Find<Text>(Tab + "multiplierText").text);
+            Assert.Equal("Time : 30", Find<Text>(Tab + "craftTimeText").text);
+            Tap(Tab + "MultiplierDown");
+            Tap(Tab + "MultiplierDown");
+            Assert.Equal("1", Find<Text>(Tab + "multiplierText").text);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CraftTakesTheIngredientsAndGivesTheProductAfterTheCraftTime()
+        {
+            OpenCraft();
+            Give(AllItems.Stick, 3);
+            Give(AllItems.SharpStone, 2);
+            Tap(Tab + "craftButton");
+            Assert.Equal(new[] { 1, 0, 0 }, new[] { Count(AllItems.Stick), Count(AllItems.SharpStone), Count(AllItems.Axe1) });
+            Assert.True(Find(Tab + "craftIndicator").activeSelf);
+            Assert.False(Find(Tab + "craftButton").activeSelf);
+            Engine.Wait(4.5f);
+            Assert.Equal(0, Count(AllItems.Axe1));
+            Engine.Wait(1f);
+            Assert.Equal(1, Count(AllItems.Axe1));
+            Assert.False(Craft.IsCrafting);
+            Assert.False(Find(Tab + "craftIndicator").activeSelf);
+            Assert.Equal(new[] { "CompleteCraft 3 1" }, _signals);
+            Assert.Equal("Axe1 craft completed!", Find<Text>("GameUI/Tips/_text").text);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CancelGivesTheIngredientsBack()
+        {
+            OpenCraft(AllItems.Tent);
+            Give(AllItems.Stick, 12);
+            Give(AllItems.Tree, 8);
+            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton");
+            Assert.Equal(0, Count(AllItems.Stick) + Count(AllItems.Tree));
+            Engine.Wait(3f);
+            Tap(Tab + "craftIndicator/Cancel");
+            Assert.Equal(new[] { 12, 8, 0 }, new[] { Count(AllItems.Stick), Count(AllItems.Tree), Count(AllItems.Tent) });
+            Assert.False(Craft.IsCrafting);
+            Assert.True(Find(Tab + "craftButton").activeSelf);
+            Assert.Equal(new[] { "CancelCraft 45 2" }, _signals);
+            Engine.Wait(30f);
+            Assert.Equal(0, Count(AllItems.Tent));
+            NoExceptions();
+        }
+
+        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_message").text : null; }
+
+        [Fact]
+        public void CraftIsRefusedWithoutRemovingAnythingWhenShortOnlyLockedOrAtAColdPot()
+        {
+            OpenCraft();
+            Give(AllItems.Stick, 1);
+            Tap(Tab + "craftButton");
+            Assert.Equal("Not enough resources! Do you wanna Buy it? You need only10gold to buy all needed resources!", Dialog());
+            Tap("GameUI/ErrorDialog/_cancelButton");
+            Assert.Null(Dialog());
+
+            // stacks past the bag's capacity (15 at level 1) are locked
+            foreach (AllItems item in new[] { AllItems.Banana, AllItems.Chips, AllItems.Meat, AllItems.Mushroom, AllItems.Water, AllItems.Tree, AllItems.Bucket,
+                AllItems.FoodCon, AllItems.Antibiotic, AllItems.MedKit, AllItems.RawBeef, AllItems.RawMeet, AllItems.BadWater, AllItems.FreshWater })
+                Give(item, 1);
+            Give(AllItems.Stick, 1);
+            Give(AllItems.SharpStone, 2);
+            Tap(Tab + "craftButton");
+            Assert.Equal("Resources unavailable, unlock inventory slot", Find<Text>("GameUI/Tips/_text").text);
+
+            InventoryDB.inventoryDB.RemoveItem((int)AllItems.Banana, 1);
+            InventoryDB.inventoryDB.RemoveItem((int)AllItems.Chips, 1);
+            InventoryDB.inventoryDB.RemoveItem((int)AllItems.Meat, 1);
+            PlaceNearPlayer(AllItems.CookingFire);
+            CraftManager.nearestPot.Warm.CurrentValue = 4f;
+            Tap(Tab + "craftButton");
+            Assert.Null(Dialog());
+            Assert.False(Craft.IsCrafting);
+            Assert.Equal(new[] { 2, 2 }, new[] { Count(AllItems.Stick), Count(AllItems.SharpStone) });
+            NoExceptions();
+        }
+
+        [Fact]
+        public void MissingIngredientsAreBoughtForGoldAtTheMultiplier()
+        {
+            OpenCraft();
+            Give(AllItems.Stick, 1);
+            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton");
+            Assert.Equal("Not enough resources! Do you wanna Buy it? You need only22gold to buy all needed resources!", Dialog());
+            Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal("Not enough gold!", Dialog());
+            Assert.Equal(1, Count(AllItems.Stick));
+
+            Wallet.AddCurrency(Wallet.GOLD, 30);
+            Tap(Tab + "craftButton");
+            Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Null(Dialog());
+            Assert.Equal(new[] { 8, 4, 4 }, new[] { Wallet.Gold, Count(AllItems.Stick), Count(AllItems.SharpStone) });
+            Assert.Equal(new[] { Color.white, Color.white }, Find(Tab + "recepieRoot").GetComponentsInChildren<RecepieSlot>().Select(r => r.image.color));
+            Tap(Tab + "craftButton");
+            Assert.True(Craft.IsCrafting);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void SkipForAnAdOrForGoldAddsAMinuteToTheCraft()
+        {
+            OpenCraft(AllItems.WorkTable);
+            Give(AllItems.Tree, 36);
+            Give(AllItems.Stick, 24);
+            for (int i = 0; i < 5; i++) Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton");
+            Engine.Wait(30f);
+            // the ad's reward (AdvertiseService's SKIP_CRAFT callback) calls Skip
+            Craft.Skip();
+            Assert.InRange(Craft.CraftProgress, 0.75f, 0.76f);
+            Assert.Contains(Log.Lines, l => l.Contains("CustomEvent Instant craft for ads {item=WorkTable, level=1}"));
+
+            Tap(Tab + "craftIndicator/SkipForGold");
+            Assert.Equal("Speed up crafting for gold?", Dialog());
+            Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal("Not enough gold!", Dialog());
+            Assert.True(Craft.IsCrafting);
+
+            Wallet.AddCurrency(Wallet.GOLD, 7);
+            Tap(Tab + "craftIndicator/SkipForGold");
+            Tap("GameUI/ErrorDialog/_okButton");
+            Engine.Frames(2);
+            Assert.Null(Dialog());
+            Assert.Equal(new[] { 2, 6 }, new[] { Wallet.Gold, Count(AllItems.WorkTable) });
+            Assert.False(Craft.IsCrafting);
+            NoExceptions();
         }
     }
 }
