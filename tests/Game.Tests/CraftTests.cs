@@ -31,7 +31,7 @@ namespace Game.Tests
         {
             NewGame();
             Find<SceneContext>("SceneContext").Container.Resolve<CraftSignal>().Listen((action, id, count) => _signals.Add(action + " " + id + " " + count));
-            InterfaceController.Instance.SetActivePanel(InterfaceController.Instance.PlayerCanvas);
+            Tap("GameUI/bagTransform");
             Tap("GameUI/PlayerCanvas/Tabs/Craft");
             TapSlot(Tab + "Slots", item);
         }
@@ -206,6 +206,107 @@ namespace Game.Tests
             Assert.Null(Dialog());
             Assert.Equal(new[] { 2, 6 }, new[] { Wallet.Gold, Count(AllItems.WorkTable) });
             Assert.False(Craft.IsCrafting);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CookButtonNearAPotCooksTheChosenDishWithThePotsWarmth()
+        {
+            NewGame();
+            var face = InterfaceController.Instance;
+            Assert.False(face.cookingButton.activeSelf);
+            PlaceNearPlayer(AllItems.CookingFire);
+            Assert.True(face.cookingButton.activeSelf);
+            Give(AllItems.Meat, 2);
+            Tap("GameUI/cookingButton");
+            Assert.True(Find("GameUI/PlayerCanvas/CookingTab").activeInHierarchy);
+            Assert.Equal(new[] { "FreshWater", "RoastedMeat" }, Shown("GameUI/PlayerCanvas/CookingTab/Slots"));
+            TapSlot("GameUI/PlayerCanvas/CookingTab/Slots", AllItems.RoastedMeat);
+            Assert.Equal("RoastedMeat", Find<Text>("GameUI/PlayerCanvas/CookingTab/_dishName").text);
+            float warm = CraftManager.nearestPot.Warm.CurrentValue;
+            Tap("GameUI/PlayerCanvas/CookingTab/Cook");
+            Assert.Equal(new[] { 1, 1 }, new[] { Count(AllItems.Meat), Count(AllItems.RoastedMeat) });
+            Assert.InRange(CraftManager.nearestPot.Warm.CurrentValue, warm - 3f, warm - 2.9f);
+            Assert.InRange(Find<Image>("GameUI/PlayerCanvas/CookingTab/_warmBar").fillAmount, 0.96f, 0.98f);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CookingAtAColdPotOrWithoutIngredientsFailsAndOffersTheMarket()
+        {
+            NewGame();
+            PlaceNearPlayer(AllItems.CookingFire);
+            Give(AllItems.Meat, 1);
+            Tap("GameUI/cookingButton");
+            TapSlot("GameUI/PlayerCanvas/CookingTab/Slots", AllItems.RoastedMeat);
+            CraftManager.nearestPot.Warm.CurrentValue = 2f;
+            Tap("GameUI/PlayerCanvas/CookingTab/Cook");
+            Assert.Equal("Not enough ingredients!", Dialog());
+            Assert.Equal(new[] { 1, 0 }, new[] { Count(AllItems.Meat), Count(AllItems.RoastedMeat) });
+            Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Null(Dialog());
+            Assert.True(Find("GameUI/PlayerCanvas/MarketTab").activeSelf);
+
+            CraftManager.nearestPot.Warm.CurrentValue = 50f;
+            Tap("GameUI/cookingButton");
+            TapSlot("GameUI/PlayerCanvas/CookingTab/Slots", AllItems.FreshWater);
+            Tap("GameUI/PlayerCanvas/CookingTab/Cook");
+            Assert.Equal("Not enough ingredients!", Dialog());
+            Assert.Equal(0, Count(AllItems.FreshWater));
+
+            PlayerStats.instance.transform.position += Vector3.right * 20f;
+            Engine.Frames(2);
+            Assert.False(InterfaceController.Instance.cookingButton.activeSelf);
+            Assert.Null(CraftManager.nearestPot);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void PlacedWorkbenchOffersItsCraftsUntilItIsPickedUp()
+        {
+            OpenCraft();
+            PlayerStats.experience = 30;
+            Assert.Contains("Bed", Shown(Tab + "Slots"));
+            Assert.DoesNotContain("WoodenWall", Shown(Tab + "Slots"));
+            GameObject table = PlaceNearPlayer(AllItems.WorkTable);
+            Assert.Equal("Wood 1", string.Join(",", Craft.EnabledWorkbenches.Select(b => b.Type + " " + b.Level)));
+            Tap("GameUI/PlayerCanvas/Tabs/Craft");
+            Assert.Contains("WoodenWall", Shown(Tab + "Slots"));
+            Assert.Contains("WoodenRoof", Shown(Tab + "Slots"));
+
+            table.GetComponent<PlaceItem>().Use();
+            Assert.Equal(1, Count(AllItems.WorkTable));
+            Assert.Empty(Craft.EnabledWorkbenches);
+            Tap("GameUI/PlayerCanvas/Tabs/Craft");
+            Assert.DoesNotContain("WoodenWall", Shown(Tab + "Slots"));
+            Assert.Equal(new[] { "AddWorkbench 1|1 0", "RemoveWorkbench 1|1 0" }, _signals);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void RunningCraftIsSavedAndResumesAtItsProgressInTheContinuedGame()
+        {
+            OpenCraft(AllItems.Tent);
+            Give(AllItems.Stick, 12);
+            Give(AllItems.Tree, 8);
+            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton");
+            Engine.Wait(12f);
+            Relaunch();
+            Assert.Contains("<snapshotCraftTime>0.4", SaveController.GetKey<string>("CACHED_CRAFT_DATA", 0));
+            Tap("Menu/Load");
+            Tap("LoadPanel/Slot0");
+            Play(5);
+            Assert.True(Craft.IsCrafting);
+            Assert.InRange(Craft.CraftProgress, 0.4f, 0.42f);
+            Assert.Equal(0, Count(AllItems.Stick));
+            Engine.Wait(17f);
+            Assert.Equal(0, Count(AllItems.Tent));
+            Engine.Wait(1.5f);
+            Assert.Equal(2, Count(AllItems.Tent));
+
+            Relaunch();
+            Assert.Equal("", SaveController.GetKey<string>("CACHED_CRAFT_DATA", 0));
             NoExceptions();
         }
     }
