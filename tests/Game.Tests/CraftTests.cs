@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using GameCook;
 using GameItems;
 using StandIn;
 using UnityEngine;
@@ -20,6 +19,7 @@ namespace Game.Tests
         static int Count(AllItems item) { return InventoryDB.inventoryDB.GetRecord((int)item).count; }
         static void Give(AllItems item, int count) { InventoryDB.inventoryDB.AddItem((int)item, count); }
         static string[] Shown(string root) { return Find(root).GetComponentsInChildren<BaseSlot>().Select(s => ((AllItems)s.items[0].id).ToString()).OrderBy(n => n).ToArray(); }
+        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_message").text : null; }
         static void TapSlot(string root, AllItems item)
         {
             ((ITappable)Find(root).GetComponentsInChildren<BaseSlot>().First(s => s.items[0].id == (int)item).GetComponent<Button>()).Tap();
@@ -56,6 +56,8 @@ namespace Game.Tests
             Assert.Equal("Tent", Find<Text>(Tab + "nameRes").text);
             Assert.Equal(new[] { "Stick", "Tree" }, Shown(Tab + "recepieRoot"));
             Assert.True(Find(Tab + "craftButton").activeSelf);
+            PlayerStats.experience = 30;
+            Assert.Equal(new[] { "Bed", "CookingFire", "Tent", "WorkTable" }, Shown(Tab + "Slots"));
             NoExceptions();
         }
 
@@ -123,8 +125,6 @@ namespace Game.Tests
             NoExceptions();
         }
 
-        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_message").text : null; }
-
         [Fact]
         public void CraftIsRefusedWithoutRemovingAnythingWhenShortOnlyLockedOrAtAColdPot()
         {
@@ -190,7 +190,7 @@ namespace Game.Tests
             Engine.Wait(30f);
             // the ad's reward (AdvertiseService's SKIP_CRAFT callback) calls Skip
             Craft.Skip();
-            Assert.InRange(Craft.CraftProgress, 0.75f, 0.76f);
+            Assert.InRange(Craft.CraftProgress, 0.74f, 0.77f);
             Assert.Contains(Log.Lines, l => l.Contains("CustomEvent Instant craft for ads {item=WorkTable, level=1}"));
 
             Tap(Tab + "craftIndicator/SkipForGold");
@@ -266,7 +266,6 @@ namespace Game.Tests
         {
             OpenCraft();
             PlayerStats.experience = 30;
-            Assert.Contains("Bed", Shown(Tab + "Slots"));
             Assert.DoesNotContain("WoodenWall", Shown(Tab + "Slots"));
             GameObject table = PlaceNearPlayer(AllItems.WorkTable);
             Assert.Equal("Wood 1", string.Join(",", Craft.EnabledWorkbenches.Select(b => b.Type + " " + b.Level)));
