@@ -78,7 +78,7 @@ namespace Game.Tests
             var face = InterfaceController.Instance;
             face.SetActivePanel(face.PlayerCanvas);
             face.SetActiveTab(Find("GameUI/PlayerCanvas/CraftTab"));
-            var craft = Find<CraftManager>("GameUI/PlayerCanvas/CraftTab");
+            var craft = CraftManager.instance;
             craft.SetInfo(23);
             craft.CraftItem();
             FramesUntil(() => Progress(1, 0) == "1/1");

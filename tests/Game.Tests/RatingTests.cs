@@ -302,16 +302,15 @@ namespace Game.Tests
                     Engine.Wait(2f);
                     Assert.InRange(craft.CraftProgress, 0.3f, 0.5f);
 
-                    // the game is closed mid-craft: the server has it go on when the next game's tab opens
+                    // the game is closed mid-craft: the server has it go on in the next game
                     StartTests.Relaunch();
                     MySingleton.isMultiplayer = false;
                     FramesUntil(() => MySingleton.isMultiplayer);
                     StartTests.Tap("Menu/Load");
                     StartTests.Tap("LoadPanel/Slot0");
                     StartTests.Play(5);
-                    FramesUntil(() => NetworkController.Instance.ReadyToContinueLastCraft);
+                    FramesUntil(() => CraftManager.instance.IsCrafting);
                     OpenCraftTab();
-                    Assert.True(CraftManager.instance.IsCrafting);
                     Engine.Wait(5f);
                     FramesUntil(() => InventoryDB.inventoryDB.GetRecord(axe).count == axes + 1);
                     Assert.False(CraftManager.instance.IsCrafting);
