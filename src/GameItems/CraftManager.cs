@@ -381,7 +381,6 @@ namespace GameItems
                     else
                     {
                         ErrorDialog.Instance.SetError(ErrorDialog.ErrorType.NotEnoughtMoney);
-                        ErrorDialog.Instance.SetActive(false);
                     }
                 });
             }
@@ -635,7 +634,7 @@ namespace GameItems
             FinishCraft(NetworkController.Instance.CraftItemId);
             foreach (ItemDataInfo item in breakItems)
             {
-                CraftRecord cr = craftTable.First(rec => rec.res_id == item.itemId);
+                CraftRecord cr = craftTable.First(rec => rec.item_id == NetworkController.Instance.CraftItemId && rec.res_id == item.itemId);
                 InventoryDB.inventoryDB.AddItem(cr.res_id, cr.res_count * NetworkController.Instance.CraftMultipier, ItemSource.Null);
             }
         }

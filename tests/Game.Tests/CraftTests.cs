@@ -180,6 +180,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ServerCraftRefusedKeepsTheNotEnoughGoldMessageAndCancelledGivesItsOwnIngredientsBack()
+        {
+            MySingleton.isMultiplayerEnabled = true;
+            try
+            {
+                using (new Servers.MultiplayerServer(System.IO.Path.Combine(Application.streamingAssetsPath, "verify.json")))
+                {
+                    OpenCraft(AllItems.Tent);
+                    Assert.True(MySingleton.isMultiplayer);
+                    Tap(Tab + "craftButton");
+                    FramesUntil(() => Dialog() != null);
+                    Tap("GameUI/ErrorDialog/_okButton");
+                    Assert.Equal("Not enough gold!", Dialog());
+
+                    Give(AllItems.Stick, 6);
+                    Give(AllItems.Tree, 4);
+                    Tap(Tab + "craftButton");
+                    FramesUntil(() => Craft.IsCrafting);
+                    Assert.Equal(0, Count(AllItems.Stick) + Count(AllItems.Tree));
+                    Tap(Tab + "craftIndicator/Cancel");
+                    FramesUntil(() => Count(AllItems.Stick) > 0);
+                    Assert.Equal(new[] { 6, 4 }, new[] { Count(AllItems.Stick), Count(AllItems.Tree) });
+                }
+            }
+            finally { MySingleton.isMultiplayerEnabled = MySingleton.isMultiplayer = false; }
+            NoExceptions();
+        }
+
+        [Fact]
         public void SkipForAnAdOrForGoldAddsAMinuteToTheCraft()
         {
             OpenCraft(AllItems.WorkTable);
