@@ -1,5 +1,5 @@
 // The player's part of the game scene: what the editor sets on the player (animator states, body models, swim rig, lens,
-// camera collision) and on the HUD (attack, run and crouch, equipment slots, pet, teleport, map, tabs, quick-use bar),
+// camera collision) and on the HUD (attack, run and crouch, equipment slots, pet, teleport, map, quick-use bar),
 // the water the bucket and the rod reach, and the prefabs the player's items need.
 using System.Collections.Generic;
 using Animations.BlendShapes;
@@ -173,13 +173,7 @@ namespace Host
             MakeButton(gameCanvas, "MapButton", "Map", () => { map.SetActive(true); openMap.OpenMap(); });
             MakeButton(map, "Close", "Close", () => { map.SetActive(false); openMap.CloseMap(); });
 
-            // the player panel's tabs (the bag opens the panel, GameInventory) and the quick-use bar's button
-            GameObject tabs = Child(face.PlayerCanvas, "Tabs");
-            foreach (GameObject tab in face.PlayerTabs)
-            {
-                GameObject t = tab;
-                MakeButton(tabs, tab.name, tab.name, () => face.SetActiveTab(t));
-            }
+            // the quick-use bar's button (the bag and the tab buttons of the player panel are GameInventory's and GameCraft's)
             PlayerButton(Commands.Find("GameUI/GameCanvas/_openFastUsage"), () => face.Btn_FastUsage(true));
         }
 

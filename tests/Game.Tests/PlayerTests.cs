@@ -144,7 +144,7 @@ namespace Game.Tests
             EventManager.Instance.onFastUsageOpened += opened;
             Tap("GameUI/bagTransform");
             Assert.False(Find("GameUI/GameCanvas").activeSelf);
-            Tap("GameUI/PlayerCanvas/Tabs/CraftTab");
+            Tap("GameUI/PlayerCanvas/Tabs/Craft");
             Assert.Equal(new[] { false, true, false, false }, InterfaceController.Instance.PlayerTabs.Select(t => t.activeSelf));
             Tap("GameUI/PlayerCanvas/Close");
             Assert.True(Find("GameUI/GameCanvas").activeSelf);
