@@ -995,7 +995,7 @@ public class TutorialCore : MonoBehaviour
         float moveTime = 0f;
         while (true)
         {
-            if (CnInputManager.GetAxis(ThirdPersonUserControl.instance.horizontalAxisMove) != 0 && CnInputManager.GetAxis(ThirdPersonUserControl.instance.verticalAxisMove) != 0)
+            if (CnInputManager.GetAxis(ThirdPersonUserControl.instance.horizontalAxisMove) != 0 || CnInputManager.GetAxis(ThirdPersonUserControl.instance.verticalAxisMove) != 0)
             {
                 moveTime += Time.deltaTime;
                 Unhightlight();
@@ -1013,7 +1013,7 @@ public class TutorialCore : MonoBehaviour
         float moveTime = 0f;
         while (true)
         {
-            if (CnInputManager.GetAxis(ThirdPersonUserControl.instance.horizontalAxisCamera) != 0 && CnInputManager.GetAxis(ThirdPersonUserControl.instance.verticalAxisCamera) != 0)
+            if (CnInputManager.GetAxis(ThirdPersonUserControl.instance.horizontalAxisCamera) != 0 || CnInputManager.GetAxis(ThirdPersonUserControl.instance.verticalAxisCamera) != 0)
             {
                 moveTime += Time.deltaTime;
                 Unhightlight();

@@ -8,6 +8,7 @@ namespace Host
     {
         public static int Main(string[] args)
         {
+            Scenes.NewGameCutscene = true;
             Scenes.Register();
             Engine.Start(Scenes.First);
             Engine.Frame();

@@ -42,6 +42,8 @@ namespace Host
                 var loadPanel = new GameObject("LoadPanel", typeof(Canvas));
                 loadPanel.SetActive(false);
                 MakeButton(menu, "NewGame", "New game", () => loader.NewGame("GameScene"));
+                MakeButton(menu, "Tutorial", "Tutorial", () => loader.NewGame("TutorialEvolve"));
+                MakeButton(menu, "Intro", "Intro", () => loader.NewGame("Intro"));
                 MakeButton(menu, "Load", "Load game", () => loadPanel.SetActive(true));
                 var low = Child(menu, "LowGraphics").AddComponent<Toggle>();
                 low.onValueChanged.AddListener(loader.SetLow);

@@ -50,5 +50,12 @@ INSERT INTO ItemDataDB VALUES (47, 'Water', 0, 'None', 0, 0, 1, 2, 0, 0, 0, 0, 0
 INSERT INTO ItemDataDB VALUES (48, 'WorkTable', 5, 'Constructions', 0, 0, 20, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (49, 'HideArmor', 2, 'Armour', 2, 0, 10, 15, 200, 0, 0, 15, 20, -0.5, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (50, 'Chest', 5, 'Constructions', 0, 0, 10, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (75, 'StoneRoof', 5, 'Constructions', 0, 0, 10, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (81, 'MetalRoof', 5, 'Constructions', 0, 0, 15, 30, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (85, 'StoneWall', 5, 'Constructions', 0, 0, 10, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (94, 'MetalWall', 5, 'Constructions', 0, 0, 15, 30, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (122, 'WoodenRoofCorner', 5, 'Constructions', 0, 0, 5, 8, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
+INSERT INTO ItemDataDB VALUES (123, 'StoneRoofCorner', 5, 'Constructions', 0, 0, 10, 20, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (125, 'TamingRod', 3, 'Weapon', 3, 0, 10, 10, 100, 3, 1, 0, 0, 0, 0, 0, 0, 0);
 INSERT INTO ItemDataDB VALUES (155, 'Relagzin', 4, 'Consumable', 0, 0, 1, 3, 0, 0, 0, 0, 0, 0, 5, 0, 10, 30);
+INSERT INTO ItemDataDB VALUES (200, 'CaneChest', 5, 'Constructions', 0, 0, 5, 10, 0, 0, 0, 0, 0, 0, 0, 0, 0, 0);
