@@ -97,6 +97,7 @@ public class TutorialSystem : MonoBehaviour
         while (!sensetivityFlag)
             yield return null;
         InterfaceController.Instance.SetActivePanel(1);
+        PlayerPrefs.SetString("setSence", "");
     }
 
     public void SetSettingsFlag(bool state)
@@ -109,7 +110,6 @@ public class TutorialSystem : MonoBehaviour
         SettingsController.Instance.OpenDialog();
         while (!settingsFlag)
             yield return null;
-        PlayerPrefs.SetString("setSence", "");
     }
 
     IEnumerator StandUp()

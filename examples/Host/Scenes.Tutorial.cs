@@ -198,7 +198,7 @@ namespace Host
             intro.panels = new GameObject[3];
             for (int i = 0; i < intro.panels.Length; i++)
             {
-                intro.panels[i] = Child(face.gameCanvas, "TipPanel" + i);
+                intro.panels[i] = Child(face.gameObject, "TipPanel" + i);
                 intro.panels[i].SetActive(false);
                 MakeButton(intro.panels[i], "Next", "Next", () => intro.NextStep(1));
             }

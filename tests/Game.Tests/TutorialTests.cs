@@ -1,47 +1,287 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
+using GameEvents;
 using GameItems;
 using HelperSystem;
+using HelperSystem.Tutorials;
+using HelperSystem.Utils;
 using Host;
 using StandIn;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class TutorialTests : GameTest
+    public class TutorialTests : GameTest, IDisposable
     {
-        const string Helper = "GameUI/Helper/Panel";
-        static System.Text.StringBuilder s_Out = new System.Text.StringBuilder();
-        static void Dump(string what) { s_Out.AppendLine("=== " + what + " frame " + Time.frameCount + " t " + Time.time).AppendLine(string.Join("\n", Log.Take())); System.IO.File.WriteAllText("/tmp/p14/out.txt", s_Out.ToString()); }
-        static void Ls(string path) { s_Out.AppendLine(new Commands().Run("ls " + path)); }
+        const string Helper = "GameUI/Helper/Panel", Panel = "GameUI/PlayerCanvas/ItemDescription/";
 
+        static HelperController Helpers { get { return SingletonMonoBehaviour<HelperController>.Instance; } }
+        static DataService Db { get { return InventoryDB.inventoryDB; } }
         static string Tip { get { return Find<Text>("GameUI/Tips/_text").text; } }
-        static Transform PlayerT { get { return PlayerStats.instance.transform; } }
+
+        static string Text(HelperMessageType message) { return Localization.GetValueWithinCategory("Helper." + message); }
+
+        /// <summary>Frames until the helper shows the message, typed out in full.</summary>
+        static void WaitFor(HelperMessageType message)
+        {
+            FramesUntil(() => Find(Helper).activeInHierarchy && Find(Helper).GetComponentsInChildren<Text>().Any(t => t.text == Text(message)));
+        }
+
+        /// <summary>The player reads the message and taps it away.</summary>
+        static void Complete(HelperMessageType message)
+        {
+            WaitFor(message);
+            StartTests.Tap(Helper);
+            Assert.True(Helpers.IsComplete(message));
+        }
+
+        static void Equip(int id)
+        {
+            StartTests.Tap("GameUI/bagTransform");
+            var cell = Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().First(c => c.items[0].id == id);
+            ((ITappable)cell.GetComponent<Button>()).Tap();
+            Engine.Frame();
+            StartTests.Tap(Panel + "_equipButton");
+            StartTests.Tap("GameUI/PlayerCanvas/Close");
+        }
+
+        void IDisposable.Dispose()
+        {
+            Scenes.NewGameCutscene = false;
+            Dispose();
+        }
 
         [Fact]
-        public void Scratch()
+        public void HelperTurnsGameEventsIntoMessagesShownOnceInConfigOrder()
         {
+            StartTests.NewGame();
+            HelperEventListener listener = Helpers.EventListener;
+            // the stick lying within reach of the start
+            Complete(HelperMessageType.DetectResource);
+            Assert.False(Find(Helper).activeSelf);
+
+            Db.AddItem((int)AllItems.MakeshiftStoneAxe, 2);
+            Equip((int)AllItems.MakeshiftStoneAxe);
+            Complete(HelperMessageType.EquipMeleeWeapon);
+
+            // thirst: the low-water hint first, then the bucket and the water ones, as the config lists them
+            PlayerStats.instance.Water.CurrentValue = PlayerStats.instance.Water.MaxValue * 0.2f;
+            Complete(HelperMessageType.StatsLowWater);
+            Complete(HelperMessageType.ThirstCreateBucket);
+            Complete(HelperMessageType.ThirstPickWater);
+
+            // a stat back to normal clears its events; a complete message is not shown again for the same event
+            PlayerStats.instance.Water.SetCurrentToMax();
+            Engine.Frame();
+            Assert.False(listener.IsRecieved(HelperEventType.StatsLowWater));
+            Assert.True(listener.IsRecieved(HelperEventType.ThirstPickWater));
+            Db.AddItem((int)AllItems.MakeshiftStoneKnife, 1);
+            Equip((int)AllItems.MakeshiftStoneKnife);
+            Engine.Frames(5);
+            Assert.False(Find(Helper).activeSelf);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void CompleteMessagesStayCompleteInTheNextSession()
+        {
+            StartTests.NewGame();
+            Complete(HelperMessageType.DetectResource);
+            StartTests.Relaunch();
+            StartTests.Tap("Menu/Load");
+            StartTests.Tap("LoadPanel/Slot0");
+            StartTests.Play(5);
+            FramesUntil(() => Helpers.EventListener.IsRecieved(HelperEventType.DetectResource));
+            Engine.Frames(5);
+            Assert.False(Find(Helper).activeSelf);
+
+            // a message taken back from the complete ones shows again
+            Helpers.RemoveFromShown(HelperMessageType.DetectResource);
+            WaitFor(HelperMessageType.DetectResource);
+        }
+
+        [Fact]
+        public void BrokenToolOpensTheWholeCraftListAndWalksThroughItsSteps()
+        {
+            StartTests.NewGame();
+            Complete(HelperMessageType.DetectResource);
+            var filters = new List<int>();
+            Action<int> created = filters.Add;
+            EventManager.Instance.onCraftSlotCreated += created;
             try
             {
-                Start();
-                StartTests.Tap("Menu/Tutorial");
-                StartTests.Play(5);
-                FramesUntil(() => Tip == "Tap the action button to interact with environment.");
-                Dump("boat " + PlayerT.position + " parent " + PlayerT.parent + " tip " + Tip);
-                StartTests.Tap("GameUI/GameCanvas/use");
-                FramesUntil(() => Tip == "Slide to move.");
-                Dump("after flight " + PlayerT.position + " tip " + Tip);
-                Feed.Axis("Vertical", 1f); FramesUntil(() => Tip == "Slide to Rotate."); Feed.Axis("Vertical", 0f);
-                Dump("moved " + PlayerT.position + " tip " + Tip);
-                Feed.Axis("Mouse X", 1f); Engine.Wait(1f); Feed.Axis("Mouse X", 0f);
-                Dump("rotated " + PlayerT.position + " tip " + Tip);
-                PlayerT.position = new Vector3(0f, 10f, 15f);
-                Engine.Wait(1f);
-                Dump("lion zone " + Time.timeScale);
-                for (int i = 0; i < 20; i++) { Engine.Wait(1f); Dump("lion " + Time.timeScale + " lion at " + Find("TutorialIsland/Lion").transform.position + " hp " + Find<TutorialCreep_Scr>("TutorialIsland/Lion").Health.CurrentValue + " tip " + Tip + " player " + PlayerT.position); }
+                Db.AddItem((int)AllItems.SharpStone, 2);
+                Equip((int)AllItems.SharpStone);
+                // the hits wear the stone out
+                EquipSystem.Instance.DisDurability(1000, PlayerAttack.instance.WeaponType);
+                Assert.Equal(new[] { 0 }, filters);
+                Complete(HelperMessageType.BrokenItemPart0);
+                Complete(HelperMessageType.BrokenItemPart1);
+                Assert.False(Find<BrokenItemTutorial>("GameUI/Helper/BrokenItemTutorial").enabled);
+                // the craft list picked its first item meanwhile
+                Complete(HelperMessageType.CraftItemSelected);
+
+                // the second stone breaks without a word
+                Equip((int)AllItems.SharpStone);
+                EquipSystem.Instance.DisDurability(1000, PlayerAttack.instance.WeaponType);
+                Engine.Frames(5);
+                Assert.Single(filters);
+                Assert.False(Find(Helper).activeSelf);
             }
-            finally { System.IO.File.WriteAllText("/tmp/p14/out.txt", s_Out.ToString()); }
+            finally { EventManager.Instance.onCraftSlotCreated -= created; }
+            NoExceptions();
+        }
+
+        [Fact]
+        public void HungryPetLeadsToTheBagAndTheFoodThatFeedsIt()
+        {
+            StartTests.NewGame();
+            Complete(HelperMessageType.DetectResource);
+            Db.AddItem((int)AllItems.RawMeet, 2);
+            Db.AddItem((int)AllItems.Stick, 2);
+            var beast = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("NewAnimals/Boar"), new Vector3(3f, 10f, 3f), Quaternion.identity).GetComponent<AI.SmartAI>();
+            beast.enabled = false;  // it stands by: its behaviour is the animals' part
+            PlayerStats.instance.ChooseTamedBeast(beast);
+            Complete(HelperMessageType.PetFirstTame);
+            var feed = Find<BeastFeedTutorial>("GameUI/Helper/BeastFeedTutorial");
+
+            PlayerStats.instance.BeastHunger.CurrentValue = PlayerStats.instance.BeastHunger.MaxValue * 0.6f;
+            Complete(HelperMessageType.PetHungerLess70part0);
+            Assert.True(InterfaceController.Instance.PlayerCanvas.activeSelf);
+            WaitFor(HelperMessageType.PetHungerLess70part1);
+            // a stick is no food; the meat is
+            var cells = Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>();
+            ((ITappable)cells.First(c => c.items[0].id == (int)AllItems.Stick).GetComponent<Button>()).Tap();
+            Engine.Frame();
+            Assert.False(Helpers.EventListener.IsRecieved(HelperEventType.PetHungerLess70part2));
+            ((ITappable)cells.First(c => c.items[0].id == (int)AllItems.RawMeet).GetComponent<Button>()).Tap();
+            Engine.Frame();
+            Assert.True(Helpers.EventListener.IsRecieved(HelperEventType.PetHungerLess70part2));
+            StartTests.Tap(Helper);
+            Complete(HelperMessageType.PetHungerLess70part2);
+            Assert.False(feed.enabled);
+            NoExceptions();
+        }
+
+        [Fact]
+        public void NewGameCutsceneWalksToTheChestAndHandsOverToThePlayer()
+        {
+            Scenes.NewGameCutscene = true;
+            StartTests.NewGame();
+            FramesUntil(() => StartTests.Loaded("NewGameCutscene"));
+            Engine.Frames(2);
+            Assert.False(Find("PlayerRig").activeSelf);
+            Assert.False(InterfaceController.Instance.gameCanvas.activeSelf);
+            var walker = Find<Player_Scr>("NewGameCutscene/Player");
+
+            // out of the sea, then the player walks up the beach himself until he has read the hint
+            WaitFor(HelperMessageType.TutorialPhase1);
+            Assert.True(InterfaceController.Instance.gameCanvas.activeSelf);
+            float z = walker.transform.position.z;
+            Feed.Axis("Vertical", 1f);
+            Engine.Wait(2f);
+            Feed.Axis("Vertical", 0f);
+            Assert.True(walker.transform.position.z > z + 2f);
+            StartTests.Tap(Helper);
+            // on to the chest, where he looks around, puts his hand on it and opens it with the use button
+            Complete(HelperMessageType.TutorialPhase2);
+            Assert.True(walker.GetDistanceToChest() <= 2.5f);
+            WaitFor(HelperMessageType.TutorialPhase3);
+            StartTests.Tap("GameUI/GameCanvas/use");
+            Assert.Equal(1, Db.GetRecord((int)AllItems.CaneFishingRod).count);
+            StartTests.Tap(Helper);
+
+            FramesUntil(() => Find("PlayerRig").activeSelf);
+            Vector3 handedOver = PlayerStats.instance.transform.position;
+            Engine.Frame();
+            Assert.Null(Find("NewGameCutscene"));
+            Assert.True(Vector3.Distance(handedOver, new Vector3(0f, 10f, 1.5f)) < 0.2f);
+            PlaceItem chest = UnityEngine.Object.FindObjectsOfType<PlaceItem>().Single(p => p.items[0].id == 200);
+            Assert.Contains(chest.gameObject, SaveController.instance.objects);
+            WaitFor(HelperMessageType.TutorialPhase4);
+            Assert.Contains("Tutorial -2", StandIn.Analytics.Events);
+            NoExceptions();
+
+            // a saved game goes on without the cutscene, the chest where it was left
+            StartTests.Relaunch();
+            StartTests.Tap("Menu/Load");
+            StartTests.Tap("LoadPanel/Slot0");
+            StartTests.Play(5);
+            Assert.False(StartTests.Loaded("NewGameCutscene"));
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<PlaceItem>(), p => p.items[0].id == 200);
+        }
+
+        static void StartIntro(bool settings)
+        {
+            StartTests.Tap("Menu/Intro");
+            FramesUntil(() => StartTests.Loaded("Intro"));
+            Find<TutorialSystem>("Intro").setSettings = settings;
+        }
+
+        [Fact]
+        public void OlderIntroStandsUpFliesToTheHeadShowsTipsAndAsksForSensitivity()
+        {
+            Start();
+            StartIntro(true);
+            SettingsController settings = SettingsController.Instance;
+            FramesUntil(() => settings.TPCamera.enabled);
+            Assert.False(settings.FPCamera.enabled || InterfaceController.Instance.gameCanvas.activeSelf);
+            Assert.False(Find<Animator>("Player").GetBool("Start"));
+            FramesUntil(() => settings.FPCamera.enabled);
+            Assert.False(settings.TPCamera.enabled);
+
+            // the tips page on to the last one; the sensitivity prompt waits for its button
+            FramesUntil(() => Find("GameUI/TipPanel0").activeSelf);
+            Assert.True(Find("GameUI/SensetivityCanvas").activeSelf);
+            StartTests.Tap("GameUI/TipPanel0/Next");
+            StartTests.Tap("GameUI/TipPanel1/Next");
+            StartTests.Tap("GameUI/TipPanel2/Next");
+            Assert.Equal(new[] { false, false, true }, new[] { 0, 1, 2 }.Select(i => Find("GameUI/TipPanel" + i).activeSelf));
+            Engine.Frames(5);
+            Assert.True(Find("GameUI/SensetivityCanvas").activeSelf);
+            StartTests.Tap("GameUI/SensetivityCanvas/Ok");
+            Engine.Frame();
+            Assert.True(InterfaceController.Instance.gameCanvas.activeSelf);
+            Assert.True(Find("GameUI/Settings/_dialog").activeSelf);
+            StartTests.Tap("GameUI/Settings/_dialog/Ok");
+            NoExceptions();
+
+            // the next start shows no tips and asks nothing
+            StartTests.Relaunch();
+            StartIntro(true);
+            FramesUntil(() => SettingsController.Instance.FPCamera.enabled);
+            Engine.Frames(5);
+            Assert.False(Find("GameUI/TipPanel0").activeSelf || Find("GameUI/SensetivityCanvas").activeSelf);
+        }
+
+        [Fact]
+        public void SensitivityIsAskedOnceWithoutTheSettingsStep()
+        {
+            Start();
+            StartIntro(false);
+            FramesUntil(() => Find("GameUI/SensetivityCanvas").activeSelf);
+            StartTests.Tap("GameUI/SensetivityCanvas/Ok");
+            Engine.Frame();
+            Assert.False(Find("GameUI/Settings/_dialog").activeSelf);
+
+            StartTests.Relaunch();
+            StartIntro(false);
+            FramesUntil(() => SettingsController.Instance.FPCamera.enabled);
+            Engine.Frames(5);
+            Assert.False(Find("GameUI/SensetivityCanvas").activeSelf);
+            Assert.True(InterfaceController.Instance.gameCanvas.activeSelf);
+        }
+
+        [Fact]
+        public void HelperUtilsTellTheScreenSideAndTheItemsToEquip()
+        {
+            Assert.Equal(1, HelperUtils.GetSide(new Vector3(Screen.width / 4f, 0f, 0f)));
+            Assert.Equal(-1, HelperUtils.GetSide(new Vector3(Screen.width * 3 / 4f, 0f, 0f)));
+            Assert.Equal(new[] { (int)AllItems.MakeshiftBoneBow, (int)AllItems.MakeshiftWoodenBow, 49 }, HelperUtils.GetCanEquipItemsID().OrderBy(i => i));
         }
     }
 }
