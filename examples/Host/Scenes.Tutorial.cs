@@ -101,7 +101,7 @@ namespace Host
         }
 
         /// <summary>
-        /// The tutorial island (the island's zone spans z −20…70): the boat brings the player from the sea (z −45); from the landing
+        /// The tutorial island (the island's zone spans z −30…70): the boat brings the player from the sea (z −45); from the landing
         /// point (z 0) the way leads past the lion's zone (z 15, the lion at z 30) to the cave (entrance z 40, falling rock z 45,
         /// the cube z 55), then back to the boat.
         /// </summary>
@@ -117,7 +117,7 @@ namespace Host
             Set(gameBoat, "_seat", seat);
             Commands.Find("Player").transform.position = seat.position;
             Set(gameBoat, "_exit", Point(boat, "Exit", new Vector3(0f, 10f, -42f)));
-            Box(island, "IslandZone", new Vector3(0f, 10f, 25f), new Vector3(100f, 30f, 90f), true).AddComponent<TutorialTrigger>();
+            Box(island, "IslandZone", new Vector3(0f, 10f, 20f), new Vector3(100f, 30f, 100f), true).AddComponent<TutorialTrigger>();
             core.DropDot = Point(island, "DropDot", new Vector3(0f, 10f, 0f));
 
             GameObject lion = Box(island, "Lion", new Vector3(0f, 10f, 30f), new Vector3(1f, 1.5f, 2f), false);
@@ -131,6 +131,7 @@ namespace Host
             creep.navMesh = lion.AddComponent<NavMeshAgent>();
             creep.dropPrafabs = new GameObject[0];
             core.lionScr = creep;
+            Animators.Add(Commands.Find("Player").GetComponent<Animator>(), new AnimatorState("Attack", "Attack", 0.8f).Pulse("AttackMarker", 0.5f, 0.7f));
 
             Zone(island, "LionZone", TriggerScript.TriggerType.LionAgression, new Vector3(0f, 10f, 15f));
             Zone(island, "CaveEntrance", TriggerScript.TriggerType.Crouch, new Vector3(0f, 10f, 40f));
@@ -161,7 +162,7 @@ namespace Host
             Set(core, "targetInfo", Commands.Find("GameUI/GameCanvas/TargetInfo"));
             Set(core, "statsPanel", Child(gameCanvas, "StatsPanel"));
             Set(core, "pauseButton", Child(gameCanvas, "PauseButton"));
-            Set(core, "fastButtons", face.bagTransform.gameObject);
+            Set(core, "fastButtons", Child(gameCanvas, "FastButtons"));
             Set(core, "fasetUsage", Commands.Find("GameUI/GameCanvas/_openFastUsage"));
             Set(core, "CrouchButton", face.crouchToggle.gameObject);
             face.crouchToggle.onValueChanged.AddListener(At<UserControl>("Managers").SetCrouch);
@@ -184,7 +185,7 @@ namespace Host
             var face = At<InterfaceController>("GameUI");
             var intro = new GameObject("Intro").AddComponent<TutorialSystem>();
             intro.isUpAtStart = intro.doTutorial = intro.setSettings = true;
-            Animators.Define(Commands.Find("Player").GetComponent<Animator>(), new AnimatorState("laying", "Start", 2f));
+            Animators.Add(Commands.Find("Player").GetComponent<Animator>(), new AnimatorState("laying", "Start", 2f));
             Animators.Define(At<SettingsController>("GameUI/Settings").TPCamera.gameObject.AddComponent<Animator>(), new AnimatorState("ToHead", "FirstPlayer", 2f));
 
             GameObject sensetivity = face.Panels[0];

@@ -41,5 +41,14 @@ namespace StandIn
             animator.m_States = states;
             return animator;
         }
+
+        /// <summary>Adds states to those the Animator holds already (a scene's own clips on a controller another part defined).</summary>
+        public static Animator Add(Animator animator, params AnimatorState[] states)
+        {
+            var all = new List<AnimatorState>(animator.m_States);
+            all.AddRange(states);
+            animator.m_States = all.ToArray();
+            return animator;
+        }
     }
 }

@@ -21,7 +21,7 @@ namespace Game.Tests
 
         static HelperController Helpers { get { return SingletonMonoBehaviour<HelperController>.Instance; } }
         static DataService Db { get { return InventoryDB.inventoryDB; } }
-        static string Tip { get { return Find<Text>("GameUI/Tips/_text").text; } }
+        static string Tip { get { return Find("GameUI/Tips/_text") ? Find<Text>("GameUI/Tips/_text").text : null; } }
 
         static string Text(HelperMessageType message) { return Localization.GetValueWithinCategory("Helper." + message); }
 
@@ -213,6 +213,83 @@ namespace Game.Tests
             StartTests.Play(5);
             Assert.False(StartTests.Loaded("NewGameCutscene"));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlaceItem>(), p => p.items[0].id == 200);
+        }
+
+        static Transform Player { get { return PlayerStats.instance.transform; } }
+
+        /// <summary>Frames until done() holds, for waits on the game's own clock (slow motion takes many frames).</summary>
+        static void Until(Func<bool> done)
+        {
+            for (int i = 0; i < 5000 && !done(); i++) Engine.Frame();
+            Assert.True(done());
+        }
+
+        /// <summary>The player walks there (the island has no paths to follow here).</summary>
+        static void WalkTo(float x, float z)
+        {
+            Player.position = new Vector3(x, 10f, z);
+            Engine.Frames(3);
+        }
+
+        [Fact]
+        public void FirstTutorialGoesFromTheBoatPastTheLionAndTheCaveBackToSeaAndStartsANewGame()
+        {
+            Start();
+            StartTests.Tap("Menu/Tutorial");
+            FramesUntil(() => Tip == "Tap the action button to interact with environment.");
+            Transform boat = Find("TutorialIsland/Boat").transform;
+            Assert.Same(boat, Player.parent);
+            Assert.True(boat.position.z > -45f + 20f);
+            StartTests.Tap("GameUI/GameCanvas/use");
+            Until(() => Tip == "Slide to move.");
+            Assert.Null(Player.parent);
+
+            // one axis is enough to move and to look
+            Feed.Axis("Vertical", 1f);
+            Until(() => Tip == "Slide to Rotate.");
+            Feed.Axis("Vertical", 0f);
+            Feed.Axis("Mouse X", 1f);
+            Engine.Wait(1f);
+            Feed.Axis("Mouse X", 0f);
+
+            // the lion comes at the player in slow motion and falls to the axe
+            WalkTo(0f, 15f);
+            Until(() => Tip == "Tap the enemy to attack.");
+            Assert.Equal(TutorialCreep_Scr.endTime, Time.timeScale);
+            Until(() => Time.timeScale == 1f);
+            Assert.True(Find<TutorialCreep_Scr>("TutorialIsland/Lion").Health.CurrentValue <= 0f);
+
+            // into the cave crouching; the rock falls behind the player; the cube looked at and put away
+            Until(() => Tip == "It seems there is a cave forward!");
+            Engine.Wait(4f);
+            WalkTo(0f, 40f);
+            Until(() => Find<Toggle>("GameUI/crouchToggle").isOn);
+            WalkTo(0f, 48f);
+            Assert.Equal(new Vector3(0f, 10f, 45f), Find("TutorialIsland/Rock").transform.position);
+            Until(() => Tip == "Take the cube.");
+            WalkTo(0f, 54.5f);
+            StartTests.Tap("GameUI/GameCanvas/use");
+            Until(() => Db.GetRecord((int)AllItems.SharpStone).count == 1);
+            StartTests.Tap("GameUI/bagTransform");
+            var cell = Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().First(c => c.items[0].id == (int)AllItems.SharpStone);
+            ((ITappable)cell.GetComponent<Button>()).Tap();
+            Engine.Frame();
+            StartTests.Tap(Panel + "Close");
+            StartTests.Tap("GameUI/PlayerCanvas/Close");
+
+            // back to the boat and out of the island's waters
+            Until(() => Tip == "Leave the cave and come to boat.");
+            WalkTo(boat.position.x + 1.5f, boat.position.z);
+            StartTests.Tap("GameUI/GameCanvas/use");
+            Until(() => Tip == "Leave this island.");
+            Assert.Equal(0f, PlayerPrefs.GetFloat("Tutorial"));
+            Feed.Axis("Vertical", -1f);
+            Until(() => StartTests.Loaded("GameScene"));
+            Feed.Axis("Vertical", 0f);
+            Assert.Equal(1f, PlayerPrefs.GetFloat("Tutorial"));
+            Assert.True(MySingleton.isNewGame);
+            Assert.False(StartTests.Loaded("TutorialEvolve"));
+            NoExceptions();
         }
 
         static void StartIntro(bool settings)
