@@ -134,6 +134,14 @@ namespace Game.Tests
             }
             finally { EventManager.Instance.onCraftSlotCreated -= created; }
             NoExceptions();
+
+            // done once, the steps stay off in the next session
+            StartTests.Relaunch();
+            StartTests.Tap("Menu/Load");
+            StartTests.Tap("LoadPanel/Slot0");
+            StartTests.Play(5);
+            Assert.False(Find<BrokenItemTutorial>("GameUI/Helper/BrokenItemTutorial").enabled);
+            Assert.True(Find<BeastFeedTutorial>("GameUI/Helper/BeastFeedTutorial").enabled);
         }
 
         [Fact]
