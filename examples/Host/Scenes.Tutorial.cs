@@ -131,6 +131,7 @@ namespace Host
             creep.navMesh = lion.AddComponent<NavMeshAgent>();
             creep.dropPrafabs = new GameObject[0];
             core.lionScr = creep;
+            // the player's attack clip, whose AttackMarker lands the blow the lion fight waits for
             Animators.Add(Commands.Find("Player").GetComponent<Animator>(), new AnimatorState("Attack", "Attack", 0.8f).Pulse("AttackMarker", 0.5f, 0.7f));
 
             Zone(island, "LionZone", TriggerScript.TriggerType.LionAgression, new Vector3(0f, 10f, 15f));

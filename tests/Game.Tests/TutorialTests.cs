@@ -9,7 +9,6 @@ using HelperSystem.Utils;
 using Host;
 using StandIn;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
