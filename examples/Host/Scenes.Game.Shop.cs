@@ -46,6 +46,7 @@ namespace Host
             Button freeCoins = MakeButton(market, "FreeCoins", "Free coins", null);
             freeCoins.onClick.AddListener(AnalyticsEvent<DevToDevAnalyticsEvent>(freeCoins.gameObject, "Free coins", "", "", "manual").BtnSend);
             freeCoins.gameObject.SetActive(false);
+            RewardedAdButton(freeCoins.gameObject, RewardType.ADD_GOLD);
             Set(shop, "_freeCoinsBtn", freeCoins.gameObject);
             AnalyticsEvent<SendAnalyticsEvent>(market, "Shop", "Open", "Market", "onEnable");
 
