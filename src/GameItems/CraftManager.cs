@@ -381,7 +381,6 @@ namespace GameItems
                     else
                     {
                         ErrorDialog.Instance.SetError(ErrorDialog.ErrorType.NotEnoughtMoney);
-                        ErrorDialog.Instance.SetActive(false);
                     }
                 });
             }
@@ -509,7 +508,6 @@ namespace GameItems
                 else
                 {
                     ErrorDialog.Instance.SetError(ErrorDialog.ErrorType.NotEnoughtMoney);
-                    ErrorDialog.Instance.SetActive(false);
                 }
 
             });
@@ -636,7 +634,7 @@ namespace GameItems
             FinishCraft(NetworkController.Instance.CraftItemId);
             foreach (ItemDataInfo item in breakItems)
             {
-                CraftRecord cr = craftTable.First(rec => rec.res_id == item.itemId);
+                CraftRecord cr = craftTable.First(rec => rec.item_id == NetworkController.Instance.CraftItemId && rec.res_id == item.itemId);
                 InventoryDB.inventoryDB.AddItem(cr.res_id, cr.res_count * NetworkController.Instance.CraftMultipier, ItemSource.Null);
             }
         }
@@ -665,7 +663,7 @@ namespace GameItems
                     {
                         if (shop.Name == item.name)
                         {
-                            _summaryCost += (craftRecord.res_count - (item.count + chestItemCount) % craftRecord.res_count) * (shop.HP / shop.files[0].Cnt);
+                            _summaryCost += (craftRecord.res_count * multiplier - (item.count + chestItemCount)) * (shop.HP / shop.files[0].Cnt);
                             Debug.Log("shop res count  " + shop.Count);
                         }
                     }
@@ -685,7 +683,7 @@ namespace GameItems
                 if (craftRecord.res_count * multiplier > item.count + chestItemCount)
                 {
                     Debug.Log(" there is item id " + item.id + "   name  = "  + item.name);
-                    InventoryDB.inventoryDB.AddItem(craftRecord.res_id, craftRecord.res_count - (item.count + chestItemCount) % craftRecord.res_count, ItemSource.Shop);
+                    InventoryDB.inventoryDB.AddItem(craftRecord.res_id, craftRecord.res_count * multiplier - (item.count + chestItemCount), ItemSource.Shop);
                 }
             }
 
