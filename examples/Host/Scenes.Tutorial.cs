@@ -125,14 +125,13 @@ namespace Host
             creep.Health = new GALMEZA.Reusable.RangedFloatValue(0f, 30f, 30f);
             creep.objectType = DamageType.Animal;
             creep.rigidCollider = lion.GetComponent<BoxCollider>();
+            ((BoxCollider)creep.rigidCollider).center = new Vector3(0f, 0.75f, 0f); // the body stands on the ground, the pivot at its feet
             creep.creepAnimator = lion.AddComponent<Animator>();
             creep.creepAnim = lion.AddComponent<Animation>();
             creep.selfTrans = lion.transform;
             creep.navMesh = lion.AddComponent<NavMeshAgent>();
             creep.dropPrafabs = new GameObject[0];
             core.lionScr = creep;
-            // the player's attack clip, whose AttackMarker lands the blow the lion fight waits for
-            Animators.Add(Commands.Find("Player").GetComponent<Animator>(), new AnimatorState("Attack", "Attack", 0.8f).Pulse("AttackMarker", 0.5f, 0.7f));
 
             Zone(island, "LionZone", TriggerScript.TriggerType.LionAgression, new Vector3(0f, 10f, 15f));
             Zone(island, "CaveEntrance", TriggerScript.TriggerType.Crouch, new Vector3(0f, 10f, 40f));
@@ -166,7 +165,6 @@ namespace Host
             Set(core, "fastButtons", Child(gameCanvas, "FastButtons"));
             Set(core, "fasetUsage", Commands.Find("GameUI/GameCanvas/_openFastUsage"));
             Set(core, "CrouchButton", face.crouchToggle.gameObject);
-            face.crouchToggle.onValueChanged.AddListener(At<UserControl>("Managers").SetCrouch);
             GameObject back = Child(gameCanvas, "Back");
             back.AddComponent<Image>();
             back.SetActive(false);
