@@ -101,13 +101,13 @@ public class CreepController : EnvironmentItemSource
 			navMeshAgent.Stop();
 		if (GetComponentInParent<CreepSpawnSpot>().changeTargetCorr != null)
 		{
-			StopCoroutine(GetComponentInParent<CreepSpawnSpot>().changeTargetCorr);
+			spawner.StopCoroutine(GetComponentInParent<CreepSpawnSpot>().changeTargetCorr);
 			GetComponentInParent<CreepSpawnSpot>().changeTargetCorr = null;
 		}
 		navMeshAgent.enabled = false;
 		if (attackCor != null)
 		{
-			StopCoroutine(attackCor);
+			spawner.StopCoroutine(attackCor);
 			attackCor = null;
 		}
 		rigidCollider.enabled = false;

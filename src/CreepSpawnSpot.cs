@@ -281,7 +281,7 @@ public class CreepSpawnSpot : MonoBehaviour
     {
         if (boss == creepContr.transform)
         {
-            creepContr.RandomizePoint(100.0f);
+            creepContr.randomPoint = creepContr.RandomizePoint(100.0f);
             if (navAgent.enabled)
             {
                 Vector3 c = creepContr.randomPoint;

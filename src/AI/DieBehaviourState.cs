@@ -15,7 +15,8 @@ namespace AI
         public override void Enter()
         {
             entity.isDie = true;
-            entity.IsHitable = false;
+            // no health left, so the corpse takes no hits; SmartAI.SetActiveCreep heals it when the pool brings it back
+            entity.Health.CurrentValue = entity.Health.MinValue;
             if (entity.navAgent.enabled)
             {
                 entity.navAgent.Stop();

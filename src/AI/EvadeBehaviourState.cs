@@ -11,10 +11,11 @@ namespace AI
             get { return SmartAI.States.Evade; }
         }
 
-        // Gives up the fight and cannot be hit until back home (SmartAI.CheckEvadeState sends it here).
+        // Gives up the fight, healed, and takes no damage until back home (SmartAI.CheckEvadeState sends it here).
+        // It stays hitable, so its nest keeps it in the herd.
         public override void Enter()
         {
-            entity.FullHealAfterEvade(false);
+            entity.FullHealAfterEvade(true);
             entity.SetTarget(null);
             if (entity.navAgent.enabled)
             {
@@ -42,7 +43,7 @@ namespace AI
 
         public override void Exit()
         {
-            entity.FullHealAfterEvade(true);
+            entity.DamageReduce.CurrentValue = entity.DamageReduce.MinValue;
         }
     }
 }

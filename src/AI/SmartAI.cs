@@ -635,6 +635,7 @@ namespace AI
             selfTransform.SetParent(null);
             spawnSpot.NewLeader();
             SetLeader(PlayerStats.instance.transform);
+            SetTarget(null);
 
             OnChangeTamedAnimal(this, true);
             PlayerStats.instance.ChooseTamedBeast(this);
@@ -732,7 +733,7 @@ namespace AI
                 GetExp(isHitable);
             }
 
-            if (sender && sender.CompareTag(PLAYER_TAG) && Health.CurrentValue <= 0)
+            if (isHitable && sender && sender.CompareTag(PLAYER_TAG) && Health.CurrentValue <= 0)
             {
                 SendBattleOutcomeEvent("win");
                 SetTarget(null);
@@ -789,10 +790,6 @@ namespace AI
                 yield return new WaitForSeconds(2);
                 enemies.Clear();
                 enemies.AddRange(damageEnemies);
-                if (!IsTaming)
-                {
-                    SetTarget(null);
-                }
 
                 //если игрок является последним в цепочке (лидером) и приручил нас, то находим в округе врагов
                 if (leader.CompareTag(PLAYER_TAG) && InLove)
@@ -806,6 +803,10 @@ namespace AI
                     //если не в одного из лидеров нет, то ищем врагов по территории спота
                     if (Vector3.Distance(spawnSpot.transform.position, leader.position) > spawnSpot.patrolDistance)
                     {
+                        if (!IsTaming)
+                        {
+                            SetTarget(null);
+                        }
                         continue;
                     }
 
@@ -835,6 +836,10 @@ namespace AI
                     else if (_leaderAI != null && _leaderAI.TargetObject != null)
                     {
                         SetTarget(_leaderAI.TargetObject);
+                    }
+                    else if (!IsTaming)
+                    {
+                        SetTarget(null);
                     }
 
                 }
@@ -999,8 +1004,8 @@ namespace AI
                 return false;
             }
             scale = LoadedState.Scale;
-            Health.CurrentValue = LoadedState.currentHealth;
             Health.MaxValue = (int)LoadedState.maxHealth;
+            Health.CurrentValue = LoadedState.currentHealth;
             FSM.ChangeState(LoadedState.state);
             tamingBar = LoadedState.tamingValue;
             TamingDamage = LoadedState.TamingDamage;
@@ -1108,7 +1113,7 @@ namespace AI
             while (!isDie)
             {
                 yield return new WaitForSeconds(1);
-                GetDamage(1, GameItems.DamageType.Null, transform);
+                GetDamage(1, objectType, transform);
             }
             _growDeath = null;
         }

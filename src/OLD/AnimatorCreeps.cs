@@ -138,6 +138,7 @@ namespace OLD
 
             SmartPool.Instance.Despawn(gameObject, Random.Range(60, 120));
             colide.enabled = false;
+            _creepState = CreepState.Death;
             return true;
         }
 
@@ -471,6 +472,7 @@ namespace OLD
             if (_Collider.CompareTag("Player"))
             {
                 target = _Collider.transform;
+                SetActiveCreep(true);
 
             }
         }

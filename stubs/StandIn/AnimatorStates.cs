@@ -1,5 +1,5 @@
 // Stand-in host API (not Unity's): what an Animator Controller asset would hold, per state, for the stand-in Animator to play:
-// the bool or trigger that enters the state, its clip's length, the float parameters its curves drive and its animation events.
+// the bool or trigger (or integer value) that enters the state, its clip's length, the float parameters its curves drive and its animation events.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -11,7 +11,7 @@ namespace StandIn
     {
         /// <summary>The state's name, as GetCurrentAnimatorStateInfo(0).IsName sees it.</summary>
         public string Name;
-        /// <summary>The bool or trigger parameter that enters the state while it is true (a trigger is used up on entering).</summary>
+        /// <summary>The bool or trigger parameter that enters the state while it is true (a trigger is used up on entering), or an integer parameter's value ("State=1").</summary>
         public string When;
         /// <summary>The clip's length in seconds; the state is left at its end once When no longer holds.</summary>
         public float Length = 1f;

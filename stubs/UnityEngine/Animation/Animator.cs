@@ -85,7 +85,7 @@ namespace UnityEngine
             Advance();
             if (m_Playing == null)
             {
-                m_Playing = Array.Find(m_States, s => GetBool(s.When));
+                m_Playing = Array.Find(m_States, s => Holds(s.When));
                 if (m_Playing == null) return;
                 Enter();
                 before = -1f;
@@ -95,8 +95,15 @@ namespace UnityEngine
                 if (e.Key > before && e.Key <= m_StateTime) gameObject.SendMessage(e.Value, SendMessageOptions.DontRequireReceiver);
             if (m_Playing != playing) return;
             if (m_StateTime < playing.Length) { foreach (var c in playing.Curves) m_Floats[c.Key] = c.Value.Evaluate(m_StateTime); return; }
-            if (GetBool(playing.When)) Enter();
+            if (Holds(playing.When)) Enter();
             else { Leave(); m_State = m_DefaultState; m_StateTime = 0f; }
+        }
+
+        // A bool or trigger name, or an integer parameter's value written "State=1".
+        bool Holds(string when)
+        {
+            int eq = when.IndexOf('=');
+            return eq < 0 ? GetBool(when) : GetInteger(when.Substring(0, eq)) == int.Parse(when.Substring(eq + 1));
         }
 
         void Enter()
