@@ -1,4 +1,4 @@
-// The game scene's animals: a nest per herd (SmartAIGroup), a creep spawn spot with its pride, the old creep and the rex.
+// The game scene's animals: a nest per herd (SmartAIGroup), two creep spawn spots with their prides, the old creep and the rex.
 using OLD;
 using StandIn;
 using UnityEngine;
