@@ -60,7 +60,7 @@ namespace Game.Tests
 
         static bool In(SmartAI ai, SmartAI.States state) { return ai.CheckState(state); }
         static int Rods() { return InventoryDB.inventoryDB.GetRecord(TamingRod.TAMING_ROD_ID)?.count ?? 0; }
-        static List<string> Fights() { return Analytics.Events.Where(e => e.Contains("battle outcome")).ToList(); }
+        static List<string> Fights() { return StandIn.Analytics.Events.Where(e => e.Contains("battle outcome")).ToList(); }
         static void Load() { Relaunch(); Tap("Menu/Load"); Tap("LoadPanel/Slot0"); Play(5); }
 
         [Fact]
@@ -271,7 +271,7 @@ namespace Game.Tests
         {
             NewGame();
             SmartAI wolf = Spawn(WolvesNearby(), At(6f));
-            Analytics.Events.Clear();
+            StandIn.Analytics.Events.Clear();
             Until(() => Player.Health.CurrentValue < 90f, 10f);
             Assert.Empty(Fights());
             Hit(wolf, 1000);
