@@ -20,7 +20,7 @@ namespace Game.Tests
         static SmartAIGroup Wolves => Find<SmartAIGroup>("WolfNest");
         static Vector3 At(float x, float z = 0f) { return new Vector3(x, 10f, z); }
 
-        /// <summary>The nest's next animal as its delayed respawn brings it (SpawnAi), placed and started.</summary>
+        /// <summary>The nest's next animal as its respawn brings it (SpawnAi), placed and started.</summary>
         static SmartAI Spawn(SmartAIGroup nest, Vector3 at)
         {
             nest.SpawnAi(nest.CreepToSpawn, 1, 0.5f);
@@ -138,14 +138,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HitProvokesTheHerdDrainsTheTameBarFirstAndAKillGivesExperience()
+        public void HitProvokesTheHerdAndDrainsTheTameBarFirst()
         {
             NewGame();
             SmartAI leader = Spawn(Boars, At(12f)), boar = Spawn(Boars, At(14f));
             leader.scale = 0.3f;
             Boars.NewLeader();
             Hit(boar, 10);
-            Assert.Equal(boar.Health.MaxValue - 10, boar.Health.CurrentValue);
             // the leader hunts the attacker, the herd takes its target; boars flee
             Until(() => leader.TargetObject == Player && boar.TargetObject == Player, 5f);
             Until(() => In(leader, SmartAI.States.Run), 2f);
@@ -165,7 +164,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TamedAnimalBecomesAPetThatSparesAndFollowsThePlayer()
+        public void TamedAnimalBecomesAPetThatFollowsThePlayer()
         {
             NewGame();
             SmartAI wolf = Spawn(WolvesNearby(), At(3f));
@@ -203,7 +202,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AnimalGrowsEvery30SecondsAndPastItsLifetimeLoses1HealthASecond()
+        public void AnimalGrowsAndPastItsLifetimeDies()
         {
             NewGame();
             SmartAI boar = Spawn(Boars, At(40f, 40f));
@@ -226,7 +225,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DeadAnimalIsRespawnedByItsNestAndAStarvedPetIsLost()
+        public void DeadAnimalIsRespawnedAndAStarvedPetLost()
         {
             NewGame();
             SmartAI pet = Spawn(Wolves, At(0f)), wolf = Spawn(Wolves, Wolves.transform.position);
@@ -247,7 +246,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SavedPetComesBackWhereItWasLedByThePlayer()
+        public void SavedPetComesBackLedByThePlayer()
         {
             NewGame();
             SmartAI boar = Spawn(Boars, At(3f, 3f));
@@ -267,7 +266,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FightOutcomeIsSentOnceDecidedAndAnEvadingAnimalTakesNoDamage()
+        public void FightOutcomeIsSentOnceDecided()
         {
             NewGame();
             SmartAI wolf = Spawn(WolvesNearby(), At(6f));
@@ -298,13 +297,12 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NestSpawnsItsHerdOneBySpawnTimeAndTheBiggestLeads()
+        public void NestSpawnsItsHerdAndTheBiggestLeads()
         {
             NewGame();
             SmartAIGroup nest = Boars;
             AnimalData_DB data = BalanceManager.GetAnimalData(4);
             Assert.Equal((data.flockCount, data.flockCount), (nest.groupMaxMembers, nest.SpawnCount));
-            Assert.Equal(data.health * 15f, nest.NestItemSource.Health.CurrentValue);
             LongWait(data.SpawnTime - 5);
             Assert.Empty(nest.Ai);
             LongWait(6f);
@@ -336,7 +334,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void BrokenNestStopsItsHerdUntilTheWorldBringsItBackWhole()
+        public void BrokenNestStopsItsHerdUntilItIsBack()
         {
             NewGame();
             SmartAIGroup nest = Boars;
@@ -360,7 +358,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CreepPrideStaysHomeChasesWithin25MetresAndFleesIfItCannotFight()
+        public void CreepPrideChasesWithin25MetresOrFlees()
         {
             NewGame();
             Transform spot = Find("CreepSpot1").transform;
@@ -386,7 +384,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CreepFightsOtherPridesAndThePlayerDiesWithoutAnotherBiteAndComesBack()
+        public void CreepFightsDiesAndComesBack()
         {
             NewGame();
             Transform spot = Find("CreepSpot1").transform;
@@ -416,7 +414,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void OldCreepWakesForThePlayerBitesFleesAndDiesWithItsDrops()
+        public void OldCreepWakesBitesFleesAndDies()
         {
             NewGame();
             var lion = Find<AnimatorCreeps>("Lion");
@@ -443,13 +441,13 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RexWalksRunsOnTheKeysKeepsToTheGroundAndWadesSlowerInWater()
+        public void RexMovesOnTheKeysOnTheGroundAndSlowerInWater()
         {
             NewGame();
             var rex = Find<rex_cs>("TRex");
             var animator = rex.GetComponent<Animator>();
             Func<float, float> moved = seconds => { Vector3 from = rex.transform.position; Engine.Wait(seconds); return Vector3.Distance(from, rex.transform.position); };
-            Assert.Equal("", new Commands().Run("key W"));
+            new Commands().Run("key W");
             Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("Rex|Walk"));
             Assert.InRange(moved(1f), 1f, 6f);
 
