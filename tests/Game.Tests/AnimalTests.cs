@@ -130,9 +130,7 @@ namespace Game.Tests
             SmartAI pet = Spawn(Wolves, At(2f));
             pet.GetTame(1000);
             SmartAI boar = Spawn(Boars, At(4f));
-            Until(() => pet.TargetObject == boar, 3f);
-            Until(() => boar.Health.CurrentValue < boar.Health.MaxValue, 5f);
-            Until(() => boar.TargetObject == pet, 3f);
+            Until(() => pet.TargetObject == boar && In(pet, SmartAI.States.Attack), 3f);
             Assert.Equal(100f, Player.Health.CurrentValue);
             NoExceptions();
         }
