@@ -61,12 +61,14 @@ namespace Game.Tests
         static bool In(SmartAI ai, SmartAI.States state) { return ai.CheckState(state); }
         static int Rods() { return InventoryDB.inventoryDB.GetRecord(TamingRod.TAMING_ROD_ID)?.count ?? 0; }
         static List<string> Fights() { return StandIn.Analytics.Events.Where(e => e.Contains("battle outcome")).ToList(); }
-        static void Load() { Relaunch(); Tap("Menu/Load"); Tap("LoadPanel/Slot0"); Play(5); }
+        /// <summary>A new game, or the saved one, once its island is there (the player stands still until then).</summary>
+        static void Game() { NewGame(); FramesUntil(() => Loaded("island_1000")); }
+        static void Load() { Relaunch(); Tap("Menu/Load"); Tap("LoadPanel/Slot0"); FramesUntil(() => Loaded("island_1000")); Engine.Frame(); }
 
         [Fact]
         public void AnimalIdlesPatrolsAttacksAndFollowsWhileTamed()
         {
-            NewGame();
+            Game();
             Player.transform.position = At(10f, -100f);
             SmartAI wolf = Spawn(WolvesNearby(), At(40f));
             var seen = new List<SmartAI.States> { wolf.FSM.GetCurrentState() };
@@ -94,7 +96,7 @@ namespace Game.Tests
         [Fact]
         public void AnimalTakesItsStatsAndDropsFromTheBalance()
         {
-            NewGame();
+            Game();
             SmartAI wolf = Spawn(Wolves, At(0f)), boar = Spawn(Boars, At(5f));
             AnimalData_DB data = BalanceManager.GetAnimalData(wolf.SourceId);
             // the first growth step comes at once
@@ -111,7 +113,7 @@ namespace Game.Tests
         [Fact]
         public void PackTakesTheEnemyClosestToAnyMember()
         {
-            NewGame();
+            Game();
             SmartAIGroup nest = WolvesNearby();
             SmartAI follower = Spawn(nest, At(12f)), leader = Spawn(nest, At(30f));
             leader.scale = 0.3f;
@@ -126,7 +128,7 @@ namespace Game.Tests
         [Fact]
         public void PetDefendsThePlayer()
         {
-            NewGame();
+            Game();
             SmartAI pet = Spawn(Wolves, At(2f));
             pet.GetTame(1000);
             SmartAI boar = Spawn(Boars, At(4f));
@@ -138,7 +140,7 @@ namespace Game.Tests
         [Fact]
         public void HitProvokesTheHerdAndDrainsTheTameBarFirst()
         {
-            NewGame();
+            Game();
             SmartAI leader = Spawn(Boars, At(12f)), boar = Spawn(Boars, At(14f));
             leader.scale = 0.3f;
             Boars.NewLeader();
@@ -164,7 +166,7 @@ namespace Game.Tests
         [Fact]
         public void TamedAnimalBecomesAPetThatFollowsThePlayer()
         {
-            NewGame();
+            Game();
             SmartAI wolf = Spawn(WolvesNearby(), At(3f));
             Until(() => wolf.TargetObject == Player, 3f);
             int rods = Rods();
@@ -186,7 +188,7 @@ namespace Game.Tests
         [Fact]
         public void TamingFadesWhenTheAnimalIsLeftAlone()
         {
-            NewGame();
+            Game();
             SmartAI boar = Spawn(Boars, At(40f, 40f));
             boar.GetTame(10);
             Assert.Same(boar, Player.TamingBeast);
@@ -202,7 +204,7 @@ namespace Game.Tests
         [Fact]
         public void AnimalGrowsAndPastItsLifetimeDies()
         {
-            NewGame();
+            Game();
             SmartAI boar = Spawn(Boars, At(40f, 40f));
             AnimalData_DB data = BalanceManager.GetAnimalData(boar.SourceId);
             float max = boar.Health.MaxValue, scale = boar.scale;
@@ -225,7 +227,7 @@ namespace Game.Tests
         [Fact]
         public void DeadAnimalIsRespawnedAndAStarvedPetLost()
         {
-            NewGame();
+            Game();
             SmartAI pet = Spawn(Wolves, At(0f)), wolf = Spawn(Wolves, Wolves.transform.position);
             pet.GetTame(1000);
             int rods = Rods(), queued = Wolves.SpawnCount;
@@ -246,7 +248,7 @@ namespace Game.Tests
         [Fact]
         public void SavedPetComesBackLedByThePlayer()
         {
-            NewGame();
+            Game();
             SmartAI boar = Spawn(Boars, At(3f, 3f));
             boar.GetTame(1000);
             Engine.Frame();
@@ -266,7 +268,7 @@ namespace Game.Tests
         [Fact]
         public void FightOutcomeIsSentOnceDecided()
         {
-            NewGame();
+            Game();
             SmartAI wolf = Spawn(WolvesNearby(), At(6f));
             StandIn.Analytics.Events.Clear();
             Until(() => Player.Health.CurrentValue < 90f, 10f);
@@ -297,13 +299,13 @@ namespace Game.Tests
         [Fact]
         public void NestSpawnsItsHerdAndTheBiggestLeads()
         {
-            NewGame();
+            Game();
             SmartAIGroup nest = Boars;
             AnimalData_DB data = BalanceManager.GetAnimalData(4);
             Assert.Equal((data.flockCount, data.flockCount), (nest.groupMaxMembers, nest.SpawnCount));
-            LongWait(data.SpawnTime - 5);
+            LongWait(data.SpawnTime - 3 - Time.time);
             Assert.Empty(nest.Ai);
-            LongWait(6f);
+            LongWait(4f);
             SmartAI first = Assert.Single(nest.Ai);
             LongWait(data.SpawnTime);
             Assert.Equal((2, data.flockCount - 2), (nest.Ai.Count, nest.SpawnCount));
@@ -315,7 +317,7 @@ namespace Game.Tests
         [Fact]
         public void SavedHerdComesBackWithTheRestToSpawn()
         {
-            NewGame();
+            Game();
             SmartAI a = Spawn(Boars, At(30f, 30f)), b = Spawn(Boars, At(35f, 30f));
             Hit(a, 20);
             var saved = new[] { a, b }.Select(ai => (at: ai.transform.position, hp: ai.Health.CurrentValue, max: ai.Health.MaxValue)).ToList();
@@ -334,7 +336,7 @@ namespace Game.Tests
         [Fact]
         public void BrokenNestStopsItsHerdUntilItIsBack()
         {
-            NewGame();
+            Game();
             SmartAIGroup nest = Boars;
             EnvironmentItemSource source = nest.NestItemSource;
             float health = source.Health.MaxValue;
@@ -358,7 +360,7 @@ namespace Game.Tests
         [Fact]
         public void CreepPrideChasesWithin25MetresOrFlees()
         {
-            NewGame();
+            Game();
             Transform spot = Find("CreepSpot1").transform;
             CreepController[] creeps = spot.GetComponentsInChildren<CreepController>();
             CreepController boss = creeps[0];
@@ -384,7 +386,7 @@ namespace Game.Tests
         [Fact]
         public void CreepFightsDiesAndComesBack()
         {
-            NewGame();
+            Game();
             Transform spot = Find("CreepSpot1").transform;
             CreepController[] creeps = spot.GetComponentsInChildren<CreepController>();
             CreepController creep = creeps[0];
@@ -414,7 +416,7 @@ namespace Game.Tests
         [Fact]
         public void OldCreepWakesBitesFleesAndDies()
         {
-            NewGame();
+            Game();
             var lion = Find<AnimatorCreeps>("Lion");
             Assert.False(lion.enabled);
             Player.transform.position = lion.transform.position + Vector3.right * 10f;
@@ -441,7 +443,7 @@ namespace Game.Tests
         [Fact]
         public void RexMovesOnTheKeysOnTheGroundAndSlowerInWater()
         {
-            NewGame();
+            Game();
             var rex = Find<rex_cs>("TRex");
             var animator = rex.GetComponent<Animator>();
             Func<float, float> moved = seconds => { Vector3 from = rex.transform.position; Engine.Wait(seconds); return Vector3.Distance(from, rex.transform.position); };
