@@ -28,10 +28,10 @@ namespace Game.Tests
         public void NewGameRunsWithoutException()
         {
             LoadGame(true);
+            FramesUntil(() => SceneManager.GetSceneByName("island_1000").isLoaded);
             Engine.Frames(600);
 
             NoExceptions();
-            Assert.True(SceneManager.GetSceneByName("island_1000").isLoaded);
             Assert.True(InterfaceController.Instance.gameCanvas.activeInHierarchy);
             Assert.True(InterfaceController.Instance.waterImage.fillAmount < 1f);
         }
