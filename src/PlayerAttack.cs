@@ -127,18 +127,27 @@ public class PlayerAttack : MonoBehaviour
     void OnEnable()
     {
         EventManager.Instance.onFinishFishing += FinishFishing;
+        EventManager.Instance.onAttackStart += OnAttackStart;
         PlayerStats.playerUpdate += PlayerUpdate;
     }
 
     void OnDisable()
     {
         EventManager.Instance.onFinishFishing -= FinishFishing;
+        EventManager.Instance.onAttackStart -= OnAttackStart;
         PlayerStats.playerUpdate -= PlayerUpdate;
+    }
+
+    // The attack button (Interface_AttackButton) raises OnAttackStart.
+    private void OnAttackStart()
+    {
+        OnClick(Vector3.zero);
     }
 
     private void FinishFishing(bool success)
     {
         attack = null;
+        isFishing = false;
         anim.SetBool("Attack", false);
         Invoke("DisdurabilityFishingRod", 1f);
     }
@@ -336,7 +345,8 @@ public class PlayerAttack : MonoBehaviour
             var sourceStats = eo as  EnvironmentItemSource;
             if (sourceStats != null)
             {
-                _attackSignal.Fire("Attack", sourceStats.SourceId.ToString(), EquipSystem.Instance.db_item.items[0].id.ToString());
+                // The rod has left the hands if this blow tamed the beast (TamingRod.RemoveTameRod).
+                _attackSignal.Fire("Attack", sourceStats.SourceId.ToString(), TamingRod.TAMING_ROD_ID.ToString());
             }
         }
     }

@@ -9,6 +9,7 @@ namespace Host
         public static int Main(string[] args)
         {
             string scene = args.Length > 0 ? args[0] : Scenes.First;
+            Scenes.NewGameCutscene = true;
             Scenes.Register();
             Engine.Start(scene);
             Engine.Frame();
