@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animator, AnimatorStateInfo and AnimatorTransitionInfo: parameters in dictionaries and a current state name whose normalized time grows with time (one second per loop);
-// the states the host defines (StandIn.Animators) are entered by their bool or trigger and play their clip's curves and events; no blending, no poses.
+// the states the host defines (StandIn.Animators) are entered by their bool, trigger or integer value and play their clip's curves and events; no blending, no poses.
 using System;
 using System.Collections.Generic;
 
