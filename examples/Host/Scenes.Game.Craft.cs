@@ -46,8 +46,6 @@ namespace Host
             CraftUIButton(craftTab, "MultiplierDown", () => craft.AddMultiplier(-1));
             CraftUIButton(indicator.gameObject, "Cancel", craft.Cancel);
             CraftUIButton(indicator.gameObject, "SkipForGold", craft.SkipForGold);
-            // The buy, skip and cook failure messages come in the message box, hidden until then.
-            At<ErrorDialog>("GameUI/ErrorDialog").transform.Find("_panel").gameObject.SetActive(false);
 
             // Cooking: the button shown near a pot opens the cooking menu; a dish is chosen and cooked there.
             var cooking = cookingTab.GetComponent<CookingSystem>();

@@ -61,8 +61,6 @@ namespace Host
             volume.value = 1f;
             volume.onValueChanged.AddListener(sound.SetVolume);
 
-            // the message box of the island question (and of the retry after a failed download) shows only when asked
-            At<Transform>("GameUI/ErrorDialog/_panel").gameObject.SetActive(false);
 
             // the placing panel (InterfaceController.placing) shows while a building is placed
             var placing = At<PlacingItemSystem>("Managers");

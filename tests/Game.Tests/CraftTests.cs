@@ -19,7 +19,7 @@ namespace Game.Tests
         static int Count(AllItems item) { return InventoryDB.inventoryDB.GetRecord((int)item).count; }
         static void Give(AllItems item, int count) { InventoryDB.inventoryDB.AddItem((int)item, count); }
         static string[] Shown(string root) { return Find(root).GetComponentsInChildren<BaseSlot>().Select(s => ((AllItems)s.items[0].id).ToString()).OrderBy(n => n).ToArray(); }
-        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_message").text : null; }
+        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_panel/_message").text : null; }
         static void TapSlot(string root, AllItems item)
         {
             ((ITappable)Find(root).GetComponentsInChildren<BaseSlot>().First(s => s.items[0].id == (int)item).GetComponent<Button>()).Tap();
@@ -132,7 +132,7 @@ namespace Game.Tests
             Give(AllItems.Stick, 1);
             Tap(Tab + "craftButton");
             Assert.Equal("Not enough resources! Do you wanna Buy it? You need only10gold to buy all needed resources!", Dialog());
-            Tap("GameUI/ErrorDialog/_cancelButton");
+            Tap("GameUI/ErrorDialog/_panel/_cancelButton");
             Assert.Null(Dialog());
 
             // stacks past the bag's capacity (15 at level 1) are locked
@@ -164,13 +164,13 @@ namespace Game.Tests
             Tap(Tab + "MultiplierUp");
             Tap(Tab + "craftButton");
             Assert.Equal("Not enough resources! Do you wanna Buy it? You need only22gold to buy all needed resources!", Dialog());
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal("Not enough gold!", Dialog());
             Assert.Equal(1, Count(AllItems.Stick));
 
             Wallet.AddCurrency(Wallet.GOLD, 30);
             Tap(Tab + "craftButton");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Null(Dialog());
             Assert.Equal(new[] { 8, 4, 4 }, new[] { Wallet.Gold, Count(AllItems.Stick), Count(AllItems.SharpStone) });
             Assert.Equal(new[] { Color.white, Color.white }, Find(Tab + "recepieRoot").GetComponentsInChildren<RecepieSlot>().Select(r => r.image.color));
@@ -191,7 +191,7 @@ namespace Game.Tests
                     Assert.True(MySingleton.isMultiplayer);
                     Tap(Tab + "craftButton");
                     FramesUntil(() => Dialog() != null);
-                    Tap("GameUI/ErrorDialog/_okButton");
+                    Tap("GameUI/ErrorDialog/_panel/_okButton");
                     Assert.Equal("Not enough gold!", Dialog());
 
                     Give(AllItems.Stick, 6);
@@ -224,13 +224,13 @@ namespace Game.Tests
 
             Tap(Tab + "craftIndicator/SkipForGold");
             Assert.Equal("Speed up crafting for gold?", Dialog());
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal("Not enough gold!", Dialog());
             Assert.True(Craft.IsCrafting);
 
             Wallet.AddCurrency(Wallet.GOLD, 7);
             Tap(Tab + "craftIndicator/SkipForGold");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Engine.Frames(2);
             Assert.Null(Dialog());
             Assert.Equal(new[] { 2, 6 }, new[] { Wallet.Gold, Count(AllItems.WorkTable) });
@@ -272,7 +272,7 @@ namespace Game.Tests
             Tap("GameUI/PlayerCanvas/CookingTab/Cook");
             Assert.Equal("Not enough ingredients!", Dialog());
             Assert.Equal(new[] { 1, 0 }, new[] { Count(AllItems.Meat), Count(AllItems.RoastedMeat) });
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Null(Dialog());
             Assert.True(Find("GameUI/PlayerCanvas/MarketTab").activeSelf);
 

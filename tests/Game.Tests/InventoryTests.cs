@@ -150,11 +150,11 @@ namespace Game.Tests
             Tap("GameUI/bagTransform");
             Tap(Cells()[1]);
             Tap(Panel + "_deleteButton");
-            Tap("GameUI/ErrorDialog/_cancelButton");
+            Tap("GameUI/ErrorDialog/_panel/_cancelButton");
             Assert.Equal(25, Db.GetRecord(Banana).count);
             Tap(Cells()[1]);
             Tap(Panel + "_deleteButton");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(20, Db.GetRecord(Banana).count);
             Assert.Equal("5x20 125x1", Stacks);
 
@@ -392,19 +392,19 @@ namespace Game.Tests
             Assert.Equal("Health", Text(Panel + "name"));
             Assert.Equal("20 / 100", Text(Panel + "_iconDescription"));
             Tap(Panel + "_refreshButton");
-            Assert.Equal("Not enough gold!", Text("GameUI/ErrorDialog/_message"));
-            Tap("GameUI/ErrorDialog/_okButton");
+            Assert.Equal("Not enough gold!", Text("GameUI/ErrorDialog/_panel/_message"));
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
 
             Wallet.AddCurrency(Wallet.GOLD, 150);
             Tap(Panel + "_refreshButton");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(100f, PlayerStats.instance.Health.CurrentValue);
             Assert.Equal(50, Wallet.Gold);
 
             ItemDescription.Instance.SetValuesDescription("Temperature");
             Wallet.AddCurrency(Wallet.GOLD, 50);
             Tap(Panel + "_refreshButton");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(100, Wallet.Gold);
         }
     }

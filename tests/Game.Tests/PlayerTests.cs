@@ -547,13 +547,13 @@ namespace Game.Tests
             Vector3 home = Player.spawnPlace;
             Player.transform.position = new Vector3(30f, 10f, 30f);
             Tap(Hud + "Teleport");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Engine.Wait(5f);
             new Commands().Run("axis Vertical 1");
             Engine.Frames(2);
             new Commands().Run("axis Vertical 0");
             Tap(Hud + "Teleport");
-            Tap("GameUI/ErrorDialog/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.True(Find<CrossHairIndicator>(Hud + "CrossHair").FillСircle.gameObject.activeSelf);
             Engine.Wait(15.1f);
             Assert.Equal(home, Player.transform.position);

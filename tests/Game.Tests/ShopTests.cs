@@ -42,7 +42,7 @@ namespace Game.Tests
 
         static int Owned(AllItems item) { return InventoryDB.inventoryDB.GetTableData().Where(r => r.id == (int)item).Sum(r => r.count); }
 
-        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_message").text : null; }
+        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_panel/_message").text : null; }
 
         [Fact]
         public void MarketListsTheShopByCategoryWithSaleCopies()
@@ -81,7 +81,7 @@ namespace Game.Tests
             Press(Cell("Sticks"));
             Assert.Equal("Are you sure?", Dialog());
             Assert.Equal(100, Wallet.Gold);
-            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Null(Dialog());
             Assert.Equal(90, Wallet.Gold);
             Assert.Equal(sticks + 5, Owned(AllItems.Stick));
@@ -89,10 +89,10 @@ namespace Game.Tests
 
             // the discounted axe costs its sale price; cancelling buys nothing
             Press(Cell("Stone axe"));
-            Tap.Tap("GameUI/ErrorDialog/_cancelButton");
+            Tap.Tap("GameUI/ErrorDialog/_panel/_cancelButton");
             Assert.Equal(90, Wallet.Gold);
             Press(Cell("Stone axe"));
-            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(10, Wallet.Gold);
             Assert.Equal(1, Owned(AllItems.MakeshiftStoneAxe));
             NoExceptions();
@@ -103,18 +103,18 @@ namespace Game.Tests
         {
             OpenMarket(300);
             Press(Cell("Tent"));
-            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(100, Wallet.Gold);
             Press(Cell("Tent"));
             Assert.Equal("Not enough gold!", Dialog());
-            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(100, Wallet.Gold);
             Assert.Equal(1, Owned(AllItems.Tent));
 
             // the survival kit is sold once: a second tap does nothing
             Wallet.AddCurrency(Wallet.GOLD, 400);
             Press(Cell("Survival kit"));
-            Tap.Tap("GameUI/ErrorDialog/_okButton");
+            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(250, Wallet.Gold);
             int medKits = Owned(AllItems.MedKit);
             Press(Cell("Survival kit"));
@@ -135,7 +135,7 @@ namespace Game.Tests
             try
             {
                 Press(Cell("Bag capacity"));
-                Tap.Tap("GameUI/ErrorDialog/_okButton");
+                Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
             }
             finally { GameEvents.EventManager.Instance.OnAddCapacityBonus -= seen; }
             Assert.Equal(0, Wallet.Gold);

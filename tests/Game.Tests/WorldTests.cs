@@ -16,7 +16,7 @@ namespace Game.Tests
     /// <summary>The world's jobs: content download, islands, sources, placing, the clock, sounds and the small world scripts.</summary>
     public class WorldTests : GameTest
     {
-        const string Title = "ContentManager/Indicator/Canvas/Title", Dialog = "GameUI/ErrorDialog/";
+        const string Title = "ContentManager/Indicator/Canvas/Title", Dialog = "GameUI/ErrorDialog/_panel/";
 
         /// <summary>The content server on its port (waiting while another program on this machine holds the port).</summary>
         static FileServer ContentServer()
@@ -71,7 +71,7 @@ namespace Game.Tests
             {
                 NewGame(online: true);
                 MoveTo(200f);
-                FramesUntil(() => Find(Dialog + "_panel").activeSelf);
+                FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
                 Assert.Equal("Congratulations! You have found new island. Do you want to load it?", Find<Text>(Dialog + "_message").text);
                 Assert.False(Loaded("island_2000"));
                 StartTests.Tap(Dialog + "_okButton");
@@ -212,7 +212,7 @@ namespace Game.Tests
                 NewGame(online: true);
                 FramesUntil(() => Loaded("0_0"));
                 MoveTo(400f);
-                FramesUntil(() => Find(Dialog + "_panel").activeSelf);
+                FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
                 StartTests.Tap(Dialog + "_cancelButton");
                 FramesUntil(() => Find("GlobalFog(Clone)") != null);
             }
@@ -228,7 +228,7 @@ namespace Game.Tests
             NewGame(online: false);
             ContentManager content = ContentManager.Instance;
             content.StartCoroutine(content.LoadSceneAnync("island_2000", "island_2000", LoadSceneMode.Additive));
-            FramesUntil(() => Find(Dialog + "_panel").activeSelf);
+            FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
             Assert.Equal("Cannot connect to destination host. Do you want to retry download?", Find<Text>(Dialog + "_message").text);
             FramesUntil(() => Log.Lines.Any(l => l.Contains("Failed downloading bundle island_2000")));
             Assert.False(Loaded("island_2000"));
@@ -238,7 +238,7 @@ namespace Game.Tests
                 FramesUntil(() => Loaded("island_2000"));
             }
             Assert.NotNull(AssetBundleManager.AssetBundleManifestObject);
-            Assert.False(Find(Dialog + "_panel").activeSelf);
+            Assert.False(Find("GameUI/ErrorDialog/_panel").activeSelf);
             NoExceptions();
         }
 
