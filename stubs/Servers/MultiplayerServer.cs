@@ -3,11 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 
 namespace Servers
 {
@@ -21,60 +19,39 @@ namespace Servers
             public DateTime Started;
         }
 
-        readonly TcpListener _listener;
         readonly Dictionary<string, Craft> _crafts = new Dictionary<string, Craft>();
-        readonly List<TcpClient> _clients = new List<TcpClient>();
+        readonly TcpServer _tcp;
 
         /// <summary>Listens on the port of that server entry of the game's settings file.</summary>
         public MultiplayerServer(string settingsFile, string server = "PrimaryMultiplayerServer")
         {
             using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(settingsFile)))
-                _listener = new TcpListener(IPAddress.Loopback, settings.RootElement.GetProperty(server).GetProperty("Port").GetInt32());
-            _listener.Start();
-            Task.Run(Accept);
-        }
-
-        async Task Accept()
-        {
-            while (true)
-            {
-                TcpClient client;
-                try { client = await _listener.AcceptTcpClientAsync(); }
-                catch (Exception) { return; }
-                lock (_clients) _clients.Add(client);
-                _ = Task.Run(() => Serve(client));
-            }
+                _tcp = new TcpServer(settings.RootElement.GetProperty(server).GetProperty("Port").GetInt32(), Serve);
         }
 
         // The game sends one JSON object after another with nothing between them: each ends where its braces close.
-        void Serve(TcpClient client)
+        void Serve(NetworkStream stream)
         {
-            try
+            var command = new StringBuilder();
+            int depth = 0, b;
+            bool inString = false, escaped = false;
+            while ((b = stream.ReadByte()) >= 0)
             {
-                NetworkStream stream = client.GetStream();
-                var command = new StringBuilder();
-                int depth = 0, b;
-                bool inString = false, escaped = false;
-                while ((b = stream.ReadByte()) >= 0)
+                char ch = (char)b;
+                command.Append(ch);
+                if (escaped) escaped = false;
+                else if (inString) { escaped = ch == '\\'; inString = ch != '"'; }
+                else if (ch == '"') inString = true;
+                else if (ch == '{') depth++;
+                else if (ch == '}' && --depth == 0)
                 {
-                    char ch = (char)b;
-                    command.Append(ch);
-                    if (escaped) escaped = false;
-                    else if (inString) { escaped = ch == '\\'; inString = ch != '"'; }
-                    else if (ch == '"') inString = true;
-                    else if (ch == '{') depth++;
-                    else if (ch == '}' && --depth == 0)
-                    {
-                        object reply = Answer(command.ToString());
-                        command.Clear();
-                        if (reply == null) continue;
-                        byte[] data = Encoding.ASCII.GetBytes(JsonSerializer.Serialize(reply));
-                        stream.Write(data, 0, data.Length);
-                    }
+                    object reply = Answer(command.ToString());
+                    command.Clear();
+                    if (reply == null) continue;
+                    byte[] data = Encoding.ASCII.GetBytes(JsonSerializer.Serialize(reply));
+                    stream.Write(data, 0, data.Length);
                 }
             }
-            catch (Exception) { } // the game closed the connection
-            finally { client.Close(); }
         }
 
         object Answer(string json)
@@ -118,10 +95,6 @@ namespace Servers
             return null;
         }
 
-        public void Dispose()
-        {
-            _listener.Stop();
-            lock (_clients) foreach (TcpClient client in _clients) client.Close();
-        }
+        public void Dispose() { _tcp.Dispose(); }
     }
 }

@@ -3,12 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
-using System.Threading.Tasks;
 
 namespace Servers
 {
@@ -25,10 +23,9 @@ namespace Servers
             public readonly int[] Points = new int[Types.Length];
         }
 
-        readonly TcpListener _listener;
         readonly Aes _aes = Aes.Create();
         readonly Dictionary<string, Player> _players = new Dictionary<string, Player>();
-        readonly List<TcpClient> _clients = new List<TcpClient>();
+        readonly TcpServer _tcp;
 
         /// <summary>The names of the commands received, in order.</summary>
         public readonly List<string> Received = new List<string>();
@@ -44,45 +41,25 @@ namespace Servers
                 _aes.IV = Encoding.UTF8.GetBytes(root.GetProperty("RatingInitVector").GetString());
                 port = root.GetProperty(server).GetProperty("Port").GetInt32();
             }
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            Task.Run(Accept);
+            _tcp = new TcpServer(port, Serve);
         }
 
-        async Task Accept()
+        void Serve(NetworkStream stream)
         {
-            while (true)
+            var reader = new StreamReader(stream, Encoding.ASCII);
+            string line;
+            while ((line = reader.ReadLine()) != null)
             {
-                TcpClient client;
-                try { client = await _listener.AcceptTcpClientAsync(); }
-                catch (Exception) { return; }
-                lock (_clients) _clients.Add(client);
-                _ = Task.Run(() => Serve(client));
-            }
-        }
-
-        void Serve(TcpClient client)
-        {
-            try
-            {
-                NetworkStream stream = client.GetStream();
-                var reader = new StreamReader(stream, Encoding.ASCII);
-                string line;
-                while ((line = reader.ReadLine()) != null)
+                byte[] reply;
+                try { reply = Answer(Crypt(false, Convert.FromBase64String(line))); }
+                catch (Exception e) when (e is FormatException || e is CryptographicException || e is JsonException || e is KeyNotFoundException || e is InvalidOperationException || e is IndexOutOfRangeException)
                 {
-                    byte[] reply;
-                    try { reply = Answer(Crypt(false, Convert.FromBase64String(line))); }
-                    catch (Exception e) when (e is FormatException || e is CryptographicException || e is JsonException || e is KeyNotFoundException || e is InvalidOperationException || e is IndexOutOfRangeException)
-                    {
-                        continue; // not a command: no answer
-                    }
-                    if (reply == null) continue;
-                    byte[] frame = Encoding.ASCII.GetBytes(Convert.ToBase64String(Crypt(true, reply)) + "\n");
-                    stream.Write(frame, 0, frame.Length);
+                    continue; // not a command: no answer
                 }
+                if (reply == null) continue;
+                byte[] frame = Encoding.ASCII.GetBytes(Convert.ToBase64String(Crypt(true, reply)) + "\n");
+                stream.Write(frame, 0, frame.Length);
             }
-            catch (Exception) { } // the game closed the connection
-            finally { client.Close(); }
         }
 
         byte[] Crypt(bool encrypt, byte[] data)
@@ -129,10 +106,6 @@ namespace Servers
             return result;
         }
 
-        public void Dispose()
-        {
-            _listener.Stop();
-            lock (_clients) foreach (TcpClient client in _clients) client.Close();
-        }
+        public void Dispose() { _tcp.Dispose(); }
     }
 }
