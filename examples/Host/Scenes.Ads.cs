@@ -29,8 +29,8 @@ namespace Host
                 var view = privacy.AddComponent<PrivacyPolicyView>();
                 Set(view, "_panel", panel);
                 Set(view, "_text", MakeLabel(panel, "Text", ""));
-                Set(view, "_policyButton", MakeButton(panel, "Policy", "Privacy policy", null));
-                Set(view, "_agreeButton", MakeButton(panel, "Agree", "Agree", null));
+                Set(view, "_policyButton", MakeButton(panel, "Policy", "Privacy policy"));
+                Set(view, "_agreeButton", MakeButton(panel, "Agree", "Agree"));
 
                 var promo = Child(services, "CrossPromo");
                 promo.AddComponent<Canvas>();
@@ -42,7 +42,7 @@ namespace Host
                 Set(banner, "_root", root);
                 Set(banner, "_bannerImage", image);
                 Set(banner, "_clickButton", image.gameObject.AddComponent<Button>());
-                Set(banner, "_closeButton", MakeButton(root, "Close", "X", null));
+                Set(banner, "_closeButton", MakeButton(root, "Close", "X"));
 
                 var inGame = Child(services, "InGameBanner").AddComponent<BannerControllerRuntime>();
                 inGame.gameObject.AddComponent<Canvas>();

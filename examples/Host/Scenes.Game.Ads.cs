@@ -21,7 +21,7 @@ namespace Host
 
         static void RewardedAdButton(GameObject go, RewardType reward)
         {
-            Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
+            Button button = Hook(go);
             var ad = go.AddComponent<AdButton>();
             Set(ad, "_checkRewardAvailability", true);
             Set(ad, "_button", button);

@@ -9,8 +9,7 @@ namespace Host
         {
             var face = At<InterfaceController>("GameUI");
             GameObject market = At<Transform>("GameUI/PlayerCanvas/MarketTab").gameObject;
-            var shop = MakeButton(At<Transform>("GameUI/GameCanvas").gameObject, "ShopButton", "Shop", () => face.SetActivePanel(face.PlayerCanvas));
-            shop.onClick.AddListener(() => face.SetActiveTab(market));
+            MakeButton(At<Transform>("GameUI/GameCanvas").gameObject, "ShopButton", "Shop", () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(market));
         }
     }
 }

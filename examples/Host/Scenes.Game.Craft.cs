@@ -3,8 +3,6 @@
 using GameCook;
 using GameItems;
 using UnityEngine;
-using UnityEngine.Events;
-using UnityEngine.UI;
 
 namespace Host
 {
@@ -34,34 +32,28 @@ namespace Host
 
             // Tabs of the player's menu and the craft categories (0 = all, else an ItemTypes value).
             GameObject tabs = Child(face.PlayerCanvas, "Tabs");
-            CraftUIButton(tabs, "Craft", () => face.SetActiveTab(craftTab), () => craft.CreatSlots());
-            CraftUIButton(tabs, "Cooking", () => face.SetActiveTab(cookingTab));
+            MakeButton(tabs, "Craft", "Craft", () => face.SetActiveTab(craftTab), () => craft.CreatSlots());
+            MakeButton(tabs, "Cooking", "Cooking", () => face.SetActiveTab(cookingTab));
             GameObject categories = Child(craftTab, "Categories");
             foreach (ItemTypes type in new[] { ItemTypes.None, ItemTypes.Weapon, ItemTypes.WeaponRange, ItemTypes.Armour, ItemTypes.Supply,
                 ItemTypes.Consumable, ItemTypes.Constructions, ItemTypes.ThrowAble })
-                CraftUIButton(categories, type == ItemTypes.None ? "All" : type.ToString(), () => craft.CreatSlots((int)type));
+            {
+                string name = type == ItemTypes.None ? "All" : type.ToString();
+                MakeButton(categories, name, name, () => craft.CreatSlots((int)type));
+            }
 
-            CraftUIButton(craftTab.transform.Find("craftButton").gameObject, null, craft.CraftItem);
-            CraftUIButton(craftTab, "MultiplierUp", () => craft.AddMultiplier(1));
-            CraftUIButton(craftTab, "MultiplierDown", () => craft.AddMultiplier(-1));
-            CraftUIButton(indicator.gameObject, "Cancel", craft.Cancel);
-            CraftUIButton(indicator.gameObject, "SkipForGold", craft.SkipForGold);
+            Hook(craftTab.transform.Find("craftButton").gameObject, craft.CraftItem);
+            MakeButton(craftTab, "MultiplierUp", "MultiplierUp", () => craft.AddMultiplier(1));
+            MakeButton(craftTab, "MultiplierDown", "MultiplierDown", () => craft.AddMultiplier(-1));
+            MakeButton(indicator.gameObject, "Cancel", "Cancel", craft.Cancel);
+            MakeButton(indicator.gameObject, "SkipForGold", "SkipForGold", craft.SkipForGold);
 
             // Cooking: the button shown near a pot opens the cooking menu; a dish is chosen and cooked there.
             var cooking = cookingTab.GetComponent<CookingSystem>();
             Set(cooking, "_dishes", new[] { (int)AllItems.FreshWater, (int)AllItems.RoastedMeat });
             face.cookingButton.SetActive(false);
-            CraftUIButton(face.cookingButton, null, () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(cookingTab));
-            CraftUIButton(cookingTab, "Cook", cooking.Cook);
-        }
-
-        /// <summary>A button on the parent's new child of that name (or on the parent itself for no name) calling the handlers in order.</summary>
-        static void CraftUIButton(GameObject parent, string name, params UnityAction[] calls)
-        {
-            GameObject go = name == null ? parent : Child(parent, name);
-            Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
-            foreach (UnityAction call in calls) button.onClick.AddListener(call);
-            if (name != null) Child(go, "Text").AddComponent<Text>().text = name;
+            Hook(face.cookingButton, () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(cookingTab));
+            MakeButton(cookingTab, "Cook", "Cook", cooking.Cook);
         }
     }
 }

@@ -4,7 +4,6 @@ using System;
 using GameItems;
 using StandIn;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using ContextMenu = GameItems.ContextMenu;
 
@@ -44,7 +43,7 @@ namespace Host
             var bagView = bag.AddComponent<BagView>();
             Parts(bagView, "mark");
             bagView.transform.Find("mark").gameObject.SetActive(false);
-            HookInventoryButton(bag, "Inventory", () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(face.InventroyTab),
+            Hook(bag, () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(face.InventroyTab),
                 () => face.OnSetActiveInterfacePanel(face.InventroyTab));
             MakeButton(face.PlayerCanvas, "Close", "Close", () => face.SetActivePanel(face.gameCanvas));
 
@@ -71,33 +70,31 @@ namespace Host
                 {
                     var fast = At<FastUsageSlot>(root + i);
                     InventorySlotColors(fast);
-                    Button button = fast.gameObject.AddComponent<Button>();
-                    button.onClick.AddListener(fast.SetActive);
-                    button.interactable = false;
+                    Hook(fast.gameObject, fast.SetActive).interactable = false;
                 }
             // FSManager listens while the game screen is hidden (it sits on GameUI); its bar button is on the game screen.
             face.transform.Find("_openFastUsage").SetParent(face.gameCanvas.transform, false);
 
             // The item panel and the context menu.
             var description = At<ItemDescription>("GameUI/PlayerCanvas/ItemDescription");
-            HookInventoryButton(description, "_eatButton", description.Eat);
-            HookInventoryButton(description, "_feedButton", description.Feeding);
-            HookInventoryButton(description, "_placeButton", description.Place);
-            HookInventoryButton(description, "_equipButton", description.Equip);
-            HookInventoryButton(description, "_fastUsageButton", description.SetFastUsageSlot);
-            HookInventoryButton(description, "_deleteButton", description.DeleteStack);
-            HookInventoryButton(description, "_refreshButton", description.Refresh);
+            Hook(description, "_eatButton", description.Eat);
+            Hook(description, "_feedButton", description.Feeding);
+            Hook(description, "_placeButton", description.Place);
+            Hook(description, "_equipButton", description.Equip);
+            Hook(description, "_fastUsageButton", description.SetFastUsageSlot);
+            Hook(description, "_deleteButton", description.DeleteStack);
+            Hook(description, "_refreshButton", description.Refresh);
             Set(description, "_statsImages", new[] { Resources.Load<Sprite>("Health"), Resources.Load<Sprite>("Calm"), Resources.Load<Sprite>("Thirst"), Resources.Load<Sprite>("Hunger") });
             foreach (var stat in new[] { Tuple.Create("hpImage", "Health"), Tuple.Create("temperatureImage", "Calm"), Tuple.Create("waterImage", "Thirst"), Tuple.Create("eatImage", "Hunger") })
                 equip.transform.Find(stat.Item1).gameObject.AddComponent<Button>().onClick.AddListener(() => description.SetValuesDescription(stat.Item2));
             var menu = At<ContextMenu>("GameUI/PlayerCanvas/ContextMenu");
             menu.GetComponent<Canvas>().enabled = false;
             menu.transform.Find("_throwButton").gameObject.SetActive(false);
-            HookInventoryButton(menu, "_eatButton", menu.Eat);
-            HookInventoryButton(menu, "_feedButton", menu.Feeding);
-            HookInventoryButton(menu, "_placeButton", menu.Place);
-            HookInventoryButton(menu, "_equipButton", menu.Equip);
-            HookInventoryButton(menu, "_fastUsageButton", menu.SetFastUsageSlot);
+            Hook(menu, "_eatButton", menu.Eat);
+            Hook(menu, "_feedButton", menu.Feeding);
+            Hook(menu, "_placeButton", menu.Place);
+            Hook(menu, "_equipButton", menu.Equip);
+            Hook(menu, "_fastUsageButton", menu.SetFastUsageSlot);
 
             // The chest window: the open chest's stacks and the inventory's, a tap on a cell moves its stack.
             var chest = Child(face.gameObject, "Chest").AddComponent<ChestPanel>();
@@ -122,20 +119,6 @@ namespace Host
             stick.transform.position = new Vector3(2f, 10f, 0f);
             stick.items = new[] { new Item { id = (int)AllItems.Stick, count = 1 } };
             stick.Init(true);
-        }
-
-        /// <summary>A button on the object (or on the owner's child of that name) that calls the handlers in order.</summary>
-        static void HookInventoryButton(Component owner, string child, params UnityAction[] calls)
-        {
-            HookInventoryButton(owner.transform.Find(child).gameObject, child.Trim('_').Replace("Button", ""), calls);
-        }
-
-        static void HookInventoryButton(GameObject go, string label, params UnityAction[] calls)
-        {
-            Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
-            foreach (UnityAction call in calls) button.onClick.AddListener(call);
-            Transform text = go.transform.Find("Text");
-            if (text != null) text.GetComponent<Text>().text = label;
         }
 
         static void InventorySlotColors(BaseSlot slot)

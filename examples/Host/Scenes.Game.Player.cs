@@ -137,7 +137,7 @@ namespace Host
             GameObject ui = Commands.Find("GameUI");
             var face = ui.GetComponent<InterfaceController>();
             GameObject gameCanvas = face.gameCanvas;
-            PlayerButton(Commands.Find("GameUI/GameCanvas/hit"), At<Interface_AttackButton>("GameUI/GameCanvas").AttackButtonClick);
+            Hook(Commands.Find("GameUI/GameCanvas/hit"), At<Interface_AttackButton>("GameUI/GameCanvas").AttackButtonClick);
             face.runToggle.onValueChanged.AddListener(control.SetRun);
             face.crouchToggle.onValueChanged.AddListener(control.SetCrouch);
 
@@ -161,10 +161,10 @@ namespace Host
             Button dismiss = Commands.Find("GameUI/dismissPetButton").GetComponent<Button>();
             dismiss.onClick.AddListener(EventManager.Instance.RaiseOnDismissPet);
             dismiss.gameObject.SetActive(false);
-            PlayerButton(Commands.Find("GameUI/petHealthImage"), face.ShowHideDismissPetButton);
+            Hook(Commands.Find("GameUI/petHealthImage"), face.ShowHideDismissPetButton);
 
             var teleport = At<TeleportManager>("GameUI/GameCanvas/Teleport");
-            PlayerButton(teleport.gameObject, teleport.SetTeleportation);
+            Hook(teleport.gameObject, teleport.SetTeleportation);
             Commands.Find("GameUI/GameCanvas/Teleport/_teleportationTimer").SetActive(false);
 
             GameObject map = Child(ui, "Map");
@@ -174,12 +174,7 @@ namespace Host
             MakeButton(map, "Close", "Close", () => { map.SetActive(false); openMap.CloseMap(); });
 
             // the quick-use bar's button (the bag and the tab buttons of the player panel are GameInventory's and GameCraft's)
-            PlayerButton(Commands.Find("GameUI/GameCanvas/_openFastUsage"), () => face.Btn_FastUsage(true));
-        }
-
-        static void PlayerButton(GameObject go, UnityEngine.Events.UnityAction action)
-        {
-            (go.GetComponent<Button>() ?? go.AddComponent<Button>()).onClick.AddListener(action);
+            Hook(Commands.Find("GameUI/GameCanvas/_openFastUsage"), () => face.Btn_FastUsage(true));
         }
 
         /// <summary>A body model of the player: its renderer shows it (the man's at start) and takes the tattoo colour.</summary>

@@ -18,7 +18,7 @@ namespace Host
             // the quest test scene, loaded over this one, resolves through this context
             At<SceneContext>("SceneContext").ContractNames.Add("GameScene");
 
-            var button = MakeButton(At<Transform>("GameUI/GameCanvas").gameObject, "QuestButton", "Quests", null);
+            var button = MakeButton(At<Transform>("GameUI/GameCanvas").gameObject, "QuestButton", "Quests");
             var notification = button.gameObject.AddComponent<QuestUINotification>();
             Parts(notification, "_newInfoImage");
             At<Image>("GameUI/GameCanvas/QuestButton/_newInfoImage").enabled = false;

@@ -43,7 +43,7 @@ namespace Host
             shop.otherContainer = Child(market, "Other").transform;
             shop.saleContrainer = Child(market, "Sale").transform;
             shop.container = Child(market, "Gold").transform;
-            Button freeCoins = MakeButton(market, "FreeCoins", "Free coins", null);
+            Button freeCoins = MakeButton(market, "FreeCoins", "Free coins");
             freeCoins.onClick.AddListener(AnalyticsEvent<DevToDevAnalyticsEvent>(freeCoins.gameObject, "Free coins", "", "", "manual").BtnSend);
             freeCoins.gameObject.SetActive(false);
             RewardedAdButton(freeCoins.gameObject, RewardType.ADD_GOLD);

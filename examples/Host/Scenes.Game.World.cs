@@ -61,13 +61,12 @@ namespace Host
             volume.value = 1f;
             volume.onValueChanged.AddListener(sound.SetVolume);
 
-
             // the placing panel (InterfaceController.placing) shows while a building is placed
             var placing = At<PlacingItemSystem>("Managers");
             GameObject panel = At<InterfaceController>("GameUI").placing;
             panel.SetActive(false);
-            MakeButton(panel, "Accept", "Place", placing.AcceptPlaceItem).onClick.AddListener(sound.playButtonSound);
-            MakeButton(panel, "Cancel", "Cancel", placing.CancelPlaceItem).onClick.AddListener(sound.playButtonSound);
+            MakeButton(panel, "Accept", "Place", placing.AcceptPlaceItem, sound.playButtonSound);
+            MakeButton(panel, "Cancel", "Cancel", placing.CancelPlaceItem, sound.playButtonSound);
         }
     }
 }

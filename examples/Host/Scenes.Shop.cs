@@ -16,7 +16,7 @@ namespace Host
                 var window = root.AddComponent<CompensationUIController>();
                 MakeLabel(root, "Message", "The world was renewed. Your old saves are gone: take 3000 gold.");
                 AnalyticsEvent<SendAnalyticsEvent>(root, "Compensation", "Offer", "Wipe Reward", "start");
-                var receive = MakeButton(root, "Receive", "Receive", null);
+                var receive = MakeButton(root, "Receive", "Receive");
                 receive.onClick.AddListener(AnalyticsEvent<SendAnalyticsEvent>(receive.gameObject, "Compensation", "Received", "Wipe Reward", "manual").BtnSend);
                 receive.onClick.AddListener(window.Btn_RecieveCompensation);
             });

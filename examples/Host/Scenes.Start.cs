@@ -1,6 +1,7 @@
 // The scenes of the game's start: the first scene (content check, it adds the main menu), the main menu with its save slots, and the loading screen.
 using StandIn;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Host
@@ -70,8 +71,8 @@ namespace Host
                 var errorDialog = dialog.AddComponent<ErrorDialog>();
                 Set(errorDialog, "_panel", panel);
                 Set(errorDialog, "_message", MakeLabel(panel, "Message", ""));
-                Set(errorDialog, "_okButton", MakeButton(panel, "Ok", "OK", null));
-                Set(errorDialog, "_cancelButton", MakeButton(panel, "Cancel", "Cancel", null));
+                Set(errorDialog, "_okButton", MakeButton(panel, "Ok", "OK"));
+                Set(errorDialog, "_cancelButton", MakeButton(panel, "Cancel", "Cancel"));
                 panel.SetActive(false);
 
                 Languages(new GameObject("Localization", typeof(LocalizationInitializer)), menu, menu);
@@ -98,11 +99,19 @@ namespace Host
             return label;
         }
 
-        static Button MakeButton(GameObject parent, string name, string text, UnityEngine.Events.UnityAction onClick)
+        /// <summary>A new child button with its label, calling the handlers in order.</summary>
+        static Button MakeButton(GameObject parent, string name, string text, params UnityAction[] calls)
         {
-            var button = Child(parent, name).AddComponent<Button>();
-            if (onClick != null) button.onClick.AddListener(onClick);
+            Button button = Hook(Child(parent, name), calls);
             MakeLabel(button.gameObject, "Text", text);
+            return button;
+        }
+
+        /// <summary>The object's button (added if it has none) calling the handlers in order, as the editor hooks them.</summary>
+        static Button Hook(GameObject go, params UnityAction[] calls)
+        {
+            Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
+            foreach (UnityAction call in calls) button.onClick.AddListener(call);
             return button;
         }
     }
