@@ -47,10 +47,6 @@ namespace Host
             try { s_GameScene(); }
             finally { s_BuildingTutorial = false; }
             new GameObject("LevelLoader", typeof(LevelLoader));
-            // the third-person controller whose axis names the tutorials read
-            GameObject player = Commands.Find("Player");
-            if (!player.GetComponent<ThirdPersonCharacter>()) player.AddComponent<ThirdPersonCharacter>();
-            if (!player.GetComponent<ThirdPersonUserControl>()) player.AddComponent<ThirdPersonUserControl>();
         }
 
         /// <summary>The player comes out of the sea (z −25) up the beach to the chest (z 3), which holds a fishing rod.</summary>
