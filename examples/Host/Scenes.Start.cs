@@ -66,14 +66,7 @@ namespace Host
                 }
                 MakeButton(loadPanel, "Back", "Back", () => loadPanel.SetActive(false));
 
-                var dialog = new GameObject("ErrorDialog", typeof(Canvas));
-                var panel = Child(dialog, "Panel");
-                var errorDialog = dialog.AddComponent<ErrorDialog>();
-                Set(errorDialog, "_panel", panel);
-                Set(errorDialog, "_message", MakeLabel(panel, "Message", ""));
-                Set(errorDialog, "_okButton", MakeButton(panel, "Ok", "OK"));
-                Set(errorDialog, "_cancelButton", MakeButton(panel, "Cancel", "Cancel"));
-                panel.SetActive(false);
+                MessageBox(new GameObject("ErrorDialog", typeof(Canvas)));
 
                 Languages(new GameObject("Localization", typeof(LocalizationInitializer)), menu, menu);
                 // back from a game the menu arrives through the loading screen (StartLevelLoading adds it), which it then removes
@@ -105,6 +98,18 @@ namespace Host
             Button button = Hook(Child(parent, name), calls);
             MakeLabel(button.gameObject, "Text", text);
             return button;
+        }
+
+        /// <summary>The game's message box (ErrorDialog) on the object: its text and OK and Cancel buttons on its panel, hidden until a message comes.</summary>
+        static void MessageBox(GameObject go)
+        {
+            var dialog = go.AddComponent<ErrorDialog>();
+            GameObject panel = Child(go, "_panel");
+            Set(dialog, "_panel", panel);
+            Set(dialog, "_message", MakeLabel(panel, "_message", ""));
+            Set(dialog, "_okButton", MakeButton(panel, "_okButton", "OK"));
+            Set(dialog, "_cancelButton", MakeButton(panel, "_cancelButton", "Cancel"));
+            panel.SetActive(false);
         }
 
         /// <summary>The object's button (added if it has none) calling the handlers in order, as the editor hooks them.</summary>

@@ -107,16 +107,16 @@ namespace Game.Tests
         {
             PlayQuitAndOpenLoad();
             Tap("LoadPanel/Slot0/Delete");
-            Assert.True(Find("ErrorDialog/Panel").activeSelf);
-            Assert.Equal("Are you sure, you want to delete this save?", Find<Text>("ErrorDialog/Panel/Message").text);
-            Tap("ErrorDialog/Panel/Cancel");
-            Assert.False(Find("ErrorDialog/Panel").activeSelf);
+            Assert.True(Find("ErrorDialog/_panel").activeSelf);
+            Assert.Equal("Are you sure, you want to delete this save?", Find<Text>("ErrorDialog/_panel/_message").text);
+            Tap("ErrorDialog/_panel/_cancelButton");
+            Assert.False(Find("ErrorDialog/_panel").activeSelf);
             Assert.True(Find("LoadPanel/Slot0").activeSelf);
             Assert.True(File.Exists(SlotFile(0)));
 
             Tap("LoadPanel/Slot0/Delete");
-            Tap("ErrorDialog/Panel/Ok");
-            Assert.False(Find("ErrorDialog/Panel").activeSelf);
+            Tap("ErrorDialog/_panel/_okButton");
+            Assert.False(Find("ErrorDialog/_panel").activeSelf);
             Assert.False(Find("LoadPanel/Slot0").activeSelf);
             Assert.False(File.Exists(SlotFile(0)) || File.Exists(Path.Combine(DataPath, "SaveSlotImage0.png")) || File.Exists(Path.Combine(DataPath, InventoryDB.INVENTORY_DB_KEY + 0)));
         }
