@@ -68,7 +68,6 @@ namespace Host
             controller.radius = 0.3f;
             var attack = player.GetComponent<PlayerAttack>();
             attack.HitTree = attack.HitRock = attack.BowShoot = new[] { Resources.Load<AudioClip>("Hit") };
-            if (!attack._audioSource) attack._audioSource = player.AddComponent<AudioSource>();
             // the arrow is nocked at the hand, its up (the way it flies) along the bow
             attack.arrowDot.localPosition = new Vector3(0.2f, 1.5f, 0.4f);
             attack.arrowOffSetRot = new Vector3(90f, 0f, 0f);
