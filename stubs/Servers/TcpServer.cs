@@ -1,4 +1,4 @@
-// The listener the game's TCP server stand-ins share (rating, multiplayer): on 127.0.0.1 only, each connection served on its own task until the game closes it.
+// Stand-in for the game's TCP servers' listener (rating, multiplayer): on 127.0.0.1 only, each connection served on its own task until the game closes it.
 using System;
 using System.Collections.Generic;
 using System.Net;
