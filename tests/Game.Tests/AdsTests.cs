@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Threading;
 using Advertise;
 using GALMEZA.CrossPromo;
 using Servers;
@@ -21,14 +18,6 @@ namespace Game.Tests
         const string AgreedKey = "PrivacyPolicyAgreedVersion";
 
         public AdsTests() { Ads.Shown.Clear(); }
-
-        /// <summary>A file server on its port (waiting while another program on this machine holds the port).</summary>
-        static FileServer Serve(int port, string root = null)
-        {
-            for (var clock = Stopwatch.StartNew(); ; Thread.Sleep(200))
-                try { return new FileServer(port, root ?? Servers.Program.Files); }
-                catch (HttpListenerException) when (clock.Elapsed.TotalSeconds < 60) { }
-        }
 
         /// <summary>A server that has none of the files, so that no other program answers on its port.</summary>
         FileServer ServeNothing(int port) { return Serve(port, Directory.CreateDirectory(Path.Combine(DataPath, "empty")).FullName); }
@@ -78,16 +67,16 @@ namespace Game.Tests
             Assert.Empty(Ads.Shown);
             Assert.True(Active(Policy));
 
-            StartTests.Tap(Policy + "Policy");
+            Tap(Policy + "Policy");
             Assert.Contains("[Log] OpenURL http://127.0.0.1:8080/?file=privacy/PrivacyPolicy.txt", Log.Lines);
-            StartTests.Tap(Policy + "Agree");
+            Tap(Policy + "Agree");
             Assert.False(Active(Policy));
             Assert.Contains("[Log] Privacy policy OK", Log.Lines);
             Assert.Equal(1, PlayerPrefs.GetInt(AgreedKey));
             AdvertiseService.Instance.ShowSkipableAds("video");
             Assert.Equal(new[] { "video" }, Ads.Shown);
 
-            StartTests.Relaunch();
+            Relaunch();
             Assert.False(Active(Policy));
             NoExceptions();
         }
@@ -103,9 +92,9 @@ namespace Game.Tests
                 FramesUntil(() => Active(Policy));
             }
             Assert.False(AdvertiseService.Instance.GetComponent<Core.PrivacyPolicy.PrivacyPolicyController>().IsAgreementConfirmed);
-            StartTests.Tap(Policy + "Policy");
+            Tap(Policy + "Policy");
             Assert.Contains("[Log] OpenURL https://example.org/privacy", Log.Lines);
-            StartTests.Tap(Policy + "Agree");
+            Tap(Policy + "Agree");
             Assert.Equal(2, PlayerPrefs.GetInt(AgreedKey));
             NoExceptions();
         }
@@ -120,13 +109,13 @@ namespace Game.Tests
                 FramesUntil(() => Active(Policy) && File.Exists(Cached("Banner")));
                 Engine.Frames(2);
                 Assert.False(Active(Banner));
-                StartTests.Tap(Policy + "Agree");
+                Tap(Policy + "Agree");
                 FramesUntil(() => Active(Banner));
             }
             Assert.Equal("Banner", Find<Image>(Banner + "/Image").sprite.name);
             Assert.NotNull(BannerControllerRuntime.Instance);
             Assert.Empty(Ads.Shown);
-            StartTests.Tap(Banner + "/Close");
+            Tap(Banner + "/Close");
             Assert.False(Active(Banner));
             Assert.Equal(new[] { "mainMenu" }, Ads.Shown);
             NoExceptions();
@@ -153,13 +142,13 @@ namespace Game.Tests
                 Assert.Equal("Shown", Find<Image>(Banner + "/Image").sprite.name);
                 Assert.True(File.Exists(Cached("Zero")) && File.Exists(Cached("Off")) && File.Exists(Cached("Shown")));
                 Assert.False(File.Exists(Cached("Missing")) || File.Exists(Cached("Old")));
-                StartTests.Tap(Banner + "/Image");
+                Tap(Banner + "/Image");
                 Assert.Contains("[Log] OpenURL https://example.org/shown", Log.Lines);
                 Assert.False(Active(Banner));
                 Assert.Equal(new[] { "mainMenu" }, Ads.Shown);
 
                 // the same config again: only the banner missing from the cache is asked for
-                StartTests.Relaunch();
+                Relaunch();
                 FramesUntil(() => Active(Banner));
                 Assert.Equal(new[] { "[Log] Start load banner :http://127.0.0.1:8083/?file=none.png" }, Log.Lines.Where(l => l.Contains("Start load banner")));
             }
@@ -169,12 +158,7 @@ namespace Game.Tests
         [Fact]
         public void LocalBannerConfigComesFromResources()
         {
-            Agreed();
-            using (ServeNothing(8083))
-            {
-                Start();
-                FramesUntil(() => Ads.Shown.Count > 0);
-            }
+            AfterTheStartAd(() => Start());
             var promo = new PromoDirector(true, "", "Configs/CrossPromo/TestBannerConfig", Verify.Instance.PrimaryCrossPromoServer, Verify.Instance.PrimaryBundleServer);
             bool? loaded = null;
             promo.SubscribeOnLoad(isLoaded => loaded = isLoaded);
@@ -210,15 +194,15 @@ namespace Game.Tests
                 Start();
                 FramesUntil(() => Active(Banner));
             }
-            StartTests.Tap(Banner + "/Close");
-            StartTests.Tap("Menu/NewGame");
-            StartTests.Play(5);
+            Tap(Banner + "/Close");
+            Tap("Menu/NewGame");
+            Play(5);
             Assert.False(Active(InGame));
             PlayerStats.instance.GetDamage(1000f);
             Assert.True(Active(InGame));
             Assert.Equal(2, PlayerPrefs.GetInt("Shows"));
             Assert.Equal("Banner", Find<Image>(InGame + "/Image").sprite.name);
-            StartTests.Tap(InGame + "/Image");
+            Tap(InGame + "/Image");
             Assert.Contains("[Log] OpenURL https://example.org/promo", Log.Lines);
             Assert.False(Active(InGame));
             NoExceptions();
@@ -227,23 +211,23 @@ namespace Game.Tests
         [Fact]
         public void RewardedAdsGiveGoldHealthAndRespawn()
         {
-            AfterTheStartAd(StartTests.NewGame);
+            AfterTheStartAd(NewGame);
             Engine.Frames(5);
             PlayerStats player = PlayerStats.instance;
             int gold = Wallet.Gold;
-            StartTests.Tap("GameUI/GameCanvas/ShopButton");
-            StartTests.Tap("GameUI/PlayerCanvas/MarketTab/FreeCoins");
+            Tap("GameUI/GameCanvas/ShopButton");
+            Tap("GameUI/PlayerCanvas/MarketTab/FreeCoins");
             Assert.Equal(gold + 5, Wallet.Gold);
 
             player.GetDamage(60f);
             float hurt = player.Health.CurrentValue;
-            StartTests.Tap("GameUI/healButton");
+            Tap("GameUI/healButton");
             Assert.Equal(hurt + player.Health.MaxValue / 2, player.Health.CurrentValue, 3);
 
             player.transform.position = new Vector3(30f, 10f, 30f);
             player.GetDamage(1000f);
             Assert.True(Active("GameUI/gameOverPanel"));
-            StartTests.Tap("GameUI/gameOverPanel/Respawn");
+            Tap("GameUI/gameOverPanel/Respawn");
             Assert.False(Active("GameUI/gameOverPanel"));
             Assert.False(MySingleton.Instance.isGameOver);
             Assert.Equal(player.Health.MaxValue, player.Health.CurrentValue);
@@ -255,17 +239,15 @@ namespace Game.Tests
         [Fact]
         public void RewardedAdsBringTheMissingIngredientsAndSpeedUpTheCraft()
         {
-            AfterTheStartAd(StartTests.NewGame);
+            AfterTheStartAd(NewGame);
             Engine.Frames(5);
             const string tab = "GameUI/PlayerCanvas/CraftTab/";
             // the craft tab open on the recipe of item 3 (2 of item 41, 2 of item 38)
-            var face = InterfaceController.Instance;
-            face.SetActivePanel(face.PlayerCanvas);
-            face.SetActiveTab(Find(tab));
+            OpenCraftTab();
             var craft = GameItems.CraftManager.instance;
             craft.SetInfo(3);
             int wood = InventoryDB.inventoryDB.GetRecord(41).count, stone = InventoryDB.inventoryDB.GetRecord(38).count;
-            StartTests.Tap(tab + "ResourcesForAd");
+            Tap(tab + "ResourcesForAd");
             Assert.Equal(Math.Max(wood, 2), InventoryDB.inventoryDB.GetRecord(41).count);
             Assert.Equal(Math.Max(stone, 2), InventoryDB.inventoryDB.GetRecord(38).count);
 
@@ -274,7 +256,7 @@ namespace Game.Tests
             float progress = craft.CraftProgress;
             Func<int> skips = () => StandIn.Analytics.Events.Count(e => e.StartsWith("CustomEvent Instant craft for ads"));
             int sent = skips();
-            StartTests.Tap(tab + "craftIndicator/SkipForAd");
+            Tap(tab + "craftIndicator/SkipForAd");
             Assert.True(craft.CraftProgress >= progress + 60f / BalanceManager.GetItemData(3).craftTime);
             Assert.Equal(sent + 1, skips());
             NoExceptions();
@@ -283,14 +265,14 @@ namespace Game.Tests
         [Fact]
         public void AdButtonGreysOutWhileNoAdIsReady()
         {
-            AfterTheStartAd(StartTests.NewGame);
+            AfterTheStartAd(NewGame);
             var heal = Find<Button>("GameUI/healButton");
             try
             {
                 Ads.Ready = false;
                 Engine.Wait(2.1f);
                 Assert.False(heal.interactable);
-                StartTests.Tap("GameUI/healButton");
+                Tap("GameUI/healButton");
                 AdvertiseService.Instance.ShowSkipableAds("video");
                 Assert.Empty(Ads.Shown);
             }

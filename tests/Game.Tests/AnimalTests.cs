@@ -8,7 +8,6 @@ using OLD;
 using StandIn;
 using UnityEngine;
 using Xunit;
-using static Game.Tests.StartTests;
 
 namespace Game.Tests
 {
@@ -46,12 +45,6 @@ namespace Game.Tests
             finally { Engine.FrameTime = frame; Time.fixedDeltaTime = step; }
         }
 
-        static void Until(Func<bool> done, float seconds)
-        {
-            for (float t = 0; t < seconds && !done(); t += Engine.FrameTime) Engine.Frame();
-            Assert.True(done());
-        }
-
         /// <summary>A hit by the player, as PlayerAttack and ArrowScript give it.</summary>
         static void Hit(EnvironmentObject target, float damage, DamageType type = DamageType.Animal)
         {
@@ -59,11 +52,10 @@ namespace Game.Tests
         }
 
         static bool In(SmartAI ai, SmartAI.States state) { return ai.CheckState(state); }
-        static int Rods() { return InventoryDB.inventoryDB.GetRecord(TamingRod.TAMING_ROD_ID)?.count ?? 0; }
         static List<string> Fights() { return StandIn.Analytics.Events.Where(e => e.Contains("battle outcome")).ToList(); }
         /// <summary>A new game, or the saved one, once its island is there (the player stands still until then).</summary>
-        static void Game() { NewGame(); FramesUntil(() => Loaded("island_1000")); }
-        static void Load() { Relaunch(); Tap("Menu/Load"); Tap("LoadPanel/Slot0"); FramesUntil(() => Loaded("island_1000")); Engine.Frame(); }
+        static void Game() { NewGame(); WaitForTheIsland(); }
+        static void Load() { Continue(); WaitForTheIsland(); Engine.Frame(); }
 
         [Fact]
         public void AnimalIdlesPatrolsAttacksAndFollowsWhileTamed()
@@ -169,14 +161,14 @@ namespace Game.Tests
             Game();
             SmartAI wolf = Spawn(WolvesNearby(), At(3f));
             Until(() => wolf.TargetObject == Player, 3f);
-            int rods = Rods();
+            int rods = Count(AllItems.TamingRod);
             wolf.GetTame(50);
             Assert.False(wolf.InLove);
             wolf.GetTame(50);
             Assert.True(wolf.InLove && wolf.DinoCollar.gameObject.activeSelf && !Wolves.Ai.Contains(wolf));
             Assert.Same(wolf, Player.TamedBeast);
             Assert.Same(Player.transform, wolf.leader);
-            Assert.Equal(Math.Max(0, rods - 1), Rods());
+            Assert.Equal(Math.Max(0, rods - 1), Count(AllItems.TamingRod));
             float health = Player.Health.CurrentValue;
             Engine.Wait(3f);
             Assert.Equal(health, Player.Health.CurrentValue);
@@ -230,7 +222,7 @@ namespace Game.Tests
             Game();
             SmartAI pet = Spawn(Wolves, At(0f)), wolf = Spawn(Wolves, Wolves.transform.position);
             pet.GetTame(1000);
-            int rods = Rods(), queued = Wolves.SpawnCount;
+            int rods = Count(AllItems.TamingRod), queued = Wolves.SpawnCount;
             Hit(wolf, 1000);
             Assert.True(In(wolf, SmartAI.States.Die) && wolf.isDie && !wolf.IsHitable);
             Assert.Equal(queued + 1, Wolves.SpawnCount);
@@ -239,7 +231,7 @@ namespace Game.Tests
             // the pet's hunger runs out in about 6 minutes; the nest's first respawn, at 400 s, takes the body from the pool
             LongWait(410f);
             Assert.True(Player.TamedBeast == null && pet.isDie);
-            Assert.Equal(rods + 1, Rods());
+            Assert.Equal(rods + 1, Count(AllItems.TamingRod));
             Assert.Contains(wolf, Wolves.Ai);
             Assert.True(wolf.IsHitable && wolf.Health.CurrentValue == wolf.Health.MaxValue);
             NoExceptions();

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Tap = Game.Tests.StartTests;
 
 namespace Game.Tests
 {
@@ -86,12 +85,12 @@ namespace Game.Tests
             Engine.Wait(2f);
             Assert.NotEqual(Slide1, Text("Comics/TopBubble/Text"));
 
-            Tap.Tap("Comics/Next");
+            Tap("Comics/Next");
             Assert.Equal(1, view.CurrentSlideID);
             Assert.Equal(Slide1, Text("Comics/TopBubble/Text"));
             Assert.True(Event("CustomEvent Comics slide changed {navigation=Next, slide=0}"));
-            Tap.Tap("Comics/Previous");
-            Tap.Tap("Comics/Previous");
+            Tap("Comics/Previous");
+            Tap("Comics/Previous");
             Assert.Equal(0, view.CurrentSlideID);
 
             Swipe(400f, 300f);
@@ -103,7 +102,7 @@ namespace Game.Tests
 
             int completed = 0;
             view.OnComplete += () => completed++;
-            Tap.Tap("Comics/Skip");
+            Tap("Comics/Skip");
             Assert.True(Event("CustomEvent Comics skip {slide=0}"));
             Assert.False(Active("Comics/Next"));
             Engine.Wait(1f);
@@ -130,7 +129,7 @@ namespace Game.Tests
         [Fact]
         public void DailyBonusWindowShowsTheDaysTheirGoldAndWhatIsReceived()
         {
-            Tap.NewGame();
+            NewGame();
             PlayerPrefs.SetString("DailyBonusDate", "2000-01-01");
             PlayerPrefs.SetInt("DailyBonusDay", 2);
             SceneManager.LoadScene("Daily Bonus", LoadSceneMode.Additive);
@@ -148,15 +147,15 @@ namespace Game.Tests
         [Fact]
         public void DailyBonusClosesReceivesAndOpensTheStoreOverTheGame()
         {
-            Tap.NewGame();
+            NewGame();
             foreach (string button in new[] { "Close", "Receive", "Store" })
             {
                 SceneManager.LoadScene("Daily Bonus", LoadSceneMode.Additive);
                 Engine.Frames(2);
                 Assert.Equal(1, PlayerPrefs.GetInt("DailyBonusShow"));
                 Assert.False(Active("GameUI/PlayerCanvas/MarketTab"));
-                Tap.Tap("DailyBonus/" + button);
-                Assert.False(Tap.Loaded("Daily Bonus"));
+                Tap("DailyBonus/" + button);
+                Assert.False(Loaded("Daily Bonus"));
                 Assert.Equal(0, PlayerPrefs.GetInt("DailyBonusShow"));
                 PlayerPrefs.SetInt("DailyBonusShow", 1);
             }
@@ -188,8 +187,8 @@ namespace Game.Tests
             PlayerPrefs.SetString("DailyBonusDate", "2000-01-01");
             Start("Daily Bonus");
             Assert.True(Active("DailyBonus/Day7/Received"));
-            Tap.Tap("DailyBonus/Store");
-            Assert.False(Tap.Loaded("Daily Bonus"));
+            Tap("DailyBonus/Store");
+            Assert.False(Loaded("Daily Bonus"));
             Assert.Equal(0, DailyBonusData.CurrentDay);
             PlayerPrefs.SetString("DailyBonusDate", "2000-01-01");
             Assert.Equal(1, DailyBonusData.CurrentDay);

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Zenject;
-using static Game.Tests.StartTests;
 
 namespace Game.Tests
 {
@@ -16,15 +15,8 @@ namespace Game.Tests
         readonly List<string> _signals = new List<string>();
 
         static CraftManager Craft { get { return CraftManager.instance; } }
-        static int Count(AllItems item) { return InventoryDB.inventoryDB.GetRecord((int)item).count; }
-        static void Give(AllItems item, int count) { InventoryDB.inventoryDB.AddItem((int)item, count); }
         static string[] Shown(string root) { return Find(root).GetComponentsInChildren<BaseSlot>().Select(s => ((AllItems)s.items[0].id).ToString()).OrderBy(n => n).ToArray(); }
-        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_panel/_message").text : null; }
-        static void TapSlot(string root, AllItems item)
-        {
-            ((ITappable)Find(root).GetComponentsInChildren<BaseSlot>().First(s => s.items[0].id == (int)item).GetComponent<Button>()).Tap();
-            Engine.Frame();
-        }
+        static void TapSlot(string root, AllItems item) { Tap(Find(root).GetComponentsInChildren<BaseSlot>().First(s => s.items[0].id == (int)item)); }
 
         /// <summary>A new game with the craft tab open (the bag opens the player's menu, then the craft tab's button), the item chosen, its CraftSignals recorded.</summary>
         void OpenCraft(AllItems item = AllItems.Axe1)

@@ -21,31 +21,21 @@ namespace Game.Tests
         static InventorySlot[] Cells() { return Find(Tab + "Slots").GetComponentsInChildren<InventorySlot>(); }
         static InventorySlot Cell(int id) { return Cells().First(c => c.items[0].id == id); }
         static string Text(string path) { return Find<Text>(path).text; }
-        static void Tap(string path) { StartTests.Tap(path); }
-        static void Tap(Component c) { ((ITappable)c.GetComponent<Button>()).Tap(); Engine.Frame(); }
 
         static void Game(params int[] idCount)
         {
-            StartTests.NewGame();
-            StartTests.Play(5);
+            NewGame();
+            Play(5);
             for (int i = 0; i < idCount.Length; i += 2) Db.AddItem(idCount[i], idCount[i + 1]);
-        }
-
-        static void Continue()
-        {
-            StartTests.Relaunch();
-            Tap("Menu/Load");
-            Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
         }
 
         [Fact]
         public void NewGameSeedsTheSlotsInventoryWithEveryItemAtZero()
         {
             Game(Banana, 5);
-            StartTests.Relaunch();
+            Relaunch();
             Tap("Menu/NewGame");
-            StartTests.Play(5);
+            Play(5);
             Assert.True(File.Exists(Path.Combine(DataPath, InventoryDB.INVENTORY_DB_KEY + 0)));
             Assert.Equal(InventoryDB.itemsDB.GetTable<ItemDataDB>().Count, Db.GetTableData().Count);
             Assert.All(Db.GetTableData(), r => Assert.Equal(0, r.count));
@@ -392,7 +382,7 @@ namespace Game.Tests
             Assert.Equal("Health", Text(Panel + "name"));
             Assert.Equal("20 / 100", Text(Panel + "_iconDescription"));
             Tap(Panel + "_refreshButton");
-            Assert.Equal("Not enough gold!", Text("GameUI/ErrorDialog/_panel/_message"));
+            Assert.Equal("Not enough gold!", Dialog());
             Tap("GameUI/ErrorDialog/_panel/_okButton");
 
             Wallet.AddCurrency(Wallet.GOLD, 150);

@@ -44,7 +44,7 @@ namespace Game.Tests
             Assert.Equal("ru", PlayerPrefs.GetString("Language"));
             Assert.Contains("CustomEvent Language switch {selected language=ru}", StandIn.Analytics.Events);
 
-            StartTests.Relaunch();
+            Relaunch();
             Engine.Frame();
             Assert.Equal("Выход", Find<Text>("Menu/Exit/Text").text);
             Assert.Equal(1, Find<Dropdown>("Menu/Language").value);
@@ -54,8 +54,8 @@ namespace Game.Tests
         [Fact]
         public void GameSettingsSwitchTheGameTextsAndTheSelfLocalizingTitle()
         {
-            StartTests.NewGame();
-            StartTests.Tap("GameUI/GameCanvas/Settings");
+            NewGame();
+            Tap("GameUI/GameCanvas/Settings");
             Text button = Find<Text>("GameUI/GameCanvas/Settings/Text"), title = Find<Text>("GameUI/Settings/_dialog/Title");
             Assert.Equal("Language", title.text);
             Set("GameUI/Settings/_dialog/Language", 1);
@@ -71,17 +71,17 @@ namespace Game.Tests
         [Fact]
         public void UntranslatedTextFallsBackToEnglishAndMissingOrEmptyKeysAreLoggedOnce()
         {
-            StartTests.NewGame();
-            StartTests.Tap("GameUI/GameCanvas/Settings");
+            NewGame();
+            Tap("GameUI/GameCanvas/Settings");
             Set("GameUI/Settings/_dialog/Language", 1);
             Assert.Equal("Range", Localization.GetDescriptionLane("RangeScore"));
             Assert.Equal("Sword", Localization.GetItemName("Sword"));
             Assert.Contains(Logged("/emptyLocalizationKeys.txt"), u => u.LanguageCode == "ru" && u.LanguageKey == "Description.RangeScore" && u.SceneName == "GameScene");
             Assert.Single(Logged("/missedLocalizationKeys.txt"), u => u.LanguageCode == "ru" && u.LanguageKey == "Item.Sword");
 
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/NewGame");
-            StartTests.Play(5);
+            Relaunch();
+            Tap("Menu/NewGame");
+            Play(5);
             Localization.GetItemName("Sword");
             Assert.Single(Logged("/missedLocalizationKeys.txt"), u => u.LanguageCode == "ru" && u.LanguageKey == "Item.Sword");
         }

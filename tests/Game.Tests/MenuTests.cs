@@ -8,7 +8,6 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Game.Tests.StartTests;
 
 namespace Game.Tests
 {

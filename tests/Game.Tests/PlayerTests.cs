@@ -21,17 +21,15 @@ namespace Game.Tests
         static PlayerStats Player { get { return PlayerStats.instance; } }
 
         // a new game from the menu, once the world around the player is loaded and he stands on it
-        static void NewGame()
+        static void Game()
         {
-            StartTests.NewGame();
-            FramesUntil(() => StartTests.Loaded("island_1000") && PlayerAnimator.Instance.charMain.charContr.enabled);
+            NewGame();
+            WaitForTheIsland();
+            FramesUntil(() => PlayerAnimator.Instance.charMain.charContr.enabled);
             Engine.Frames(5);
         }
 
-        static void Tap(string path) { StartTests.Tap(path); }
         static void Hit(float wait = 1f) { Tap(Hud + "hit"); Engine.Wait(wait); }
-        static void Give(AllItems item, int count = 1) { InventoryDB.inventoryDB.AddItem((int)item, count, ItemSource.Null); }
-        static int Count(AllItems item) { InventoryDB_Record r = InventoryDB.inventoryDB.GetRecord((int)item); return r == null ? 0 : r.count; }
         static int Durability(int id) { return InventoryDB.inventoryDB.GetRecord(id).durability; }
         static T Signal<T>() { return Find<Zenject.SceneContext>("SceneContext").Container.Resolve<T>(); }
         static object Field(object o, string name) { return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o); }
@@ -85,20 +83,10 @@ namespace Game.Tests
             Engine.Frames(2);
         }
 
-        static void LoadSlot0()
-        {
-            Engine.Quit();
-            Engine.Reset(true);
-            Start();
-            Tap("Menu/Load");
-            Tap("LoadPanel/Slot0");
-            StartTests.Play(10);
-        }
-
         [Fact]
         public void SurvivalTickDrainsFoodAndWaterAnEmptyStatHurtsAndTheHudFollows()
         {
-            NewGame();
+            Game();
             Engine.Wait(10f);
             Assert.InRange(Player.Eat.CurrentValue, 1478, 1491);
             Assert.Equal(Player.Eat.Percents, Find<Image>("GameUI/eatImage").fillAmount, 3);
@@ -117,7 +105,7 @@ namespace Game.Tests
         [Fact]
         public void LowMadnessVeilsTheScreenAndDrownsThePlayerUntilHeJumps()
         {
-            NewGame();
+            Game();
             UnityEngine.Random.InitState(1);
             for (int i = 0; i < 30 * 300 && !GameWater.IsUnderWater; i++)
             {
@@ -136,7 +124,7 @@ namespace Game.Tests
         [Fact]
         public void BagOpensThePlayerPanelWhoseTabsShowOneAtATime()
         {
-            NewGame();
+            Game();
             int tabs = 0, fast = 0;
             Action tab = () => tabs++;
             Action<bool> opened = open => fast += open ? 1 : 0;
@@ -159,7 +147,7 @@ namespace Game.Tests
         [Fact]
         public void ExperienceRaisesTheLevelOncePerLevel()
         {
-            NewGame();
+            Game();
             int ups = 0;
             Action up = () => ups++;
             PlayerStats.onPlayerLevelUp += up;
@@ -176,7 +164,7 @@ namespace Game.Tests
         [Fact]
         public void DamageEndsTheGameAndTheFirstDeathIsReportedOnceHealingAndRespawnRestore()
         {
-            NewGame();
+            Game();
             Transform wolf = new GameObject("Wolf (2)").transform;
             Player.GetDamage(50f, DamageType.Animal, wolf);
             Assert.Equal(0.5f, Find<Image>("GameUI/hpImage").fillAmount, 3);
@@ -206,7 +194,7 @@ namespace Game.Tests
         [Fact]
         public void EatingAFoodRaisesTheStatsAndUsesIt()
         {
-            NewGame();
+            Game();
             string signal = null;
             Signal<PlayerSignal>().Listen((action, value) => signal = action + " " + value);
             Give(AllItems.RoastedMeat, 2);
@@ -223,7 +211,7 @@ namespace Game.Tests
         [Fact]
         public void TamingRodTamesAWeakBeastWhichGoesHungryIsFedByHandAndByTheFeederAndStarves()
         {
-            NewGame();
+            Game();
             Assert.Equal(2f, TamingRod.Instance.Durability.MaxValue);
             PlayerStats.experience += 30;
             Assert.Equal(3f, TamingRod.Instance.Durability.CurrentValue);
@@ -259,7 +247,7 @@ namespace Game.Tests
         [Fact]
         public void DismissButtonLetsThePetGo()
         {
-            NewGame();
+            Game();
             TamedBoar();
             Tap("GameUI/petHealthImage");
             Tap("GameUI/dismissPetButton");
@@ -270,7 +258,7 @@ namespace Game.Tests
         [Fact]
         public void AttackButtonSwingsTheAxeAtTheTreeShowingItsBarsAndTheAxeWearsOut()
         {
-            NewGame();
+            Game();
             Equip(AllItems.Axe1);
             string signal = null;
             Signal<AttackSignal>().Listen((action, target, weapon) => signal = action + " " + target + " " + weapon);
@@ -295,7 +283,7 @@ namespace Game.Tests
         [Fact]
         public void BowAimsAtTheBoarAndShootsAnArrowThatHomesOnItWhileTheBowBendsOrStopsAtAWall()
         {
-            NewGame();
+            Game();
             Equip(AllItems.MakeshiftWoodenBow);
             Give(AllItems.MakeshiftWoodenArrows, 3);
             Equip(AllItems.MakeshiftWoodenArrows);
@@ -335,7 +323,7 @@ namespace Game.Tests
         [Fact]
         public void TorchLightsUpAndBurnsDown()
         {
-            NewGame();
+            Game();
             int torch = BalanceManager.NameToId("Torch");
             Equip(torch);
             Tap(Hud + "hit");
@@ -349,7 +337,7 @@ namespace Game.Tests
         [Fact]
         public void RodCastIntoTheLakeLandsAFishOnATapAtTheBite()
         {
-            NewGame();
+            Game();
             Equip(AllItems.CaneFishingRod);
             Equip(BalanceManager.NameToId("FishingHook"));
             LookAtTheLake();
@@ -374,7 +362,7 @@ namespace Game.Tests
         [Fact]
         public void BucketFetchesWaterFromTheLakeOnly()
         {
-            NewGame();
+            Game();
             Equip(AllItems.Bucket);
             Hit();
             Assert.Equal(0, Count(AllItems.Water));
@@ -388,7 +376,7 @@ namespace Game.Tests
         [Fact]
         public void EquipmentShowsOnTheDollOfTheGenderArmourAddsItsBonusesAndSlotTapsTakeThemOff()
         {
-            NewGame();
+            Game();
             Equip(AllItems.Axe1);
             Equip(AllItems.MakeshiftWoodenArrows);
             Equip(49);
@@ -422,7 +410,7 @@ namespace Game.Tests
         [Fact]
         public void SavedGameReadsBackTheMadnessStateAndTheRodsWear()
         {
-            NewGame();
+            Game();
             Equip(AllItems.TamingRod);
             Boar(0f, 2f);
             Hit();
@@ -432,7 +420,7 @@ namespace Game.Tests
             // raised right after the saved keys are read (onLoad), before the next stats tick
             Action read = () => loaded = Player.currentMadnessState;
             SaveController.levelLoaded += read;
-            LoadSlot0();
+            Continue();
             SaveController.levelLoaded -= read;
             Assert.Equal(PlayerStats.MadnessState.HighMadness, loaded);
             Assert.Equal(1f, TamingRod.Instance.Durability.CurrentValue);
@@ -443,7 +431,7 @@ namespace Game.Tests
         [Fact]
         public void JoystickWalksRunsAndCrouchesAndTheTouchPadTurnsTheView()
         {
-            NewGame();
+            Game();
             var commands = new Commands();
             commands.Run("axis Vertical 1");
             foreach (var (toggle, speed) in new[] { ("", 1.5f), ("runToggle", 3f), ("runToggle", 1.5f), ("crouchToggle", 0.75f) })
@@ -472,7 +460,7 @@ namespace Game.Tests
         [Fact]
         public void DivingSwitchesToSwimmingAndComingUpWetsTheLens()
         {
-            NewGame();
+            Game();
             var swimIK = Find<FullBodyBipedIK>("Player/SwimIK");
             var bodyIK = Find<FullBodyBipedIK>("Player/BodyIK");
             Player.transform.position = new Vector3(0f, 6f, 0f);
@@ -501,7 +489,7 @@ namespace Game.Tests
         [Fact]
         public void HeadCameraTouchingAWallUnbendsTheLook()
         {
-            NewGame();
+            Game();
             var wall = new GameObject("Wall", typeof(BoxCollider));
             wall.transform.position = new Vector3(0f, 11.6f, 0.3f);
             Engine.Wait(0.1f);
@@ -515,7 +503,7 @@ namespace Game.Tests
         [Fact]
         public void SleepingInABedAtNightSkipsTimeAndRestoresHealth()
         {
-            NewGame();
+            Game();
             string slept = null;
             Signal<PlayerSignal>().Listen((action, value) => slept = action == "Sleep" ? value : slept);
             var bed = Object.Instantiate(Resources.Load<GameObject>("Items/Bed"), new Vector3(0.5f, 10f, 0.5f), Quaternion.identity);
@@ -543,7 +531,7 @@ namespace Game.Tests
         [Fact]
         public void TeleportConfirmedBringsThePlayerHomeAfterFifteenStillSecondsThenCoolsDown()
         {
-            NewGame();
+            Game();
             Vector3 home = Player.spawnPlace;
             Player.transform.position = new Vector3(30f, 10f, 30f);
             Tap(Hud + "Teleport");
@@ -560,7 +548,7 @@ namespace Game.Tests
             Assert.Equal("29:59", Find<Text>(Hud + "Teleport/_teleportationTimer").text);
             Tap(Hud + "Teleport");
             Assert.False(Find("GameUI/ErrorDialog/_panel").activeSelf);
-            LoadSlot0();
+            Continue();
             Assert.True(Find(Hud + "Teleport/_teleportationTimer").activeSelf);
             Assert.Equal(Color.red, Find<Image>(Hud + "Teleport/_teleportationImage").color);
             NoExceptions();
@@ -569,7 +557,7 @@ namespace Game.Tests
         [Fact]
         public void MapButtonOpensTheMapWhoseCameraFollowsThePlayer()
         {
-            NewGame();
+            Game();
             var opened = new List<bool>();
             Action<bool> listen = opened.Add;
             EventManager.Instance.onMapOpened += listen;

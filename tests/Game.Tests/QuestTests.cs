@@ -37,28 +37,28 @@ namespace Game.Tests
 
         static void NewGameWithQuestOne()
         {
-            StartTests.NewGame();
-            StartTests.Tap("GameUI/GameCanvas/QuestButton");
+            NewGame();
+            Tap("GameUI/GameCanvas/QuestButton");
         }
 
         [Fact]
         public void QuestButtonGivesTheFirstQuestOnceAndLightsTheMarker()
         {
-            StartTests.NewGame();
+            NewGame();
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, Enumerable.Range(1, 6).Where(id => Tracker.GetQuest(id).State == QuestState.New));
             var added = new List<int>();
             QuestGameManager.OnQuestAdded += q => added.Add(q.ID);
             var marker = Find<Image>("GameUI/GameCanvas/QuestButton/_newInfoImage");
             Assert.False(marker.enabled);
 
-            StartTests.Tap("GameUI/GameCanvas/QuestButton");
+            Tap("GameUI/GameCanvas/QuestButton");
             Assert.Equal(new[] { 1 }, added);
             Assert.True(marker.enabled);
             Assert.Equal("New quest", Tip);
             Assert.NotNull(Find("Quests/!QuestObserver1Craft0"));
             Assert.NotNull(Find("Quests/!QuestObserver1Harvest1"));
 
-            StartTests.Tap("GameUI/GameCanvas/QuestButton");
+            Tap("GameUI/GameCanvas/QuestButton");
             Assert.Equal(new[] { 1 }, added);
             Assert.Single(Manager.ActiveQuests);
             Assert.False(marker.enabled);
@@ -75,16 +75,14 @@ namespace Game.Tests
 
             InventoryDB.inventoryDB.AddItem(41, 2, ItemSource.Null);
             InventoryDB.inventoryDB.AddItem(38, 3, ItemSource.Null);
-            var face = InterfaceController.Instance;
-            face.SetActivePanel(face.PlayerCanvas);
-            face.SetActiveTab(Find("GameUI/PlayerCanvas/CraftTab"));
+            OpenCraftTab();
             var craft = CraftManager.instance;
             craft.SetInfo(23);
             craft.CraftItem();
             FramesUntil(() => Progress(1, 0) == "1/1");
             Assert.Equal("0/3", Progress(1, 1));
             Assert.Equal(QuestState.InProgress, quest.State);
-            face.SetActivePanel(Find("GameUI/GameCanvas"));
+            InterfaceController.Instance.SetActivePanel(Find("GameUI/GameCanvas"));
             Assert.Equal(0.5f, quest.GetProgress(), 3);
             Assert.Equal("Quests.Q1Title", quest.GetTitle());
             Assert.Equal("10\n", quest.GetRewardInfo());
@@ -110,7 +108,7 @@ namespace Game.Tests
         [Fact]
         public void EquippingAndHoldingCompleteTheNextQuestsOfTheChain()
         {
-            StartTests.NewGame();
+            NewGame();
             Manager.AddQuest(Tracker.GetQuest(2));
             InventoryDB.inventoryDB.AddItem(23, 1, ItemSource.Null);
             EventManager.Instance.OnEquip(23);
@@ -138,7 +136,7 @@ namespace Game.Tests
         [Fact]
         public void LowHealthGivesTheRestQuestAndSleepingCompletesIt()
         {
-            StartTests.NewGame();
+            NewGame();
             PlayerStats.instance.Health.CurrentValue = 20f;
             FramesUntil(() => Active(4) != null);
             Assert.Null(Active(6));
@@ -160,7 +158,7 @@ namespace Game.Tests
         [Fact]
         public void ReachingLevelTwoGivesTheTamingQuestAndTamingCompletesIt()
         {
-            StartTests.NewGame();
+            NewGame();
             PlayerStats.experience += 30;
             Assert.Equal(QuestState.New, Active(5).State);
             var boar = Object.Instantiate(Resources.Load<GameObject>("NewAnimals/Boar")).GetComponent<AI.SmartAI>();
@@ -172,7 +170,7 @@ namespace Game.Tests
         [Fact]
         public void GiverWithAFalseTriggerDoesNotGiveItsQuestOnceThatEventHappened()
         {
-            StartTests.NewGame();
+            NewGame();
             Container.Resolve<PlayerSignal>().Fire("Tame", "5");
             PlayerStats.experience += 30;
             Assert.True(Container.Resolve<EventAggregator>().IsEventExist("GetLevel2"));
@@ -183,7 +181,7 @@ namespace Game.Tests
         [Fact]
         public void QuestTesterCompletesTheChainAndCompletedQuestsAreNotGivenAgain()
         {
-            StartTests.NewGame();
+            NewGame();
             int gold = Wallet.GetCurrency("GOLD");
             Menu(Find<QUEST_UTIL>("Quests"), "LoadSc");
             Engine.Frame();
@@ -195,7 +193,7 @@ namespace Game.Tests
             Assert.Equal(1, InventoryDB.inventoryDB.GetRecord(37).count);
 
             Menu(tester, "CheckGiver");
-            StartTests.Tap("GameUI/GameCanvas/QuestButton");
+            Tap("GameUI/GameCanvas/QuestButton");
             Assert.Empty(Manager.ActiveQuests);
 
             // a repeatable quest is not remembered: its giver gives it again
@@ -214,7 +212,7 @@ namespace Game.Tests
         [Fact]
         public void QuestUtilitiesLogConfigsInTheShippedFormAndFireTheirSignals()
         {
-            StartTests.NewGame();
+            NewGame();
             var util = Find<QUEST_UTIL>("Quests");
             Log.Lines.Clear();
             Menu(util, "GenerateQuestConfig");
@@ -244,10 +242,7 @@ namespace Game.Tests
             InventoryDB.inventoryDB.AddItem(31, 2, ItemSource.Null);
             Manager.ApplyReward(Active(3));
             Container.Resolve<InventorySignal>().Fire("GetItem", "46", "2");
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/Load");
-            StartTests.Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
+            Continue();
 
             Assert.Equal(QuestState.InProgress, Active(1).State);
             Assert.Equal(QuestState.RewardApplied, Active(3).State);
@@ -264,7 +259,7 @@ namespace Game.Tests
         [Fact]
         public void ConditionCountsAddUpAndReloadedConfigsReplaceTheQuests()
         {
-            StartTests.NewGame();
+            NewGame();
             var config = new QuestConfig { ID = 9, Conditions = { new QuestCondition { QuestAction = ActionType.Craft, ObjectIDs = { 23, 27 }, AdditionalData = { ["Count"] = "2" } },
                 new QuestCondition { QuestAction = ActionType.GetItem, ObjectIDs = { 46 }, AdditionalData = { ["Count"] = "4" } },
                 new QuestCondition { QuestAction = ActionType.Eat }, new QuestCondition { QuestAction = ActionType.Timer }, new QuestCondition { QuestAction = ActionType.Unlock } } };
@@ -291,7 +286,7 @@ namespace Game.Tests
             QuestUnit before = Tracker.GetQuest(1);
             Container.Resolve<QuestDataController>().LoadConfigs();
             Assert.NotSame(before, Tracker.GetQuest(1));
-            StartTests.Tap("GameUI/GameCanvas/QuestButton");
+            Tap("GameUI/GameCanvas/QuestButton");
             Assert.Same(Tracker.GetQuest(1), Active(1));
             NoExceptions();
         }

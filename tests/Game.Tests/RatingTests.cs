@@ -142,7 +142,7 @@ namespace Game.Tests
         [Fact]
         public void CountsPointsAndPlayedSecondsAndKeepsThemUntilUploaded()
         {
-            StartTests.NewGame();
+            NewGame();
             Controller.ApplyValue(RatingType.HUNTERS);      // a kill
             Controller.ApplyValue(RatingType.RESOURCE, 5);  // a drop of five
             Engine.Wait(59.5f);
@@ -158,9 +158,9 @@ namespace Game.Tests
             Time.timeScale = 1f;
 
             // the next start goes on from the kept counters
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/NewGame");
-            StartTests.Play(5);
+            Relaunch();
+            Tap("Menu/NewGame");
+            Play(5);
             Engine.Wait(61f);
             counters = Counters.Split(';');
             Assert.Equal("1", counters[2]);
@@ -173,7 +173,7 @@ namespace Game.Tests
         {
             using (new Servers.RatingServer(Settings))
             {
-                StartTests.NewGame();
+                NewGame();
                 Assert.True(RatingServer.IsConnected);
                 Controller.ApplyValue(RatingType.HUNTERS);
                 Controller.ApplyValue(RatingType.HUNTERS);
@@ -201,8 +201,8 @@ namespace Game.Tests
                 RatingServer.SendCommand(Save("device-b", "Bob", 9, ok => saved++));
                 FramesUntil(() => saved == 2);
 
-                StartTests.Tap("Menu/NewGame");
-                StartTests.Play(5);
+                Tap("Menu/NewGame");
+                Play(5);
                 FramesUntil(() => PlayerPrefs.HasKey("rtsv"));
                 CachedRating hunters = Controller.GetCachedRating(RatingType.HUNTERS);
                 Assert.Equal(new[] { "Bob", "Ann" }, hunters.RatingInfo.Select(r => r.userName));
@@ -245,28 +245,21 @@ namespace Game.Tests
             using (new Servers.RatingServer(Settings))
             {
                 StartRatingScreen();
-                StartTests.Tap("RatingTest/Vip");
-                StartTests.Tap("RatingTest/Vip");
-                StartTests.Tap("RatingTest/Hunters");
+                Tap("RatingTest/Vip");
+                Tap("RatingTest/Vip");
+                Tap("RatingTest/Hunters");
                 Engine.Wait(61f);
                 FramesUntil(() => Counters == "0;0;0;0;");
 
-                StartTests.Tap("RatingTest/Load");
+                Tap("RatingTest/Load");
                 FramesUntil(() => Find<Text>("RatingTest/Ratings").text != "");
                 Assert.Equal("user:,scoreType:VIP,score:2\n", Find<Text>("RatingTest/Ratings").text);
                 Assert.Equal("", new Commands().Run("set RatingTest/Type 2"));
-                StartTests.Tap("RatingTest/Load");
+                Tap("RatingTest/Load");
                 FramesUntil(() => Find<Text>("RatingTest/Ratings").text.Contains("HUNTERS"));
                 Assert.Equal("user:,scoreType:HUNTERS,score:1\n", Find<Text>("RatingTest/Ratings").text);
             }
             NoExceptions();
-        }
-
-        static void OpenCraftTab()
-        {
-            InterfaceController face = InterfaceController.Instance;
-            face.SetActivePanel(face.PlayerCanvas);
-            face.SetActiveTab(face.PlayerTabs[1]);
         }
 
         [Fact]
@@ -278,7 +271,7 @@ namespace Game.Tests
             {
                 using (new MultiplayerServer(Settings))
                 {
-                    StartTests.NewGame();
+                    NewGame();
                     Assert.True(MySingleton.isMultiplayer);
                     DataService inventory = InventoryDB.inventoryDB;
                     CraftManager craft = CraftManager.instance;
@@ -303,12 +296,12 @@ namespace Game.Tests
                     Assert.InRange(craft.CraftProgress, 0.3f, 0.5f);
 
                     // the game is closed mid-craft: the server has it go on in the next game
-                    StartTests.Relaunch();
+                    Relaunch();
                     MySingleton.isMultiplayer = false;
                     FramesUntil(() => MySingleton.isMultiplayer);
-                    StartTests.Tap("Menu/Load");
-                    StartTests.Tap("LoadPanel/Slot0");
-                    StartTests.Play(5);
+                    Tap("Menu/Load");
+                    Tap("LoadPanel/Slot0");
+                    Play(5);
                     FramesUntil(() => CraftManager.instance.IsCrafting);
                     OpenCraftTab();
                     Engine.Wait(5f);

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using Tap = Game.Tests.StartTests;
 
 namespace Game.Tests
 {
@@ -23,9 +22,9 @@ namespace Game.Tests
         /// <summary>A new game with this much gold; the player opens the market with the game's shop button.</summary>
         static void OpenMarket(int gold)
         {
-            Tap.NewGame();
+            NewGame();
             Wallet.AddCurrency(Wallet.GOLD, gold);
-            Tap.Tap("GameUI/GameCanvas/ShopButton");
+            Tap("GameUI/GameCanvas/ShopButton");
         }
 
         static string[] Names(string container)
@@ -40,9 +39,6 @@ namespace Game.Tests
 
         static void Press(Component control) { ((ITappable)control.GetComponent<Button>()).Tap(); }
 
-        static int Owned(AllItems item) { return InventoryDB.inventoryDB.GetTableData().Where(r => r.id == (int)item).Sum(r => r.count); }
-
-        static string Dialog() { return Find("GameUI/ErrorDialog/_panel").activeSelf ? Find<Text>("GameUI/ErrorDialog/_panel/_message").text : null; }
 
         [Fact]
         public void MarketListsTheShopByCategoryWithSaleCopies()
@@ -66,9 +62,9 @@ namespace Game.Tests
 
             // cells read their names again when the market opens in another language
             Find<InterfaceController>("GameUI").SetActivePanel(1);
-            Tap.Tap("GameUI/GameCanvas/Settings");
+            Tap("GameUI/GameCanvas/Settings");
             Assert.Equal("", new Host.Commands().Run("set GameUI/Settings/_dialog/Language 1"));
-            Tap.Tap("GameUI/GameCanvas/ShopButton");
+            Tap("GameUI/GameCanvas/ShopButton");
             Assert.Equal(new[] { "Палки", "Острые камни", "Дерево" }, Names("Resources"));
             NoExceptions();
         }
@@ -77,24 +73,24 @@ namespace Game.Tests
         public void BuyingWithCoinsAsksToConfirmThenPaysAndDelivers()
         {
             OpenMarket(100);
-            int sticks = Owned(AllItems.Stick);
+            int sticks = Count(AllItems.Stick);
             Press(Cell("Sticks"));
             Assert.Equal("Are you sure?", Dialog());
             Assert.Equal(100, Wallet.Gold);
-            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Null(Dialog());
             Assert.Equal(90, Wallet.Gold);
-            Assert.Equal(sticks + 5, Owned(AllItems.Stick));
+            Assert.Equal(sticks + 5, Count(AllItems.Stick));
             Assert.Contains("InAppPurchase Stick Shop x1 10 coins", StandIn.Analytics.Events);
 
             // the discounted axe costs its sale price; cancelling buys nothing
             Press(Cell("Stone axe"));
-            Tap.Tap("GameUI/ErrorDialog/_panel/_cancelButton");
+            Tap("GameUI/ErrorDialog/_panel/_cancelButton");
             Assert.Equal(90, Wallet.Gold);
             Press(Cell("Stone axe"));
-            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(10, Wallet.Gold);
-            Assert.Equal(1, Owned(AllItems.MakeshiftStoneAxe));
+            Assert.Equal(1, Count(AllItems.MakeshiftStoneAxe));
             NoExceptions();
         }
 
@@ -103,24 +99,24 @@ namespace Game.Tests
         {
             OpenMarket(300);
             Press(Cell("Tent"));
-            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(100, Wallet.Gold);
             Press(Cell("Tent"));
             Assert.Equal("Not enough gold!", Dialog());
-            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(100, Wallet.Gold);
-            Assert.Equal(1, Owned(AllItems.Tent));
+            Assert.Equal(1, Count(AllItems.Tent));
 
             // the survival kit is sold once: a second tap does nothing
             Wallet.AddCurrency(Wallet.GOLD, 400);
             Press(Cell("Survival kit"));
-            Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
+            Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(250, Wallet.Gold);
-            int medKits = Owned(AllItems.MedKit);
+            int medKits = Count(AllItems.MedKit);
             Press(Cell("Survival kit"));
             Assert.Null(Dialog());
             Assert.Equal(250, Wallet.Gold);
-            Assert.Equal(medKits, Owned(AllItems.MedKit));
+            Assert.Equal(medKits, Count(AllItems.MedKit));
             NoExceptions();
         }
 
@@ -135,7 +131,7 @@ namespace Game.Tests
             try
             {
                 Press(Cell("Bag capacity"));
-                Tap.Tap("GameUI/ErrorDialog/_panel/_okButton");
+                Tap("GameUI/ErrorDialog/_panel/_okButton");
             }
             finally { GameEvents.EventManager.Instance.OnAddCapacityBonus -= seen; }
             Assert.Equal(0, Wallet.Gold);
@@ -149,9 +145,9 @@ namespace Game.Tests
         public void FreeShopItemIsDeliveredWithoutPaying()
         {
             OpenMarket(0);
-            int wood = Owned(AllItems.Tree);
+            int wood = Count(AllItems.Tree);
             Cell("Wood").BuyItemFree();
-            Assert.Equal(wood + 5, Owned(AllItems.Tree));
+            Assert.Equal(wood + 5, Count(AllItems.Tree));
             Assert.Equal(0, Wallet.Gold);
             NoExceptions();
         }
@@ -160,14 +156,14 @@ namespace Game.Tests
         public void GoldOfferAddsItsItemForItsPriceOrSaysNotEnoughGold()
         {
             OpenMarket(60);
-            Tap.Tap(Market + "/GoldOffer");
+            Tap(Market + "/GoldOffer");
             Assert.Equal(10, Wallet.Gold);
-            Assert.Equal(1, Owned(AllItems.MedKit));
+            Assert.Equal(1, Count(AllItems.MedKit));
             Assert.Contains(GoogleAnalytics.Hits, h => h.StartsWith("Transaction " + (int)AllItems.MedKit + " | items | 50"));
-            Tap.Tap(Market + "/GoldOffer");
+            Tap(Market + "/GoldOffer");
             Assert.Equal("Not enough gold!", Dialog());
             Assert.Equal(10, Wallet.Gold);
-            Assert.Equal(1, Owned(AllItems.MedKit));
+            Assert.Equal(1, Count(AllItems.MedKit));
             NoExceptions();
         }
 
@@ -179,7 +175,7 @@ namespace Game.Tests
             Assert.Equal(new[] { "500 gold", "1500 gold", "5000 gold" }, packs.Select(p => p.transform.Find("_title").GetComponent<Text>().text));
             Assert.Equal(new[] { "500", "1500", "5000" }, packs.Select(p => p.transform.Find("_value").GetComponent<Text>().text));
             Assert.True(Find(Market + "/FreeCoins").activeSelf);
-            Tap.Tap(Market + "/FreeCoins");
+            Tap(Market + "/FreeCoins");
             Assert.Contains("CustomEvent Free coins", StandIn.Analytics.Events);
 
             Press(packs[1]);
@@ -203,28 +199,28 @@ namespace Game.Tests
         [Fact]
         public void WipeRewardIsOfferedOnceToSavesFromBeforeIt()
         {
-            Tap.NewGame();
-            Tap.Relaunch();
+            NewGame();
+            Relaunch();
             Engine.Frames(2);
-            Assert.False(Tap.Loaded("Wipe Reward"));
+            Assert.False(Loaded("Wipe Reward"));
             Assert.True(SaveController.IsSaveExist());
             PlayerPrefs.DeleteKey("WIPE");
-            Tap.Relaunch();
+            Relaunch();
             Engine.Frames(2);
-            Assert.True(Tap.Loaded("Wipe Reward"));
+            Assert.True(Loaded("Wipe Reward"));
             Assert.Contains("Event Compensation | Offer | Wipe Reward | 300", GoogleAnalytics.Hits);
             int gold = Wallet.Gold;
-            Tap.Tap("WipeReward/Receive");
+            Tap("WipeReward/Receive");
             Engine.Frame();
             Assert.Equal(gold + 3000, Wallet.Gold);
             Assert.False(SaveController.IsSaveExist());
-            Assert.False(Tap.Loaded("Wipe Reward"));
+            Assert.False(Loaded("Wipe Reward"));
             Assert.Contains("Event Compensation | Received | Wipe Reward | 300", GoogleAnalytics.Hits);
 
-            Tap.NewGame();
-            Tap.Relaunch();
+            NewGame();
+            Relaunch();
             Engine.Frames(2);
-            Assert.False(Tap.Loaded("Wipe Reward"));
+            Assert.False(Loaded("Wipe Reward"));
             Assert.Equal(gold + 3000, Wallet.Gold);
             NoExceptions();
         }
@@ -236,7 +232,7 @@ namespace Game.Tests
             var view = Object.FindObjectOfType<GameUI.Comics.ComicsUIView>();
             view.Show(JsonUtility.FromJson<Comics.Data.ComicsData>(Resources.Load<TextAsset>("Comics/Intro").text));
             Engine.Frame();
-            Tap.Tap("Comics/Skip");
+            Tap("Comics/Skip");
             Assert.Contains("Event Comics | Skip |  | 0", GoogleAnalytics.Hits);
             NoExceptions();
         }

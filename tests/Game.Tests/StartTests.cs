@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -15,33 +14,6 @@ namespace Game.Tests
 {
     public class StartTests : GameTest
     {
-        internal static void Tap(string path) { Assert.Equal("", new Commands().Run("tap " + path)); }
-
-        internal static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
-
-        /// <summary>Runs frames that take their time as on a device (1/30 s each), so the game's background file reads finish meanwhile.</summary>
-        internal static void Play(int frames)
-        {
-            for (int i = 0; i < frames; i++) { Engine.Frame(); Thread.Sleep(33); }
-        }
-
-        /// <summary>The player starts the game and taps "New game"; the loading screen brings the game scene.</summary>
-        internal static void NewGame()
-        {
-            Start();
-            Tap("Menu/NewGame");
-            Play(5);
-            Assert.True(Loaded("GameScene"));
-        }
-
-        /// <summary>The game is closed and started again on the same device.</summary>
-        internal static void Relaunch()
-        {
-            Engine.Quit();
-            Engine.Reset(true);
-            Start();
-        }
-
         [Fact]
         public void FirstSceneAddsTheMenuAndTakesTheOfflinePath()
         {

@@ -34,18 +34,16 @@ namespace Game.Tests
         static void Complete(HelperMessageType message)
         {
             WaitFor(message);
-            StartTests.Tap(Helper);
+            Tap(Helper);
             Assert.True(Helpers.IsComplete(message));
         }
 
         static void Equip(int id)
         {
-            StartTests.Tap("GameUI/bagTransform");
-            var cell = Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().First(c => c.items[0].id == id);
-            ((ITappable)cell.GetComponent<Button>()).Tap();
-            Engine.Frame();
-            StartTests.Tap(Panel + "_equipButton");
-            StartTests.Tap("GameUI/PlayerCanvas/Close");
+            Tap("GameUI/bagTransform");
+            Tap(Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().First(c => c.items[0].id == id));
+            Tap(Panel + "_equipButton");
+            Tap("GameUI/PlayerCanvas/Close");
         }
 
         void IDisposable.Dispose()
@@ -57,7 +55,7 @@ namespace Game.Tests
         [Fact]
         public void HelperTurnsGameEventsIntoMessagesShownOnceInConfigOrder()
         {
-            StartTests.NewGame();
+            NewGame();
             HelperEventListener listener = Helpers.EventListener;
             // the stick lying within reach of the start
             Complete(HelperMessageType.DetectResource);
@@ -88,12 +86,9 @@ namespace Game.Tests
         [Fact]
         public void CompleteMessagesStayCompleteInTheNextSession()
         {
-            StartTests.NewGame();
+            NewGame();
             Complete(HelperMessageType.DetectResource);
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/Load");
-            StartTests.Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
+            Continue();
             FramesUntil(() => Helpers.EventListener.IsRecieved(HelperEventType.DetectResource));
             Engine.Frames(5);
             Assert.False(Find(Helper).activeSelf);
@@ -106,7 +101,7 @@ namespace Game.Tests
         [Fact]
         public void BrokenToolOpensTheWholeCraftListAndWalksThroughItsSteps()
         {
-            StartTests.NewGame();
+            NewGame();
             Complete(HelperMessageType.DetectResource);
             var filters = new List<int>();
             Action<int> created = filters.Add;
@@ -135,10 +130,7 @@ namespace Game.Tests
             NoExceptions();
 
             // done once, the steps stay off in the next session
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/Load");
-            StartTests.Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
+            Continue();
             Assert.False(Find<BrokenItemTutorial>("GameUI/Helper/BrokenItemTutorial").enabled);
             Assert.True(Find<BeastFeedTutorial>("GameUI/Helper/BeastFeedTutorial").enabled);
         }
@@ -146,7 +138,7 @@ namespace Game.Tests
         [Fact]
         public void HungryPetLeadsToTheBagAndTheFoodThatFeedsIt()
         {
-            StartTests.NewGame();
+            NewGame();
             Complete(HelperMessageType.DetectResource);
             Db.AddItem((int)AllItems.RawMeet, 2);
             Db.AddItem((int)AllItems.Stick, 2);
@@ -162,13 +154,11 @@ namespace Game.Tests
             WaitFor(HelperMessageType.PetHungerLess70part1);
             // a stick is no food; the meat is
             var cells = Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>();
-            ((ITappable)cells.First(c => c.items[0].id == (int)AllItems.Stick).GetComponent<Button>()).Tap();
-            Engine.Frame();
+            Tap(cells.First(c => c.items[0].id == (int)AllItems.Stick));
             Assert.False(Helpers.EventListener.IsRecieved(HelperEventType.PetHungerLess70part2));
-            ((ITappable)cells.First(c => c.items[0].id == (int)AllItems.RawMeet).GetComponent<Button>()).Tap();
-            Engine.Frame();
+            Tap(cells.First(c => c.items[0].id == (int)AllItems.RawMeet));
             Assert.True(Helpers.EventListener.IsRecieved(HelperEventType.PetHungerLess70part2));
-            StartTests.Tap(Helper);
+            Tap(Helper);
             Complete(HelperMessageType.PetHungerLess70part2);
             Assert.False(feed.enabled);
             NoExceptions();
@@ -178,8 +168,8 @@ namespace Game.Tests
         public void NewGameCutsceneWalksToTheChestAndHandsOverToThePlayer()
         {
             Scenes.NewGameCutscene = true;
-            StartTests.NewGame();
-            FramesUntil(() => StartTests.Loaded("NewGameCutscene"));
+            NewGame();
+            FramesUntil(() => Loaded("NewGameCutscene"));
             Engine.Frames(2);
             Assert.False(Find("PlayerRig").activeSelf);
             Assert.False(InterfaceController.Instance.gameCanvas.activeSelf);
@@ -193,14 +183,14 @@ namespace Game.Tests
             Engine.Wait(2f);
             Feed.Axis("Vertical", 0f);
             Assert.True(walker.transform.position.z > z + 2f);
-            StartTests.Tap(Helper);
+            Tap(Helper);
             // on to the chest, where he looks around, puts his hand on it and opens it with the use button
             Complete(HelperMessageType.TutorialPhase2);
             Assert.True(walker.GetDistanceToChest() <= 2.5f);
             WaitFor(HelperMessageType.TutorialPhase3);
-            StartTests.Tap("GameUI/GameCanvas/use");
+            Tap("GameUI/GameCanvas/use");
             Assert.Equal(1, Db.GetRecord((int)AllItems.CaneFishingRod).count);
-            StartTests.Tap(Helper);
+            Tap(Helper);
 
             FramesUntil(() => Find("PlayerRig").activeSelf);
             Vector3 handedOver = PlayerStats.instance.transform.position;
@@ -214,22 +204,12 @@ namespace Game.Tests
             NoExceptions();
 
             // a saved game goes on without the cutscene, the chest where it was left
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/Load");
-            StartTests.Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
-            Assert.False(StartTests.Loaded("NewGameCutscene"));
+            Continue();
+            Assert.False(Loaded("NewGameCutscene"));
             Assert.Single(UnityEngine.Object.FindObjectsOfType<PlaceItem>(), p => p.items[0].id == 200);
         }
 
         static Transform Player { get { return PlayerStats.instance.transform; } }
-
-        /// <summary>Frames until done() holds, for waits on the game's own clock (slow motion takes many frames).</summary>
-        static void Until(Func<bool> done)
-        {
-            for (int i = 0; i < 5000 && !done(); i++) Engine.Frame();
-            Assert.True(done());
-        }
 
         /// <summary>The player walks there (the island has no paths to follow here).</summary>
         static void WalkTo(float x, float z)
@@ -242,18 +222,18 @@ namespace Game.Tests
         public void FirstTutorialGoesFromTheBoatPastTheLionAndTheCaveBackToSeaAndStartsANewGame()
         {
             Start();
-            StartTests.Tap("Menu/Tutorial");
+            Tap("Menu/Tutorial");
             FramesUntil(() => Tip == "Tap the action button to interact with environment.");
             Transform boat = Find("TutorialIsland/Boat").transform;
             Assert.Same(boat, Player.parent);
             Assert.True(boat.position.z > -45f + 20f);
-            StartTests.Tap("GameUI/GameCanvas/use");
-            Until(() => Tip == "Slide to move.");
+            Tap("GameUI/GameCanvas/use");
+            Until(() => Tip == "Slide to move.", 160f);
             Assert.Null(Player.parent);
 
             // one axis is enough to move and to look
             Feed.Axis("Vertical", 1f);
-            Until(() => Tip == "Slide to Rotate.");
+            Until(() => Tip == "Slide to Rotate.", 160f);
             Feed.Axis("Vertical", 0f);
             Feed.Axis("Mouse X", 1f);
             Engine.Wait(1f);
@@ -261,48 +241,46 @@ namespace Game.Tests
 
             // the lion comes at the player in slow motion and falls to the axe
             WalkTo(0f, 15f);
-            Until(() => Tip == "Tap the enemy to attack.");
+            Until(() => Tip == "Tap the enemy to attack.", 160f);
             Assert.Equal(TutorialCreep_Scr.endTime, Time.timeScale);
-            Until(() => Time.timeScale == 1f);
+            Until(() => Time.timeScale == 1f, 160f);
             Assert.True(Find<TutorialCreep_Scr>("TutorialIsland/Lion").Health.CurrentValue <= 0f);
 
             // into the cave crouching; the rock falls behind the player; the cube looked at and put away
-            Until(() => Tip == "It seems there is a cave forward!");
+            Until(() => Tip == "It seems there is a cave forward!", 160f);
             Engine.Wait(4f);
             WalkTo(0f, 40f);
-            Until(() => Find<Toggle>("GameUI/crouchToggle").isOn);
+            Until(() => Find<Toggle>("GameUI/crouchToggle").isOn, 160f);
             WalkTo(0f, 48f);
             Assert.Equal(new Vector3(0f, 10f, 45f), Find("TutorialIsland/Rock").transform.position);
-            Until(() => Tip == "Take the cube.");
+            Until(() => Tip == "Take the cube.", 160f);
             WalkTo(0f, 54.5f);
-            StartTests.Tap("GameUI/GameCanvas/use");
-            Until(() => Db.GetRecord((int)AllItems.SharpStone).count == 1);
-            StartTests.Tap("GameUI/bagTransform");
-            var cell = Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().First(c => c.items[0].id == (int)AllItems.SharpStone);
-            ((ITappable)cell.GetComponent<Button>()).Tap();
-            Engine.Frame();
-            StartTests.Tap(Panel + "Close");
-            StartTests.Tap("GameUI/PlayerCanvas/Close");
+            Tap("GameUI/GameCanvas/use");
+            Until(() => Db.GetRecord((int)AllItems.SharpStone).count == 1, 160f);
+            Tap("GameUI/bagTransform");
+            Tap(Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().First(c => c.items[0].id == (int)AllItems.SharpStone));
+            Tap(Panel + "Close");
+            Tap("GameUI/PlayerCanvas/Close");
 
             // back to the boat and out of the island's waters
-            Until(() => Tip == "Leave the cave and come to boat.");
+            Until(() => Tip == "Leave the cave and come to boat.", 160f);
             WalkTo(boat.position.x + 1.5f, boat.position.z);
-            StartTests.Tap("GameUI/GameCanvas/use");
-            Until(() => Tip == "Leave this island.");
+            Tap("GameUI/GameCanvas/use");
+            Until(() => Tip == "Leave this island.", 160f);
             Assert.Equal(0f, PlayerPrefs.GetFloat("Tutorial"));
             Feed.Axis("Vertical", -1f);
-            Until(() => StartTests.Loaded("GameScene"));
+            Until(() => Loaded("GameScene"), 160f);
             Feed.Axis("Vertical", 0f);
             Assert.Equal(1f, PlayerPrefs.GetFloat("Tutorial"));
             Assert.True(MySingleton.isNewGame);
-            Assert.False(StartTests.Loaded("TutorialEvolve"));
+            Assert.False(Loaded("TutorialEvolve"));
             NoExceptions();
         }
 
         static void StartIntro(bool settings)
         {
-            StartTests.Tap("Menu/Intro");
-            FramesUntil(() => StartTests.Loaded("Intro"));
+            Tap("Menu/Intro");
+            FramesUntil(() => Loaded("Intro"));
             Find<TutorialSystem>("Intro").setSettings = settings;
         }
 
@@ -321,21 +299,21 @@ namespace Game.Tests
             // the tips page on to the last one; the sensitivity prompt waits for its button
             FramesUntil(() => Find("GameUI/TipPanel0").activeSelf);
             Assert.True(Find("GameUI/SensetivityCanvas").activeSelf);
-            StartTests.Tap("GameUI/TipPanel0/Next");
-            StartTests.Tap("GameUI/TipPanel1/Next");
-            StartTests.Tap("GameUI/TipPanel2/Next");
+            Tap("GameUI/TipPanel0/Next");
+            Tap("GameUI/TipPanel1/Next");
+            Tap("GameUI/TipPanel2/Next");
             Assert.Equal(new[] { false, false, true }, new[] { 0, 1, 2 }.Select(i => Find("GameUI/TipPanel" + i).activeSelf));
             Engine.Frames(5);
             Assert.True(Find("GameUI/SensetivityCanvas").activeSelf);
-            StartTests.Tap("GameUI/SensetivityCanvas/Ok");
+            Tap("GameUI/SensetivityCanvas/Ok");
             Engine.Frame();
             Assert.True(InterfaceController.Instance.gameCanvas.activeSelf);
             Assert.True(Find("GameUI/Settings/_dialog").activeSelf);
-            StartTests.Tap("GameUI/Settings/_dialog/Ok");
+            Tap("GameUI/Settings/_dialog/Ok");
             NoExceptions();
 
             // the next start shows no tips and asks nothing
-            StartTests.Relaunch();
+            Relaunch();
             StartIntro(true);
             FramesUntil(() => SettingsController.Instance.FPCamera.enabled);
             Engine.Frames(5);
@@ -348,11 +326,11 @@ namespace Game.Tests
             Start();
             StartIntro(false);
             FramesUntil(() => Find("GameUI/SensetivityCanvas").activeSelf);
-            StartTests.Tap("GameUI/SensetivityCanvas/Ok");
+            Tap("GameUI/SensetivityCanvas/Ok");
             Engine.Frame();
             Assert.False(Find("GameUI/Settings/_dialog").activeSelf);
 
-            StartTests.Relaunch();
+            Relaunch();
             StartIntro(false);
             FramesUntil(() => SettingsController.Instance.FPCamera.enabled);
             Engine.Frames(5);

@@ -16,17 +16,9 @@ namespace Game.Tests
     /// <summary>The world's jobs: content download, islands, sources, placing, the clock, sounds and the small world scripts.</summary>
     public class WorldTests : GameTest
     {
-        const string Title = "ContentManager/Indicator/Canvas/Title", Dialog = "GameUI/ErrorDialog/_panel/";
+        const string Title = "ContentManager/Indicator/Canvas/Title", Panel = "GameUI/ErrorDialog/_panel/";
 
-        /// <summary>The content server on its port (waiting while another program on this machine holds the port).</summary>
-        static FileServer ContentServer()
-        {
-            for (var clock = System.Diagnostics.Stopwatch.StartNew(); ; System.Threading.Thread.Sleep(200))
-                try { return new FileServer(8080, Servers.Program.Files); }
-                catch (System.Net.HttpListenerException) when (clock.Elapsed.TotalSeconds < 60) { }
-        }
-
-        static bool Loaded(string scene) { return SceneManager.GetSceneByName(scene).isLoaded; }
+        static FileServer ContentServer() { return Serve(8080); }
 
         /// <summary>The player waits on the first scene until the content is checked, then starts a new game on the first island.</summary>
         static void NewGame(bool online)
@@ -35,12 +27,12 @@ namespace Game.Tests
             {
                 Start();
                 FramesUntil(() => Find<Text>(Title).text == "Version Valid");
-                StartTests.Tap("ContentManager/Indicator/Canvas/Play");
-                StartTests.Tap("Menu/NewGame");
-                StartTests.Play(5);
+                Tap("ContentManager/Indicator/Canvas/Play");
+                Tap("Menu/NewGame");
+                Play(5);
             }
-            else StartTests.NewGame();
-            FramesUntil(() => Loaded("island_1000"));
+            else NewGame();
+            WaitForTheIsland();
         }
 
         static void MoveTo(float x) { PlayerStats.instance.transform.position = new Vector3(x, 10f, 0f); }
@@ -59,7 +51,7 @@ namespace Game.Tests
             Assert.Equal(2, PlayerPrefs.GetInt("version"));
             Assert.True(ContentManager.connected);
             Assert.NotNull(AssetBundleManager.AssetBundleManifestObject);
-            StartTests.Tap("ContentManager/Indicator/Canvas/Play");
+            Tap("ContentManager/Indicator/Canvas/Play");
             Assert.False(Find("ContentManager/Indicator/Canvas").activeSelf);
             NoExceptions();
         }
@@ -72,9 +64,9 @@ namespace Game.Tests
                 NewGame(online: true);
                 MoveTo(200f);
                 FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
-                Assert.Equal("Congratulations! You have found new island. Do you want to load it?", Find<Text>(Dialog + "_message").text);
+                Assert.Equal("Congratulations! You have found new island. Do you want to load it?", Find<Text>(Panel + "_message").text);
                 Assert.False(Loaded("island_2000"));
-                StartTests.Tap(Dialog + "_okButton");
+                Tap(Panel + "_okButton");
                 FramesUntil(() => Loaded("island_2000"));
                 MoveTo(500f);
                 FramesUntil(() => !Loaded("island_1000"));
@@ -90,8 +82,6 @@ namespace Game.Tests
             target.GetDamage(damage, tool, PlayerStats.instance.transform, Vector3.one);
             return target;
         }
-
-        static int Count(string item) { return InventoryDB.inventoryDB.GetRecord(BalanceManager.NameToId(item))?.count ?? 0; }
 
         [Fact]
         public void SourcesTakeTheirBalanceRowByTheirCleanedName()
@@ -124,16 +114,16 @@ namespace Game.Tests
             NewGame(online: false);
             Engine.Frame();
             Assert.Equal(70f, Hit("Pine (3)", 30, DamageType.Tree).Health.CurrentValue);
-            Assert.Equal(1, Count("Tree"));
+            Assert.Equal(1, Count(AllItems.Tree));
             Assert.Equal(55f, Hit("Pine (3)", 30, DamageType.Rock).Health.CurrentValue);
-            Assert.Equal(2, Count("Tree"));
+            Assert.Equal(2, Count(AllItems.Tree));
             Hit("Pine (3)", 5, DamageType.Tree);
-            Assert.Equal(2, Count("Tree"));
+            Assert.Equal(2, Count(AllItems.Tree));
 
             float y = Find("Stone").transform.position.y;
             Assert.Equal(110f, Hit("Stone", 50, DamageType.Rock).Health.CurrentValue);
             Assert.Equal(y - 0.5f * 40f / 150f, Find("Stone").transform.position.y, 4);
-            Assert.Equal(1, Count("SharpStone"));
+            Assert.Equal(1, Count(AllItems.SharpStone));
 
             Hit("Pine (3)", 500, DamageType.Tree);
             Assert.False(Find("Pine (3)").activeSelf);
@@ -178,11 +168,8 @@ namespace Game.Tests
             Hit("Stone", 500, DamageType.Rock);
             Hit("Bush", 100, DamageType.Bush);
             Engine.Frames(30);
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/Load");
-            StartTests.Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
-            FramesUntil(() => Loaded("island_1000"));
+            Continue();
+            WaitForTheIsland();
             Engine.Frame();
             Assert.Equal(70f, Find<EnvironmentItemSource>("Pine (3)").Health.CurrentValue);
             Assert.False(Find("Stone").activeSelf);
@@ -213,7 +200,7 @@ namespace Game.Tests
                 FramesUntil(() => Loaded("0_0"));
                 MoveTo(400f);
                 FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
-                StartTests.Tap(Dialog + "_cancelButton");
+                Tap(Panel + "_cancelButton");
                 FramesUntil(() => Find("GlobalFog(Clone)") != null);
             }
             Assert.Equal(new Vector3(400f, 0f, 0f), Find("GlobalFog(Clone)").transform.position);
@@ -229,12 +216,12 @@ namespace Game.Tests
             ContentManager content = ContentManager.Instance;
             content.StartCoroutine(content.LoadSceneAnync("island_2000", "island_2000", LoadSceneMode.Additive));
             FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
-            Assert.Equal("Cannot connect to destination host. Do you want to retry download?", Find<Text>(Dialog + "_message").text);
+            Assert.Equal("Cannot connect to destination host. Do you want to retry download?", Find<Text>(Panel + "_message").text);
             FramesUntil(() => Log.Lines.Any(l => l.Contains("Failed downloading bundle island_2000")));
             Assert.False(Loaded("island_2000"));
             using (ContentServer())
             {
-                StartTests.Tap(Dialog + "_okButton");
+                Tap(Panel + "_okButton");
                 FramesUntil(() => Loaded("island_2000"));
             }
             Assert.NotNull(AssetBundleManager.AssetBundleManifestObject);
@@ -282,18 +269,18 @@ namespace Game.Tests
             Vector3 ahead = PlayerStats.instance.transform.position + PlayerStats.instance.transform.forward * 10f;
             Assert.Equal(new Vector3(ahead.x, 10f, ahead.z), preview.transform.position);
 
-            StartTests.Tap("GameUI/placing/Accept");
+            Tap("GameUI/placing/Accept");
             Assert.False(preview.GetComponent<Collider>().isTrigger);
-            Assert.Equal(1, Count("WoodenWall"));
+            Assert.Equal(1, Count(AllItems.WoodenWall));
             Assert.Equal(new[] { "PlaceItem " + wall }, signals);
             Assert.Contains(preview, SaveController.instance.objects);
             GameObject next = PlacingItemSystem.Instance.PlacingItem;
             Assert.True(next != null && next != preview && next.activeSelf);
 
-            StartTests.Tap("GameUI/placing/Cancel");
+            Tap("GameUI/placing/Cancel");
             Assert.False(next.activeSelf || Find("GameUI/placing").activeSelf);
             Assert.True(preview.activeSelf);
-            Assert.Equal(1, Count("WoodenWall"));
+            Assert.Equal(1, Count(AllItems.WoodenWall));
             NoExceptions();
         }
 
@@ -311,12 +298,12 @@ namespace Game.Tests
             GameObject standing = SmartPool.Instance.Spawn(wall, player.position + player.forward * 10f, Quaternion.identity);
             PlacingItemSystem.Instance.Place(wall);
             Engine.Frames(2);
-            StartTests.Tap("GameUI/placing/Accept");
+            Tap("GameUI/placing/Accept");
             Assert.Equal("Cant Place Here", Find<Text>("GameUI/Tips/_text").text);
             SmartPool.Instance.Despawn(standing);
-            StartTests.Tap("GameUI/placing/Accept");
-            Assert.Equal("Cant Place Here", Find<Text>(Dialog + "_message").text);
-            Assert.Equal(3, Count("WoodenWall"));
+            Tap("GameUI/placing/Accept");
+            Assert.Equal("Cant Place Here", Find<Text>(Panel + "_message").text);
+            Assert.Equal(3, Count(AllItems.WoodenWall));
 
             // a foundation five metres ahead offers a wall point, turned a quarter
             var foundation = new GameObject("Foundation", typeof(BoxCollider)).AddComponent<PlaceItem>();
@@ -329,8 +316,8 @@ namespace Game.Tests
             GameObject preview = PlacingItemSystem.Instance.PlacingItem;
             Assert.Equal(point.transform.position, preview.transform.position);
             Assert.Equal(90f, preview.transform.eulerAngles.y, 3);
-            StartTests.Tap("GameUI/placing/Accept");
-            Assert.Equal((2, 1), (Count("WoodenWall"), preview.GetComponent<PlaceItem>().matrixId));
+            Tap("GameUI/placing/Accept");
+            Assert.Equal((2, 1), (Count(AllItems.WoodenWall), preview.GetComponent<PlaceItem>().matrixId));
             Assert.Contains(preview, SaveController.instance.objects);
             NoExceptions();
         }
@@ -355,10 +342,7 @@ namespace Game.Tests
             Assert.Equal(2.4, (sun.Cycle.DateTime - start).TotalHours, 1);
 
             DateTime saved = sun.Cycle.DateTime;
-            StartTests.Relaunch();
-            StartTests.Tap("Menu/Load");
-            StartTests.Tap("LoadPanel/Slot0");
-            StartTests.Play(5);
+            Continue();
             Assert.InRange((SunController.Instance.Cycle.DateTime - saved).TotalMinutes, -1, 1);
             NoExceptions();
         }
@@ -417,7 +401,7 @@ namespace Game.Tests
                 Engine.Wait(2f);
                 Assert.Equal(clip, music.clip.name);
             }
-            StartTests.Tap("GameUI/GameCanvas/Settings");
+            Tap("GameUI/GameCanvas/Settings");
             Assert.Equal("", new Commands().Run("set GameUI/Settings/_dialog/Volume 0.3"));
             Assert.Equal((0.3f, 0.3f), (MySingleton.Instance.masterVolume, AudioListener.volume));
             GameEvents.EventManager.Instance.OnEat(1);
