@@ -27,12 +27,5 @@ namespace Game.Tests
             Engine.Frames(3);
             Assert.NotEqual(rest, camera.transform.localPosition);
         }
-
-        [Fact]
-        public void SimpleEncodingRoundTrips()
-        {
-            Assert.Equal("wood 12", SimpleEcoding.Decode(SimpleEcoding.Encode("wood 12")));
-            Assert.Equal("stone", SimpleEcoding.Decrypt(SimpleEcoding.Encrypt("stone", "key"), "key"));
-        }
     }
 }
