@@ -66,8 +66,7 @@ namespace Game.Tests
 
                 RatingServer.CloseSocket();
                 Assert.False(RatingServer.IsConnected);
-                Thread.Sleep(100);
-                Engine.Frames(2);
+                FramesUntil(() => Log.Lines.Any(l => l.Contains("receive ended")));
             }
             NoExceptions();
         }
