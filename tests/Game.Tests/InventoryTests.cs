@@ -25,7 +25,6 @@ namespace Game.Tests
         static void Game(params int[] idCount)
         {
             NewGame();
-            Play(5);
             for (int i = 0; i < idCount.Length; i += 2) Db.AddItem(idCount[i], idCount[i + 1]);
         }
 
