@@ -4,7 +4,6 @@ using System.Linq;
 using AssetBundles;
 using GameItems;
 using Host;
-using Servers;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -17,8 +16,6 @@ namespace Game.Tests
     public class WorldTests : GameTest
     {
         const string Title = "ContentManager/Indicator/Canvas/Title", Panel = "GameUI/ErrorDialog/_panel/";
-
-        static FileServer ContentServer() { return Serve(8080); }
 
         /// <summary>The player waits on the first scene until the content is checked, then starts a new game on the first island.</summary>
         static void NewGame(bool online)
@@ -40,7 +37,7 @@ namespace Game.Tests
         [Fact]
         public void ContentDownloadSavesTheConfigAndItsFilesAndLoadsTheManifest()
         {
-            using (ContentServer())
+            using (Serve(8080))
             {
                 Start();
                 FramesUntil(() => Find<Text>(Title).text == "Version Valid");
@@ -59,7 +56,7 @@ namespace Game.Tests
         [Fact]
         public void NearIslandsLoadAfterTheQuestionAndFarOnesUnload()
         {
-            using (ContentServer())
+            using (Serve(8080))
             {
                 NewGame(online: true);
                 MoveTo(200f);
@@ -194,7 +191,7 @@ namespace Game.Tests
                 world.AddComponent<LocationManager>().segmentScale = 100f;
                 world.SetActive(true);
             };
-            using (ContentServer())
+            using (Serve(8080))
             {
                 NewGame(online: true);
                 FramesUntil(() => Loaded("0_0"));
@@ -219,7 +216,7 @@ namespace Game.Tests
             Assert.Equal("Cannot connect to destination host. Do you want to retry download?", Find<Text>(Panel + "_message").text);
             FramesUntil(() => Log.Lines.Any(l => l.Contains("Failed downloading bundle island_2000")));
             Assert.False(Loaded("island_2000"));
-            using (ContentServer())
+            using (Serve(8080))
             {
                 Tap(Panel + "_okButton");
                 FramesUntil(() => Loaded("island_2000"));
