@@ -42,9 +42,9 @@ public class UM_InAppPurchaseManager
 
 namespace StandIn
 {
-    /// <summary>Billing answers unpaid (every purchase fails, nothing owned) unless a test sets Paid.</summary>
+    /// <summary>Billing answers unpaid (every purchase fails, nothing owned) unless a test sets Paid; only the test assembly sees it (Stubs.csproj InternalsVisibleTo).</summary>
     public static class Billing
     {
-        public static bool Paid;
+        internal static bool Paid;
     }
 }
