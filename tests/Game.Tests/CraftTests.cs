@@ -180,7 +180,7 @@ namespace Game.Tests
                 using (new Servers.MultiplayerServer(System.IO.Path.Combine(Application.streamingAssetsPath, "verify.json")))
                 {
                     OpenCraft(AllItems.Tent);
-                    Assert.True(MySingleton.isMultiplayer);
+                    FramesUntil(() => MySingleton.isMultiplayer); // the settings file is read in the background
                     Tap(Tab + "craftButton");
                     FramesUntil(() => Dialog() != null);
                     Tap("GameUI/ErrorDialog/_panel/_okButton");

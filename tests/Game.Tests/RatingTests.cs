@@ -271,7 +271,7 @@ namespace Game.Tests
                 using (new MultiplayerServer(Settings))
                 {
                     NewGame();
-                    Assert.True(MySingleton.isMultiplayer);
+                    FramesUntil(() => MySingleton.isMultiplayer); // the settings file is read in the background
                     DataService inventory = InventoryDB.inventoryDB;
                     CraftManager craft = CraftManager.instance;
                     OpenCraftTab();
