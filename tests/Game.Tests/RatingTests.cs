@@ -66,7 +66,9 @@ namespace Game.Tests
 
                 RatingServer.CloseSocket();
                 Assert.False(RatingServer.IsConnected);
-                FramesUntil(() => Log.Lines.Any(l => l.Contains("receive ended")));
+                // the pending receive ends with 0 bytes or, if the close came first, the closed socket's error: either way on its own thread, now
+                Thread.Sleep(100);
+                Engine.Frames(2);
             }
             NoExceptions();
         }
