@@ -15,6 +15,7 @@ namespace Host
             GameObject dialog = Commands.Find("GameUI/Settings/_dialog");
             dialog.SetActive(false);
             MakeButton(Commands.Find("GameUI/GameCanvas"), "Settings", "Settings", At<SettingsController>("GameUI/Settings").OpenDialog);
+            MakeButton(dialog, "Close", "Close", () => dialog.SetActive(false));
             Text title = MakeLabel(dialog, "Title", "");
             Set(Set(Set(title.gameObject.AddComponent<LocalizedText>(), "_label", title), "_localizationCategory", "Game."), "_localizationKey", "Language");
             Languages(new GameObject("Localization", typeof(LocalizationLogger)), dialog, Commands.Find("GameUI"));

@@ -189,7 +189,8 @@ namespace Host
             var slider = Child(sensetivity, "Sensetivity").AddComponent<Slider>();
             slider.onValueChanged.AddListener(At<UserControl>("Managers").ChangeSensetivity);
             MakeButton(sensetivity, "Ok", "OK", () => intro.SetSensetivityFlag(true));
-            MakeButton(At<Transform>("GameUI/Settings/_dialog").gameObject, "Ok", "OK", () => intro.SetSettingsFlag(true));
+            GameObject settings = At<Transform>("GameUI/Settings/_dialog").gameObject;
+            MakeButton(settings, "Ok", "OK", () => intro.SetSettingsFlag(true), () => settings.SetActive(false));
 
             intro.panels = new GameObject[3];
             for (int i = 0; i < intro.panels.Length; i++)

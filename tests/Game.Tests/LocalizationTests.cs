@@ -65,6 +65,8 @@ namespace Game.Tests
             Assert.Equal("Settings", button.text);
             Assert.Equal("Latin", button.font.name);
             Assert.Equal("Language", title.text);
+            Tap("GameUI/Settings/_dialog/Close");
+            Assert.False(Find("GameUI/Settings/_dialog").activeSelf);
             NoExceptions();
         }
 

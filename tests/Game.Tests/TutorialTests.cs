@@ -310,6 +310,7 @@ namespace Game.Tests
             Assert.True(InterfaceController.Instance.gameCanvas.activeSelf);
             Assert.True(Find("GameUI/Settings/_dialog").activeSelf);
             Tap("GameUI/Settings/_dialog/Ok");
+            Assert.False(Find("GameUI/Settings/_dialog").activeSelf);
             NoExceptions();
 
             // the next start shows no tips and asks nothing
