@@ -73,7 +73,7 @@ namespace Host
             return "";
         }
 
-        /// <summary>Finds an object by hierarchy path ("Root/Child/…") among the loaded scenes, inactive ones too.</summary>
+        /// <summary>Finds an object by hierarchy path ("Root/Child/…") among the loaded scenes, inactive ones too; "Name#2" is the second child of that name.</summary>
         public static GameObject Find(string path)
         {
             string[] p = path.Trim('/').Split(new[] { '/' }, 2);
@@ -81,10 +81,24 @@ namespace Host
             {
                 if (root.name != p[0]) continue;
                 if (p.Length == 1) return root;
-                Transform t = root.transform.Find(p[1]);
+                Transform t = Child(root.transform, p[1]);
                 if (t != null) return t.gameObject;
             }
             return null;
+        }
+
+        // Transform.Find, where "Name#k" takes the k-th of the children of that name (a list's cells are copies of one name).
+        static Transform Child(Transform parent, string path)
+        {
+            if (!path.Contains('#')) return parent.Find(path);
+            foreach (string step in path.Split('/'))
+            {
+                int mark = step.LastIndexOf('#');
+                string name = mark < 0 ? step : step.Substring(0, mark);
+                int k = mark < 0 ? 1 : int.Parse(step.Substring(mark + 1));
+                parent = parent == null ? null : parent.Cast<Transform>().Where(c => c.name == name).Skip(k - 1).FirstOrDefault();
+            }
+            return parent;
         }
 
         static GameObject[] Roots()

@@ -377,15 +377,17 @@ namespace Game.Tests
         public void EquipmentShowsOnTheDollOfTheGenderArmourAddsItsBonusesAndSlotTapsTakeThemOff()
         {
             Game();
+            const string tab = "GameUI/PlayerCanvas/InventoryTab/";
+            Assert.Equal(new[] { true, false, false }, new[] { "ManDoll", "ManDoll/WearArmour", "WomanDoll" }.Select(d => Find(tab + d).activeSelf));
             Equip(AllItems.Axe1);
             Equip(AllItems.MakeshiftWoodenArrows);
             Equip(49);
+            Assert.True(Find(tab + "ManDoll/WearArmour").activeSelf);
             Assert.Equal(new[] { 120f, 100.4f, 1f }, new[] { Player.Health.MaxValue, Player.Health.CurrentValue, Find<Image>("GameUI/armorImage").fillAmount });
             Assert.Equal(-0.5f, PlayerStats.runSpeedAdditive);
             Player.GetDamage(20f);
             Assert.Equal(83.4f, Player.Health.CurrentValue, 3);
             Assert.Equal((int)AllItems.MakeshiftWoodenArrows, Interface_Equip.Instance.GetEquipedItemID(EquipReference.Supply));
-            const string tab = "GameUI/PlayerCanvas/InventoryTab/";
             Player.SetWomanModel();
             Assert.False(Find(tab + "ManDoll").activeSelf || Find<Renderer>("Player/ManBody/Mesh").enabled);
             Assert.True(Find(tab + "WomanDoll/WearWeapon").activeSelf && Find<Renderer>("Player/WomanBody/Mesh").enabled);
