@@ -43,7 +43,8 @@ namespace UnityEngine.UI
         void Press()
         {
             if (!IsActive() || !IsInteractable()) return;
-            onClick.Invoke();
+            try { onClick.Invoke(); }
+            catch (Exception e) { Debug.LogException(e); } // as the event system: the handler's exception is logged, the game goes on
         }
 
         public virtual void OnPointerClick(PointerEventData eventData) { Press(); }

@@ -47,7 +47,8 @@ namespace UnityEngine.UI
         void Press()
         {
             if (!IsActive() || !IsInteractable()) return;
-            isOn = !isOn;
+            try { isOn = !isOn; }
+            catch (Exception e) { Debug.LogException(e); } // as the event system: the handler's exception is logged, the game goes on
         }
 
         public virtual void OnPointerClick(PointerEventData eventData) { Press(); }
