@@ -38,12 +38,13 @@ namespace Host
             var inventory = At<InventoryDB>("GameUI/PlayerCanvas/InventoryTab");
             var equip = At<Interface_Equip>("GameUI/PlayerCanvas/InventoryTab");
 
-            // The bag opens the inventory (it marks new pickups); the close button goes back to the game.
+            // The bag opens the inventory (it marks new pickups); the close button goes back to the game. The tab is chosen
+            // first, so that the inventory, enabled with it, redraws its cells when the player's panel opens.
             GameObject bag = face.bagTransform.gameObject;
             var bagView = bag.AddComponent<BagView>();
             Parts(bagView, "mark");
             bagView.transform.Find("mark").gameObject.SetActive(false);
-            Hook(bag, () => face.SetActivePanel(face.PlayerCanvas), () => face.SetActiveTab(face.InventroyTab),
+            Hook(bag, () => face.SetActiveTab(face.InventroyTab), () => face.SetActivePanel(face.PlayerCanvas),
                 () => face.OnSetActiveInterfacePanel(face.InventroyTab));
             MakeButton(face.PlayerCanvas, "Close", "Close", () => face.SetActivePanel(face.gameCanvas));
 

@@ -41,6 +41,14 @@ namespace GameItems
         }
 
         /// <summary>
+        /// A placed chest stays and is opened again: its object keeps the icon after use.
+        /// </summary>
+        public override bool DontDestroyOnUse
+        {
+            get { return GetComponent<PlaceAble>() != null; }
+        }
+
+        /// <summary>
         /// The use button is held this long (seconds) to pick the object up or open it.
         /// </summary>
         public override float interactTime

@@ -228,6 +228,9 @@ namespace Game.Tests
             Tap(Chest + "Close");
             Assert.Null(opened);
             Assert.False(chest.isOpen);
+            Tap("GameUI/GameCanvas/use"); // still in reach: it opens again
+            Engine.Wait(1.1f);
+            Assert.Same(chest.gameObject, opened);
             NoExceptions();
         }
 

@@ -91,6 +91,11 @@ namespace Game.Tests
             Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(10, Wallet.Gold);
             Assert.Equal(1, Count(AllItems.MakeshiftStoneAxe));
+
+            // the bag, opened from the market, shows what was bought
+            Tap("GameUI/PlayerCanvas/Close");
+            Tap("GameUI/bagTransform");
+            Assert.Equal(new[] { "5", "1" }, Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().Select(c => c.countText.text));
             NoExceptions();
         }
 
