@@ -87,10 +87,9 @@ namespace Host
             return null;
         }
 
-        // Transform.Find, where "Name#k" takes the k-th of the children of that name (a list's cells are copies of one name).
+        // As Transform.Find (the first child of each name), where "Name#k" takes the k-th of the children of that name (a list's cells are copies of one name).
         static Transform Child(Transform parent, string path)
         {
-            if (!path.Contains('#')) return parent.Find(path);
             foreach (string step in path.Split('/'))
             {
                 int mark = step.LastIndexOf('#');
