@@ -507,7 +507,9 @@ namespace Game.Tests
         {
             Game();
             string slept = null;
-            Signal<PlayerSignal>().Listen((action, value) => slept = action == "Sleep" ? value : slept);
+            float madness = 0f;
+            // Madness is read as the sleep ends: the survival tick (-2 a second) may run before the assert.
+            Signal<PlayerSignal>().Listen((action, value) => { if (action == "Sleep") { slept = value; madness = Player.Madness.CurrentValue; } });
             var bed = Object.Instantiate(Resources.Load<GameObject>("Items/Bed"), new Vector3(0.5f, 10f, 0.5f), Quaternion.identity);
             Player.GetDamage(60f);
             SunController.Instance.CurrentDayTime = 1000;
@@ -522,7 +524,7 @@ namespace Game.Tests
             Assert.True(Find<Image>("GameUI/screenFade").enabled);
             Engine.Wait(1.5f);
             Assert.Equal(100f, Player.Health.CurrentValue);
-            Assert.Equal(750f, Player.Madness.CurrentValue);
+            Assert.Equal(750f, madness);
             Assert.Equal("1", slept);
             Assert.True(SunController.Instance.Cycle.DateTime > skipped);
             Engine.Wait(1.5f);
