@@ -806,10 +806,14 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
         // Only the madness state is saved, as an int; the stat values are not part of this key.
         var str = XmlSerial.GetXML<int>((int)currentMadnessState);
         SaveController.instance.WriteKey<string>(PLAYER_STATS_KEY, str, saveID);
+        SaveController.instance.WriteKey(experienceKey, _experience, saveID);
     }
 
     private void OnLoadStats()
     {
+        // Set past the setter: a restored level is no level-up.
+        _experience = SaveController.GetKey<int>(experienceKey, MySingleton.saveID);
+        InterfaceController.Instance.SetExperience(GetCurrentLevel().ToString(), GetExpToNextLevelUI(_experience));
         string str = SaveController.GetKey<string>(PLAYER_STATS_KEY, MySingleton.saveID);
         // With no saved value, the current state stays as it is.
         if (string.IsNullOrEmpty(str))

@@ -431,6 +431,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SavedGameKeepsTheLevelWithoutALevelUp()
+        {
+            Game();
+            Equip(AllItems.TamingRod);
+            PlayerStats.experience += 30;
+            StandIn.Analytics.Events.Clear();
+            int ups = 0;
+            Action up = () => ups++;
+            PlayerStats.onPlayerLevelUp += up;
+            Continue();
+            PlayerStats.onPlayerLevelUp -= up;
+            Assert.Equal("Level 2", Find<Text>("GameUI/experienceText").text);
+            Assert.Equal(16, InventoryDB.InventoryCapacity);
+            Assert.Equal(3f, TamingRod.Instance.Durability.MaxValue);
+            Assert.Equal(0, ups);
+            Assert.DoesNotContain(StandIn.Analytics.Events, e => e.StartsWith("LevelUp 2"));
+            NoExceptions();
+        }
+
+        [Fact]
         public void JoystickWalksRunsAndCrouchesAndTheTouchPadTurnsTheView()
         {
             Game();
