@@ -409,8 +409,9 @@ public class EnvironmentItemSource : EnvironmentObject
 
     public bool DeactivateItem(GameObject element, float respTime = 3600)
     {
-        // With no element given, the part to hide is chosen by type: the tree top for trees, the
-        // object itself for nests and rocks, otherwise nothing and false.
+        // With no element given, the part to hide is chosen by type: the tree top for trees (the
+        // whole tree without a ReCombine, as felling hid it), the object itself for nests and
+        // rocks, otherwise nothing and false.
         element = element ?? FindDeactivateItem();
         if (element == null)
             return false;
@@ -440,7 +441,7 @@ public class EnvironmentItemSource : EnvironmentObject
     public GameObject FindTreeTop()
     {
         var reCombine = gameObject.GetComponent<ReCombine>();
-        return reCombine == null ? null : reCombine.treeTopGO;
+        return reCombine == null ? gameObject : reCombine.treeTopGO;
     }
 
     [SerializeField] private DB_Core _core;

@@ -178,6 +178,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FelledTreeStaysDownAfterAReload()
+        {
+            NewGame(online: false);
+            Engine.Frame();
+            Hit("Pine (3)", 500, DamageType.Tree);
+            Engine.Frames(30);
+            Continue();
+            WaitForTheIsland();
+            Engine.Frame();
+            Assert.False(Find("Pine (3)").activeSelf);
+            Assert.InRange(LocationManager_v2.instance.GetTableLocal<PG.EnvironmentStates.EnvironmentItemDeactivated>().Single().SpawnTimer, 3590f, 3599.5f);
+            NoExceptions();
+        }
+
+        [Fact]
         public void OlderStreamingLoadsCellsFromBundlesAndFogsADeclinedIsland()
         {
             // an older game scene: the first streaming (LocationManager) and a player with a rigid body
