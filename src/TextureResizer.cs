@@ -24,8 +24,8 @@ public class TextureResizer : MonoBehaviour {
     {
         for (int i = 0; i < textures.Length; i++)
         {
-            // Each side grows by its own remainder mod 4, so 130 x 98 becomes 132 x 100.
-            textures[i].Resize(textures[i].width + textures[i].width % 4, textures[i].height + textures[i].height % 4, TextureFormat.ETC2_RGBA8, false);
+            // Each side is rounded up to the next multiple of 4, so 129 x 98 becomes 132 x 100.
+            textures[i].Resize((textures[i].width + 3) / 4 * 4, (textures[i].height + 3) / 4 * 4, TextureFormat.ETC2_RGBA8, false);
         }
     }
 }

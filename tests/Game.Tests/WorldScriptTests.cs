@@ -137,7 +137,7 @@ namespace Game.Tests
             Assert.False(prefab.activeSelf);
 
             var resizer = new GameObject("Resizer").AddComponent<TextureResizer>();
-            resizer.textures = new[] { new Texture2D(130, 98) };
+            resizer.textures = new[] { new Texture2D(129, 98) };
             resizer.resize = true;
             Engine.Frames(2);
             Assert.Equal((132, 100), (resizer.textures[0].width, resizer.textures[0].height));
