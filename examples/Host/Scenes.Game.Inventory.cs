@@ -85,6 +85,10 @@ namespace Host
             Hook(description, "_fastUsageButton", description.SetFastUsageSlot);
             Hook(description, "_deleteButton", description.DeleteStack);
             Hook(description, "_refreshButton", description.Refresh);
+            // The panel holds the item's picture, texts and buttons: hidden until a cell or a stat is chosen (SetDescription shows it).
+            Transform itemPanel = description.transform.Find("panel");
+            while (description.transform.childCount > 1) description.transform.GetChild(1).SetParent(itemPanel, false);
+            itemPanel.gameObject.SetActive(false);
             Set(description, "_statsImages", new[] { Resources.Load<Sprite>("Health"), Resources.Load<Sprite>("Calm"), Resources.Load<Sprite>("Thirst"), Resources.Load<Sprite>("Hunger") });
             foreach (var stat in new[] { Tuple.Create("hpImage", "Health"), Tuple.Create("temperatureImage", "Calm"), Tuple.Create("waterImage", "Thirst"), Tuple.Create("eatImage", "Hunger") })
                 equip.transform.Find(stat.Item1).gameObject.AddComponent<Button>().onClick.AddListener(() => description.SetValuesDescription(stat.Item2));

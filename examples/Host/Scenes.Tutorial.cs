@@ -171,7 +171,7 @@ namespace Host
 
             // the item panel closes with its close button
             var description = At<ItemDescription>("GameUI/PlayerCanvas/ItemDescription");
-            MakeButton(description.gameObject, "Close", "Close", description.CloseDescription);
+            MakeButton(description.transform.Find("panel").gameObject, "Close", "Close", description.CloseDescription);
         }
 
         /// <summary>The older intro: the player stands up, the third-person camera flies to the head, tip panels, the sensitivity prompt and the settings.</summary>

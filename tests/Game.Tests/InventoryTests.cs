@@ -13,7 +13,7 @@ namespace Game.Tests
 {
     public class InventoryTests : GameTest
     {
-        const string Tab = "GameUI/PlayerCanvas/InventoryTab/", Panel = "GameUI/PlayerCanvas/ItemDescription/", Chest = "GameUI/Chest/_panel/";
+        const string Tab = "GameUI/PlayerCanvas/InventoryTab/", Panel = "GameUI/PlayerCanvas/ItemDescription/panel/", Chest = "GameUI/Chest/_panel/";
         const int Banana = (int)AllItems.Banana, Axe = (int)AllItems.Axe1, Table = (int)AllItems.WorkTable, Rod = TamingRod.TAMING_ROD_ID, ChestId = 50;
 
         static DataService Db { get { return InventoryDB.inventoryDB; } }
@@ -110,6 +110,7 @@ namespace Game.Tests
             GameEvents.EventManager.Instance.onEat += id => raised.Add("eat " + id);
             GameEvents.EventManager.Instance.onEquip += id => raised.Add("equip " + id);
             Tap("GameUI/bagTransform");
+            Assert.False(Find(Panel).activeSelf);
 
             Tap(Cell(Banana));
             Assert.Equal(Color.yellow, Cell(Banana).backGround.color);
@@ -118,7 +119,7 @@ namespace Game.Tests
             Assert.Equal("EAT", Text(Panel + "_eatButton/Text"));
             Assert.False(Find(Panel + "_equipButton").activeSelf || Find(Panel + "_feedButton").activeSelf);
             Tap(Panel + "_eatButton");
-            Assert.False(Find(Panel + "panel").activeSelf);
+            Assert.False(Find(Panel).activeSelf);
             Assert.Equal(2, Db.GetRecord(Banana).count);
 
             Tap(Cell(Axe));

@@ -16,7 +16,7 @@ namespace Game.Tests
 {
     public class TutorialTests : GameTest, IDisposable
     {
-        const string Helper = "GameUI/Helper/Panel", Panel = "GameUI/PlayerCanvas/ItemDescription/";
+        const string Helper = "GameUI/Helper/Panel", Panel = "GameUI/PlayerCanvas/ItemDescription/panel/";
 
         static HelperController Helpers { get { return SingletonMonoBehaviour<HelperController>.Instance; } }
         static DataService Db { get { return InventoryDB.inventoryDB; } }
