@@ -42,9 +42,12 @@ namespace Host
                 MakeButton(categories, name, name, () => craft.CreatSlots((int)type));
             }
 
-            Hook(craftTab.transform.Find("craftButton").gameObject, craft.CraftItem);
-            MakeButton(craftTab, "MultiplierUp", "MultiplierUp", () => craft.AddMultiplier(1));
-            MakeButton(craftTab, "MultiplierDown", "MultiplierDown", () => craft.AddMultiplier(-1));
+            // The multiplier lies on the craft button, hidden with it while a craft runs (recepieRoot, hidden too, holds only the recipe's cells: RecepieSlots empties it).
+            GameObject craftButton = craftTab.transform.Find("craftButton").gameObject;
+            Hook(craftButton, craft.CraftItem);
+            craftTab.transform.Find("multiplierText").SetParent(craftButton.transform, false);
+            MakeButton(craftButton, "MultiplierUp", "MultiplierUp", () => craft.AddMultiplier(1));
+            MakeButton(craftButton, "MultiplierDown", "MultiplierDown", () => craft.AddMultiplier(-1));
             MakeButton(indicator.gameObject, "Cancel", "Cancel", craft.Cancel);
             MakeButton(indicator.gameObject, "SkipForGold", "SkipForGold", craft.SkipForGold);
 

@@ -64,15 +64,15 @@ namespace Game.Tests
             Assert.Equal(new[] { Color.white, Color.red }, rows.Select(r => r.image.color));
             Assert.Equal("Time : 15", Find<Text>(Tab + "craftTimeText").text);
 
-            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton/MultiplierUp");
             rows = Find(Tab + "recepieRoot").GetComponentsInChildren<RecepieSlot>().OrderBy(r => r.items[0].id).ToArray();
             Assert.Equal(new[] { "12", "8" }, rows.Select(r => r.countText.text));
             Assert.Equal(new[] { Color.red, Color.red }, rows.Select(r => r.image.color));
-            Assert.Equal("2", Find<Text>(Tab + "multiplierText").text);
+            Assert.Equal("2", Find<Text>(Tab + "craftButton/multiplierText").text);
             Assert.Equal("Time : 30", Find<Text>(Tab + "craftTimeText").text);
-            Tap(Tab + "MultiplierDown");
-            Tap(Tab + "MultiplierDown");
-            Assert.Equal("1", Find<Text>(Tab + "multiplierText").text);
+            Tap(Tab + "craftButton/MultiplierDown");
+            Tap(Tab + "craftButton/MultiplierDown");
+            Assert.Equal("1", Find<Text>(Tab + "craftButton/multiplierText").text);
             NoExceptions();
         }
 
@@ -103,9 +103,10 @@ namespace Game.Tests
             OpenCraft(AllItems.Tent);
             Give(AllItems.Stick, 12);
             Give(AllItems.Tree, 8);
-            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton/MultiplierUp");
             Tap(Tab + "craftButton");
             Assert.Equal(0, Count(AllItems.Stick) + Count(AllItems.Tree));
+            Assert.False(Find(Tab + "craftButton/MultiplierUp").activeInHierarchy);
             Engine.Wait(3f);
             Tap(Tab + "craftIndicator/Cancel");
             Assert.Equal(new[] { 12, 8, 0 }, new[] { Count(AllItems.Stick), Count(AllItems.Tree), Count(AllItems.Tent) });
@@ -153,7 +154,7 @@ namespace Game.Tests
         {
             OpenCraft();
             Give(AllItems.Stick, 1);
-            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton/MultiplierUp");
             Tap(Tab + "craftButton");
             Assert.Equal("Not enough resources! Do you wanna Buy it? You need only22gold to buy all needed resources!", Dialog());
             Tap("GameUI/ErrorDialog/_panel/_okButton");
@@ -206,7 +207,7 @@ namespace Game.Tests
             OpenCraft(AllItems.WorkTable);
             Give(AllItems.Tree, 36);
             Give(AllItems.Stick, 24);
-            for (int i = 0; i < 5; i++) Tap(Tab + "MultiplierUp");
+            for (int i = 0; i < 5; i++) Tap(Tab + "craftButton/MultiplierUp");
             Tap(Tab + "craftButton");
             Engine.Wait(30f);
             // the ad's reward (AdvertiseService's SKIP_CRAFT callback) calls Skip
@@ -309,7 +310,7 @@ namespace Game.Tests
             OpenCraft(AllItems.Tent);
             Give(AllItems.Stick, 12);
             Give(AllItems.Tree, 8);
-            Tap(Tab + "MultiplierUp");
+            Tap(Tab + "craftButton/MultiplierUp");
             Tap(Tab + "craftButton");
             Engine.Wait(12f);
             Relaunch();
