@@ -12,6 +12,7 @@ namespace Host
             Scenes.NewGameCutscene = true;
             Scenes.Register();
             Engine.Start(scene);
+            if (scene == "Comics") Scenes.ShowComic();
             Engine.Frame();
             var commands = new Commands();
             Console.WriteLine("Started in scene " + scene + ". Commands: tap, set, key, axis, frames, wait, text, ls, log, quit.");

@@ -13,7 +13,7 @@ namespace Host
     {
         static partial void RegisterComics()
         {
-            // A comic shows in its own scene: the caller loads it and hands the view its ComicsData (Show), e.g. Resources/Comics/Intro.
+            // A comic shows in its own scene: the caller loads it and hands the view its ComicsData (Show); nothing in the game does yet (ShowComic).
             Engine.RegisterScene("Comics", () =>
             {
                 var root = new GameObject("Comics", typeof(Canvas));
@@ -39,6 +39,12 @@ namespace Host
                 Set(listener, "_swipeDelta", 50f);
                 Set(controls.AddComponent<ComicsControlsHandler>(), "_listener", listener);
             });
+        }
+
+        /// <summary>The comic's scene started on its own, as the editor plays it: the view shows the shipped comic before the scene's first frame (the page dots count its slides at Start).</summary>
+        public static void ShowComic()
+        {
+            Object.FindObjectOfType<ComicsUIView>().Show(JsonUtility.FromJson<ComicsData>(Resources.Load<TextAsset>("Comics/Intro").text));
         }
 
         /// <summary>A speech bubble that fades (CanvasGroup) with its text typer, off until a slide types into it.</summary>

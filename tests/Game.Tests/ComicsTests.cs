@@ -1,7 +1,7 @@
 using System.Linq;
-using Comics.Data;
 using GALMEZA.Services.DailyBonus;
 using GameUI.Comics;
+using Host;
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,13 +14,13 @@ namespace Game.Tests
     {
         const string Slide1 = "A storm. The ship goes down.";
 
-        /// <summary>Loads the comic's scene and hands the view the shipped comic before the scene's first frame, as its caller would.</summary>
+        /// <summary>Loads the comic's scene and hands the view the shipped comic before the scene's first frame, as the host does when the scene is started on its own.</summary>
         static ComicsUIView ShowComic()
         {
             Engine.Start("Comics");
             var view = Object.FindObjectOfType<ComicsUIView>();
             view.Show(null);
-            view.Show(JsonUtility.FromJson<ComicsData>(Resources.Load<TextAsset>("Comics/Intro").text));
+            Scenes.ShowComic();
             return view;
         }
 
