@@ -1,4 +1,4 @@
-// The host's commands: the player's input (tap, set, key, axis), time (frames, wait) and what the player sees (text, ls, log).
+// The host's commands: the player's input (tap, set, key, axis), time (frames, wait, pause) and what the player sees (text, ls, log).
 using System;
 using System.Globalization;
 using System.Linq;
@@ -34,6 +34,7 @@ namespace Host
                         return "";
                     case "frames": Engine.Frames(int.Parse(arg)); return Clock();
                     case "wait": Engine.Wait(float.Parse(arg, CultureInfo.InvariantCulture)); return Clock();
+                    case "pause": return Pause(float.Parse(arg, CultureInfo.InvariantCulture));
                     case "text": return Find(arg) is GameObject go ? TextOf(go) ?? "(no text)" : "no object " + arg;
                     case "ls": return List(arg);
                     case "log": return string.Join("\n", Log.Take());
@@ -48,6 +49,16 @@ namespace Host
         }
 
         static string Clock() { return string.Format(CultureInfo.InvariantCulture, "frame {0}, time {1:0.00} s", Time.frameCount, Time.time); }
+
+        // The player sends the game to the background for that many real seconds (the game reads the clock), then comes back.
+        static string Pause(float seconds)
+        {
+            Engine.Pause(true);
+            System.Threading.Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            Engine.Pause(false);
+            Engine.Frame();
+            return "";
+        }
 
         string Tap(string path)
         {

@@ -15,7 +15,7 @@ namespace Host
             if (scene == "Comics") Scenes.ShowComic();
             Engine.Frame();
             var commands = new Commands();
-            Console.WriteLine("Started in scene " + scene + ". Commands: tap, set, key, axis, frames, wait, text, ls, log, quit.");
+            Console.WriteLine("Started in scene " + scene + ". Commands: tap, set, key, axis, frames, wait, pause, text, ls, log, quit.");
             string line;
             while (!Engine.HasQuit && (line = Console.ReadLine()) != null)
             {
