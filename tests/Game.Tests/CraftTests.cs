@@ -294,9 +294,14 @@ namespace Game.Tests
             Assert.Contains("WoodenWall", Shown(Tab + "Slots"));
             Assert.Contains("WoodenRoof", Shown(Tab + "Slots"));
 
-            table.GetComponent<PlaceItem>().Use();
+            // the use button takes the table down, as the player does
+            Tap("GameUI/PlayerCanvas/Close");
+            Tap("GameUI/GameCanvas/use");
+            Engine.Wait(1.1f);
+            Assert.False(table.activeSelf);
             Assert.Equal(1, Count(AllItems.WorkTable));
             Assert.Empty(Craft.EnabledWorkbenches);
+            Tap("GameUI/bagTransform");
             Tap("GameUI/PlayerCanvas/Tabs/Craft");
             Assert.DoesNotContain("WoodenWall", Shown(Tab + "Slots"));
             Assert.Equal(new[] { "AddWorkbench 1|1 0", "RemoveWorkbench 1|1 0" }, _signals);
