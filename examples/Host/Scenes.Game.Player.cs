@@ -66,6 +66,7 @@ namespace Host
             controller.center = new Vector3(0f, 0.9f, 0f);
             controller.height = 1.8f;
             controller.radius = 0.3f;
+            controller.stepOffset = 0.4f;
             var attack = player.GetComponent<PlayerAttack>();
             attack.HitTree = attack.HitRock = attack.BowShoot = new[] { Resources.Load<AudioClip>("Hit") };
             // the arrow is nocked at the hand, its up (the way it flies) along the bow
@@ -95,8 +96,9 @@ namespace Host
             Set(swim, "_personController", character);
             Set(swim, "_rb", body.GetComponent<Rigidbody>());
             Set(swim, "_playerCapsule", capsule);
-            // the camera's height when the body reaches PlayerAnimator.waterLevel (the shipped water level 8)
-            Set(swim, "_swimLevelY", 8f - 0.7f + 1.6f);
+            // the camera's height when the body is 0.15 m above PlayerAnimator.waterLevel (the shipped water level 8): walking in, the
+            // camera goes below it before the body starts swimming, so SwimController sees the two disagree and switches the rigs
+            Set(swim, "_swimLevelY", 8f - 0.7f + 1.6f + 0.15f);
 
             // the head camera: it bends away from walls, and its lens stays wet for a while after a dive
             fpCamera.AddComponent<SphereCollider>().isTrigger = true;

@@ -460,31 +460,54 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DivingSwitchesToSwimmingAndComingUpWetsTheLens()
+        public void WalkingIntoTheSeaSwitchesToSwimmingDivingAndComingUpWetsTheLensAndTheBeachLeadsOut()
         {
             Game();
+            var commands = new Commands();
             var swimIK = Find<FullBodyBipedIK>("Player/SwimIK");
             var bodyIK = Find<FullBodyBipedIK>("Player/BodyIK");
-            Player.transform.position = new Vector3(0f, 6f, 0f);
+            var swimming = Find<Animator>("Player");
+            // the sea lies south: the player turns round and walks down the beach into the water
+            commands.Run("axis Mouse X 1");
+            Engine.Wait(1.5f);
+            commands.Run("axis Mouse X 0");
+            commands.Run("axis Vertical 1");
+            Until(() => swimming.GetBool("Swim"), 30f);
             Engine.Wait(1f);
-            Assert.True(Find<Animator>("Player").GetBool("Swim"));
             Assert.False(Find<Rigidbody>("Player/Body").useGravity);
             Assert.Equal(2, Find<CapsuleCollider>("Player/Body").direction);
             Assert.True(swimIK.solver.IKPositionWeight > 0.99f && bodyIK.solver.IKPositionWeight < 0.01f);
-            Player.transform.position = new Vector3(0f, 10f, 0f);
-            Engine.Wait(1f);
-            Assert.False(Find<Animator>("Player").GetBool("Swim"));
-            Assert.True(Find<Rigidbody>("Player/Body").useGravity);
-            Assert.True(swimIK.solver.IKPositionWeight < 0.01f && bodyIK.solver.IKPositionWeight > 0.99f);
 
+            // looking down he dives; looking up he comes up, and the lens stays wet for a while
+            commands.Run("axis Mouse Y -1");
+            Engine.Wait(0.5f);
+            commands.Run("axis Mouse Y 0");
+            Until(() => GameWater.IsUnderWater, 20f);
+            commands.Run("axis Mouse Y 1");
+            Engine.Wait(1f);
+            commands.Run("axis Mouse Y 0");
+            Until(() => !GameWater.IsUnderWater, 10f);
             var lens = Find<AquaLens>("Player/CameraPivot/FPCamera/Lens");
             var material = (Material)Field(lens, "airLensMaterial");
-            Engine.Wait(1.6f);
+            Engine.Wait(2.6f);
             Assert.True(lens.GetComponent<Renderer>().enabled);
             Assert.Equal(lens.sprayFrames[3], ((Dictionary<string, Texture>)Field(material, "m_Textures"))["_Normal"]);
             Engine.Wait(1.2f);
             Assert.False(lens.GetComponent<Renderer>().enabled);
             Assert.True(material.GetFloat("_Cutout") <= 0f);
+
+            // looking ahead again he swims back north and walks up the beach
+            commands.Run("axis Mouse Y -1");
+            Engine.Wait(0.5f);
+            commands.Run("axis Mouse Y 0");
+            commands.Run("axis Mouse X 1");
+            Engine.Wait(1.5f);
+            commands.Run("axis Mouse X 0");
+            Until(() => !swimming.GetBool("Swim"), 60f);
+            Engine.Wait(1f);
+            Assert.True(Find<Rigidbody>("Player/Body").useGravity);
+            Assert.True(swimIK.solver.IKPositionWeight < 0.01f && bodyIK.solver.IKPositionWeight > 0.99f);
+            Assert.True(Player.transform.position.y > 7.5f);
             NoExceptions();
         }
 

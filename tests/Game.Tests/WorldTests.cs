@@ -391,7 +391,7 @@ namespace Game.Tests
             AudioSource music = Find<AudioSource>("Managers");
             Engine.Wait(2f);
             Assert.Equal("jungleDay", music.clip.name);
-            foreach (var (y, dayTime, clip) in new[] { (0f, 600f, "beach"), (-5f, 600f, "underwater"), (10f, 2300f, "jungleNight") })
+            foreach (var (y, dayTime, clip) in new[] { (7f, 600f, "beach"), (-5f, 600f, "underwater"), (10f, 2300f, "jungleNight") })
             {
                 PlayerStats.instance.transform.position = new Vector3(0f, y, 0f);
                 SunController.Instance.CurrentDayTime = dayTime;
