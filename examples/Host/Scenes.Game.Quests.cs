@@ -1,4 +1,4 @@
-// The quest system in the game scene: its manager, tracker, stats checker and editor utilities (the first two set on the scene's installer), and the quest button with its new-info marker, which reports its opening to the quests.
+// The quest system in the game scene: its manager, tracker, stats checker and editor utilities (the first two set on the scene's installer), and the quest button with its new-info marker, which claims the completed quests and reports its opening to the quests.
 using Core.QuestSystem;
 using GameUI.Quest;
 using UnityEngine;
@@ -23,6 +23,7 @@ namespace Host
             Parts(notification, "_newInfoImage");
             At<Image>("GameUI/GameCanvas/QuestButton/_newInfoImage").enabled = false;
             var reporter = button.gameObject.AddComponent<QuestUIReporter>();
+            button.onClick.AddListener(quests.GetComponent<QuestGameManager>().ClaimRewards);
             button.onClick.AddListener(notification.HideBtn);
             button.onClick.AddListener(() => reporter.ReportUIEvent("Quests"));
         }

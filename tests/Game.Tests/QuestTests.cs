@@ -106,6 +106,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void QuestButtonClaimsACompletedQuestWhichPaysAndGivesTheNext()
+        {
+            NewGameWithQuestOne();
+            var marker = Find<Image>("GameUI/GameCanvas/QuestButton/_newInfoImage");
+            int gold = Wallet.GetCurrency("GOLD");
+            Container.Resolve<CraftSignal>().Fire("CompleteCraft", "23", "1");
+            Container.Resolve<InventorySignal>().Fire("GetItem", "46", "3");
+            Assert.Equal(QuestState.Complete, Active(1).State);
+            Assert.True(marker.enabled);
+
+            Tap("GameUI/GameCanvas/QuestButton");
+            Assert.Equal(gold + 10, Wallet.GetCurrency("GOLD"));
+            Assert.Null(Active(1));
+            Assert.True(Tracker.IsComplete(1));
+            Assert.Equal(QuestState.New, Active(2).State);
+            Assert.False(marker.enabled);
+            NoExceptions();
+        }
+
+        [Fact]
         public void EquippingAndHoldingCompleteTheNextQuestsOfTheChain()
         {
             NewGame();

@@ -115,6 +115,16 @@ namespace Core.QuestSystem
 			return true;
 		}
 
+		// The player claims the completed quests when he opens them: rewards, then off the active quests.
+		public void ClaimRewards()
+		{
+			foreach (QuestUnit quest in _activeQuests.FindAll (q => q.State == QuestState.Complete))
+			{
+				ApplyReward (quest);
+				RemoveQuest (quest);
+			}
+		}
+
 
 		//Проверка, прогружен ли квест
 		public bool QuestOnTrack(QuestUnit quest)
