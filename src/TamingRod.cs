@@ -26,10 +26,10 @@ public class TamingRod : GALMEZA.Patterns.Singleton<TamingRod>
 
     void Start()
     {
-        // Only a new game is filled here.
+        // A new game gives the player the rod, filled.
         if (MySingleton.isNewGame)
         {
-            SetTameRodDefaultState();
+            AddTameRod();
         }
     }
 

@@ -29,7 +29,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void NewGameSeedsTheSlotsInventoryWithEveryItemAtZero()
+        public void NewGameSeedsTheSlotsInventoryWithEveryItemAtZeroButOneTamingRod()
         {
             Game(Banana, 5);
             Relaunch();
@@ -37,8 +37,8 @@ namespace Game.Tests
             Play(5);
             Assert.True(File.Exists(Path.Combine(DataPath, InventoryDB.INVENTORY_DB_KEY + 0)));
             Assert.Equal(InventoryDB.itemsDB.GetTable<ItemDataDB>().Count, Db.GetTableData().Count);
-            Assert.All(Db.GetTableData(), r => Assert.Equal(0, r.count));
-            Assert.Equal("", Stacks);
+            Assert.All(Db.GetTableData(), r => Assert.Equal(r.id == Rod ? 1 : 0, r.count));
+            Assert.Equal("125x1", Stacks);
         }
 
         [Fact]
@@ -52,7 +52,7 @@ namespace Game.Tests
             Db.RemoveItem(Banana, 10);
             GameEvents.EventManager.Instance.onItemAdded -= added;
             Assert.True(zero);
-            Assert.Equal(new[] { "5:45 5x20 5x20 5x5", "5:-10 5x20 5x15" }, raised);
+            Assert.Equal(new[] { "5:45 125x1 5x20 5x20 5x5", "5:-10 125x1 5x20 5x15" }, raised);
             Assert.Equal(35, Db.GetRecord(Banana).count);
 
             InventoryDB_Record rod = Db.GetRecord(Rod);
@@ -65,7 +65,7 @@ namespace Game.Tests
         [Fact]
         public void StacksPastTheCapacityLockUntilTheLevelGrows()
         {
-            Game(Banana, 20 * 14, Axe, 25);
+            Game(Banana, 20 * 13, Axe, 25);
             Assert.Equal(15, InventoryDB.InventoryCapacity);
             Assert.Equal(5, Db.GetRecord(Axe).LockCount);
             Assert.Equal("Inventory is full!", Text("GameUI/Tips/_text"));
@@ -73,7 +73,7 @@ namespace Game.Tests
 
             Tap("GameUI/bagTransform");
             Tap(Tab + "Categories/Weapon");
-            InventorySlot locked = Cells()[1];
+            InventorySlot locked = Cells()[2];
             Assert.True(locked.transform.Find("_lockImage").gameObject.activeSelf);
             Tap(locked);
             Assert.Equal("Unlock the inventory slots or transfer excess items to the chest", Text("GameUI/Tips/_text"));
@@ -83,7 +83,7 @@ namespace Game.Tests
             PlayerStats.experience = (int)PlayerStats.ExpToLevel(3) + 1;
             Assert.Equal(16, InventoryDB.InventoryCapacity);
             Assert.Equal(0, Db.GetRecord(Axe).LockCount);
-            Assert.False(Cells()[1].transform.Find("_lockImage").gameObject.activeSelf);
+            Assert.False(Cells()[2].transform.Find("_lockImage").gameObject.activeSelf);
         }
 
         [Fact]
@@ -91,13 +91,13 @@ namespace Game.Tests
         {
             Game(Banana, 25, Axe, 1, Table, 2);
             Tap("GameUI/bagTransform");
-            Assert.Equal(new[] { "20", "5", "1", "2" }, Cells().Select(c => c.countText.text));
+            Assert.Equal(new[] { "1", "20", "5", "1", "2" }, Cells().Select(c => c.countText.text));
             Assert.Equal(15, Find(Tab + "Slots").transform.childCount);
-            Assert.Equal("4/15", Text(Tab + "_inventoryCapacityCountText"));
+            Assert.Equal("5/15", Text(Tab + "_inventoryCapacityCountText"));
 
             Tap(Tab + "Categories/Consumable");
             Assert.Equal(new[] { Banana, Banana }, Cells().Select(c => c.items[0].id));
-            Assert.Equal(13, Find(Tab + "Slots").transform.childCount);
+            Assert.Equal(12, Find(Tab + "Slots").transform.childCount);
             Db.AddItem(Banana, 1);
             Assert.Equal(new[] { "20", "6" }, Cells().Select(c => c.countText.text));
         }
@@ -135,17 +135,17 @@ namespace Game.Tests
         [Fact]
         public void DeletingAStackAsksFirstAndTheTamingRodCannotBeDeleted()
         {
-            Game(Banana, 25, Rod, 1);
+            Game(Banana, 25);
             Tap("GameUI/bagTransform");
-            Tap(Cells()[1]);
+            Tap(Cells()[2]);
             Tap(Panel + "_deleteButton");
             Tap("GameUI/ErrorDialog/_panel/_cancelButton");
             Assert.Equal(25, Db.GetRecord(Banana).count);
-            Tap(Cells()[1]);
+            Tap(Cells()[2]);
             Tap(Panel + "_deleteButton");
             Tap("GameUI/ErrorDialog/_panel/_okButton");
             Assert.Equal(20, Db.GetRecord(Banana).count);
-            Assert.Equal("5x20 125x1", Stacks);
+            Assert.Equal("125x1 5x20", Stacks);
 
             Tap(Cell(Rod));
             Assert.False(Find(Panel + "_deleteButton").activeSelf);
@@ -181,7 +181,7 @@ namespace Game.Tests
         [Fact]
         public void BrokenTamingRodShowsItsRecoveryTimeAndUnlocksAfterTwoMinutes()
         {
-            Game(Rod, 1);
+            Game();
             var unlocked = new List<bool>();
             GameEvents.EventManager.Instance.OnUpdateLockItems += (id, state) => unlocked.Add(state);
             InventoryDB.Instance.AddLockItem(Db.GetRecord(Rod));
@@ -220,7 +220,7 @@ namespace Game.Tests
             Assert.Same(chest.gameObject, opened);
             Tap(Chest + "InventorySlots/ChestSlot");
             Assert.Equal(20, Db.GetItemInChests(Banana));
-            Assert.Equal("5x5", Stacks);
+            Assert.Equal("125x1 5x5", Stacks);
             Assert.Equal(new[] { "20" }, Find(Chest + "ChestSlots").GetComponentsInChildren<ChestSlot>().Select(c => c.countText.text));
             Tap(Chest + "ChestSlots/ChestSlot");
             Assert.Equal(0, Db.GetItemInChests(Banana));
@@ -250,10 +250,10 @@ namespace Game.Tests
         [Fact]
         public void SavedGameBringsBackTheStacksTheQuickUseBarAndTheChests()
         {
-            Game(Banana, 20 * 14, Axe, 25, ChestId, 1);
+            Game(Banana, 20 * 13, Axe, 25, ChestId, 1);
             Tap("GameUI/bagTransform");
             Tap(Tab + "Categories/Weapon");
-            Tap(Cells()[0]);
+            Tap(Cells()[1]);
             Tap(Panel + "_fastUsageButton");
             GameObject chest = SmartPool.Instance.Spawn(ChestId, new Vector3(0f, 10f, 5f), Quaternion.identity);
             chest.GetComponent<PlaceItem>().Place(false);

@@ -74,7 +74,7 @@ namespace Game.Tests
             NewGame();
             Play(5);
             PlayerStats.instance.Health.CurrentValue = 42f;
-            InventoryDB.inventoryDB.AddItem(TamingRod.TAMING_ROD_ID, 3);
+            InventoryDB.inventoryDB.AddItem(TamingRod.TAMING_ROD_ID, 2);
             Relaunch();
             foreach (string key in new[] { "PLAYER_STATS", "EQUIPED_ITEMS", "ENVIRONMENT_DATA", "fastSlots", "TELEPORTATION_UNLOCK_TIME", SaveController.SAVE_TIME_KEY })
                 Assert.True(SaveController.GetKey<string>(key, 0) != null, key);

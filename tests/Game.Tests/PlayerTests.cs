@@ -66,12 +66,15 @@ namespace Game.Tests
             return boar;
         }
 
-        // weakened, it is tamed by one blow of the rod
+        // weakened, it is tamed by one blow of the rod that a new game holds, equipped from its cell
         static AI.SmartAI TamedBoar()
         {
             AI.SmartAI boar = Boar(0f, 2f);
             boar.Health.CurrentValue = 2;
-            Equip(AllItems.TamingRod);
+            Tap("GameUI/bagTransform");
+            Tap("GameUI/PlayerCanvas/InventoryTab/Slots/InventorySlot");
+            Tap("GameUI/PlayerCanvas/ItemDescription/_equipButton");
+            Tap("GameUI/PlayerCanvas/Close");
             Hit();
             return boar;
         }
@@ -252,6 +255,7 @@ namespace Game.Tests
             Tap("GameUI/petHealthImage");
             Tap("GameUI/dismissPetButton");
             Assert.Null(Player.TamedBeast);
+            Assert.Equal(1, Count(AllItems.TamingRod));
             NoExceptions();
         }
 

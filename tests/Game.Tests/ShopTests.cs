@@ -95,7 +95,7 @@ namespace Game.Tests
             // the bag, opened from the market, shows what was bought
             Tap("GameUI/PlayerCanvas/Close");
             Tap("GameUI/bagTransform");
-            Assert.Equal(new[] { "5", "1" }, Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().Select(c => c.countText.text));
+            Assert.Equal(new[] { "1", "5", "1" }, Find("GameUI/PlayerCanvas/InventoryTab/Slots").GetComponentsInChildren<InventorySlot>().Select(c => c.countText.text));
             NoExceptions();
         }
 
