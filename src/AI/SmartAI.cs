@@ -635,6 +635,8 @@ namespace AI
             selfTransform.SetParent(null);
             spawnSpot.NewLeader();
             SetLeader(PlayerStats.instance.transform);
+            // the leader is no enemy (AddEnemyByDamage), though the player hit it before the taming
+            damageEnemies.Remove(PlayerStats.instance);
             SetTarget(null);
 
             OnChangeTamedAnimal(this, true);

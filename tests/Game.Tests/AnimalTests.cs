@@ -162,6 +162,7 @@ namespace Game.Tests
             SmartAI wolf = Spawn(WolvesNearby(), At(3f));
             Until(() => wolf.TargetObject == Player, 3f);
             int rods = Count(AllItems.TamingRod);
+            Hit(wolf, 10);
             wolf.GetTame(50);
             Assert.False(wolf.InLove);
             wolf.GetTame(50);
@@ -170,7 +171,7 @@ namespace Game.Tests
             Assert.Same(Player.transform, wolf.leader);
             Assert.Equal(Math.Max(0, rods - 1), Count(AllItems.TamingRod));
             float health = Player.Health.CurrentValue;
-            Engine.Wait(3f);
+            Engine.Wait(5f);
             Assert.Equal(health, Player.Health.CurrentValue);
             Player.transform.position = At(-40f);
             Until(() => Vector3.Distance(wolf.transform.position, Player.transform.position) < wolf.PatrolDistance, 15f);
