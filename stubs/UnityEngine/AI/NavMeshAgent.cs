@@ -1,4 +1,4 @@
-// Stand-in for Unity's NavMeshAgent: walks its transform straight toward the destination at its speed each frame.
+// Stand-in for Unity's NavMeshAgent: walks its transform straight toward the destination at its speed each frame, keeping it and its destination on the nav mesh below or above them.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
@@ -17,7 +17,7 @@ namespace UnityEngine.AI
 
         public bool SetDestination(Vector3 target)
         {
-            m_Destination = target;
+            m_Destination = NavMesh.SamplePosition(target, out NavMeshHit ground, height, NavMesh.AllAreas) ? ground.position : target;
             m_HasPath = true;
             return true;
         }
@@ -35,6 +35,7 @@ namespace UnityEngine.AI
             if (distance <= stoppingDistance) return;
             float step = System.Math.Min(speed * Time.deltaTime, distance);
             transform.position += to / distance * step;
+            if (NavMesh.SamplePosition(transform.position, out NavMeshHit ground, height, NavMesh.AllAreas)) transform.position = ground.position;
             var flat = new Vector3(to.x, 0f, to.z);
             if (flat.sqrMagnitude > 1e-8f) transform.rotation = Quaternion.LookRotation(flat);
         }
