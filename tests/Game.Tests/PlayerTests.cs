@@ -73,7 +73,7 @@ namespace Game.Tests
             boar.Health.CurrentValue = 2;
             Tap("GameUI/bagTransform");
             Tap("GameUI/PlayerCanvas/InventoryTab/Slots/InventorySlot");
-            Tap("GameUI/PlayerCanvas/ItemDescription/_equipButton");
+            Tap("GameUI/PlayerCanvas/ItemDescription/panel/_equipButton");
             Tap("GameUI/PlayerCanvas/Close");
             Hit();
             return boar;
@@ -295,7 +295,7 @@ namespace Game.Tests
             Assert.Equal(Color.white, cross.color);
             AI.SmartAI boar = Boar(1f, 8f);
             Assert.Equal(Color.red, cross.color);
-            Vector3 at = SettingsController.Instance.FPCamera.WorldToScreenPoint(boar.transform.position + Vector3.up);
+            Vector3 at = SettingsController.Instance.FPCamera.WorldToScreenPoint(boar.rigidCollider.bounds.center + boar.PosCorrector.TransferredChildOffset);
             Assert.Equal(new Vector2(at.x, at.y), (Vector2)cross.transform.position);
             float hp = boar.Health.CurrentValue;
             Tap(Hud + "hit");
