@@ -15,12 +15,12 @@ namespace Host
 
             // two prides of one to three creeps each, that chase the player and each other within 25 m and wander around their boss
             GameObject creep = Engine.MakePrefab("Creep", CreepPrefab);
-            CreepSpot("CreepSpot1", new Vector3(-60f, 10f, -60f), creep);
+            CreepSpot("CreepSpot1", new Vector3(-60f, 10f, 100f), creep);
             CreepSpot("CreepSpot2", new Vector3(-60f, 10f, 20f), creep);
 
             // the old creep AI sleeps until the player enters its reaction sphere
             var lion = new GameObject("Lion", typeof(NavMeshAgent), typeof(Animation), typeof(AudioSource));
-            lion.transform.position = new Vector3(60f, 10f, -60f);
+            lion.transform.position = new Vector3(60f, 10f, 100f);
             lion.AddComponent<SphereCollider>().isTrigger = true;
             GameObject body = Child(lion, "Model");
             body.AddComponent<SkinnedMeshRenderer>();
