@@ -79,10 +79,18 @@ namespace StandIn
         /// <summary>Loads the first scene now.</summary>
         public static void Start(string sceneName) { LoadNow(sceneName, LoadSceneMode.Single); }
 
+        // Every scene object goes, and with it what an OnDestroy creates meanwhile (a singleton asked for again).
+        static void DestroyAll()
+        {
+            GameObject[] roots;
+            while ((roots = s_Objects.Where(go => !go.m_Destroyed && go.transform.parent == null && !go.m_Scene.isAsset).ToArray()).Length > 0)
+                foreach (GameObject go in roots) DestroyNow(go);
+        }
+
         /// <summary>Destroys everything and clears all engine state; the scene and prefab registrations stay only if keepRegistrations.</summary>
         public static void Reset(bool keepRegistrations = false)
         {
-            foreach (GameObject go in s_Objects.ToArray()) if (!go.m_Destroyed && go.transform.parent == null && !go.m_Scene.isAsset) DestroyNow(go);
+            DestroyAll();
             s_Objects.RemoveAll(g => g.m_Destroyed);
             s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_Delayed.Clear(); s_DestroyQueue.Clear(); s_SceneOps.Clear();
             LoadedScenes.Clear(); ActiveScene = null; s_QuitRequested = false; HasQuit = false;
@@ -174,7 +182,7 @@ namespace StandIn
             if (HasQuit) return;
             foreach (Behaviour b in s_Behaviours.ToArray()) if (!b.m_Destroyed) CallMessage(b, "OnApplicationQuit", null);
             PlayerPrefs.Save();
-            foreach (GameObject go in s_Objects.ToArray()) if (!go.m_Destroyed && go.transform.parent == null && !go.m_Scene.isAsset) DestroyNow(go);
+            DestroyAll();
             HasQuit = true;
         }
 
