@@ -33,6 +33,7 @@ namespace Networking
         private readonly byte[] _concatBuffer = new byte[BUFFER_SIZE];
         private int _startPos = 0;
         private bool _concatBufferUsed = false;
+        private string _unparsedMessage = string.Empty;
         private bool _isRatingServer;
         private bool _isPrimaryServer;
 
@@ -157,6 +158,7 @@ namespace Networking
                 {
                     if (bmessage[i] == 0x0a)
                     {
+                        try
                         {
                             int msgCount = i - start;
 
@@ -189,9 +191,14 @@ namespace Networking
 
                                 ProcessCommand(buffer);
                             }
-
-                            start = i + 1;
                         }
+                        catch (Exception exception)
+                        {
+                            // an empty or broken line: drop it, the next ones still reach their commands
+                            Debug.Log("###### message dropped : " + exception.Message);
+                        }
+
+                        start = i + 1;
                     }
                 }
 
@@ -222,8 +229,41 @@ namespace Networking
             else
             {
                 Buffer.BlockCopy(_recieveBuffer, 0, bmessage, 0, recievedCount);
-                msg = Encoding.ASCII.GetString(bmessage);
-                ProcessCommands(msg);
+                msg = _unparsedMessage + Encoding.ASCII.GetString(bmessage);
+
+                // one JSON object after another, each ending where its braces close; the unfinished rest waits for the next read
+                int start = 0;
+                int depth = 0;
+                bool inString = false;
+                bool escaped = false;
+                for (var i = 0; i < msg.Length; i++)
+                {
+                    char ch = msg[i];
+                    if (escaped)
+                        escaped = false;
+                    else if (inString)
+                    {
+                        escaped = ch == '\\';
+                        inString = ch != '"';
+                    }
+                    else if (ch == '"')
+                        inString = true;
+                    else if (ch == '{')
+                        depth++;
+                    else if (ch == '}' && --depth == 0)
+                    {
+                        try
+                        {
+                            ProcessCommands(msg.Substring(start, i + 1 - start));
+                        }
+                        catch (Exception exception)
+                        {
+                            Debug.Log("###### message dropped : " + exception.Message);
+                        }
+                        start = i + 1;
+                    }
+                }
+                _unparsedMessage = msg.Substring(start);
             }
             _clientSocket.BeginReceive(_recieveBuffer, 0, _recieveBuffer.Length, SocketFlags.None, ReceiveCallback, null);
         }
@@ -238,7 +278,8 @@ namespace Networking
             if (_socketLocked)
                 return;
 
-            _commands.Add(command);
+            lock (_commands)
+                _commands.Add(command);
             string msg = command.CreateCommand(command);
 
             byte[] data = _cryptKey.Length > 0 ? EncryptCommand(msg) : Encoding.ASCII.GetBytes(msg);
@@ -251,7 +292,12 @@ namespace Networking
                 _clientSocket.SendAsync(sendArgs);
             }
             else
+            {
+                // not sent: no reply will come for it
+                lock (_commands)
+                    _commands.Remove(command);
                 ReconnectSocket();
+            }
         }
 
         public void SendCommand(CommandProcessor command, MemoryStream stream)
@@ -259,7 +305,8 @@ namespace Networking
             if (_socketLocked)
                 return;
 
-            _commands.Add(command);
+            lock (_commands)
+                _commands.Add(command);
 
             byte[] data = EncryptCommand(stream.ToArray());
 
@@ -271,12 +318,18 @@ namespace Networking
                 _clientSocket.SendAsync(sendArgs);
             }
             else
+            {
+                // not sent: no reply will come for it
+                lock (_commands)
+                    _commands.Remove(command);
                 ReconnectSocket();
+            }
         }
 
         public void RegisterCommand(CommandProcessor command)
         {
-            _commands.Add(command);
+            lock (_commands)
+                _commands.Add(command);
         }
 
         public delegate bool GetCommand(string str);
@@ -350,12 +403,15 @@ namespace Networking
         {
             string commandName = GetCommandName(strMessage);
 
-            CommandProcessor processor = _commands.FirstOrDefault(item => item.CommandName == commandName);
-            if (processor == null)
-                return;
+            lock (_commands)
+            {
+                CommandProcessor processor = _commands.FirstOrDefault(item => item.CommandName == commandName);
+                if (processor == null)
+                    return;
 
-            processor.ProcessCommand(strMessage);
-            _commands.Remove(processor);
+                processor.ProcessCommand(strMessage);
+                _commands.Remove(processor);
+            }
         }
 
         private void ProcessCommand(byte[] commandBytes)
@@ -382,12 +438,15 @@ namespace Networking
                     break;
             }
 
-            CommandProcessor processor = _commands.FirstOrDefault(item => item.CommandName == commandName);
-            if (processor == null)
-                return;
+            lock (_commands)
+            {
+                CommandProcessor processor = _commands.FirstOrDefault(item => item.CommandName == commandName);
+                if (processor == null)
+                    return;
 
-            processor.ProcessCommand(commandBytes);
-            _commands.Remove(processor);
+                processor.ProcessCommand(commandBytes);
+                _commands.Remove(processor);
+            }
         }
 
         private string GetCommandName(string jsonMessage)

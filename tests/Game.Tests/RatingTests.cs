@@ -83,8 +83,9 @@ namespace Game.Tests
             {
                 Controller.LoadRating(RatingType.VIP);
                 FramesUntil(() => RatingServer.IsConnected && !Locked);
-                Controller.LoadRating(RatingType.HUNTERS);
-                FramesUntil(() => server.Received.Contains("getRating"));
+                GetRatingInfo[] hunters = null;
+                Controller.LoadRating(RatingType.HUNTERS, rows => hunters = rows); // its reply is its own, not the unsent one's
+                FramesUntil(() => hunters != null);
 
                 // a command given as a stream goes out as its bytes alone, not the stream's whole buffer
                 bool saved = false;
@@ -128,6 +129,7 @@ namespace Game.Tests
                     byte[] rating = Reply(102, "{\"cmd\":\"getRating\",\"ratings\":[{\"scoreType\":3,\"userName\":\"Ann\",\"score\":7}]}");
                     byte[] both = save.Concat(rating).ToArray();
                     int cut = save.Length + rating.Length / 2;
+                    server.Send(new byte[] { 0x0a }); // an empty line is passed over
                     server.Send(both, 0, cut, SocketFlags.None);
                     Thread.Sleep(100);
                     server.Send(both, cut, both.Length - cut, SocketFlags.None);
@@ -138,6 +140,34 @@ namespace Game.Tests
                 }
             }
             finally { listener.Stop(); }
+        }
+
+        [Fact]
+        public void PlainRepliesAreReadOneByOneWhenJoinedOrSplit()
+        {
+            int port;
+            using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
+                port = settings.RootElement.GetProperty("PrimaryMultiplayerServer").GetProperty("Port").GetInt32();
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            MySingleton.isMultiplayerEnabled = true;
+            try
+            {
+                StartRatingScreen();
+                using (Socket server = listener.AcceptSocket())
+                {
+                    CmdCraft.Reply last = null, broken = null;
+                    NetworkController.Instance.MultiplayerServer.RegisterCommand(new CmdCraft("lastCraft", reply => last = reply));
+                    NetworkController.Instance.MultiplayerServer.RegisterCommand(new CmdCraft("breakCraft", reply => broken = reply));
+                    byte[] both = Encoding.ASCII.GetBytes("{\"cmd\":\"lastCraft\",\"id\":5}{\"cmd\":\"breakCraft\",\"items\":[{\"itemId\":7}]}");
+                    server.Send(both, 0, 40, SocketFlags.None);
+                    Thread.Sleep(100);
+                    server.Send(both, 40, both.Length - 40, SocketFlags.None);
+                    FramesUntil(() => last != null && broken != null);
+                    Assert.Equal((5, 7), (last.id, broken.items.Single().itemId));
+                }
+            }
+            finally { listener.Stop(); MySingleton.isMultiplayerEnabled = MySingleton.isMultiplayer = false; }
         }
 
         [Fact]
