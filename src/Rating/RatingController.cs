@@ -39,6 +39,7 @@ namespace Rating
         private GetRatingInfo[] _recievedInfo;
 
         private bool _isRatingUpdated;
+        private CmdSaveRating _sentRating;
         private bool _isRatingRecieved;
         private bool _isRatingCached;
         private List<CachedRating> _cachedRatings = new List<CachedRating>();
@@ -112,7 +113,9 @@ namespace Rating
             if (_isRatingUpdated)
             {
                 _isRatingUpdated = false;
-                _data.Drop();
+                if (_sentRating != null)
+                    _data.Drop(_sentRating.vip, _sentRating.survival, _sentRating.hunters, _sentRating.resource);
+                _sentRating = null;
             }
             if (_isRatingRecieved)
             {
@@ -148,6 +151,7 @@ namespace Rating
                 _data.GetValue(RatingType.RESOURCE),
                 0
                 );
+            _sentRating = cmd;
             try
             {
                 NetworkController.Instance.RatingSever.SendCommand(cmd);
@@ -159,7 +163,7 @@ namespace Rating
         }
         private void OnResultSaveHandler(bool isSaved)
         {
-            if (!_isRatingUpdated)
+            if (isSaved && !_isRatingUpdated)
                 _isRatingUpdated = true;
         }
         private void SaveCacheToPrefs()

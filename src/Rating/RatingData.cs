@@ -59,11 +59,15 @@ namespace Rating
             PlayerPrefs.SetString(PREFS_NAME, result);
         }
 
-        public void Drop()
+        // takes off what the server has saved (in the order of the keys); what was added since stays
+        public void Drop(params int[] saved)
         {
+            int k = 0;
+
             foreach (var key in new List<RatingType>(_iterators.Keys))
             {
-                _iterators[key] = 0;
+                _iterators[key] -= saved[k];
+                k++;
             }
 
             Cache();

@@ -171,6 +171,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void PointsStayUntilSavedAndThoseEarnedMeanwhileAfter()
+        {
+            int port;
+            using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
+                port = settings.RootElement.GetProperty("PrimaryRatingServer").GetProperty("Port").GetInt32();
+            var listener = new TcpListener(IPAddress.Loopback, port);
+            listener.Start();
+            try
+            {
+                StartRatingScreen();
+                using (Socket server = listener.AcceptSocket())
+                {
+                    Controller.ApplyValue(RatingType.HUNTERS, 2);
+                    Editor("TestSave");
+                    Controller.ApplyValue(RatingType.HUNTERS); // earned while the upload is on its way
+                    server.Send(Reply(101, "{\"cmd\":\"saveRating\",\"result\":false}"));
+                    Thread.Sleep(100);
+                    Engine.Frames(2);
+                    Editor("TestSave");
+                    Controller.ApplyValue(RatingType.RESOURCE, 4);
+                    server.Send(Reply(101, "{\"cmd\":\"saveRating\",\"result\":true}"));
+                    FramesUntil(() => PlayerPrefs.HasKey("rt_data"));
+                    Assert.Equal("0;0;0;4;", Counters);
+                }
+            }
+            finally { listener.Stop(); }
+        }
+
+        [Fact]
         public void CountsPointsAndPlayedSecondsAndKeepsThemUntilUploaded()
         {
             NewGame();
