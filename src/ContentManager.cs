@@ -441,6 +441,7 @@ public class ContentManager : MonoBehaviour {
         if (_downloadingErrors.Count > 0)
         {
             yield return AskForRetryDownloadManifest(bundle, sceneName, mode, cancelAction);
+            yield break; // the retry loads the scene again
         }
         Debug.LogWarning("OK == AssetBundleManager.AssetBundleManifestObject " + (AssetBundleManager.AssetBundleManifestObject == null));
 

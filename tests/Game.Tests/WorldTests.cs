@@ -229,7 +229,8 @@ namespace Game.Tests
             content.StartCoroutine(content.LoadSceneAnync("island_2000", "island_2000", LoadSceneMode.Additive));
             FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
             Assert.Equal("Cannot connect to destination host. Do you want to retry download?", Find<Text>(Panel + "_message").text);
-            FramesUntil(() => Log.Lines.Any(l => l.Contains("Failed downloading bundle island_2000")));
+            Engine.Frames(5);
+            Assert.DoesNotContain(Log.Lines, l => l.Contains("LoadSceneAnync island_2000")); // nothing loads before the retry
             Assert.False(Loaded("island_2000"));
             using (Serve(8080))
             {
