@@ -109,6 +109,9 @@ public class ShopManager : MonoBehaviour
 
     private void ShopManagerOnStrategyInitializeComplete(IShopStrategy strategy, bool isSuccess)
     {
+        if (strategy != _inAppShop)
+            return;
+
         InAppController.Instance.ShopManager.OnStrategyInitializeComplete -= ShopManagerOnStrategyInitializeComplete;
 
         if (isSuccess && strategy == _inAppShop)

@@ -73,6 +73,12 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FloorRoundsDownBelowZeroToo()
+        {
+            Assert.Equal(new Vector3(-2f, 1f, -4f), GALMEZA.Patterns.Base.Floor(new Vector3(-1.5f, 1.5f, -3.5f)));
+        }
+
+        [Fact]
         public void SettingsPointEveryServerAtThisMachine()
         {
             Start();

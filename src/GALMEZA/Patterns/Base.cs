@@ -141,9 +141,9 @@ namespace GALMEZA.Patterns
             vector /= accuracy;
 
             return new Vector3(
-            (float)((int)vector.x),
-            (float)((int)vector.y),
-            (float)((int)vector.z)
+            (float)Math.Floor(vector.x),
+            (float)Math.Floor(vector.y),
+            (float)Math.Floor(vector.z)
             ) * accuracy;
         }
 
@@ -233,7 +233,7 @@ namespace GALMEZA.Patterns
                 IPAddress address = reply.Address;
 
                 Debug.LogWarningFormat("[Ping status : {0}]", status.ToString());
-                return reply.RoundtripTime;
+                return status == IPStatus.Success ? reply.RoundtripTime : Mathf.Infinity;
             }
 
         }
