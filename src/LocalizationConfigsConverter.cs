@@ -102,6 +102,6 @@ public class LocalizationConfigsConverter : MonoBehaviour
 
     public void Write(string name, List<LocalizationConfigsConverter.SaveClass> toWrire)
     {
-        File.WriteAllText(@"C:\Users\user_a\Desktop\LocalizationFrom.txt" + name + ".txt", JsonConvert.SerializeObject(toWrire));
+        File.WriteAllText(@"C:\Users\user_a\Desktop\LocalizationFrom" + name + ".txt", JsonConvert.SerializeObject(toWrire));
     }
 }

@@ -47,6 +47,7 @@ namespace Core.TextLoad
                 Debug.Log(string.Format("Loading of {0} failded: {1}", downloadURL, e.Message));
                 loadCallback(false);
             }
+            www.Dispose();
         }
 
     }

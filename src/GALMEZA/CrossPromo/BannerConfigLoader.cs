@@ -79,6 +79,7 @@ namespace GALMEZA.CrossPromo
                     isSuccess = false;
                 }
             }
+            www.Dispose();
 
             SendCallback(isSuccess);
         }
