@@ -155,8 +155,7 @@ public class NetworkController : MonoBehaviour
         MultiplayerServer.SendCommand(cmd);
     }
 
-    // Asked once, when the scene of the game's CraftManager loads (not again for each island or cutscene added to it:
-    // two replies read at once would be taken for one).
+    // Asked once, when the scene of the game's CraftManager loads (not again for each island or cutscene added to it).
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         if (MySingleton.isMultiplayer && CraftManager.instance != null && CraftManager.instance.gameObject.scene == scene)
