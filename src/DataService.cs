@@ -165,10 +165,9 @@ public class DataService
 	public bool AddItem(InventoryDB_Record record)
 	{
 		var item = GetTableLocal<InventoryDB_Record>()
-			.FirstOrDefault(x => x.id == record.id);
+			.FirstOrDefault(x => x.id == record.id) ?? record;
 
-		item += record;
-		AddItems<InventoryDB_Record>(new[] { item }, ItemSource.Null);
+		AddItems<InventoryDB_Record>(new[] { record }, ItemSource.Null);
 		GameEvents.EventManager.Instance.OnItemAdded(record.id, item.count);
 
 		return false;

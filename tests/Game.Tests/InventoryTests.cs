@@ -54,6 +54,8 @@ namespace Game.Tests
             Assert.True(zero);
             Assert.Equal(new[] { "5:45 125x1 5x20 5x20 5x5", "5:-10 125x1 5x20 5x15" }, raised);
             Assert.Equal(35, Db.GetRecord(Banana).count);
+            Db.AddItem(new InventoryDB_Record { id = Banana, count = 5 });
+            Assert.Equal((40, "125x1 5x20 5x20"), (Db.GetRecord(Banana).count, Stacks));
 
             InventoryDB_Record rod = Db.GetRecord(Rod);
             rod.durability = 3;
