@@ -34,7 +34,7 @@ public class LocationManager : MonoBehaviour
     public float visibility = 1.5f;
     List<string> scenesToRemove = new List<string>();
     Dictionary<SceneStruct, GameObject> fogs = new Dictionary<SceneStruct, GameObject>();
-    List<Scene> NavMeshScenes = new List<Scene>();
+    List<string> NavMeshScenes = new List<string>();
 
     public List<SceneStruct> ToLoadScenes = new List<SceneStruct>();
     #region Базовые функции
@@ -121,7 +121,7 @@ public class LocationManager : MonoBehaviour
 
     private void UnloadScenes()
     {
-        for (int i = 0; i < scenesToRemove.Count; i++)
+        for (int i = scenesToRemove.Count - 1; i >= 0; i--)
         {
             if (SceneManager.GetSceneByName(scenesToRemove[i]).isLoaded)
             {
@@ -151,12 +151,12 @@ public class LocationManager : MonoBehaviour
             if (Vector3.Distance(oldPos, scenesStruct[i].coords) < visibility * segmentScale)
             {
                 var TB = scenesStruct[i].bundleName;
-                if (!NavMeshScenes.Contains(SceneManager.GetSceneByName(scenesStruct[i].bundleName.ToLower())))
+                if (!NavMeshScenes.Contains(scenesStruct[i].bundleName.ToLower()))
                 {
                     var ss = scenesStruct[i];
                     ss.sceneName = ss.bundleName.ToLower();
                     ToLoadScenes.Add(ss);
-                    NavMeshScenes.Add(SceneManager.GetSceneByName(scenesStruct[i].bundleName.ToLower()));
+                    NavMeshScenes.Add(scenesStruct[i].bundleName.ToLower());
                 }
                 ToLoadScenes.Add(scenesStruct[i]);
             }
@@ -234,6 +234,7 @@ public class LocationManager : MonoBehaviour
                 bool isLoaded = SceneManager.GetSceneByName(scene.sceneName).isLoaded;
                 if (isLoaded)
                 {
+                    ToLoadScenes.Remove(scene);
                     continue;
                 }
                 Debug.LogWarning("AddScene");
@@ -241,6 +242,7 @@ public class LocationManager : MonoBehaviour
             }
             else
             {
+                ToLoadScenes.Remove(scene);
                 if (!fogs.ContainsKey(scene))
                 {
                     GameObject fo = Instantiate(Resources.Load<GameObject>("GlobalFog"));

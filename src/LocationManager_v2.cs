@@ -220,7 +220,7 @@ public class LocationManager_v2 : MonoBehaviour
 
     private void UnloadScenes()
     {
-        for (int i = 0; i < scenesToRemove.Count; i++)
+        for (int i = scenesToRemove.Count - 1; i >= 0; i--)
         {
             if (UnityEngine.SceneManagement.SceneManager.GetSceneByName(scenesToRemove[i]).isLoaded)
             {
@@ -755,7 +755,12 @@ public class LocationManager_v2 : MonoBehaviour
                     yield return null;
 
                 if (UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene.sceneName).isLoaded)
+                {
+                    ToLoadScenes.Remove(scene);
+                    if (ToLoadScenes.Count == 0)
+                        SetKinematicPlayer(false);
                     continue;
+                }
 
                 if (!scene.isBundle)
                 {

@@ -73,6 +73,15 @@ namespace Game.Tests
             NoExceptions();
         }
 
+        [Fact]
+        public void IslandAlreadyLoadedLeavesTheQueueAndFreesThePlayer()
+        {
+            NewGame(online: false);
+            PlayerStats.PlayerStart(); // the level starts again with its island loaded
+            FramesUntil(() => LocationManager_v2.instance.ToLoadScenes.Count == 0);
+            Assert.True(PlayerAnimator.Instance.charMain.charContr.enabled);
+        }
+
         static EnvironmentItemSource Hit(string source, float damage, DamageType tool)
         {
             var target = Find<EnvironmentItemSource>(source);
@@ -192,10 +201,9 @@ namespace Game.Tests
             NoExceptions();
         }
 
-        [Fact]
-        public void OlderStreamingLoadsCellsFromBundlesAndFogsADeclinedIsland()
+        /// <summary>An older game scene: the first streaming (LocationManager), seeing that many segments, and a player with a rigid body.</summary>
+        static void OlderStreaming(float visibility)
         {
-            // an older game scene: the first streaming (LocationManager) and a player with a rigid body
             SceneManager.sceneLoaded += (scene, mode) =>
             {
                 if (scene.name != "GameScene") return;
@@ -204,8 +212,15 @@ namespace Game.Tests
                 GameObject world = Scenes.Child(Find("Managers"), "LocationManager");
                 world.SetActive(false);
                 world.AddComponent<LocationManager>().segmentScale = 100f;
+                world.GetComponent<LocationManager>().visibility = visibility;
                 world.SetActive(true);
             };
+        }
+
+        [Fact]
+        public void OlderStreamingLoadsCellsFromBundlesAndFogsADeclinedIsland()
+        {
+            OlderStreaming(1.5f);
             using (Serve(8080))
             {
                 NewGame(online: true);
@@ -214,11 +229,25 @@ namespace Game.Tests
                 FramesUntil(() => Find("GameUI/ErrorDialog/_panel").activeSelf);
                 Tap(Panel + "_cancelButton");
                 FramesUntil(() => Find("GlobalFog(Clone)") != null);
+                Assert.Equal(new Vector3(400f, 0f, 0f), Find("GlobalFog(Clone)").transform.position);
+                Assert.False(Loaded("0_0") || Loaded("4_0"));
+                MoveTo(0f); // the world still changes after the question was declined
+                FramesUntil(() => Loaded("0_0"));
             }
-            Assert.Equal(new Vector3(400f, 0f, 0f), Find("GlobalFog(Clone)").transform.position);
-            Assert.False(Loaded("0_0") || Loaded("4_0"));
             Assert.Equal(new[] { "island_2000" }, LocationManager.instance.notLoadBundles);
             NoExceptions();
+        }
+
+        [Fact]
+        public void OlderStreamingLoadsEveryIslandInViewAtTheStart()
+        {
+            OlderStreaming(5f);
+            using (Serve(8080))
+            {
+                NewGame(online: true);
+                FramesUntil(() => Loaded("4_0"));
+            }
+            Assert.True(Loaded("island_2000"));
         }
 
         [Fact]
