@@ -217,7 +217,7 @@ public class EnvironmentItemSource : EnvironmentObject
     /// <summary>
     /// Reuses an existing Rigidbody or adds one on first access.
     /// </summary>
-    private Rigidbody rb => _rb ?? (_rb = gameObject.GetComponent<Rigidbody>() ?? gameObject.AddComponent<Rigidbody>());
+    private Rigidbody rb => _rb ?? (_rb = gameObject.GetComponent<Rigidbody>() ? gameObject.GetComponent<Rigidbody>() : gameObject.AddComponent<Rigidbody>());
 
     private CapsuleCollider _capsuleCollider;
 
@@ -454,7 +454,7 @@ public class EnvironmentItemSource : EnvironmentObject
             
             // Created lazily. The drop table is filled from the balance files for SourceName when
             // that resource exists.
-            _core = GetComponent<DB_Core>() ?? gameObject.AddComponent<DB_Core>();
+            _core = GetComponent<DB_Core>() ? GetComponent<DB_Core>() : gameObject.AddComponent<DB_Core>();
             
             if (BalanceManager.GetItemRes(SourceName) != null)
             {
@@ -515,14 +515,13 @@ public class EnvironmentItemSource : EnvironmentObject
     [UnityEngine.ContextMenu("UpdateID")]
     public void UpdateID()
     {
-        // Concatenates the type number with the instance ID: type 2 and ID 15342 give 215342.
-        // TryParse leaves UniqueId 0 if the string overflows int or holds a minus sign from a
-        // negative instance ID.
+        // Concatenates the type number with the instance ID: type 2 and ID 15342 give 215342, and
+        // ID -15342 gives -215342; a number past int's range wraps around.
         var key = "" + (int) objectType;
 
-        var idString = key + transform.GetInstanceID();
+        var idString = key + Mathf.Abs(transform.GetInstanceID());
 
-        int.TryParse(idString, out UniqueId);
+        UniqueId = unchecked((int) long.Parse(idString)) * (transform.GetInstanceID() < 0 ? -1 : 1);
     }
 
     public void UpdateNest(bool state)

@@ -367,7 +367,8 @@ public class LocationManager_v2 : MonoBehaviour
             if (pair.SpawnTimer <= 0)
             {
                 pair.Element.gameObject.SetActive(true);
-                EnvironmentItemSource source = pair.Element.GetComponent<EnvironmentItemSource>() ??
+                EnvironmentItemSource source = pair.Element.GetComponent<EnvironmentItemSource>() ?
+                                               pair.Element.GetComponent<EnvironmentItemSource>() :
                                                pair.Element.parent.GetComponent<EnvironmentItemSource>();
                 recoveryItems.Add(source);
                 keysToRemove.Add(pair.UniqueID);
@@ -470,7 +471,8 @@ public class LocationManager_v2 : MonoBehaviour
                 newObject = SmartPool.Instance.Spawn(prefab, pair.Position, pair.Rotation);
                 if (newObject != null)
                 {
-                    EnvironmentItemSource source = newObject.GetComponent<EnvironmentItemSource>() ??
+                    EnvironmentItemSource source = newObject.GetComponent<EnvironmentItemSource>() ?
+                                                   newObject.GetComponent<EnvironmentItemSource>() :
                                                    newObject.AddComponent<EnvironmentItemSource>();
                     source.UniqueId = pair.UniqueID;
                     source.transform.localScale = pair.Scale;
