@@ -77,6 +77,7 @@ public class TakeCameraScreenshot : MonoBehaviour
         Destroy(renderTexture);
 
         byte[] bytes = texture2D.EncodeToPNG();
+        Destroy(texture2D);
         // path is joined directly to the name, so it needs its own trailing separator.
         string filePath = path + name + ".png";
         File.WriteAllBytes(filePath, bytes);

@@ -40,7 +40,8 @@ namespace GameItems
 
         private void ChestRefresh(DB_Chest db_ch)
         {
-            itemsListChest = db_ch.itemsListChest;
+            if (db_ch.chestId == chestId)
+                itemsListChest = db_ch.itemsListChest;
         }
 
 
