@@ -220,7 +220,7 @@ public class LocationManager_v2 : MonoBehaviour
 
     private void UnloadScenes()
     {
-        for (int i = 0; i < scenesToRemove.Count; i++)
+        for (int i = scenesToRemove.Count - 1; i >= 0; i--)
         {
             if (UnityEngine.SceneManagement.SceneManager.GetSceneByName(scenesToRemove[i]).isLoaded)
             {
@@ -367,7 +367,8 @@ public class LocationManager_v2 : MonoBehaviour
             if (pair.SpawnTimer <= 0)
             {
                 pair.Element.gameObject.SetActive(true);
-                EnvironmentItemSource source = pair.Element.GetComponent<EnvironmentItemSource>() ??
+                EnvironmentItemSource source = pair.Element.GetComponent<EnvironmentItemSource>() ?
+                                               pair.Element.GetComponent<EnvironmentItemSource>() :
                                                pair.Element.parent.GetComponent<EnvironmentItemSource>();
                 recoveryItems.Add(source);
                 keysToRemove.Add(pair.UniqueID);
@@ -470,7 +471,8 @@ public class LocationManager_v2 : MonoBehaviour
                 newObject = SmartPool.Instance.Spawn(prefab, pair.Position, pair.Rotation);
                 if (newObject != null)
                 {
-                    EnvironmentItemSource source = newObject.GetComponent<EnvironmentItemSource>() ??
+                    EnvironmentItemSource source = newObject.GetComponent<EnvironmentItemSource>() ?
+                                                   newObject.GetComponent<EnvironmentItemSource>() :
                                                    newObject.AddComponent<EnvironmentItemSource>();
                     source.UniqueId = pair.UniqueID;
                     source.transform.localScale = pair.Scale;
@@ -755,7 +757,12 @@ public class LocationManager_v2 : MonoBehaviour
                     yield return null;
 
                 if (UnityEngine.SceneManagement.SceneManager.GetSceneByName(scene.sceneName).isLoaded)
+                {
+                    ToLoadScenes.Remove(scene);
+                    if (ToLoadScenes.Count == 0)
+                        SetKinematicPlayer(false);
                     continue;
+                }
 
                 if (!scene.isBundle)
                 {
