@@ -309,6 +309,8 @@ public class InterfaceController : MonoBehaviour
 
     void OnGoldChangedHandler(string currency)
     {
+        if (currency != Wallet.GOLD)
+            return;
         goldCountText.text = Wallet.GetCurrency(currency).ToString();
     }
 

@@ -102,6 +102,8 @@ namespace Game.Tests
             Assert.NotEqual(clock, Find("GameUI/timePointer").transform.rotation);
             Wallet.AddCurrency("GOLD", 120);
             Assert.Equal("120", Find<Text>("GameUI/goldCountText").text);
+            Wallet.AddCurrency("SILVER", 7);
+            Assert.Equal("120", Find<Text>("GameUI/goldCountText").text);
             NoExceptions();
         }
 
