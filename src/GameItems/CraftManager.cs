@@ -291,9 +291,9 @@ namespace GameItems
             
             foreach (CraftRecord craftRecord in table.Where(x => x.item_id == id))
             {
-                if (InventoryDB.inventoryDB.GetRecord(craftRecord.item_id).count < craftRecord.res_count)
+                if (InventoryDB.inventoryDB.GetRecord(craftRecord.res_id).count < craftRecord.res_count * multi)
                 {
-                    addItems.AddRange(items.Where(x => x.id == craftRecord.item_id && x.count < craftRecord.res_count * multi).ToList());
+                    addItems.AddRange(items.Where(x => x.id == craftRecord.res_id && x.count < craftRecord.res_count * multi).ToList());
                 }
             }
 

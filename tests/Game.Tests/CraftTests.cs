@@ -70,6 +70,8 @@ namespace Game.Tests
             Assert.Equal(new[] { Color.red, Color.red }, rows.Select(r => r.image.color));
             Assert.Equal("2", Find<Text>(Tab + "craftButton/multiplierText").text);
             Assert.Equal("Time : 30", Find<Text>(Tab + "craftTimeText").text);
+            Assert.Equal(new[] { "Stick", "Tree" }, CraftManager.GetNeededItems((int)AllItems.Tent, Craft.craftTable, 2).Select(r => ((AllItems)r.id).ToString()));
+            Assert.Equal(new[] { "Tree" }, CraftManager.GetNeededItems((int)AllItems.Tent, Craft.craftTable, 1).Select(r => ((AllItems)r.id).ToString()));
             Tap(Tab + "craftButton/MultiplierDown");
             Tap(Tab + "craftButton/MultiplierDown");
             Assert.Equal("1", Find<Text>(Tab + "craftButton/multiplierText").text);
