@@ -86,9 +86,9 @@ public class Interface_Equip : MonoBehaviour
         get
         {
             // The sheet name follows the player's gender. The result is cached in _wearSprites and
-            // reused once it is non-null.
+            // reused once it is non-empty (the editor leaves an unassigned array empty, not null).
             spriteSheetPath = PlayerStats.instance.IsMan ? "WearIconsMan" : "WearIconsWoman";
-            return _wearSprites ?? (_wearSprites = Resources.LoadAll<Sprite>(spriteSheetPath));
+            return _wearSprites != null && _wearSprites.Length > 0 ? _wearSprites : (_wearSprites = Resources.LoadAll<Sprite>(spriteSheetPath));
         }
     }
 
