@@ -123,6 +123,10 @@ namespace Game.Tests
             Assert.Equal(new[] { true, false, false }, dots.Select(d => d.isOn));
             view.Btn_next();
             Assert.Equal(new[] { false, true, false }, dots.Select(d => d.isOn));
+            Find("Comics/Pages").SetActive(false);
+            Find("Comics/Pages").SetActive(true);
+            view.Btn_next();
+            Assert.Equal(new[] { false, false, true }, dots.Select(d => d.isOn));
             NoExceptions();
         }
 

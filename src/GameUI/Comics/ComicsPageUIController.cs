@@ -23,6 +23,15 @@ namespace GameUI.Comics
             }
         }
 
+        private void OnEnable()
+        {
+            if (_view != null)
+            {
+                _view.OnSlideChanged += OnSlideChanged;
+                OnSlideChanged(_view.CurrentSlideID);
+            }
+        }
+
         private void OnDisable()
         {
             if (_view != null)
