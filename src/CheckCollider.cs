@@ -19,8 +19,8 @@ public class CheckCollider : MonoBehaviour {
     #region Unity lifecycle
 
     private void Start() {
-        // Assigns _collider from this object's collider. Its own collider always shows up in the
-        // overlap, so one hit is allowed.
+        // Assigns _collider from this object's collider. Its own collider shows up in the
+        // overlap while enabled, so one hit is allowed.
         if (_collider = GetComponent<Collider>()) {
             DefaultValue = 1;
         }
@@ -41,13 +41,14 @@ public class CheckCollider : MonoBehaviour {
             // The box spans from position plus offset along the positive axes. Bounds of (2,2,2)
             // put the centre 1 unit along each axis. Count is capped at the buffer size of 3.
             Count = Physics.OverlapBoxNonAlloc(transform.position + _bounds/2f + _offset, _bounds/2f, _colliders, Quaternion.identity, -1, QueryTriggerInteraction.Ignore);
-            // The player's collider is also allowed, so a player standing inside does not hide the
-            // object.
-            DefaultValue = (_colliders.Any(x => x != null && x.CompareTag("Player")) ? 2 : 1);
+            // Its own collider shows up in the overlap only while enabled, and the player's
+            // collider (among the first Count found) is also allowed, so a player standing inside
+            // does not hide the object.
+            DefaultValue = (_collider && _collider.enabled ? 1 : 0) + (_colliders.Take(Count).Any(x => x != null && x.CompareTag("Player")) ? 1 : 0);
             // Renderer and collider hide when more colliders overlap than allowed. This is checked
             // once per second.
             _renderer.enabled = Count <= DefaultValue;
-            _collider.enabled = Count <= DefaultValue;
+            if (_collider) _collider.enabled = Count <= DefaultValue;
             yield return _second;
         }
         // ReSharper disable once FunctionNeverReturns

@@ -27,12 +27,25 @@ namespace Game.Tests
             var hut = Box("Hut", Vector3.zero);
             hut.AddComponent<MeshRenderer>();
             Scenes.Set(hut.AddComponent<CheckCollider>(), "_bounds", new Vector3(2, 2, 2));
+            // a fence without a collider of its own
+            var fence = new GameObject("Fence", typeof(MeshRenderer));
+            fence.transform.position = new Vector3(10, 0, 0);
+            Scenes.Set(fence.AddComponent<CheckCollider>(), "_bounds", new Vector3(2, 2, 2));
             var rock = Box("Rock", new Vector3(1, 1, 1));
+            var stone = Box("Stone", new Vector3(11, 1, 1));
+            var player = Box("Player", new Vector3(1, 1, 1), tag: "Player");
             Engine.Frames(2);
+            Assert.False(hut.GetComponent<MeshRenderer>().enabled || fence.GetComponent<MeshRenderer>().enabled);
+            // the hut's own collider is off while hidden: the rock keeps it hidden, with the player inside and after he leaves
+            Engine.Wait(1.1f);
+            Assert.False(hut.GetComponent<MeshRenderer>().enabled);
+            player.transform.position = new Vector3(20, 0, 0);
+            Engine.Wait(1.1f);
             Assert.False(hut.GetComponent<MeshRenderer>().enabled);
             Object.Destroy(rock);
+            Object.Destroy(stone);
             Engine.Wait(1.1f);
-            Assert.True(hut.GetComponent<MeshRenderer>().enabled);
+            Assert.True(hut.GetComponent<MeshRenderer>().enabled && fence.GetComponent<MeshRenderer>().enabled);
         }
 
         [Fact]
