@@ -12,7 +12,7 @@ public class SmartPool : MonoBehaviour
 	{
 		get 
 		{ 
-			return m_instance ?? (m_instance = new GameObject("SmartPool").AddComponent<SmartPool>());
+			return m_instance ? m_instance : (m_instance = new GameObject("SmartPool").AddComponent<SmartPool>());
 		}
 	}
 

@@ -194,6 +194,14 @@ namespace Game.Tests
             pool.Despawn(crate);
             Assert.Same(crate, pool.Spawn(barrel));
             Assert.NotNull(pool.Spawn(barrel).GetComponent<BoxCollider>());
+
+            // the pool made on demand goes with its scene; the next one despawns on time
+            UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.First);
+            Engine.Frame();
+            GameObject c = SmartPool.Instance.Spawn(prefab);
+            SmartPool.Instance.Despawn(c, 0.5f);
+            Engine.Wait(1f);
+            Assert.False(c.activeSelf);
         }
 
         [Fact]
