@@ -209,7 +209,8 @@ public class Pool
         if (spawned.Contains(prefab))
             spawned.Remove(prefab);
 
-        despawned.Add(prefab);
+        if (!despawned.Contains(prefab))
+            despawned.Add(prefab);
 
         prefab.SetActive(false);
     }
