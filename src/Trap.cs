@@ -17,7 +17,7 @@ public class Trap : MonoBehaviour
 
     private void OnTriggerEnter(Collider _collider)
     {
-        var eobj = _collider.GetComponent<EnvironmentObject>() ?? _collider.GetComponentInParent<EnvironmentObject>();
+        var eobj = _collider.GetComponent<EnvironmentObject>() ? _collider.GetComponent<EnvironmentObject>() : _collider.GetComponentInParent<EnvironmentObject>();
         if (eobj == null) return;
         DoAction(eobj);
     }
