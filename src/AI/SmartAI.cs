@@ -675,8 +675,9 @@ namespace AI
 
         public IEnumerator DieAfterStarving()
         {
-            while (true)
+            while (!isDie)
             {
+                yield return new WaitForSeconds(1);
                 if (UnityEngine.Random.Range(0f, 1f) < 0.3f)
                 {
                     Destroy();

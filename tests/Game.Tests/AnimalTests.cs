@@ -235,6 +235,11 @@ namespace Game.Tests
             Assert.Equal(rods + 1, Count(AllItems.TamingRod));
             Assert.Contains(wolf, Wolves.Ai);
             Assert.True(wolf.IsHitable && wolf.Health.CurrentValue == wolf.Health.MaxValue);
+            // one left to starve dies within seconds (a chance of 0.3 a second)
+            SmartAI starving = Spawn(Wolves, At(-20f));
+            starving.StartCoroutine(starving.DieAfterStarving());
+            Engine.Wait(30f);
+            Assert.True(starving.isDie && In(starving, SmartAI.States.Die));
             NoExceptions();
         }
 
