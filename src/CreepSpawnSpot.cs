@@ -370,16 +370,22 @@ public class CreepSpawnSpot : MonoBehaviour
             SmartPool.Instance.Despawn(creeps[id].Instant);
         }
         creeps[id].Instant =
-            SmartPool.Instance.Spawn(creeps[id].Instant, pridePosition + 
+            SmartPool.Instance.Spawn(thisPride.creepPrefab, pridePosition + 
             new Vector3(Random.Range(0f, 2f), 0, Random.Range(0f, 2f)), Quaternion.identity);
         if (creeps[id].Instant != null)
         {
+            creeps[id].trans = creeps[id].Instant.transform;
+            creeps[id].controller = creeps[id].Instant.GetComponent<CreepController>();
+            creeps[id].animation = creeps[id].Instant.GetComponentInChildren<Animation>();
+            creeps[id].navAgent = creeps[id].Instant.GetComponent<NavMeshAgent>();
+            creeps[id].audioSrc = creeps[id].Instant.GetComponent<AudioSource>();
             creeps[id].trans.SetParent(trans);
             creeps[id].trans.Rotate(0, Random.rotation.eulerAngles.y, 0);
             creeps[id].navAgent.enabled = true;
             if (creeps[id].controller)
             {
                 creeps[id].controller.SetActiveCreep(true);
+                creeps[id].controller.id = id;
             }
         }
     }
