@@ -33,7 +33,7 @@ namespace AI
             {
                 if(_collarColor == null)
                 {
-                    _collarColor = DinoCollar.GetComponent<ColorChange>() ??
+                    _collarColor = DinoCollar.GetComponent<ColorChange>() ? DinoCollar.GetComponent<ColorChange>() :
                         DinoCollar.gameObject.AddComponent<ColorChange>();
                 }
                 return _collarColor;
@@ -1232,7 +1232,8 @@ namespace AI
                     continue;
                 }
                 EnvironmentObject hitedObject = hit.collider.transform.GetComponent<EnvironmentObject>()
-                                              ?? hit.collider.transform.GetComponentInParent<EnvironmentObject>();
+                                              ? hit.collider.transform.GetComponent<EnvironmentObject>()
+                                              : hit.collider.transform.GetComponentInParent<EnvironmentObject>();
                 if (hitedObject == null || hitedObject as PlayerStats)
                 {
                     continue;
