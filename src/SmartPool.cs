@@ -12,7 +12,7 @@ public class SmartPool : MonoBehaviour
 	{
 		get 
 		{ 
-			return m_instance ?? (m_instance = new GameObject("SmartPool").AddComponent<SmartPool>());
+			return m_instance ? m_instance : (m_instance = new GameObject("SmartPool").AddComponent<SmartPool>());
 		}
 	}
 
@@ -209,7 +209,8 @@ public class Pool
         if (spawned.Contains(prefab))
             spawned.Remove(prefab);
 
-        despawned.Add(prefab);
+        if (!despawned.Contains(prefab))
+            despawned.Add(prefab);
 
         prefab.SetActive(false);
     }

@@ -33,7 +33,7 @@ namespace AI
             {
                 if(_collarColor == null)
                 {
-                    _collarColor = DinoCollar.GetComponent<ColorChange>() ??
+                    _collarColor = DinoCollar.GetComponent<ColorChange>() ? DinoCollar.GetComponent<ColorChange>() :
                         DinoCollar.gameObject.AddComponent<ColorChange>();
                 }
                 return _collarColor;
@@ -675,8 +675,9 @@ namespace AI
 
         public IEnumerator DieAfterStarving()
         {
-            while (true)
+            while (!isDie)
             {
+                yield return new WaitForSeconds(1);
                 if (UnityEngine.Random.Range(0f, 1f) < 0.3f)
                 {
                     Destroy();
@@ -1231,7 +1232,8 @@ namespace AI
                     continue;
                 }
                 EnvironmentObject hitedObject = hit.collider.transform.GetComponent<EnvironmentObject>()
-                                              ?? hit.collider.transform.GetComponentInParent<EnvironmentObject>();
+                                              ? hit.collider.transform.GetComponent<EnvironmentObject>()
+                                              : hit.collider.transform.GetComponentInParent<EnvironmentObject>();
                 if (hitedObject == null || hitedObject as PlayerStats)
                 {
                     continue;
