@@ -279,6 +279,7 @@ namespace OLD
 
                             }
 
+                            StopAllCoroutines();
                             StartCoroutine(Attack(0.9f));
                             _animation.Play(animRandomAttack);
                         }

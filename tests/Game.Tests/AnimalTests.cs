@@ -412,10 +412,14 @@ namespace Game.Tests
             Game();
             var lion = Find<AnimatorCreeps>("Lion");
             Assert.False(lion.enabled);
+            lion.animationsAttack = new[] { "bite", "claw", "maul", "swipe" }.Select(n => new AnimationClip { name = n }).ToArray();
             Player.transform.position = lion.transform.position + Vector3.right * 10f;
             Until(() => lion.enabled && lion.target == Player.transform, 1f);
             Until(() => lion._creepState == AnimatorCreeps.CreepState.Attack, 5f);
             Until(() => Player.Health.CurrentValue == 100f - lion.damageScore, 2f);
+            // one bite each 0.9 s, however often the next clip is played
+            Engine.Wait(4.5f);
+            Assert.True(Player.Health.CurrentValue >= 100f - 6 * lion.damageScore);
             lion.isCanAttack = false;
             Engine.Frame();
             Assert.Equal(AnimatorCreeps.CreepState.RunAway, lion._creepState);
