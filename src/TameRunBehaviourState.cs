@@ -65,6 +65,10 @@ public class TameRunBehaviourState : FSMState<SmartAI, SmartAI.States>
                 entity.selfTransform.LookAt(entity.leader.transform.position);
                 oldRot.y = Mathf.LerpAngle(oldRot.y, entity.selfTransform.eulerAngles.y, rotSpeed * Time.deltaTime);
                 entity.selfTransform.eulerAngles = oldRot;
+                if (entity.navAgent.enabled)
+                {
+                    entity.navAgent.SetDestination(entity.leader.transform.position);
+                }
                 if (Vector3.Distance(entity.leader.transform.position, entity.selfTransform.position) < (entity.AttackDistance * 1.5f))
                 {
                     entity.ChangeState(tameIdleState);
