@@ -41,9 +41,9 @@ public class TutorialCreep_Scr : EnvironmentObject
             creepAnimator.SetFloat("State", Mathf.Lerp(creepAnimator.GetFloat("State"), speedFW, Time.unscaledDeltaTime * 2));
             var distance = Vector3.Distance(selfTrans.position, player.transform.position);
 
-            var oldRot = selfTrans.localEulerAngles;
+            var oldRot = selfTrans.rotation;
             selfTrans.LookAt(player.transform.position);
-            selfTrans.eulerAngles = Vector3.Lerp(oldRot, selfTrans.eulerAngles, Time.unscaledDeltaTime * 1);
+            selfTrans.rotation = Quaternion.Lerp(oldRot, selfTrans.rotation, Time.unscaledDeltaTime * 1);
              
             if (distance < 3)
             {

@@ -277,6 +277,22 @@ namespace Game.Tests
             NoExceptions();
         }
 
+        [Fact]
+        public void LionTurnsTheShortWayTowardThePlayer()
+        {
+            Start();
+            Tap("Menu/Tutorial");
+            FramesUntil(() => Tip == "Tap the action button to interact with environment.");
+            var lion = Find<TutorialCreep_Scr>("TutorialIsland/Lion");
+            // facing north, the player a little west of north (heading 349): it turns left across 0, not right round
+            lion.transform.rotation = Quaternion.identity;
+            lion.player = new GameObject("Target").transform;
+            lion.player.position = lion.transform.position + new Vector3(-3f, 0f, 15f);
+            lion.StartCoroutine(lion.IEUpdate());
+            Engine.Frame();
+            Assert.InRange(lion.transform.eulerAngles.y, 348f, 360f);
+        }
+
         static void StartIntro(bool settings)
         {
             Tap("Menu/Intro");
