@@ -77,7 +77,7 @@ public class TutorialCreep_Scr : EnvironmentObject
     public override bool Destroy()
     {
         if (gameObject.activeSelf && GetComponent<NavMeshAgent>().enabled) GetComponent<NavMeshAgent>().Stop();
-        navMesh.Stop();
+        if (navMesh.isActiveAndEnabled) navMesh.Stop();
         navMesh.enabled = false;
         rigidCollider.enabled = false;
         return true;

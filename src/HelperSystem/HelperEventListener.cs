@@ -347,7 +347,7 @@ namespace HelperSystem
 			{
 				AddEvent(HelperEventType.PetLost);
 			}
-			else
+			else if(beast != null)
 			{
 				AddEvent(HelperEventType.PetFirstTame);
 			}

@@ -395,7 +395,7 @@ namespace OLD
                 case CreepState.Attack:
                     _nav.Stop();
 
-                    transform.rotation.SetLookRotation(target.position);
+                    transform.rotation = Quaternion.LookRotation(target.position - transform.position);
 
 
 
@@ -427,7 +427,7 @@ namespace OLD
                     if (!MySingleton.Instance.isPlayerInside)
                     {
                         _nav.SetDestination(randomPoint);
-                        if (Mathf.Abs(transform.position.sqrMagnitude - randomPoint.sqrMagnitude) < 5)
+                        if ((transform.position - randomPoint).sqrMagnitude < 5)
                         {
                             refreshPoint();
                         }

@@ -34,7 +34,7 @@ namespace Player {
                         var items = BalanceManager.GetInventoryItems(GameItems.ItemTypes.Consumable);
                         if (items != null && items.Count > 0) {
                             for (int i = 0; i < items.Count; i++) {
-                                if (items[i].eatScores != 0 && items[i].healthScores != 0) {
+                                if (items[i].eatScores != 0 && items[i].healthScores != 0 && !_ignoredItems.Contains(items[i].id)) {
                                     GameEvents.EventManager.Instance.OnFeeding(items[i].id);
                                     Debug.Log("<color=green>feed animal</color>");
                                     _isFeeded = true;
