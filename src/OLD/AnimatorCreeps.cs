@@ -279,6 +279,7 @@ namespace OLD
 
                             }
 
+                            StopAllCoroutines();
                             StartCoroutine(Attack(0.9f));
                             _animation.Play(animRandomAttack);
                         }
@@ -394,7 +395,7 @@ namespace OLD
                 case CreepState.Attack:
                     _nav.Stop();
 
-                    transform.rotation.SetLookRotation(target.position);
+                    transform.rotation = Quaternion.LookRotation(target.position - transform.position);
 
 
 
@@ -426,7 +427,7 @@ namespace OLD
                     if (!MySingleton.Instance.isPlayerInside)
                     {
                         _nav.SetDestination(randomPoint);
-                        if (Mathf.Abs(transform.position.sqrMagnitude - randomPoint.sqrMagnitude) < 5)
+                        if ((transform.position - randomPoint).sqrMagnitude < 5)
                         {
                             refreshPoint();
                         }
