@@ -64,7 +64,8 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
 
         var records = InventoryDB.inventoryDB.GetTableData().Where(x => x != null && x.count > 0).ToList();
 
-        foreach (var record in records){
+        // Records with stored stacks come first, so the new stacks of those without take keys past them.
+        foreach (var record in records.OrderBy(x => string.IsNullOrEmpty(x.StackInfo))){
             var stackInfo = record.StackInfo;
             InventoryStackToDic(record.id, stackInfo, record.count);
         }
@@ -360,7 +361,7 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
 	{
 		var allo = GetStackAllocation (itemID, count, isBlockable);
 		foreach(var item in allo){
-			InventoryStacks.Add(InventoryStacks.Count, item);
+			InventoryStacks.Add(InventoryStacks.Keys.DefaultIfEmpty(-1).Max() + 1, item);
 		}
 	}
 

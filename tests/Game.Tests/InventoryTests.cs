@@ -273,6 +273,12 @@ namespace Game.Tests
             Assert.Equal(Axe, Find<FastUsageSlot>("GameUI/GameCanvas/FastSlot0").items[0].id);
             Assert.Equal(chestId, Object.FindObjectOfType<DB_Chest>().chestId);
             Assert.Equal(7, Db.GetItemInChests(Banana));
+
+            // a record read without its stacks (the first one here) gets new stacks after the stored ones
+            Db.WriteStackInfo();
+            Db.GetRecord(Axe).StackInfo = "";
+            Singleton<BelongingsStackManager>.Instance.CreateStackOnLoad();
+            Assert.Equal(stacks.Replace(" 3x20 3x5", "") + " 3x20 3x5", Stacks);
         }
 
         [Fact]
