@@ -142,7 +142,7 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
     public void SetDefaultStats()
     {
         Health = new RangedFloatValue(0, 100, 100);
-        Madness = new GALMEZA.Reusable.RangedFloatValue(0, 1500, 1500);
+        Madness.SetValues(0, 1500, 1500);
         Water = new GALMEZA.Reusable.RangedFloatValue(0, 1500, 1500);
         Eat = new GALMEZA.Reusable.RangedFloatValue(0, 1500, 1500);
         GameWater.WaterLevel = 8;

@@ -109,6 +109,9 @@ namespace Game.Tests
         public void LowMadnessVeilsTheScreenAndDrownsThePlayerUntilHeJumps()
         {
             Game();
+            // the new game's default stats keep the madness handler
+            bool low = false;
+            Signal<PlayerSignal>().Listen((action, value) => low |= action == "Madness50");
             UnityEngine.Random.InitState(1);
             for (int i = 0; i < 30 * 300 && !GameWater.IsUnderWater; i++)
             {
@@ -116,6 +119,7 @@ namespace Game.Tests
                 Engine.Frame();
             }
             Assert.Equal(PlayerStats.MadnessState.MediumMadness, Player.currentMadnessState);
+            Assert.True(low);
             Assert.Equal(InterfaceController.Instance.madnessVeils[1], Find<Image>("GameUI/madnessVeilImage").sprite);
             Assert.True(GameWater.IsUnderWater);
             new Commands().Run("key Jump");
