@@ -83,6 +83,7 @@ public class PlayerAnimator : Singleton<PlayerAnimator> {
         UserControl.onSetCrouch -= SetCrouch;
         EventManager.Instance.onStartFishing -= OnStartFishingHandler;
         EventManager.Instance.onFinishFishing -= OnFinishFishing;
+        _swimEnum = null;
     }
 
     public bool CanLook => _canLook;
