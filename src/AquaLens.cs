@@ -35,6 +35,7 @@ public class AquaLens : MonoBehaviour
     void OnDisable()
     {
         EventManager.Instance.dryLense -= StartDrying;
+        dryEnum = null;
     }
 
     void StartDrying()
