@@ -14,6 +14,8 @@ public class SimpleFollow : MonoBehaviour
             if (_transform == null && PlayerAttack.instance != null)
             {
                 m_transform = PlayerAttack.instance.transform;
+                if (deltaPosition == Vector3.zero)
+                    deltaPosition = startPosition - _transform.position;
             }
             return _transform;
         }
@@ -41,7 +43,7 @@ public class SimpleFollow : MonoBehaviour
         if (startPosition == Vector3.zero)
             startPosition = transform.position;
 
-        if (deltaPosition == Vector3.zero)
+        if (deltaPosition == Vector3.zero && m_transform)
             deltaPosition = startPosition - m_transform.position;
     }
 

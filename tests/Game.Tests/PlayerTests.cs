@@ -505,6 +505,10 @@ namespace Game.Tests
             Assert.False(Find<Rigidbody>("Player/Body").useGravity);
             Assert.Equal(2, Find<CapsuleCollider>("Player/Body").direction);
             Assert.True(swimIK.solver.IKPositionWeight > 0.99f && bodyIK.solver.IKPositionWeight < 0.01f);
+            // taken out of the game and back while he swims, he swims on
+            Find("Player").SetActive(false);
+            Engine.Frame();
+            Find("Player").SetActive(true);
 
             // looking down he dives; looking up he comes up, and the lens stays wet for a while
             commands.Run("axis Mouse Y -1");
@@ -523,6 +527,14 @@ namespace Game.Tests
             Engine.Wait(1.2f);
             Assert.False(lens.GetComponent<Renderer>().enabled);
             Assert.True(material.GetFloat("_Cutout") <= 0f);
+            // a lens turned off while it dries dries again when next asked
+            EventManager.Instance.RaiseOnDryLense();
+            Engine.Wait(0.5f);
+            lens.gameObject.SetActive(false);
+            lens.gameObject.SetActive(true);
+            EventManager.Instance.RaiseOnDryLense();
+            Engine.Wait(4f);
+            Assert.False(lens.GetComponent<Renderer>().enabled);
 
             // looking ahead again he swims back north and walks up the beach
             commands.Run("axis Mouse Y -1");
@@ -612,6 +624,16 @@ namespace Game.Tests
         [Fact]
         public void MapButtonOpensTheMapWhoseCameraFollowsThePlayer()
         {
+            // a follower that wakes before the player is there follows him, from where it stood, once he comes
+            GameObject follower = null;
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name != "loadingScene" || follower != null) return;
+                follower = new GameObject("Follower");
+                follower.transform.position = new Vector3(0f, 80f, 0f);
+                follower.AddComponent<SimpleFollow>();
+                Object.DontDestroyOnLoad(follower);
+            };
             Game();
             var opened = new List<bool>();
             Action<bool> listen = opened.Add;
@@ -625,6 +647,7 @@ namespace Game.Tests
             Player.transform.position = new Vector3(12f, 10f, -7f);
             Engine.Frame();
             Assert.Equal(new Vector3(12f, 70f, -7f), Find("MapCamera").transform.position);
+            Assert.Equal(new Vector3(12f, 80f, -7f), follower.transform.position);
             NoExceptions();
         }
     }
