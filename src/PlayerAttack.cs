@@ -585,7 +585,7 @@ public class PlayerAttack : MonoBehaviour
                 var po = ai.transform.GetComponent<PositionCorrection>();
                 CrossHairIndicator.Instance.UpdateTarget(
                     po == null
-                        ? output[0].transform.position + output[0].transform.up
+                        ? ai.transform.position + ai.transform.up
                         : ai.rigidCollider.bounds.center + po.TransferredChildOffset);
             }
             else
