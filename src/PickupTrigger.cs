@@ -217,6 +217,8 @@ public class PickupTrigger : MonoBehaviour
         {
             return;
         }
+        if (pickup != null)
+            StopCoroutine(pickup);
         pickup = Pickup();
         StartCoroutine(pickup);
         RemoveExtras();

@@ -288,7 +288,8 @@ namespace Game.Tests
             Engine.Frame();
             Assert.True(Find("GameUI/GameCanvas/use").activeSelf);
             Assert.NotNull(Find("Stick/PickupIcon"));
-            Tap("GameUI/GameCanvas/use");
+            ((ITappable)Find<Button>("GameUI/GameCanvas/use")).Tap();
+            Tap("GameUI/GameCanvas/use"); // pressed twice in a frame, it picks the stick up once
             Engine.Wait(0.9f);
             Assert.Equal(0, Db.GetRecord((int)AllItems.Stick).count);
             Engine.Wait(0.2f);
@@ -298,6 +299,8 @@ namespace Game.Tests
             Assert.Equal("+1", Text("GameUI/GameCanvas/ItemsLog/LogSlot/_countText"));
             Engine.Wait(3f);
             Assert.Equal(0, Find("GameUI/GameCanvas/ItemsLog").transform.childCount);
+            Assert.Equal(1, Db.GetRecord((int)AllItems.Stick).count);
+            NoExceptions();
         }
 
         [Fact]
