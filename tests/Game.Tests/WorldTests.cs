@@ -310,6 +310,13 @@ namespace Game.Tests
             Assert.True(preview.GetComponent<Collider>().isTrigger);
             Vector3 ahead = PlayerStats.instance.transform.position + PlayerStats.instance.transform.forward * 10f;
             Assert.Equal(new Vector3(ahead.x, 10f, ahead.z), preview.transform.position);
+            // of two boxes on the camera's line, the nearer takes it
+            Transform eye = Camera.main.transform;
+            new GameObject("Far", typeof(BoxCollider)).transform.position = eye.position + eye.forward * 12f;
+            var near = new GameObject("Near", typeof(BoxCollider)).transform;
+            near.position = eye.position + eye.forward * 6f;
+            Engine.Frames(2);
+            Assert.True(Vector3.Scale(preview.transform.position - near.position, new Vector3(1f, 0f, 1f)).magnitude < 0.6f);
 
             Tap("GameUI/placing/Accept");
             Assert.False(preview.GetComponent<Collider>().isTrigger);
