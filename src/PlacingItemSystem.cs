@@ -361,6 +361,8 @@ public class PlacingItemSystem : MonoBehaviour
             }
         }
 
+        if (_placing != null)
+            StopCoroutine(_placing);
         _placing = Placing(_itemSize);
         StartCoroutine(_placing);
     }

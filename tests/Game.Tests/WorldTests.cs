@@ -330,6 +330,7 @@ namespace Game.Tests
             Assert.False(next.activeSelf || Find("GameUI/placing").activeSelf);
             Assert.True(preview.activeSelf);
             Assert.Equal(1, Count(AllItems.WoodenWall));
+            Assert.DoesNotContain("[Log] placingItem == null", Log.Lines); // the first item's placing stopped when the next began
             NoExceptions();
         }
 
