@@ -652,7 +652,6 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
         {
             PlayerStats.PlayerStart();
         }
-        StartCoroutine(MadnessEffects());
 
         if (MySingleton.isNewGame)
         {
@@ -754,6 +753,8 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
         SaveController.onLoad += OnLoadStats;
 
         SaveController.onSaveID += OnSaveTamedBeast;
+        // Disabling stops the madness effects (the new-game cutscene takes the player away), so each enable starts them.
+        StartCoroutine(MadnessEffects());
     }
 
     private void OnDisable()

@@ -112,6 +112,10 @@ namespace Game.Tests
             // the new game's default stats keep the madness handler
             bool low = false;
             Signal<PlayerSignal>().Listen((action, value) => low |= action == "Madness50");
+            // the new-game cutscene takes the player out of the game and back
+            Player.gameObject.SetActive(false);
+            Engine.Frame();
+            Player.gameObject.SetActive(true);
             UnityEngine.Random.InitState(1);
             for (int i = 0; i < 30 * 300 && !GameWater.IsUnderWater; i++)
             {
