@@ -142,7 +142,7 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
     public void SetDefaultStats()
     {
         Health = new RangedFloatValue(0, 100, 100);
-        Madness = new GALMEZA.Reusable.RangedFloatValue(0, 1500, 1500);
+        Madness.SetValues(0, 1500, 1500);
         Water = new GALMEZA.Reusable.RangedFloatValue(0, 1500, 1500);
         Eat = new GALMEZA.Reusable.RangedFloatValue(0, 1500, 1500);
         GameWater.WaterLevel = 8;
@@ -652,7 +652,6 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
         {
             PlayerStats.PlayerStart();
         }
-        StartCoroutine(MadnessEffects());
 
         if (MySingleton.isNewGame)
         {
@@ -754,6 +753,8 @@ public class PlayerStats : EnvironmentObject, IWater, IEat
         SaveController.onLoad += OnLoadStats;
 
         SaveController.onSaveID += OnSaveTamedBeast;
+        // Disabling stops the madness effects (the new-game cutscene takes the player away), so each enable starts them.
+        StartCoroutine(MadnessEffects());
     }
 
     private void OnDisable()

@@ -273,6 +273,12 @@ namespace Game.Tests
             Assert.Equal(Axe, Find<FastUsageSlot>("GameUI/GameCanvas/FastSlot0").items[0].id);
             Assert.Equal(chestId, Object.FindObjectOfType<DB_Chest>().chestId);
             Assert.Equal(7, Db.GetItemInChests(Banana));
+
+            // a record read without its stacks (the first one here) gets new stacks after the stored ones
+            Db.WriteStackInfo();
+            Db.GetRecord(Axe).StackInfo = "";
+            Singleton<BelongingsStackManager>.Instance.CreateStackOnLoad();
+            Assert.Equal(stacks.Replace(" 3x20 3x5", "") + " 3x20 3x5", Stacks);
         }
 
         [Fact]
@@ -282,7 +288,8 @@ namespace Game.Tests
             Engine.Frame();
             Assert.True(Find("GameUI/GameCanvas/use").activeSelf);
             Assert.NotNull(Find("Stick/PickupIcon"));
-            Tap("GameUI/GameCanvas/use");
+            ((ITappable)Find<Button>("GameUI/GameCanvas/use")).Tap();
+            Tap("GameUI/GameCanvas/use"); // pressed twice in a frame, it picks the stick up once
             Engine.Wait(0.9f);
             Assert.Equal(0, Db.GetRecord((int)AllItems.Stick).count);
             Engine.Wait(0.2f);
@@ -292,6 +299,8 @@ namespace Game.Tests
             Assert.Equal("+1", Text("GameUI/GameCanvas/ItemsLog/LogSlot/_countText"));
             Engine.Wait(3f);
             Assert.Equal(0, Find("GameUI/GameCanvas/ItemsLog").transform.childCount);
+            Assert.Equal(1, Db.GetRecord((int)AllItems.Stick).count);
+            NoExceptions();
         }
 
         [Fact]

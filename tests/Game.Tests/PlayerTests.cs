@@ -111,6 +111,13 @@ namespace Game.Tests
         public void LowMadnessVeilsTheScreenAndDrownsThePlayerUntilHeJumps()
         {
             Game();
+            // the new game's default stats keep the madness handler
+            bool low = false;
+            Signal<PlayerSignal>().Listen((action, value) => low |= action == "Madness50");
+            // the new-game cutscene takes the player out of the game and back
+            Player.gameObject.SetActive(false);
+            Engine.Frame();
+            Player.gameObject.SetActive(true);
             UnityEngine.Random.InitState(1);
             for (int i = 0; i < 30 * 300 && !GameWater.IsUnderWater; i++)
             {
@@ -118,6 +125,7 @@ namespace Game.Tests
                 Engine.Frame();
             }
             Assert.Equal(PlayerStats.MadnessState.MediumMadness, Player.currentMadnessState);
+            Assert.True(low);
             Assert.Equal(InterfaceController.Instance.madnessVeils[1], Find<Image>("GameUI/madnessVeilImage").sprite);
             Assert.True(GameWater.IsUnderWater);
             new Commands().Run("key Jump");
@@ -503,6 +511,10 @@ namespace Game.Tests
             Assert.False(Find<Rigidbody>("Player/Body").useGravity);
             Assert.Equal(2, Find<CapsuleCollider>("Player/Body").direction);
             Assert.True(swimIK.solver.IKPositionWeight > 0.99f && bodyIK.solver.IKPositionWeight < 0.01f);
+            // taken out of the game and back while he swims, he swims on
+            Find("Player").SetActive(false);
+            Engine.Frame();
+            Find("Player").SetActive(true);
 
             // looking down he dives; looking up he comes up, and the lens stays wet for a while
             commands.Run("axis Mouse Y -1");
@@ -521,6 +533,14 @@ namespace Game.Tests
             Engine.Wait(1.2f);
             Assert.False(lens.GetComponent<Renderer>().enabled);
             Assert.True(material.GetFloat("_Cutout") <= 0f);
+            // a lens turned off while it dries dries again when next asked
+            EventManager.Instance.RaiseOnDryLense();
+            Engine.Wait(0.5f);
+            lens.gameObject.SetActive(false);
+            lens.gameObject.SetActive(true);
+            EventManager.Instance.RaiseOnDryLense();
+            Engine.Wait(4f);
+            Assert.False(lens.GetComponent<Renderer>().enabled);
 
             // looking ahead again he swims back north and walks up the beach
             commands.Run("axis Mouse Y -1");
@@ -610,6 +630,16 @@ namespace Game.Tests
         [Fact]
         public void MapButtonOpensTheMapWhoseCameraFollowsThePlayer()
         {
+            // a follower that wakes before the player is there follows him, from where it stood, once he comes
+            GameObject follower = null;
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+            {
+                if (scene.name != "loadingScene" || follower != null) return;
+                follower = new GameObject("Follower");
+                follower.transform.position = new Vector3(0f, 80f, 0f);
+                follower.AddComponent<SimpleFollow>();
+                Object.DontDestroyOnLoad(follower);
+            };
             Game();
             var opened = new List<bool>();
             Action<bool> listen = opened.Add;
@@ -623,6 +653,7 @@ namespace Game.Tests
             Player.transform.position = new Vector3(12f, 10f, -7f);
             Engine.Frame();
             Assert.Equal(new Vector3(12f, 70f, -7f), Find("MapCamera").transform.position);
+            Assert.Equal(new Vector3(12f, 80f, -7f), follower.transform.position);
             NoExceptions();
         }
     }
