@@ -109,11 +109,7 @@ namespace Game.Tests
         [Fact]
         public void RepliesReachTheirPendingCommandsEvenWhenSplitAcrossReads()
         {
-            int port;
-            using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
-                port = settings.RootElement.GetProperty("PrimaryRatingServer").GetProperty("Port").GetInt32();
-            var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            TcpListener listener = ListenOnThePrimaryPort();
             try
             {
                 StartRatingScreen();
@@ -170,14 +166,21 @@ namespace Game.Tests
             finally { listener.Stop(); MySingleton.isMultiplayerEnabled = MySingleton.isMultiplayer = false; }
         }
 
+        // The rating server's part is played by the test, on the port the settings give the primary server.
+        private static TcpListener ListenOnThePrimaryPort()
+        {
+            using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
+            {
+                var listener = new TcpListener(IPAddress.Loopback, settings.RootElement.GetProperty("PrimaryRatingServer").GetProperty("Port").GetInt32());
+                listener.Start();
+                return listener;
+            }
+        }
+
         [Fact]
         public void PointsStayUntilSavedAndThoseEarnedMeanwhileAfter()
         {
-            int port;
-            using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
-                port = settings.RootElement.GetProperty("PrimaryRatingServer").GetProperty("Port").GetInt32();
-            var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            TcpListener listener = ListenOnThePrimaryPort();
             try
             {
                 StartRatingScreen();
