@@ -109,7 +109,7 @@ namespace Game.Tests
         [Fact]
         public void RepliesReachTheirPendingCommandsEvenWhenSplitAcrossReads()
         {
-            TcpListener listener = ListenOnThePrimaryPort();
+            TcpListener listener = ListenAsServer("PrimaryRatingServer");
             try
             {
                 StartRatingScreen();
@@ -141,11 +141,7 @@ namespace Game.Tests
         [Fact]
         public void PlainRepliesAreReadOneByOneWhenJoinedOrSplit()
         {
-            int port;
-            using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
-                port = settings.RootElement.GetProperty("PrimaryMultiplayerServer").GetProperty("Port").GetInt32();
-            var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            TcpListener listener = ListenAsServer("PrimaryMultiplayerServer");
             MySingleton.isMultiplayerEnabled = true;
             try
             {
@@ -166,12 +162,12 @@ namespace Game.Tests
             finally { listener.Stop(); MySingleton.isMultiplayerEnabled = MySingleton.isMultiplayer = false; }
         }
 
-        // The rating server's part is played by the test, on the port the settings give the primary server.
-        private static TcpListener ListenOnThePrimaryPort()
+        // The server's part is played by the test, on the port the settings give that server.
+        private static TcpListener ListenAsServer(string server)
         {
             using (JsonDocument settings = JsonDocument.Parse(File.ReadAllText(Settings)))
             {
-                var listener = new TcpListener(IPAddress.Loopback, settings.RootElement.GetProperty("PrimaryRatingServer").GetProperty("Port").GetInt32());
+                var listener = new TcpListener(IPAddress.Loopback, settings.RootElement.GetProperty(server).GetProperty("Port").GetInt32());
                 listener.Start();
                 return listener;
             }
@@ -180,7 +176,7 @@ namespace Game.Tests
         [Fact]
         public void PointsStayUntilSavedAndThoseEarnedMeanwhileAfter()
         {
-            TcpListener listener = ListenOnThePrimaryPort();
+            TcpListener listener = ListenAsServer("PrimaryRatingServer");
             try
             {
                 StartRatingScreen();
