@@ -67,7 +67,7 @@ public class PlacingItemSystem : MonoBehaviour
         rootPlaceItem = null;
         deltaMatrix = Vector2.zero;
         RaycastHit[] hits = Physics.RaycastAll(Camera.main.transform.position, Camera.main.transform.forward,
-            MaxLegth).OrderBy(h => (h.point - Camera.main.transform.position).sqrMagnitude).ToArray();
+            MaxLegth).OrderBy(h => h.distance).ToArray();
         foreach (RaycastHit hit in hits)
         {
             GameItems.PlaceItem pi = hit.collider.GetComponent<GameItems.PlaceItem>();
@@ -165,7 +165,7 @@ public class PlacingItemSystem : MonoBehaviour
         while (PlacingItem != null)
         {
             RaycastHit[] rayHits = Physics.RaycastAll(Camera.main.transform.position, Camera.main.transform.forward,
-                MaxLegth, ~0, QueryTriggerInteraction.Ignore).OrderBy(h => (h.point - Camera.main.transform.position).sqrMagnitude).ToArray();
+                MaxLegth, ~0, QueryTriggerInteraction.Ignore).OrderBy(h => h.distance).ToArray();
 
             if (CheckCombines())
             {

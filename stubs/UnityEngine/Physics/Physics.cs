@@ -15,6 +15,7 @@ namespace UnityEngine
 
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
+        public float distance { get { return m_Distance; } }
         public Collider collider { get { return m_Collider; } }
         // The rigidbody's transform when the collider belongs to one, as in Unity.
         public Transform transform
