@@ -16,11 +16,8 @@ namespace GameUI.Comics
         {
             _view = FindObjectOfType<ComicsUIView>();
             GenerateDots();
-            if (_view != null)
-            {
-                _view.OnSlideChanged += OnSlideChanged;
-                OnSlideChanged(_view.CurrentSlideID);
-            }
+            // The view is found only now, after the first OnEnable, so the dots start following it here.
+            OnEnable();
         }
 
         private void OnEnable()
