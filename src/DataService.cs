@@ -54,8 +54,7 @@ public class DataService
 
 			Debug.Log("Database written");
 		}
-		string dbPath_1 = dbPath;
-		return dbPath_1;
+		return dbPath;
 	}
 
 	public void Close()
