@@ -407,7 +407,7 @@ public class EnvironmentItemSource : EnvironmentObject
         return LocationManager_v2.instance != null && LocationManager_v2.instance.CheckDeactivated(UniqueId);
     }
 
-    public bool DeactivateItem(GameObject element, float respTime = 3600)
+    public bool DeactivateItem(GameObject element, float respTime = RESPAWN_TIME)
     {
         // With no element given, the part to hide is chosen by type: the tree top for trees (the
         // whole tree without a ReCombine, as felling hid it), the object itself for nests and
