@@ -201,15 +201,15 @@ public class FSManager : Singleton<FSManager>
         // next other panel.
         if (InterfaceController.Instance.IsPlayerPanel(go))
             return;
-        bool flag = CheckEmptyPanel();
+        bool isEmpty = CheckEmptyPanel();
         // Opens the bar through its button only on the change from empty to filled, and only while
         // the button is active. The state is stored either way, so a missed change does not fire
         // later.
-        if (_openFastUsage.isActiveAndEnabled && _panelIsEmpty && !flag)
+        if (_openFastUsage.isActiveAndEnabled && _panelIsEmpty && !isEmpty)
         {
             _openFastUsage.onClick.Invoke();
         }
-        _panelIsEmpty = flag;
+        _panelIsEmpty = isEmpty;
     }
 
     /// <summary>
