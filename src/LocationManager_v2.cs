@@ -90,7 +90,7 @@ public class LocationManager_v2 : MonoBehaviour
 
         Debug.Log(scene.name);
         List<WorldSegment> loaded =
-            ToLoadScenes.Where(obj => ((WorldSegment) obj).sceneName == scene.name).ToList();
+            ToLoadScenes.Where(obj => obj.sceneName == scene.name).ToList();
 
         foreach (WorldSegment l in loaded)
         {
