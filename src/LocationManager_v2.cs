@@ -704,8 +704,8 @@ public class LocationManager_v2 : MonoBehaviour
                 var key = fogs.Keys.FirstOrDefault(x => x.sceneName == t.sceneName);
                 if (key != null)
                 {
-                    GameObject[] unused = fogs[key];
-                    foreach (var o in unused)
+                    GameObject[] segmentFogs = fogs[key];
+                    foreach (var o in segmentFogs)
                     {
                         Destroy(o);
                     }
