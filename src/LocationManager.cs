@@ -144,8 +144,8 @@ public class LocationManager : MonoBehaviour
         {
             yield return null;
         }
-        var temp = PlayerStats.instance.transform;
-        oldPos = GetProectedPosition(temp.position);
+        var playerTransform = PlayerStats.instance.transform;
+        oldPos = GetProectedPosition(playerTransform.position);
         for (int i = 0; i < scenesStruct.Count; i++)
         {
             if (Vector3.Distance(oldPos, scenesStruct[i].coords) < visibility * segmentScale)
@@ -165,7 +165,7 @@ public class LocationManager : MonoBehaviour
         yield return AddScene(ToLoadScenes.ToArray(), true);
         Debug.LogError("POST");
         button = false;
-        player = temp;
+        player = playerTransform;
     }
     #endregion
     #region Второстепенные функции

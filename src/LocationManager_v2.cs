@@ -630,8 +630,8 @@ public class LocationManager_v2 : MonoBehaviour
         while (segments.Count == 0)
             yield return null;
 
-        Transform temp = PlayerStats.instance.transform;
-        oldPos = GetProectedPosition(temp.position);
+        Transform playerTransform = PlayerStats.instance.transform;
+        oldPos = GetProectedPosition(playerTransform.position);
 
         // Находим сцены для загрузки
         WorldSegment[] ws = FindScenesToLoad(oldPos);
@@ -645,7 +645,7 @@ public class LocationManager_v2 : MonoBehaviour
         }
 
 
-        player = temp;
+        player = playerTransform;
     }
 
     protected bool setKinematic;
