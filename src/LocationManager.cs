@@ -254,11 +254,11 @@ public class LocationManager : MonoBehaviour
         }
     }
 
-    void ReciveMessage(bool b)
+    void ReciveMessage(bool load)
     {
-        Debug.LogWarning("ReciveMessage " + b);
+        Debug.LogWarning("ReciveMessage " + load);
         reciveMarker = true;
-        loadMessage = b;
+        loadMessage = load;
     }
     IEnumerator ShowMessage(string bundleName, string sceneName, LoadSceneMode mode)
     {

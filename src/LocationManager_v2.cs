@@ -793,9 +793,9 @@ public class LocationManager_v2 : MonoBehaviour
 
     bool reciveMarker;
 
-    void ReciveMessage(bool b)
+    void ReciveMessage(bool load)
     {
-		Debug.LogWarning ("ReciveMessage " + b);
+		Debug.LogWarning ("ReciveMessage " + load);
         reciveMarker = true;
     }
 
