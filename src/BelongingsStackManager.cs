@@ -287,7 +287,7 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
 
 		foreach (var item in currentStacks) {
 			if (item.Value.StackCount <= 0) continue;
-            if (item.Value.IsLocked(item.Value, item.Key) && itemID != 125) continue;
+            if (item.Value.IsLocked(item.Value, item.Key) && itemID != TamingRod.TAMING_ROD_ID) continue;
 
             var difference = item.Value.StackCount >= count ? count : item.Value.StackCount;
 			item.Value.StackCount -= difference;

@@ -167,7 +167,7 @@ public partial class InventoryDB : Singleton<InventoryDB>
         {
             if (inventoryStack.Value.StackCount <= 0) continue;
 
-            if (inventoryStack.Value.ItemID == 125)
+            if (inventoryStack.Value.ItemID == TamingRod.TAMING_ROD_ID)
             {
                 if (isChest)
                 {
@@ -182,13 +182,13 @@ public partial class InventoryDB : Singleton<InventoryDB>
 
             TempSlot = SmartPool.Instance.Spawn(prafab, parent, Vector3.one);
             var lockItem = new LockItem();
-            if (inventoryStack.Value.ItemID == 125)
+            if (inventoryStack.Value.ItemID == TamingRod.TAMING_ROD_ID)
             {
                 lockItem = AddToLockedItems(inventoryStack.Value.ItemID);
             }
             TempSlot.GetComponent<BaseSlot>().InitializeSlot(inventoryStack.Value.ItemID, inventoryStack.Value.StackCount, inventoryStack.Value.IsLocked(inventoryStack.Value, inventoryStack.Key),inventoryStack.Key, inventoryStack.Value.isShouldBeLocked());
 
-            if (inventoryStack.Value.ItemID == 125 && lockItem != null)
+            if (inventoryStack.Value.ItemID == TamingRod.TAMING_ROD_ID && lockItem != null)
             {
                 lockItem.CurrentInventorySlot = TempSlot.GetComponent<BaseSlot>();
                 UpdateRecoveryItems();

@@ -185,7 +185,7 @@ public class ItemDescription : MonoBehaviour
                 _rangeScore.text += _tempData.attackRange;
 
                 // Item 125 shows the TamingRod's max durability instead of the balance value.
-                var temp = id != 125 ? _tempData.durability : (int)TamingRod.Instance.Durability.MaxValue;
+                var temp = id != TamingRod.TAMING_ROD_ID ? _tempData.durability : (int)TamingRod.Instance.Durability.MaxValue;
 
                 _durabilityScore.text += temp;
                 _damageScore.text += _tempData.damageScores;
@@ -247,7 +247,7 @@ public class ItemDescription : MonoBehaviour
                 // Feeding is offered only while a tamed beast exists, and never for item 155.
                 if (PlayerStats.instance.TamedBeast != null)
                 {
-                    if (id != 155 )
+                    if (id != (int)GameItems.AllItems.Relagzin)
                     {
                         _feedButton.SetActive(true);
 
@@ -290,7 +290,7 @@ public class ItemDescription : MonoBehaviour
         }
 
         // Item 125 never gets a delete button.
-        if (id != 125)
+        if (id != TamingRod.TAMING_ROD_ID)
         {
             _deleteButton.SetActive(true);
         }
