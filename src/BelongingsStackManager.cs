@@ -108,7 +108,6 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
 		}
 
 		var stacks = GetStacksInfo (stacksStr);
-		var splitted = stacksStr.Split('/');
 
 		foreach (var item in stacks) {
 			if (item == null) continue;
@@ -167,14 +166,14 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
     {
         var stacks = InventoryStacks.Where(x => x.Value != null && x.Value.ItemID == itemID).ToList();
 
-        int temp = 0;
-        if (stacks.Count == 0) return temp;
+        int lockedCount = 0;
+        if (stacks.Count == 0) return lockedCount;
 
         foreach (var item in stacks) {
             if (item.Value.IsLocked(item.Value, item.Key))
-                temp += item.Value.StackCount;
+                lockedCount += item.Value.StackCount;
         }
-        return temp;
+        return lockedCount;
     }
 
     /// <summary>
@@ -359,8 +358,8 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
 	/// <param name="count">Count.</param>
 	private void CreateInventoryStacks (int itemID,int count, bool isBlockable = true)
 	{
-		var allo = GetStackAllocation (itemID, count, isBlockable);
-		foreach(var item in allo){
+		var allocation = GetStackAllocation (itemID, count, isBlockable);
+		foreach(var item in allocation){
 			InventoryStacks.Add(InventoryStacks.Keys.DefaultIfEmpty(-1).Max() + 1, item);
 		}
 	}
@@ -419,9 +418,9 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
         UpdateStacks();
     }
 
-	public string GetStackString(List<StackInfo> temp)
+	public string GetStackString(List<StackInfo> stacks)
 	{
-		return GALMEZA.Patterns.Base.XmlSerial.GetXML<List<StackInfo>>(temp);
+		return GALMEZA.Patterns.Base.XmlSerial.GetXML<List<StackInfo>>(stacks);
 	}
 
 	public List<StackInfo> GetStacksInfo(string stackInfo)
@@ -433,7 +432,7 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
     {
         if (_inventoryStacks == null)return;
         int arrangeCnt = 0;
-        List<int> lockedPos = new List<int>();
+        List<int> emptiedKeys = new List<int>();
         foreach (var item in _inventoryStacks) {
             if (item.Key - arrangeCnt < 0)
             {
@@ -446,12 +445,12 @@ public class BelongingsStackManager : Singleton<BelongingsStackManager>
                 item.Value.StackCount = result;
                 if (item.Value.StackCount == 0)
                 {
-                    lockedPos.Add(item.Key);
+                    emptiedKeys.Add(item.Key);
                     arrangeCnt++;
                 }
             }
         }
-        DeleteInventoryStacks(lockedPos);
+        DeleteInventoryStacks(emptiedKeys);
     }
 
     public void UpdateStacks()
