@@ -185,9 +185,9 @@ public class ItemDescription : MonoBehaviour
                 _rangeScore.text += _tempData.attackRange;
 
                 // Item 125 shows the TamingRod's max durability instead of the balance value.
-                var temp = id != TamingRod.TAMING_ROD_ID ? _tempData.durability : (int)TamingRod.Instance.Durability.MaxValue;
+                var durability = id != TamingRod.TAMING_ROD_ID ? _tempData.durability : (int)TamingRod.Instance.Durability.MaxValue;
 
-                _durabilityScore.text += temp;
+                _durabilityScore.text += durability;
                 _damageScore.text += _tempData.damageScores;
 
                 _equipButton.SetActive(true);
@@ -450,10 +450,10 @@ public class ItemDescription : MonoBehaviour
     /// </summary>
     public string GetRunspeedBonus(float runSpeed)
     {
-        int f = (int)(Mathf.Abs(runSpeed) / 0.1f);
+        int symbolCount = (int)(Mathf.Abs(runSpeed) / 0.1f);
         string result = string.Empty;
         var symb = runSpeed > 0 ? "+" : "-";
-        for (int i = 0; i != f; i++)
+        for (int i = 0; i != symbolCount; i++)
         {
             result += symb;
         }
