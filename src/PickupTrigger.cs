@@ -109,7 +109,7 @@ public class PickupTrigger : MonoBehaviour
 
     void FindInteractables()
     {
-        var tmp = interactables.Where(x => x != null).ToList();
+        var previous = interactables.Where(x => x != null).ToList();
 
         dirty = Physics.OverlapSphere(transform.position, spCollider.radius);
 
@@ -130,19 +130,19 @@ public class PickupTrigger : MonoBehaviour
         }
 
         //update icons
-        for (int i = 0; i < tmp.Count; i++)
+        for (int i = 0; i < previous.Count; i++)
         {
-            if (!interactables.Contains(tmp[i]))
+            if (!interactables.Contains(previous[i]))
             {
-                if (tmp[i] != null)
+                if (previous[i] != null)
                 {
-                    tmp[i].DespawnIcon();
+                    previous[i].DespawnIcon();
                 }
             }
         }
         for (int i = 0; i < interactables.Count; i++)
         {
-            if (!tmp.Contains(interactables[i]))
+            if (!previous.Contains(interactables[i]))
             {
                 interactables[i].SpawnIcon();
                 
