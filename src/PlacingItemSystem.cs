@@ -34,7 +34,7 @@ public class PlacingItemSystem : MonoBehaviour
     private Material _badColor;
     public Shader badShader;
 
-    private int _placitnItemID;
+    private int _placingItemID;
     private int hitedMatrixId;
     private GameItems.PlaceItem rootPlaceItem;
     private Vector2 deltaMatrix;
@@ -54,7 +54,7 @@ public class PlacingItemSystem : MonoBehaviour
     public void Place(int ID)
     {
         TurnOff(true);
-        _placitnItemID = ID;
+        _placingItemID = ID;
         TurnOn(SmartPool.Instance.Spawn(ID, Vector3.zero, Quaternion.identity));
     }
 
@@ -434,7 +434,7 @@ public class PlacingItemSystem : MonoBehaviour
 
         _placeData.Place(false);
 
-        InventoryDB.inventoryDB.RemoveItem(_placitnItemID, 1);
+        InventoryDB.inventoryDB.RemoveItem(_placingItemID, 1);
         EventManager.Instance.RaiseOnItemPlaced(_placeData.items[0].id);
         _constructionSignal.Fire("PlaceItem", _placeData.items[0].id.ToString());
         var paramsContainer = new CustomEventParams();
