@@ -60,8 +60,7 @@ namespace GameItems
                 if (c != ' ')
                     s2 += c;
             }
-            s = s2;
-            return s;
+            return s2;
         }
 
         /// <summary>
@@ -119,8 +118,7 @@ namespace GameItems
                 if (c != ' ')
                     s2 += c;
             }
-            s = s2;
-            return s;
+            return s2;
         }
         public override string ToString()
         {
@@ -154,8 +152,7 @@ namespace GameItems
                 if (c != ' ')
                     s2 += c;
             }
-            s = s2;
-            return s;
+            return s2;
         }
         public override string ToString()
         {
