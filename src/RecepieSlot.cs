@@ -32,7 +32,7 @@ public class RecepieSlot : BaseSlot
 
 		IsLocked(false);
 
-        SetColor(inventory + inChests < needCount ? true : false);
+        SetColor(inventory + inChests < needCount);
 
 		countText.gameObject.SetActive(false);
 		image.sprite = DB_Core.GetItemSprite(id);
