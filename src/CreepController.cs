@@ -143,16 +143,15 @@ public class CreepController : EnvironmentItemSource
 	{
 		// Aims near spawner.randomPoint, or the spawner itself when toTheHome, lifted by
 		// sphereMulti; the mesh search radius is three times sphereMulti.
-		Vector3 vector = ((!toTheHome) ? spawner.randomPoint : spawner.transform.position) + Random.insideUnitSphere * sphereMulti + Vector3.up * sphereMulti;
-		NavMeshHit vector2 = default(NavMeshHit);
-		if (NavMesh.SamplePosition(vector, out vector2, sphereMulti * 3, NavMesh.AllAreas))
+		Vector3 point = ((!toTheHome) ? spawner.randomPoint : spawner.transform.position) + Random.insideUnitSphere * sphereMulti + Vector3.up * sphereMulti;
+		NavMeshHit hit;
+		if (NavMesh.SamplePosition(point, out hit, sphereMulti * 3, NavMesh.AllAreas))
 		{
 			// A hit at height 10 or below, like a failed sample, falls back to the spawner
 			// position.
-			if (vector2.position.y > 10f)
+			if (hit.position.y > 10f)
 			{
-				vector = vector2.position;
-				return vector;
+				return hit.position;
 			}
 		}
 		return spawner.transform.position;
@@ -200,10 +199,9 @@ public class CreepController : EnvironmentItemSource
 		yield return new WaitForSeconds(attackRate);
 		if (enemy != null)
 		{
-			Vector3 vector = base.transform.position - enemy.position;
-			if (vector.magnitude <= attackDistance + attackDistanceBonus)
+			if ((transform.position - enemy.position).magnitude <= attackDistance + attackDistanceBonus)
 			{
-				if ((bool)enemy.GetComponent<EnvironmentObject>())
+				if (enemy.GetComponent<EnvironmentObject>())
 				{
 					enemy.GetComponent<EnvironmentObject>().GetDamage(damageScores, GameItems.DamageType.Null);
 				}
