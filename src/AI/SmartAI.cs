@@ -401,8 +401,8 @@ namespace AI
             NavMeshHit holder;
 
             int x = 0;
-            float delay = distance * 2;
-            while (!NavMesh.SamplePosition(dest, out holder, delay, NavMesh.AllAreas)
+            float sampleDistance = distance * 2;
+            while (!NavMesh.SamplePosition(dest, out holder, sampleDistance, NavMesh.AllAreas)
                 || holder.position.y <= waterLevel)
             {
                 if (x > 100)
@@ -741,8 +741,8 @@ namespace AI
                 SendBattleOutcomeEvent("win");
                 SetTarget(null);
             }
-            var epsilon = (float)(Health.MaxValue - damage) / (float) Health.MaxValue;
-            _navAgent.speed *= epsilon;
+            var speedFactor = (Health.MaxValue - damage) / Health.MaxValue;
+            _navAgent.speed *= speedFactor;
         }
      
         public override bool Destroy()
@@ -859,8 +859,8 @@ namespace AI
                 var enemyAI = collider.GetComponentInParent<SmartAI>();
                 if (enemyAI != null && enemyAI.spawnSpot != spawnSpot)
                 {
-                    Vector3 myPos = enemyAI.selfTransform.position;
-                    if (myPos.y > waterLevel)
+                    Vector3 enemyPos = enemyAI.selfTransform.position;
+                    if (enemyPos.y > waterLevel)
                     {
                         //хищники видят друг друга
                         enemies.Add(enemyAI);
@@ -1306,10 +1306,10 @@ namespace AI
         private void SendBattleOutcomeEvent(string battleOutcome)
         {
             string itemUsed = "None";
-            GameItems.DB_Core modelSR = EquipSystem.Instance.db_item;
-            if (modelSR != null && modelSR.items != null)
+            GameItems.DB_Core weapon = EquipSystem.Instance.db_item;
+            if (weapon != null && weapon.items != null)
             {
-                var item = (GameItems.AllItems) modelSR.items[0].id;
+                var item = (GameItems.AllItems) weapon.items[0].id;
                 itemUsed = item.ToString();
             }
             CustomEventParams battleStateParam = new CustomEventParams();
