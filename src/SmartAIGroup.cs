@@ -197,12 +197,11 @@ public class SmartAIGroup : MonoBehaviour
     }
 
 	void OnSaveHandler(int saveID) {
-		SmartAIGroup i = this;
-		SmartAIGroupSaveData b = new SmartAIGroupSaveData ();
-		b.groupSize = groupMaxMembers;
-		b.animalStates = new List<AnimalState> ();
-        b.SpawnTime = _currentSpawnTimer;
-		i._groupSaveData = b;
+		SmartAIGroupSaveData saveData = new SmartAIGroupSaveData ();
+		saveData.groupSize = groupMaxMembers;
+		saveData.animalStates = new List<AnimalState> ();
+        saveData.SpawnTime = _currentSpawnTimer;
+		_groupSaveData = saveData;
 
 		foreach (var animal in Ai) {
 			AnimalState animalState = new AnimalState () {
