@@ -98,7 +98,7 @@ public class DayTime : MonoBehaviour
 	    {
 		    return;
 	    }
-        Vector3 Color = Vector3.zero;
+        Vector3 firePosition = Vector3.zero;
         // -1 means no fire has been seen yet, since squared distances are never negative.
         float nearest = -1;
 
@@ -113,14 +113,14 @@ public class DayTime : MonoBehaviour
                 continue;
             }
             nearest = magnitude;
-            Color = lite.position;
+            firePosition = lite.position;
           
         }
         // A nearest fire exactly at the world origin counts as none, and _Point keeps its last
         // value.
-        if (Color != Vector3.zero)
+        if (firePosition != Vector3.zero)
         {
-            Shader.SetGlobalVector("_Point", Color);
+            Shader.SetGlobalVector("_Point", firePosition);
         }
     }
     private float CurrentStateProgress ()
@@ -133,7 +133,7 @@ public class DayTime : MonoBehaviour
     {
         // Index of the state after the current one, wrapping. E.g. 4 states at 0.8 give 4 % 4 = 0.
         // settings must not be empty.
-        int result = (int)((float)settings.Count * (dayProgress) + 1);
+        int result = (int)(settings.Count * (dayProgress) + 1);
 
         result %= settings.Count;
 
