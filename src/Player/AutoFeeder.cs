@@ -12,7 +12,7 @@ namespace Player {
         private EnvironmentObject _owner = null;
         private bool _isFeeded = false;
         private readonly GameItems.AllItems AUTO_FEEDER_ID = GameItems.AllItems.AutoFeed;
-        private List<int> _ignoredItems = new List<int> {155};
+        private List<int> _ignoredItems = new List<int> {(int) GameItems.AllItems.Relagzin};
 
         public AutoFeeder(EnvironmentObject owner) {
             _owner = owner;
