@@ -69,13 +69,13 @@ public class TamingRod : GALMEZA.Patterns.Singleton<TamingRod>
 
     public void TameRodLevelUp()
     {
-        int delta = 1 + PlayerStats.GetCurrentLevel();
+        int newMax = 1 + PlayerStats.GetCurrentLevel();
         // The gain in maximum is added to the current value too, so damage already taken is kept;
         // 2 of 5 at level 5 becomes 3 of 6. A lower new maximum changes nothing.
-        float dif = delta - Durability.MaxValue;
+        float dif = newMax - Durability.MaxValue;
         if (dif < 0) return;
 
-        Durability.MaxValue = delta;
+        Durability.MaxValue = newMax;
         Durability.CurrentValue += dif;
 
         EquipSystem.Instance.UpdateEquipedWeapon(Durability.CurrentValue, Durability.MaxValue, TAMING_ROD_ID);
