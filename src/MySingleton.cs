@@ -129,16 +129,16 @@ public class AnalyticsService
         }
     }
 
-    public void SendEvent(string category, string action, string label, int p3)
+    public void SendEvent(string category, string action, string label, int value)
     {
         switch (GameVersions.ActualGameVersion)
         {
             case GameVersion.Andriod:
-                Manager.Client.SendEventHit(category, action, label, p3);
+                Manager.Client.SendEventHit(category, action, label, value);
                 break;
 #if UNITY_ANDROID
             case GameVersion.AndroidPro:
-                Manager.Client.SendEventHit(category, action, label, p3);
+                Manager.Client.SendEventHit(category, action, label, value);
                 break;
 #endif
         }
