@@ -16,8 +16,8 @@ namespace Analytics
 
         public void TrackTime(string category, string variable, TimeSpan time, string label)
         {
-            int time2 = System.Convert.ToInt32(time.TotalMilliseconds);
-            MySingleton.Instance.Analytics.TrackTime(category, variable, time2, label);
+            int milliseconds = System.Convert.ToInt32(time.TotalMilliseconds);
+            MySingleton.Instance.Analytics.TrackTime(category, variable, milliseconds, label);
         }
 
         private void Log(string message)
