@@ -416,10 +416,10 @@ namespace Networking
 
         private void ProcessCommand(byte[] commandBytes)
         {
-            byte num = GetCommandNum(commandBytes);
+            byte commandNum = GetCommandNum(commandBytes);
             string commandName = string.Empty;
 
-            switch (num)
+            switch (commandNum)
             {
                 case 1:
                     commandName = "newAccount";
