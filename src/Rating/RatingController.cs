@@ -214,8 +214,7 @@ namespace Rating
         }
         public CachedRating GetCachedRating(RatingType type)
         {
-            CachedRating cached = _cachedRatings.Find(t => t.RType == type);
-            return cached;
+            return _cachedRatings.Find(t => t.RType == type);
         }
 
         private void OnLoadAllHandler(GetRatingAllView view)
