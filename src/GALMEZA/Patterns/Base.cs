@@ -159,8 +159,7 @@ namespace GALMEZA.Patterns
                 throw new ArgumentException("<T> must be an enumerated type");
             }
 
-            T returnEnum = Enum.GetValues(typeof(T)).Cast<T>().FirstOrDefault(x => x.ToString().Contains(value));
-            return returnEnum;
+            return Enum.GetValues(typeof(T)).Cast<T>().FirstOrDefault(x => x.ToString().Contains(value));
         }
 
 
