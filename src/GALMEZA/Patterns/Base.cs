@@ -229,7 +229,6 @@ namespace GALMEZA.Patterns
                 PingReply reply = pingSender.Send(adress);
 
                 IPStatus status = reply.Status;
-                IPAddress address = reply.Address;
 
                 Debug.LogWarningFormat("[Ping status : {0}]", status.ToString());
                 return status == IPStatus.Success ? reply.RoundtripTime : Mathf.Infinity;
