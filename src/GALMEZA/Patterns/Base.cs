@@ -159,8 +159,7 @@ namespace GALMEZA.Patterns
                 throw new ArgumentException("<T> must be an enumerated type");
             }
 
-            T returnEnum = Enum.GetValues(typeof(T)).Cast<T>().FirstOrDefault(x => x.ToString().Contains(value));
-            return returnEnum;
+            return Enum.GetValues(typeof(T)).Cast<T>().FirstOrDefault(x => x.ToString().Contains(value));
         }
 
 
@@ -230,7 +229,6 @@ namespace GALMEZA.Patterns
                 PingReply reply = pingSender.Send(adress);
 
                 IPStatus status = reply.Status;
-                IPAddress address = reply.Address;
 
                 Debug.LogWarningFormat("[Ping status : {0}]", status.ToString());
                 return status == IPStatus.Success ? reply.RoundtripTime : Mathf.Infinity;
