@@ -14,7 +14,7 @@ using FullBodyBipedIK = RootMotion.FinalIK.FullBodyBipedIK;
 
 namespace Game.Tests
 {
-    /// <summary>The player's jobs (P9) in the game scene the host builds: stats, HUD, weapons, equipment, pet, sleep, teleport.</summary>
+    /// <summary>The player's jobs in the game scene the host builds: stats, HUD, weapons, equipment, pet, sleep, teleport.</summary>
     public class PlayerTests : GameTest
     {
         const string Hud = "GameUI/GameCanvas/";
@@ -192,7 +192,7 @@ namespace Game.Tests
             Player.GetDamage(10f, DamageType.Animal, wolf);
             Assert.True(Find("GameUI/gameOverPanel").activeSelf);
             Assert.Single(StandIn.Analytics.Events, e => e.StartsWith("CustomEvent Death {reason=Wolf"));
-            // what AdvertiseService's PLAYER_RESPAWN reward does after the video (the ad itself is P16's)
+            // what AdvertiseService's PLAYER_RESPAWN reward does after the video (the ad itself is in AdsTests)
             Player.SetDefaultStats();
             Player.SetDefaultPosition();
             SaveController.instance.GameOver(false);
