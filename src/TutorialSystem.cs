@@ -96,7 +96,7 @@ public class TutorialSystem : MonoBehaviour
         InterfaceController.Instance.SetActivePanel(sensetivityCanvas);
         while (!sensetivityFlag)
             yield return null;
-        InterfaceController.Instance.SetActivePanel(1);
+        InterfaceController.Instance.SetActivePanel(InterfaceController.GAME_CANVAS);
         PlayerPrefs.SetString("setSence", "");
     }
 
@@ -136,7 +136,7 @@ public class TutorialSystem : MonoBehaviour
             SettingsController.Instance.TPCamera.enabled = false;
         }
         SettingsController.Instance.FPCamera.enabled = true;
-        InterfaceController.Instance.SetActivePanel(1);
+        InterfaceController.Instance.SetActivePanel(InterfaceController.GAME_CANVAS);
         yield return null;
         NextStep(0);
     }
