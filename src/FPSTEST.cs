@@ -19,7 +19,7 @@ public class FPSTEST : MonoBehaviour {
 
 	[SerializeField]
 	private Shader[] shaders;
-	private int i;
+	private int shaderIndex;
 
 	[SerializeField]
 	private Material mat;
@@ -27,17 +27,17 @@ public class FPSTEST : MonoBehaviour {
 	private Text shadersText;
 
 	public void SetNextShader(int step) {
-		i += step;
-		i = Mathf.Clamp (i, 0, shaders.Length - 1);
-		shadersText.text = i.ToString () + shaders [i].name;
-		mat.shader = shaders [i];
+		shaderIndex += step;
+		shaderIndex = Mathf.Clamp (shaderIndex, 0, shaders.Length - 1);
+		shadersText.text = shaderIndex.ToString () + shaders [shaderIndex].name;
+		mat.shader = shaders [shaderIndex];
 
-		string dd = string.Empty;
+		string shaderNames = string.Empty;
 
-		int[] intss = new int[] {2,10,11,14,18,27,34,35,37,39};
-		foreach (int z in intss)
-			dd += shaders [z].name + "\n";
-		Debug.Log (dd);
+		int[] shaderIndices = new int[] {2,10,11,14,18,27,34,35,37,39};
+		foreach (int index in shaderIndices)
+			shaderNames += shaders [index].name + "\n";
+		Debug.Log (shaderNames);
 	}
 
 	private bool skyState = true;
