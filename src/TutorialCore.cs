@@ -99,7 +99,7 @@ public class TutorialCore : MonoBehaviour
     private void OnEnable()
     {
         PlayerStats.playerStart += PlayerStart;
-        GameEvents.EventManager.Instance.onItemAdded += EventSharpStoneCrafted;
+        GameEvents.EventManager.Instance.onItemAdded += OnItemAdded;
         CraftManager.setInfo += CheckCraftItemChoose;
         GameItems.ContextMenu.onChooseItem += OnInvetoryItemChoose;
         GameEvents.EventManager.Instance.onEquip += LisenItemOnEqiup;
@@ -127,7 +127,7 @@ public class TutorialCore : MonoBehaviour
         PlayerStats.playerStart -= PlayerStart;
         TriggerScript.crouch -= EnableCrouch;
 
-        GameEvents.EventManager.Instance.onItemAdded -= EventSharpStoneCrafted;
+        GameEvents.EventManager.Instance.onItemAdded -= OnItemAdded;
         CraftManager.setInfo -= CheckCraftItemChoose;
         GameItems.ContextMenu.onChooseItem -= OnInvetoryItemChoose;
         GameEvents.EventManager.Instance.onEquip -= LisenItemOnEqiup;
@@ -272,7 +272,7 @@ public class TutorialCore : MonoBehaviour
         }
     }
 
-    void EventSharpStoneCrafted(int id, int count)
+    void OnItemAdded(int id, int count)
     {
         switch((AllItems)id)
         {
