@@ -160,9 +160,9 @@ public class Localization : MonoBehaviour
     {
         try
         {
-            string[] substraccion = fullKey.Split(_keySplitSeparator, _keySplitCount);
-            string category = substraccion[0] + _keySplitChar;
-            string key = substraccion[1];
+            string[] parts = fullKey.Split(_keySplitSeparator, _keySplitCount);
+            string category = parts[0] + _keySplitChar;
+            string key = parts[1];
             return GetValueWithinCategory(category, key);
         }
         catch
