@@ -348,7 +348,7 @@ public class PlacingItemSystem : MonoBehaviour
         item.transform.rotation = itemRotation;
 
         InterfaceController.Instance.LockAttack(true);
-        InterfaceController.Instance.SetActivePanel(1);
+        InterfaceController.Instance.SetActivePanel(InterfaceController.GAME_CANVAS);
         if(_placeData.isCheckDif)
         {
             _meshRend = PlacingItem.GetComponent<MeshRenderer>();

@@ -61,7 +61,7 @@ namespace Game.Tests
             Assert.Contains("Event Shop | Open | Market | 300", GoogleAnalytics.Hits);
 
             // cells read their names again when the market opens in another language
-            Find<InterfaceController>("GameUI").SetActivePanel(1);
+            Find<InterfaceController>("GameUI").SetActivePanel(InterfaceController.GAME_CANVAS);
             Tap("GameUI/GameCanvas/Settings");
             Assert.Equal("", new Host.Commands().Run("set GameUI/Settings/_dialog/Language 1"));
             Tap("GameUI/GameCanvas/ShopButton");
