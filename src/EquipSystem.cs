@@ -229,7 +229,7 @@ public class EquipSystem : MonoBehaviour
         GameObject prefab = Resources.Load<GameObject>("Items/" + item._typeItem);
         GameObject model = prefab != null ? Instantiate(prefab) : new GameObject(item._typeItem);
         model.transform.SetParent(_weaponPoint, false);
-        db_item = model.GetComponent<DB_Core>() ?? model.AddComponent<DB_Core>();
+        db_item = model.GetOrAddComponent<DB_Core>();
         db_item.items = new[] { new Item { id = item.id, count = 1 } };
 
         WeaponType weaponType = GetWeaponType(item);

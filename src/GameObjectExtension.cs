@@ -18,4 +18,14 @@ public static class GameObjectExtension
         }
 
     }
+
+    /// <summary>
+    /// The component of type T on the object, added when it has none. Unity's null check is used,
+    /// so a destroyed component counts as none.
+    /// </summary>
+    public static T GetOrAddComponent<T>(this GameObject go) where T : Component
+    {
+        T component = go.GetComponent<T>();
+        return component ? component : go.AddComponent<T>();
+    }
 }

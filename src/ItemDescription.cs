@@ -192,7 +192,7 @@ public class ItemDescription : MonoBehaviour
 
                 _equipButton.SetActive(true);
                 // The component is added on first use so SwapAll can relabel the button.
-                var switchable = _equipButton.GetComponent<SwappableButton>() ? _equipButton.GetComponent<SwappableButton>() : _equipButton.AddComponent<SwappableButton>();
+                var switchable = _equipButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "EQUIP", "BLOCKED");
 
@@ -212,7 +212,7 @@ public class ItemDescription : MonoBehaviour
                 _runspeedBonus.text += GetRunspeedBonus(_tempData.runSpeed);
 
                 _equipButton.SetActive(true);
-                var switchable = _equipButton.GetComponent<SwappableButton>() ? _equipButton.GetComponent<SwappableButton>() : _equipButton.AddComponent<SwappableButton>();
+                var switchable = _equipButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "EQUIP", "BLOCKED");
             }
@@ -221,7 +221,7 @@ public class ItemDescription : MonoBehaviour
             {
 				_equipButton.SetActive(true);
 
-				var switchable = _equipButton.GetComponent<SwappableButton>() ? _equipButton.GetComponent<SwappableButton>() : _equipButton.AddComponent<SwappableButton>();
+				var switchable = _equipButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "EQUIP", "BLOCKED");
             }
@@ -240,7 +240,7 @@ public class ItemDescription : MonoBehaviour
 
                 _eatButton.SetActive(true);
 
-                var switchable = _eatButton.GetComponent<SwappableButton>() ? _eatButton.GetComponent<SwappableButton>() : _eatButton.AddComponent<SwappableButton>();
+                var switchable = _eatButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "EAT", "BLOCKED");
 
@@ -251,7 +251,7 @@ public class ItemDescription : MonoBehaviour
                     {
                         _feedButton.SetActive(true);
 
-                        switchable = _feedButton.GetComponent<SwappableButton>() ? _feedButton.GetComponent<SwappableButton>() : _feedButton.AddComponent<SwappableButton>();
+                        switchable = _feedButton.GetOrAddComponent<SwappableButton>();
 
                         switchable.SwapAll(isAvailable, "FEED", "BLOCKED");
                     }
@@ -262,7 +262,7 @@ public class ItemDescription : MonoBehaviour
             {
                 _placeButton.SetActive(true);
 
-                var switchable = _placeButton.GetComponent<SwappableButton>() ? _placeButton.GetComponent<SwappableButton>() : _placeButton.AddComponent<SwappableButton>();
+                var switchable = _placeButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "PLACE", "BLOCKED");
 
@@ -272,7 +272,7 @@ public class ItemDescription : MonoBehaviour
             {
                 _placeButton.SetActive(true);
 
-                var switchable = _placeButton.GetComponent<SwappableButton>() ? _placeButton.GetComponent<SwappableButton>() : _placeButton.AddComponent<SwappableButton>();
+                var switchable = _placeButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "PLACE", "BLOCKED");
             }
@@ -282,7 +282,7 @@ public class ItemDescription : MonoBehaviour
             {
                 _fastUsageButton.SetActive(true);
 
-                var switchable = _fastUsageButton.GetComponent<SwappableButton>() ? _fastUsageButton.GetComponent<SwappableButton>() : _fastUsageButton.AddComponent<SwappableButton>();
+                var switchable = _fastUsageButton.GetOrAddComponent<SwappableButton>();
 
                 switchable.SwapAll(isAvailable, "QUICK SLOT", "BLOCKED");
 

@@ -33,8 +33,7 @@ namespace AI
             {
                 if(_collarColor == null)
                 {
-                    _collarColor = DinoCollar.GetComponent<ColorChange>() ? DinoCollar.GetComponent<ColorChange>() :
-                        DinoCollar.gameObject.AddComponent<ColorChange>();
+                    _collarColor = DinoCollar.gameObject.GetOrAddComponent<ColorChange>();
                 }
                 return _collarColor;
             }
